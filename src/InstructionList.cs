@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+sealed class InstructionList
+{
+	private List<Instruction2> functions = new List<Instruction2>();
+	public InstructionList() {
+	}
+	/// <summary>
+	/// Builds a new list from lhs plus rhs, so lhs is never changed and sums can be chained.
+	/// </summary>
+	public static InstructionList operator +(InstructionList lhs, Instruction2 rhs) {
+		InstructionList lib = new InstructionList();
+		lib.functions.AddRange(lhs.functions);
+		lib.functions.Add(rhs);
+		return lib;
+	}
+}

@@ -1,0 +1,40 @@
+using System;
+
+using INT = System.Int32;
+using UINT = System.UInt32;
+using BYTE = System.Byte;
+using LPSTR = System.String;
+using LPCSTR = System.String;
+using TCHAR = System.Char;
+
+internal sealed partial class SymbolEntry {
+    /// <summary>
+    /// The name, kind and token are fixed at construction. Only the used flag changes, and it
+    /// starts false.
+    /// </summary>
+    private string m_strName;
+    private SymbolKind m_eKind;
+    private Token m_oToken;
+    private bool m_bIsUsed;
+    public SymbolEntry(string strName, SymbolKind eType, Token oArg) {
+        m_strName = strName;
+        m_eKind = eType;
+        m_oToken = oArg;
+        m_bIsUsed = false;
+    }
+    public string GetName() {
+        return m_strName;
+    }
+    public SymbolKind GetKind() {
+        return m_eKind;
+    }
+    public Token GetToken() {
+        return m_oToken;
+    }
+    public bool GetIsUsed() {
+        return m_bIsUsed;
+    }
+    public void SetIsUsed(bool Value) {
+        m_bIsUsed = Value;
+    }
+}

@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using System.Linq;
+
+sealed partial class SymbolTable2
+{
+   /// <summary>
+   /// One scope: entries are kept in insertion order, plus an optional enclosing scope that is
+   /// searched after this one.
+   /// </summary>
+   private SymbolTable2 parent;
+   private List<Node> symbols = new List<Node>();
+   public SymbolTable2(SymbolTable2 parent)
+   {
+      this.parent = parent;
+   }
+
+   public Node[] GetItems()
+   {
+      return symbols.ToArray();
+   }
+
+   public IndexedNode[] GetAdapters()
+   {
+      return this.symbols.Where(delegate(Node s) { return s is IndexedNode; }).Cast<IndexedNode>().ToArray();
+   }
+
+   public int GetTotalSize()
+   {
+      return this.symbols.Select(delegate(Node s) { return s.GetChildren(); }).Sum();
+   }
+
+   public void Add(Node s)
+   {
+      this.symbols.Add(s);
+   }
+
+   public void AddRange(Node[] symbols)
+   {
+      this.symbols.AddRange(symbols);
+   }
+
+   /// <summary>
+   /// The first match in insertion order wins. When attributes are given, a SourceUnit matches only
+   /// by signature, and one with null parameters is skipped. Returns null when no scope in the
+   /// chain matches, unlike Resolve.
+   /// </summary>
+   public Node FindEntry(string name, IndexedNode[] attributes)
+   {
+      foreach (Node s in symbols)
+      {
+         if (s is SourceUnit && attributes != null)
+         {
+            SourceUnit gs = (SourceUnit)s;
+            if (gs.GetParameters() == null || !gs.MatchesSignature(name, attributes))
+            {
+               continue;
+            }
+            return s;
+         }
+         if (s.GetName() == name)
+         {
+            return s;
+         }
+      }
+
+      if (this.parent != null)
+      {
+         return this.parent.FindEntry(name, attributes);
+      }
+      return null;
+   }
+
+   public GroupNode ResolveHandle(Token2 source)
+   {
+      SourceHolder holder = new SourceHolder();
+      holder.Source = source;
+      Node symbol = this.symbols.Find(holder.sz);
+      if (symbol != null)
+      {
+         // A matching entry that is not a GroupNode makes this cast throw InvalidCastException.
+         return (GroupNode)symbol;
+      }
+      // The parent's call throws when it finds nothing, so the error below is raised only in the
+      // outermost scope.
+      symbol = (this.parent == null ? null : parent.ResolveHandle(holder.Source));
+      if (symbol == null)
+      {
+         ScriptException.ThrowAtSource(holder.Source, ScriptException.ErrorCode.UndefinedGroup, new string[] { holder.Source.yc() });
+      }
+      return (GroupNode)symbol;
+   }
+
+   public Node Resolve(Token2 source, bool searchParent, bool checkHidden, ExpressionTree[] definitions)
+   {
+      Node value = null;
+      foreach (Node s in symbols)
+      {
+         if (s is SourceUnit && definitions != null)
+         {
+            if (!((SourceUnit)s).MatchesDefinitions(source.yc(), definitions))
+            {
+               continue;
+            }
+            value = s;
+            break;
+         }
+         if (s.GetName() == source.yc())
+         {
+            value = s;
+            break;
+         }
+      }
+
+      if (value != null)
+      {
+         // Optional entries are exempt from the hidden check. The check applies in whichever scope
+         // finds the name.
+         if (checkHidden && !value.IsOptional() && value.IsHidden())
+         {
+            ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.SymbolNotAccessible, new string[] { value.GetName() });
+         }
+         return value;
+      }
+      // With searchParent false, a name missing here is an error even if an enclosing scope
+      // defines it.
+      if (searchParent)
+      {
+         value = (this.parent == null ? null : parent.Resolve(source, searchParent, checkHidden, definitions));
+      }
+      if (value == null)
+      {
+         ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.UndefinedSymbol, new string[] { source.yc() });
+      }
+      return value;
+   }
+
+   private sealed partial class SourceHolder
+   {
+      public Token2 Source;
+   }
+}

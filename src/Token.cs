@@ -1,0 +1,132 @@
+using System;
+
+sealed partial class Token
+{
+    string m_string;
+    int m_file;
+    int m_line;
+    int m_index;
+    TokenKind m_type;
+
+    public Token(string string_val)
+    {
+        m_string = string_val;
+        m_type = TokenKind.Marker;
+    }
+
+    public Token(string string_val, TokenKind type)
+    {
+        m_string = string_val;
+        m_type = type;
+    }
+
+    public Token(string string_val, int token_file, int line_num, int token_ind, TokenKind type)
+    {
+        m_string = string_val;
+        m_file = token_file;
+        m_line = line_num;
+        m_index = token_ind;
+        m_type = type;
+    }
+
+    public string GetText()
+    {
+        return m_string;
+    }
+
+    public int GetLine()
+    {
+        return m_file;
+    }
+ 
+    public int GetOffset()
+    {
+        return m_line;
+    }
+
+    public int GetColumn()
+    {
+        return m_index;
+    }
+
+    public TokenKind GetKind()
+    {
+        return m_type;
+    }
+
+    /// <summary>
+    /// "$" selects hex with any letter case and "-" selects negative decimal, so "$1F" gives
+    /// 1*16+15 = 31. Any character outside the digit set returns int.MaxValue.
+    /// </summary>
+    public int ToNumber()
+    {
+        string num_set;
+        string num_string;
+        int base_num = 1;
+        if (m_string.StartsWith("$"))
+        {
+            num_set = "0123456789ABCDEF";
+
+            num_string = m_string.Substring(1).ToUpper();
+        }
+        else
+        {
+            num_set = "0123456789";
+            if (m_string.StartsWith("-"))
+            {
+                base_num = -1;
+                num_string = m_string.Substring(1);
+            }
+            else
+            {
+                num_string = m_string;
+            }
+
+        }
+        // Starts at the base raised to one less than the digit count, so the first digit gets the
+        // highest weight.
+        int exponent = 1;
+        for (int loop = 1; loop <= (num_string.Length - 1); loop++)
+        {
+            exponent *= num_set.Length;
+        }
+
+        int result = 0;
+        foreach (char ch in num_string.ToCharArray())
+        {
+            int num_digit_val = num_set.IndexOf(ch);
+            if (num_digit_val == -1)
+            {
+                return int.MaxValue;
+            }
+            result += (num_digit_val * exponent);
+            exponent /= num_set.Length;
+        }
+        return result* base_num;
+    }
+    /// <summary>
+    /// Quotes are stripped first, and anything but exactly one remaining character gives -1.
+    /// </summary>
+    public int ToCharCode()
+    {
+        string s = TextFormat.StripQuotes(m_string);
+        if (s.Length != 1)
+        {
+            return -1;
+        }
+        return s[0];
+    }
+    /// <summary>
+    /// The new token starts in the column just past this token's text, so that text must not be
+    /// null.
+    /// </summary>
+    public Token Advance()
+    {
+        return new Token(null, m_file, m_line, m_index + m_string.Length, TokenKind.Symbol);
+    }
+    public string Describe()
+    {
+        // Writes a NUL, then three four-digit hex fields: 1, 42, 5 gives "0001002A0005".
+        return '\0' + m_file.ToString("X4") + m_line.ToString("X4") + m_index.ToString("X4"); 
+    }
+}

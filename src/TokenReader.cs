@@ -1,0 +1,757 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+internal sealed partial class TokenReader
+{
+	private Token2[] tokens;
+	private Token2 EOF;
+	private int index;
+
+	public TokenReader(Token2[] tokens)
+	{
+		this.tokens = tokens;
+		this.GenerateEOF();
+	}
+
+	public TokenReader(Source source)
+	{
+		this.RawTokenize(source);
+		this.GenerateEOF();
+	}
+
+	public Token2[] Tokens()
+	{
+		return this.tokens;
+	}
+
+	public bool AtEnd()
+	{
+		return this.index == this.tokens.Length;
+	}
+
+	public Token2 Current()
+	{
+		return this.AtEnd() ? this.EOF : this.tokens[this.index];
+	}
+
+	public Token2 Previous()
+	{
+		return this.index != 0 ? this.tokens[this.index - 1] : null;
+	}
+
+	public Token2 PeekAhead(int count)
+	{
+		int newIndex = this.index + count;
+		return newIndex >= this.tokens.Length ? this.EOF : this.tokens[newIndex];
+	}
+
+	public void Skip(int count)
+	{
+		int newIndex = this.index + count;
+		this.index = newIndex <= this.tokens.Length ? newIndex : this.tokens.Length - 1;
+	}
+
+	public void ExpectKind(Markers.TokenKind kind)
+	{
+		var current = this.Current();
+		if (!current.Is(kind))
+			ScriptException.ThrowAtSource(current, ScriptException.ErrorCode.Arg_ExpectedToken1, Markers.GetText(kind));
+
+		this.index++;
+	}
+
+	public void ExpectEnd()
+	{
+		if (!this.AtEnd())
+		{
+			var token = this.tokens[this.index];
+			ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.InvalidToken1, this.tokens[this.index].GetText());
+		}
+	}
+
+	public Token2 TakeMatching(SymbolTable2 scope)
+	{
+		// TakeMatching requires an identifier. A non-null scope also rejects a name already
+		// declared there.
+		if (this.AtEnd() || this.tokens[this.index].GetFlag() != Token2.TokenFlag.Identifier)
+			ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Arg_ExpectedIdentifier);
+
+		var token = this.tokens[this.index];
+
+		if (scope != null && scope.FindEntry(token.GetValue(), null) != null)
+			ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.Declare_IdentifyExists1, token.GetValue());
+
+		this.index++;
+		return token;
+	}
+
+	public Token2[] ReadRest()
+	{
+		var list = new List<Token2>();
+		while (!this.AtEnd())
+			list.Add(this.tokens[this.index++]);
+
+		if (!Helpers.HasAny(list))
+			ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Arg_ExpectedValue);
+
+		return list.ToArray();
+	}
+
+	public string ReadIdentifier()
+	{
+		Token2[] tokensToQuery = this.ReadRest();
+		// Returns the raw source text from the first remaining token to the end of the code, not
+		// just that token.
+		return tokensToQuery.First().GetSource().GetCode().Substring(tokensToQuery.First().GetStart() - 1);
+	}
+
+	public Token2[] ReadUntilSeparator()
+	{
+		var list = new List<Token2>();
+
+		while (!this.AtEnd() && !this.tokens[this.index].IsLineEnd())
+			list.Add(this.tokens[this.index++]);
+
+		// The line-end token itself is included in the span.
+		if (!this.AtEnd())
+			list.Add(this.tokens[this.index++]);
+
+		return list.ToArray();
+	}
+
+	public string ReadSpanText()
+	{
+		Token2[] span = this.ReadUntilSeparator();
+		Token2 first = span.First();
+		Token2 last = span.Last();
+		// Length runs from the first token's start to the end of the last token's text. Example:
+		// first at 5, last at 9 with text "ab" gives 9 + 2 - 5 = 6 characters.
+		return first.GetSource().GetCode().Substring(first.GetStart() - 1, last.GetStart() + last.GetText().Length - first.GetStart());
+	}
+
+	public Token2[] ReadUntilKind(Markers.TokenKind kind, bool opened, bool acceptEmpty)
+	{
+		Markers.TokenKind pair = Markers.GetPair(kind);
+		var list = new List<Token2>();
+		// When opened is false, the current token is taken to be the opener and skipped first.
+		if (!opened)
+			this.Skip(1);
+
+		int depth = 0;
+		// depth counts nested openers of the same pair, so an inner closer is kept as content.
+		// Example: reading to ] over "a[1]]" returns a, [, 1, ] and consumes the outer ].
+		while (!this.AtEnd() && (!this.tokens[this.index].Is(kind) || depth > 0))
+		{
+			if (pair != Markers.TokenKind.None)
+			{
+				if (this.tokens[this.index].Is(pair))
+					depth++;
+				else if (this.tokens[this.index].Is(kind))
+					depth--;
+			}
+
+			list.Add(this.tokens[this.index++]);
+		}
+
+		if (this.AtEnd())
+			ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Arg_ExpectedToken1, Markers.GetText(kind));
+
+		if (!acceptEmpty && !Helpers.HasAny(list))
+			ScriptException.ThrowAtSource(this.tokens[this.index], ScriptException.ErrorCode.Arg_ExpectedValue);
+
+		// The closing token is consumed but never included in the result.
+		this.index++;
+		return list.ToArray();
+	}
+
+	public Token2[][] ReadBlocks(bool expectEnd)
+	{
+		var list = new List<Token2[]>();
+		while (this.Current().Is(Markers.TokenKind.SquareOpen))
+			list.Add(this.ReadUntilKind(Markers.TokenKind.SquareClose, false, false));
+
+		if (expectEnd)
+			this.ExpectEnd();
+
+		// No blocks gives null rather than an empty array; ReadBindings relies on this.
+		if (!Helpers.HasAny(list))
+			return null;
+
+		return list.ToArray();
+	}
+
+	public Token2[][] ReadGroups()
+	{
+		this.ExpectKind(Markers.TokenKind.ParenthesisOpen);
+		return new TokenReader(this.ReadUntilKind(Markers.TokenKind.ParenthesisClose, true, true)).ReadNested(Markers.TokenKind.Comma, false);
+	}
+
+	public Expression[] ReadMembers(Operand.OperandKind kind, SymbolTable2 scope, Node target)
+	{
+		this.ExpectKind(Markers.TokenKind.BracketOpen);
+		var items = new List<Expression>();
+		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.BracketClose, true, false)).ReadNested(Markers.TokenKind.Comma, false))
+		{
+			var item = new Expression(part, scope, target);
+			// String-kind items must be unset; any given value is rejected.
+			if (kind == Operand.OperandKind.String && !item.IsUnset())
+				ScriptException.ThrowAtSource(item.GetTokens().First(), ScriptException.ErrorCode.Declare_InvalidItem);
+
+			items.Add(item);
+		}
+
+		this.ExpectEnd();
+		return items.ToArray();
+	}
+
+	public Expression ReadBinding(SymbolTable2 scope, Node target)
+	{
+		var value = new Expression(this.ReadRest(), scope, target);
+		if (!value.IsLiteral())
+			ScriptException.ThrowAtSource(value.GetTokens().First(), ScriptException.ErrorCode.Declare_ExpectedConstant);
+
+		return value;
+	}
+
+	public string[] ReadStrings()
+	{
+		var reader = new TokenReader(this.Current().Is(Markers.TokenKind.BracketOpen) ?
+		                             this.ReadUntilKind(Markers.TokenKind.BracketClose, false, true) :
+		                             this.ReadUntilSeparator());
+
+		var list = new List<string>();
+		while (!reader.AtEnd())
+			list.Add(reader.ReadSpanText());
+
+		if (!Helpers.HasAny(list))
+			ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Arg_ExpectedValue);
+
+		return list.ToArray();
+	}
+
+	public Token2[][] ReadNested(Markers.TokenKind separator, bool acceptEmpty)
+	{
+		var finalTokenList = new List<Token2[]>();
+		var tokenList = new List<Token2>();
+		var bracketStack = new Stack<Markers.TokenKind>();
+
+		// An empty reader returns an empty array, so "()" in ReadGroups yields zero groups.
+		bool stop = this.AtEnd();
+		while (!stop)
+		{
+			var nToken = this.AtEnd() ? null : this.tokens[this.index];
+			if (!this.AtEnd() && nToken.Is(Token2.TokenFlag.Symbol) && nToken.Is(Markers.TokenKind.ParenthesisOpen, Markers.TokenKind.SquareOpen, Markers.TokenKind.BracketOpen))
+			{
+				bracketStack.Push(nToken.GetKind());
+				tokenList.Add(nToken);
+				this.index++;
+				continue;
+			}
+
+			// A closer only pops when it pairs with the innermost open bracket; any other closer
+			// is kept as an ordinary token.
+			if (!this.AtEnd() && bracketStack.Any() && nToken.Is(Token2.TokenFlag.Symbol) && nToken.GetKind() == Markers.GetPair(bracketStack.Peek()))
+			{
+				bracketStack.Pop();
+				tokenList.Add(nToken);
+				this.index++;
+			}
+			else if (this.AtEnd() || !bracketStack.Any() && nToken.Is(Token2.TokenFlag.Symbol) && nToken.GetKind() == separator)
+			{
+				if (!acceptEmpty && !Helpers.HasAny(tokenList))
+					ScriptException.ThrowAtSource(this.AtEnd() ? this.EOF : nToken, ScriptException.ErrorCode.Arg_ExpectedValue);
+
+				finalTokenList.Add(tokenList.ToArray());
+				if (this.AtEnd())
+				{
+					stop = true;
+				}
+				else
+				{
+					tokenList.Clear();
+					this.index++;
+				}
+			}
+			else
+			{
+				tokenList.Add(nToken);
+				this.index++;
+			}
+		}
+
+		return finalTokenList.ToArray();
+	}
+
+	public void MergeDuplicates()
+	{
+		var list = new List<Token2>();
+		Token2 previous = null;
+		foreach (Token2 token in this.tokens)
+		{
+			if (token.GetFlag() == Token2.TokenFlag.Comment)
+			{
+				// Comments are dropped, but their line-end flag moves to the preceding token of
+				// the same source so line boundaries survive.
+				if (previous != null && ReferenceEquals(previous.GetSource(), token.GetSource()))
+					previous.SetLineEnd(token.IsLineEnd());
+			}
+			else
+			{
+				list.Add(token);
+				previous = token;
+			}
+		}
+
+		this.tokens = list.ToArray();
+	}
+
+	public void RegisterTargets(SymbolTable2 scope, bool isStatic, bool isPublic, bool isReadOnly, Node target)
+	{
+		this.Skip(1);
+		if (isStatic)
+			ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Declare_StaticNotAllowed);
+
+		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.Semicolon, true, false)).ReadNested(Markers.TokenKind.Comma, false))
+		{
+			// A ScriptException in one declarator is caught so the remaining declarators are still
+			// read.
+			try
+			{
+				var reader = new TokenReader(part);
+				Token2 name = reader.TakeMatching(scope);
+				reader.ExpectKind(Markers.TokenKind.Assignment);
+				var value = new Expression(reader.ReadRest(), scope, target);
+				scope.Add(new PatternNode(name, true, isPublic, isReadOnly, value));
+			}
+			catch (ScriptException)
+			{
+			}
+		}
+	}
+
+	public void ReadTypeDecl(SymbolTable2 scope, bool isStatic, bool isPublic, GroupNode group)
+	{
+		SourceUnit.DeclKind kind = SourceUnit.ParseCategory(this.Current().GetText());
+		this.Skip(1);
+		// The name is taken with a null scope, so no duplicate-name check is made here.
+		Token2 name = this.TakeMatching(null);
+		SourceUnit unit;
+		Token2[][] parameters = this.ReadGroups();
+
+		if (this.Current().Is(KeywordTable.Keyword.Asm))
+		{
+			this.Skip(1);
+			bool register = this.Current().Is(KeywordTable.Keyword.Register);
+			bool stack = this.Current().Is(KeywordTable.Keyword.Stack);
+			// A non-static routine counts one more argument, so a register routine that is not
+			// static must declare no parameters.
+			int count = parameters.Length + (isStatic ? 0 : 1);
+
+			if (register && count != 1)
+				ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Declare_SingleArgumentRequired);
+
+			if (stack && count > 1)
+				ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Declare_TooManyArguments);
+
+			if (register || stack)
+				this.Skip(1);
+
+			Token2[][] groups = this.Current().Is(Markers.TokenKind.ParenthesisOpen) ? this.ReadGroups() : new Token2[0][];
+			string[] lines = this.ReadStrings();
+			unit = new SourceUnit(name, isStatic, isPublic, kind, parameters, register, stack, groups, lines, null, scope, group);
+		}
+		else
+		{
+			this.ExpectKind(Markers.TokenKind.BracketOpen);
+			Token2[] body = this.ReadUntilKind(Markers.TokenKind.BracketClose, true, true);
+			unit = new SourceUnit(name, isStatic, isPublic, kind, parameters, false, false, null, null, body, scope, group);
+		}
+
+		// An empty template is stored in the group under its name instead of in the scope.
+		if (unit.IsEmptyTemplate())
+		{
+			group.AddItem(unit, name);
+			return;
+		}
+
+		scope.Add(unit);
+	}
+
+	public string[] ReadDeclaredMembers(SymbolTable2 scope, bool isStatic, bool isPublic, bool isReadOnly, Operand.OperandKind kind, Operand.OperandKind arrayKind, Node target)
+	{
+		var writer = new IndentedWriter();
+		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.Semicolon, false, false)).ReadNested(Markers.TokenKind.Comma, false))
+		{
+			try
+			{
+				var reader = new TokenReader(part);
+				Token2 name = reader.TakeMatching(scope);
+				// Static members get no offset. Others are placed after what exists so far: the
+				// group's total size, or the routine's child count.
+				ByteValue offset = isStatic ? null : new ByteValue(target is GroupNode ? scope.GetTotalSize() : ((SourceUnit)target).GetChildren());
+
+				if (reader.AtEnd())
+				{
+					scope.Add(new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(kind, null), null, null, null, null, offset));
+				}
+				else if (reader.Current().Is(Markers.TokenKind.Assignment))
+				{
+					reader.Skip(1);
+					var operand = new Operand(kind, null);
+					if (isStatic)
+					{
+						var value = new Expression(reader.ReadRest(), scope, target);
+						scope.Add(new ArrayValue(name, true, isPublic, isReadOnly, operand, value, null, null, null, offset));
+					}
+					else
+					{
+						// Initialized non-static locals are only valid inside a routine.
+						if (!(target is SourceUnit))
+							ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.Declare_LocalOutsideRoutine);
+
+						var tree = new ExpressionTree(reader.ReadRest(), scope, (SourceUnit)target, false);
+						scope.Add(new ArrayValue(name, false, isPublic, isReadOnly, operand, null, null, null, null, offset));
+						writer.AppendLines(new[]
+						{
+							IndentedWriter.FormatLine(ResourceStrings.GetString(-1851409052), name.GetValue()),
+							string.Format(ResourceStrings.GetString(-1851409145),
+							              new string('*', operand.GetWidth()),
+							              new PartList(new[] { PartList.FromIndex(-offset.GetValue() - operand.GetWidth()) }).Render(),
+							              tree.GetRoot().GetCode())
+						});
+					}
+				}
+				else if (reader.Current().Is(Markers.TokenKind.SquareOpen))
+				{
+					// "name[] = ..." takes its size from the initializer, so it is only allowed
+					// for static declarations.
+					if (reader.PeekAhead(1).Is(Markers.TokenKind.SquareClose))
+					{
+						if (!isStatic)
+							ScriptException.ThrowAtSource(reader.Previous(), ScriptException.ErrorCode.Declare_ArraySizeRequired1, reader.Previous().GetValue());
+
+						reader.Skip(2);
+						reader.ExpectKind(Markers.TokenKind.Assignment);
+
+						if (arrayKind == Operand.OperandKind.String)
+						{
+							// A string array can also be bound to a single literal instead of a
+							// brace list.
+							if (reader.Current().Is(Markers.TokenKind.BracketOpen))
+							{
+								Expression[] items = reader.ReadMembers(arrayKind, scope, target);
+								scope.Add(new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(arrayKind, null), null, null, items, null, offset));
+							}
+							else
+							{
+								Expression text = reader.ReadBinding(scope, target);
+								scope.Add(new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(arrayKind, null), null, null, null, text, offset));
+							}
+						}
+						else
+						{
+							Expression[] items = reader.ReadMembers(arrayKind, scope, target);
+							scope.Add(new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(arrayKind, null), null, null, items, null, offset));
+						}
+					}
+					else
+					{
+						Expression[] lengths = reader.ReadBindings(scope, target);
+						scope.Add(new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(arrayKind, null), null, lengths, null, null, offset));
+					}
+				}
+				else
+				{
+					ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.Declare_ExpectedAssignment);
+				}
+			}
+			catch (ScriptException)
+			{
+			}
+		}
+
+		return writer.GetLines();
+	}
+
+	public string[] ReadMemberUses(SymbolTable2 scope, bool isStatic, bool isPublic, bool isReadOnly, GroupNode owner, Node target)
+	{
+		var state = new ErrorState();
+		state.Messages = new IndentedWriter();
+
+		GroupNode group = scope.ResolveHandle(this.Current());
+		// A structured type may not contain a member of its own type.
+		if (group == owner)
+			ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Declare_RecursiveType);
+
+		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.Semicolon, false, false)).ReadNested(Markers.TokenKind.Comma, false))
+		{
+			try
+			{
+				var reader = new TokenReader(part);
+				Token2 name = reader.TakeMatching(scope);
+				ByteValue offset = isStatic ? null : new ByteValue(target is GroupNode ? scope.GetTotalSize() : ((SourceUnit)target).GetChildren());
+
+				if (reader.AtEnd())
+				{
+					var step = new ParseStep();
+					step.State = state;
+					step.Binding = new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(Operand.OperandKind.Group, group), null, null, null, null, offset);
+					scope.Add(step.Binding);
+
+					// Initialization lines are written only for non-static members inside a
+					// routine whose type has items.
+					if (target is SourceUnit && !isStatic && Helpers.HasItems(group.GetItems()))
+					{
+						state.Messages.AppendLines(new[]
+						{
+							IndentedWriter.FormatLine(ResourceStrings.GetString(-1851409109), step.Binding.GetName())
+						});
+						Array.ForEach(group.GetItems(), step.WriteItem);
+					}
+				}
+				else if (reader.Current().Is(Markers.TokenKind.SquareOpen))
+				{
+					// Entered only on [, so ReadBindings sees at least one block and does not
+					// return null.
+					Expression[] lengths = reader.ReadBindings(scope, target);
+					var array = new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(Operand.OperandKind.GroupArray, group), null, lengths, null, null, offset);
+					scope.Add(array);
+
+					if (target is SourceUnit && !isStatic && Helpers.HasItems(group.GetItems()))
+					{
+						state.Messages.AppendLines(new[]
+						{
+							IndentedWriter.FormatLine(ResourceStrings.GetString(-1851408949), array.GetName()),
+							string.Format(ResourceStrings.GetString(-1851408921),
+							              new PartList(new[] { PartList.FromIndex(-array.GetLocation().GetValue() - array.GetChildren()) }).Render()),
+							string.Format(ResourceStrings.GetString(-1851409827), array.GetLengths().Aggregate((left, right) => left * right)),
+							ResourceStrings.GetString(-1851401743)
+						});
+						Array.ForEach(group.GetItems(), state.WriteArrayItem);
+						state.Messages.AppendRawLines(new[]
+						{
+							string.Format(ResourceStrings.GetString(-1851409896), group.GetChildren()),
+							ResourceStrings.GetString(-1851401751)
+						});
+					}
+				}
+				else
+				{
+					ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.Declare_ExpectedAssignment);
+				}
+			}
+			catch (ScriptException)
+			{
+			}
+		}
+
+		// The target is registered with the group even when some declarators failed.
+		group.AddChild(target);
+		if (target is SourceUnit && !isStatic)
+			group.NotifyItems(target);
+
+		return state.Messages.GetLines();
+	}
+
+	public Expression[] ReadBindings(SymbolTable2 scope, Node target)
+	{
+		var context = new ResolveContext();
+		context.Scope = scope;
+		context.Target = target;
+
+		Token2 previous = this.Previous();
+		Token2[][] blocks = this.ReadBlocks(true);
+		if (blocks == null)
+			return null;
+
+		Expression[] lengths = Array.ConvertAll(blocks, new Converter<Token2[], Expression>(context.ToExpression));
+
+		// Resolved sizes below 1 are rejected, and so is any size that is a literal. Errors point
+		// at the token before the first [.
+		if (lengths.Any(length => length.IsResolved() && length.GetFormatter().GetValue() < 1))
+			ScriptException.ThrowAtSource(previous, ScriptException.ErrorCode.Declare_InvalidArraySize);
+
+		if (lengths.Any(length => length.IsLiteral()))
+			ScriptException.ThrowAtSource(previous, ScriptException.ErrorCode.Declare_ConstantArraySize);
+
+		return lengths;
+	}
+
+	private void RawTokenize(Source source)
+	{
+		var list = new List<Token2>();
+		var scanner = new CharScanner(source.GetCode());
+		int position = 0;
+
+		while (position < scanner.Count())
+		{
+			while (position < scanner.Count() && scanner.At(position).IsWhiteSpace())
+				position++;
+
+			if (position >= scanner.Count())
+				break;
+
+			Token2.TokenFlag flag;
+			string text = string.Empty;
+			// Token starts are 1-based, which is why every Substring elsewhere subtracts 1 from
+			// GetStart().
+			int start = position + 1;
+
+			if (scanner.At(position).IsOperator())
+			{
+				// Operators are read greedily: a character is appended only while the growing text
+				// is still a known mnemonic or the comment marker, so the longest matching
+				// operator wins.
+				while (position < scanner.Count() && scanner.At(position).IsOperator() &&
+				       (OpcodeTable.FindMnemonic(text + (string)scanner.At(position)) != OpcodeTable.OpCode.None ||
+				        text + (string)scanner.At(position) == ResourceStrings.GetString(-1851400139)))
+				{
+					text += (string)scanner.At(position++);
+				}
+
+				// The comment marker swallows the rest of the source, so a comment always ends the
+				// token list.
+				if (text == ResourceStrings.GetString(-1851400139))
+				{
+					while (position < scanner.Count())
+						text += (string)scanner.At(position++);
+
+					flag = Token2.TokenFlag.Comment;
+				}
+				else
+				{
+					flag = Token2.TokenFlag.Operator;
+				}
+			}
+			else if (scanner.At(position).IsIdentifierStart())
+			{
+				while (position < scanner.Count() && scanner.At(position).IsIdentifierPart())
+					text += (string)scanner.At(position++);
+
+				flag = KeywordTable.ContainsKeyword(text) ? Token2.TokenFlag.Keyword : Token2.TokenFlag.Identifier;
+			}
+			else if (scanner.At(position).IsDigit())
+			{
+				while (position < scanner.Count() && scanner.At(position).IsDigit())
+					text += (string)scanner.At(position++);
+
+				flag = ByteValue.IsValid(text) ? Token2.TokenFlag.Number : Token2.TokenFlag.Invalid;
+			}
+			else if ((char)scanner.At(position) == '#')
+			{
+				text += (string)scanner.At(position++);
+				while (position < scanner.Count() && scanner.At(position).IsHexDigit())
+					text += (string)scanner.At(position++);
+
+				// A lone # with no hex digits after it is a Symbol, not a Number.
+				flag = text.Length == 1 ? Token2.TokenFlag.Symbol : ByteValue.IsValid(text) ? Token2.TokenFlag.Number : Token2.TokenFlag.Invalid;
+			}
+			else if ((char)scanner.At(position) == '\'' || (char)scanner.At(position) == '"')
+			{
+				char quote = (char)scanner.At(position);
+				text += (string)scanner.At(position++);
+				bool escaped = false;
+
+				while (position < scanner.Count() && ((char)scanner.At(position) != quote || escaped))
+				{
+					if (escaped)
+					{
+						if (char.ToUpperInvariant((char)scanner.At(position)) == 'X')
+						{
+							char marker = (char)scanner.At(position);
+							position++;
+							string hex = string.Empty;
+							while (position < scanner.Count() && new ScanChar((char)scanner.At(position)).IsHexDigit() && hex.Length < 2)
+								hex += (string)scanner.At(position++);
+
+							text += hex.Length == 0 ? marker : (char)new ByteValue("#" + hex).GetValue();
+						}
+						else
+						{
+							int escapeIndex = ResourceStrings.GetString(-1851400148).IndexOf((char)scanner.At(position));
+							text += escapeIndex == -1 ? (char)scanner.At(position) : ResourceStrings.GetString(-1851399972)[escapeIndex];
+							position++;
+						}
+
+						escaped = false;
+					}
+					else
+					{
+						if ((char)scanner.At(position) == '\\')
+							escaped = true;
+						else
+							text += (string)scanner.At(position);
+
+						position++;
+					}
+				}
+
+				if (position < scanner.Count())
+					text += (string)scanner.At(position++);
+
+				if (quote == '\'')
+				{
+					// Only a three-character token, meaning one character between the quotes,
+					// becomes a Number whose text is that character's code in decimal, e.g. A
+					// gives 65. Anything longer or shorter is Invalid.
+					if (text.EndsWith(ResourceStrings.GetString(-1851399988)) && text.Length == 3)
+					{
+						int code = text[1];
+						text = code.ToString();
+						flag = Token2.TokenFlag.Number;
+					}
+					else
+					{
+						flag = Token2.TokenFlag.Invalid;
+					}
+				}
+				else
+				{
+					flag = text.EndsWith(ResourceStrings.GetString(-1851400653)) && text.Length >= 2 ? Token2.TokenFlag.String : Token2.TokenFlag.Invalid;
+				}
+			}
+			else
+			{
+				text = (string)scanner.At(position++);
+				flag = Token2.TokenFlag.Symbol;
+			}
+
+			list.Add(new Token2(source, start, text, flag));
+		}
+
+		if (Helpers.HasAny(list))
+			list.Last().SetLineEnd(true);
+
+		this.tokens = list.ToArray();
+	}
+
+	private void GenerateEOF()
+	{
+		// With no tokens EOF stays null, so Current() on an empty reader returns null.
+		if (this.tokens.Length > 0)
+		{
+			var last = this.tokens.Last();
+			// EOF sits just past the last token's text, so errors at the end point after the final
+			// token.
+			this.EOF = new Token2(last.GetSource(), last.GetStart() + last.GetText().Length, string.Empty, Token2.TokenFlag.End);
+		}
+	}
+
+	private sealed partial class ErrorState
+	{
+		public IndentedWriter Messages;
+	}
+
+	private sealed partial class ParseStep
+	{
+		public ErrorState State;
+		public ArrayValue Binding;
+	}
+
+	private sealed partial class ResolveContext
+	{
+		public SymbolTable2 Scope;
+		public Node Target;
+	}
+}
