@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using OperandKind = Operand.OperandKind;
 
 internal sealed partial class ArgumentBinding : SourceNode
 {
@@ -25,18 +26,18 @@ internal sealed partial class ArgumentBinding : SourceNode
 	{
 		this.symbols = symbols;
 		this.unit = unit;
-		switch (token.ahu())
+		switch (token.GetFlag())
 		{
 			case Token2.TokenFlag.Number:
 				this.kind = ArgumentKind.Number;
-				this.number = token.ahx();
+				this.number = token.ToByteValue();
 				// Literals that fit in a byte convert as Byte and all others as Word. A literal
 				// stays a constant and is never validated against indexing.
 				this.conversion = this.number.IsByteRange() ? ConversionKind.Byte : ConversionKind.Word;
 				return;
 			case Token2.TokenFlag.String:
 				this.kind = ArgumentKind.Text;
-				this.text = token.yb();
+				this.text = token.GetStringValue();
 				this.conversion = ConversionKind.Text;
 				return;
 			case Token2.TokenFlag.Identifier:
@@ -222,13 +223,13 @@ internal sealed partial class ArgumentBinding : SourceNode
 	public bool IsDimensioned()
 	{
 		return this.kind == ArgumentKind.Number
-			|| (this.kind == ArgumentKind.Symbol && this.node is PatternNode && ((PatternNode)this.node).GetPattern().py());
+			|| (this.kind == ArgumentKind.Symbol && this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsResolved());
 	}
 
 	public bool IsStringLiteral()
 	{
 		return this.kind == ArgumentKind.Text
-			|| (this.kind == ArgumentKind.Symbol && this.node is PatternNode && ((PatternNode)this.node).GetPattern().pz());
+			|| (this.kind == ArgumentKind.Symbol && this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsLiteral());
 	}
 
 	public bool IsSymbolArgument()
@@ -286,9 +287,9 @@ internal sealed partial class ArgumentBinding : SourceNode
 			case ArgumentKind.Number:
 				return this.number;
 			case ArgumentKind.Symbol:
-				if (this.node is PatternNode && ((PatternNode)this.node).GetPattern().py())
+				if (this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsResolved())
 				{
-					return ((PatternNode)this.node).GetPattern().afn();
+					return ((PatternNode)this.node).GetPattern().GetFormatter();
 				}
 				break;
 		}
@@ -302,9 +303,9 @@ internal sealed partial class ArgumentBinding : SourceNode
 			case ArgumentKind.Text:
 				return this.text;
 			case ArgumentKind.Symbol:
-				if (this.node is PatternNode && ((PatternNode)this.node).GetPattern().pz())
+				if (this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsLiteral())
 				{
-					return ((PatternNode)this.node).GetPattern().afo();
+					return ((PatternNode)this.node).GetPattern().GetText();
 				}
 				break;
 		}
@@ -360,8 +361,8 @@ internal sealed partial class ArgumentBinding : SourceNode
 					int position = array.GetLocation().GetValue();
 					return WithIndexParts(operandKind, array.GetLengths(), array.GetOwner().GetWidth(), PartList.FromOffset(frame), PartList.FromInt(position));
 				}
-				// The offset is negative, e.g. location 3 with 2 children gives -5.
-				int stackOffset = -array.GetLocation().GetValue() - ((Node)array).GetChildren();
+				// The offset is negative, e.g. location 3 with size 2 gives -5.
+				int stackOffset = -array.GetLocation().GetValue() - ((Node)array).GetSize();
 				return WithIndexParts(operandKind, array.GetLengths(), array.GetOwner().GetWidth(), PartList.FromIndex(stackOffset));
 			}
 			int location = array.GetLocation().GetValue();
@@ -392,11 +393,11 @@ internal sealed partial class ArgumentBinding : SourceNode
 				if (this.node is PatternNode)
 				{
 					PatternNode pattern = (PatternNode)this.node;
-					if (!pattern.GetPattern().py())
+					if (!pattern.GetPattern().IsResolved())
 					{
-						return string.Format(ResourceStrings.GetString(-1851417030), pattern.GetPattern().afo());
+						return string.Format(ResourceStrings.GetString(-1851417030), pattern.GetPattern().GetText());
 					}
-					return pattern.GetPattern().afn().FormatUnsigned(ByteValue.DimensionFlag.Hex);
+					return pattern.GetPattern().GetFormatter().FormatUnsigned(ByteValue.DimensionFlag.Hex);
 				}
 				if (this.node is SourceUnit)
 				{
@@ -497,7 +498,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 		}
 		else if (this.node is PatternNode)
 		{
-			return ((PatternNode)this.node).GetPattern().afp() ? ConversionKind.Byte : ConversionKind.Word;
+			return ((PatternNode)this.node).GetPattern().IsUnset() ? ConversionKind.Byte : ConversionKind.Word;
 		}
 		else if (this.node is SourceUnit)
 		{
@@ -531,7 +532,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 		ArgumentConverter converter = new ArgumentConverter();
 		converter.bindingContext = context;
 		converter.owner = this;
-		return Array.ConvertAll(tokens, new Converter<Token2[], ExpressionTree>(converter.tc));
+		return Array.ConvertAll(tokens, new Converter<Token2[], ExpressionTree>(converter.Convert));
 	}
 
 	private PartList BuildIndexParts(int[] lengths, int width)
@@ -554,7 +555,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 				// ones are left unchecked.
 				if (index.GetDimension().GetValue() < 0 || index.GetDimension().GetValue() > pair.GetSecond() - 1)
 				{
-					ScriptException.ThrowAtSource(this.source, ScriptException.ErrorCode.IndexOutOfRange, new string[] { this.source.yc() });
+					ScriptException.ThrowAtSource(this.source, ScriptException.ErrorCode.IndexOutOfRange, new string[] { this.source.GetValue() });
 				}
 			}
 			int stride;
@@ -623,5 +624,39 @@ internal sealed partial class ArgumentBinding : SourceNode
 	{
 		public ArgumentBinding owner;
 		public SymbolTable2 bindingContext;
+
+		/// <summary>
+		/// Each argument is an expression of its own, read in the owner's unit; it need not have
+		/// an effect.
+		/// </summary>
+		public ExpressionTree Convert(Token2[] tokens)
+		{
+			return new ExpressionTree(tokens, this.bindingContext, this.owner.unit, false);
+		}
+	}
+
+	public enum ArgumentKind
+	{
+		Number,
+		Text,
+		Skipped,
+		Symbol,
+		Code
+	}
+
+	/// <summary>
+	/// GetMaxType and GetMinType compare these by value: numbers rank by width, so a byte and a
+	/// word give word, and within one width the pointer kind ranks below the plain value, so a
+	/// byte pointer with a byte value gives a plain byte.
+	/// </summary>
+	public enum ConversionKind
+	{
+		None,
+		Void,
+		Text,
+		ByteExpression, BytePointer = ByteExpression,
+		Byte,
+		WordExpression, WordPointer = WordExpression,
+		Word
 	}
 }

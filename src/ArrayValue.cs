@@ -91,7 +91,7 @@ internal sealed class ArrayValue : Node
         return 0;
     }
 
-    public override string[] GetLines()
+    public override string[] GetDeclarationLines()
     {
         var writer = new IndentedWriter();
         string suffix = this.lengths != null
@@ -177,7 +177,7 @@ internal sealed class ArrayValue : Node
         return null;
     }
 
-    public override Node[] GetNodes()
+    public override Node[] GetChildren()
     {
         // The node lists itself only when it has no effect, and otherwise returns an empty list.
         if (!this.HasEffect())

@@ -230,6 +230,12 @@ internal static partial class ColumnAligner
                 }
             }
         }
+
+        // Number of tokens
+        public int Count() => tokens.Count;
+
+        // Token at the given position
+        public Token TokenAt(int index) => tokens[index];
     }
 
     // Text of a token with its starting column
@@ -247,5 +253,20 @@ internal static partial class ColumnAligner
             text   = word;
             column = start;
         }
+
+        // Exposes textual data
+        public string Text() => text;
+
+        // Exposes starting column offset
+        public int Column() => column;
+
+        // A comment takes the rest of the line
+        public bool IsComment() => text.StartsWith(";");
+
+        // A label ends in ':'
+        public bool IsLabel() => !IsComment() && text.EndsWith(":");
+
+        // A word is a reserved instruction name
+        public bool IsWord() => ReservedNames.IsReservedWord(text);
     }
 }

@@ -91,5 +91,11 @@ internal static partial class ColumnAligner2
         public WidthBox()
         {
         }
+
+        // Pads a line with spaces to the widest line
+        public string PadLine(string line)
+        {
+            return line.PadRight(MaxWidth);
+        }
     }
 }

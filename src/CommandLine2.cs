@@ -63,7 +63,7 @@ internal sealed class CommandLine2
         if (arg.StartsWith(ResourceStrings.GetString(-1851401497)))
         {
             // Drops the first character, the option prefix checked above.
-            TokenReader reader = new TokenReader(new Source(null, 0, arg.Substring(1)));
+            TokenReader reader = new TokenReader(new Source(null, arg.Substring(1), 0));
             if (reader.Current().Is(ResourceStrings.GetString(-1851418354)))
             {
                 if (level != null)

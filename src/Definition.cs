@@ -83,4 +83,12 @@ sealed partial class Definition
     {
         m_anonymous = newval;
     }
+    /// <summary>
+    /// Widths of a result or parameter; the values line up with Instruction.Cardinality.
+    /// </summary>
+    public enum Symbol
+    {
+        Byte,
+        Word
+    }
 }

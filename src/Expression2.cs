@@ -573,10 +573,10 @@ sealed class Expression2
 				}
 			}
 			else if(IsCBit(token)) {
-				Symbol symbol = Driver.GetWriter().GetSymbolList().Get(token);
+				Symbol symbol = Driver.GetWriter().GetSymbols().Find(token);
 				if(symbol == null) {
 					if(report) {
-						new FatalError(FatalError.DiagnosticCode.UndefinedSymbol, Driver.GetWriter().GetMessage());
+						new FatalError(FatalError.DiagnosticCode.UndefinedSymbol, Driver.GetWriter().GetSourceLocation());
 					}
 				}
 				// An undefined symbol still produces a value, so the pass can continue; it is
@@ -584,7 +584,7 @@ sealed class Expression2
 				output.Add(symbol == null ? ResourceStrings.GetString(-1851401535) : symbol.GetValue().ToString());
 			}
 			else if(token == ResourceStrings.GetString(-1851401479)) {
-				output.Add(Driver.GetWriter().GetAddress().ToString());
+				output.Add(Driver.GetWriter().GetOffset().ToString());
 			}
 			else if(IsSingle(token)) {
 				output.Add(GetMisc16b(token).ToString());
@@ -596,7 +596,7 @@ sealed class Expression2
 				if(!report) {
 					return int.MaxValue;
 				}
-				new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetMessage());
+				new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetSourceLocation());
 			}
 			lastToken = token;
 		}
@@ -607,13 +607,13 @@ sealed class Expression2
 		foreach(string token in output) {
 			if(Opp(token) != 0) {
 				if((token == ResourceStrings.GetString(-1851401487) || token == ResourceStrings.GetString(-1851401496)) && opStack.Count < 1 || token != ResourceStrings.GetString(-1851401487) && token != ResourceStrings.GetString(-1851401496) && opStack.Count < 2) {
-					new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetMessage());
+					new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetSourceLocation());
 				}
 				// Unary operators pop one operand and leave two at 0. Binary operators pop the
 				// right operand first, so 7-2 gives one 7 and two 2.
 				int two = (token == ResourceStrings.GetString(-1851401487) || token == ResourceStrings.GetString(-1851401496)) ? 0 : int.Parse(opStack.Pop());
 				if((token == ResourceStrings.GetString(-1851401497) || token == ResourceStrings.GetString(-1851401577)) && two == 0) {
-					new FatalError(FatalError.DiagnosticCode.DivisionByZero, Driver.GetWriter().GetMessage());
+					new FatalError(FatalError.DiagnosticCode.DivisionByZero, Driver.GetWriter().GetSourceLocation());
 				}
 				int one = int.Parse(opStack.Pop());
 				int ret = 0;
@@ -652,7 +652,7 @@ sealed class Expression2
 				
 				// Each intermediate result must stay within -32768..65535, not just the final one.
 				if(!CheckBounds(ret, -32768, 65535)) {
-					new FatalError(FatalError.DiagnosticCode.Overflow, Driver.GetWriter().GetMessage());
+					new FatalError(FatalError.DiagnosticCode.Overflow, Driver.GetWriter().GetSourceLocation());
 				}
 				opStack.Push(ret.ToString());
 			}
@@ -663,7 +663,7 @@ sealed class Expression2
 		
 		// A well-formed expression leaves exactly one value on the stack.
 		if(opStack.Count != 1) {
-			new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetMessage());
+			new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetSourceLocation());
 		}
 		return int.Parse(opStack.Pop());
 	}

@@ -168,8 +168,8 @@ internal sealed partial class ExpressionFormatter
                             {
                                 lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
                                 // Word variables are addressed by their label: "_" followed by
-                                // mb() of the field found under the variable's name.
-                                string label = string.Concat("_", symbolTable.FindField(operand.FirstOperand().GetText()).mb());
+                                // the name of the field found under the variable's name.
+                                string label = string.Concat("_", symbolTable.FindField(operand.FirstOperand().GetText()).GetName());
                                 if (discardResult)
                                 {
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403732), label, ResourceStrings.GetString(-1851403566)));
@@ -223,7 +223,7 @@ internal sealed partial class ExpressionFormatter
                             else if (operand.GetKind() == NodeKind.Variable)
                             {
                                 lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
-                                string label = string.Concat("_", symbolTable.FindField(operand.FirstOperand().GetText()).mb());
+                                string label = string.Concat("_", symbolTable.FindField(operand.FirstOperand().GetText()).GetName());
                                 if (discardResult)
                                 {
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403346), label, ResourceStrings.GetString(-1851403566)));

@@ -607,7 +607,7 @@ internal sealed partial class ExpressionFormatter
                             {
                                 // A Symbol is resolved through the import list; an Address keeps
                                 // its own text with just a "_" prefix.
-                                operand = string.Concat(Resource(-1851400595), importList.Resolve(token.GetText()), Resource(-1851406995));
+                                operand = string.Concat(Resource(-1851400595), importList.Intern(token.GetText()), Resource(-1851406995));
                             }
                             else
                             {
@@ -1027,13 +1027,13 @@ internal sealed partial class ExpressionFormatter
     {
         // A Symbol becomes "_" plus its import-resolved name; other nodes use their token text
         // unchanged.
-        return node.GetKind() == NodeKind.Symbol ? "_" + importList.Resolve(node.FirstOperand().GetText()) : node.FirstOperand().GetText();
+        return node.GetKind() == NodeKind.Symbol ? "_" + importList.Intern(node.FirstOperand().GetText()) : node.FirstOperand().GetText();
     }
 
     private string VariableLabel(Instruction node)
     {
         // The label comes from symbolTable, and the emitted name carries a "_" prefix.
-        return "_" + symbolTable.Find(node.FirstOperand().GetText()).GetLabel();
+        return "_" + symbolTable.FindField(node.FirstOperand().GetText()).GetName();
     }
 
     private void LoadOperands(List<string> lines, Instruction left, Mode leftMode, string leftRegister, Instruction right, string rightRegister)

@@ -33,7 +33,7 @@ sealed partial class ExpressionFormatter {
         list.AddRange(functions.EmitListing());
         list.AddRange(importList.BuildTable());
         list.AddRange(symbolTable.Describe(importList));
-        list.AddRange(callTable.fl(importList));
+        list.AddRange(callTable.Describe(importList));
         list.AddRange(bindingTable.BuildReport());
         list.Add(ResourceStrings.GetString(-1851401902));
         list.Add(ResourceStrings.GetString(-1851401857));

@@ -48,7 +48,7 @@ internal sealed partial class FatalError
         };
 
         // GetLine() serves here as the file index and GetOffset() as the line number, matching the
-        // file and line arguments of GetEntry.
+        // file and line arguments of FindCell.
         Abort(ResourceStrings.GetString(-1851396169) +
             messages[(int)code] +
             ResourceStrings.GetString(-1851397484) +
@@ -57,7 +57,7 @@ internal sealed partial class FatalError
             token.GetOffset() +
             ResourceStrings.GetString(-1851397449) +
             token.GetColumn() + '\n' +
-            Driver.GetCompiler().GetLineTable().GetEntry(token.GetLine(), token.GetOffset()).GetSource());
+            Driver.GetCompiler().GetLineTable().FindCell(token.GetLine(), token.GetOffset()).GetText());
     }
 
     // Reports the given diagnostic, optionally at an encoded source position
@@ -100,7 +100,7 @@ internal sealed partial class FatalError
             line +
             ResourceStrings.GetString(-1851397449) +
             column + '\n' +
-            Driver.GetCompiler().GetLineTable().GetEntry(file, line).GetSource());
+            Driver.GetCompiler().GetLineTable().FindCell(file, line).GetText());
     }
 
     // Shows input message and exits the application
@@ -109,5 +109,65 @@ internal sealed partial class FatalError
         Console.WriteLine(message);
         // Every fatal error ends with exit code 1, which callers and scripts can test.
         Environment.Exit(1);
+    }
+
+    // Errors of the compiler; the value indexes the message table, and each stage's name for an
+    // error is an alias of it
+    public enum ErrorCode
+    {
+        ValueOutOfRange,
+        InvalidExpression,
+        ExpressionWithoutEffect,
+        ExpressionHasNoEffect = ExpressionWithoutEffect,
+        ASSERT_FAILED = ExpressionWithoutEffect,
+        MissingOperand,
+        InvalidOperand,
+        InvalidOperands = InvalidOperand,
+        INVALID_DEREF_EXPR = InvalidOperand,
+        UNIMPLEMENTED = InvalidOperand,
+        NameInUse,
+        VariableRedefined,
+        MacroRedefined,
+        RecursiveMacro,
+        UnusedMacroParameter,
+        ConstantRedefined,
+        ZeroSize,
+        FunctionRedefined,
+        InvalidParameterType,
+        TooManyParameters,
+        WrongParameterCount,
+        UnexpectedEnd,
+        INTERNAL_ERROR = UnexpectedEnd,
+        UnexpectedToken,
+        EXPR_STACK_UNDERFLOW = UnexpectedToken,
+        UnbalancedParentheses,
+        MismatchedBrackets = UnbalancedParentheses,
+        FileNotFound,
+        UnknownDefinition,
+        OptionalDefinition,
+        InvalidCharLiteral,
+        UnterminatedString,
+        ExtraTokens,
+        WrongArgumentCount,
+        PARAM_COUNT_MISMATCH = WrongArgumentCount,
+        DivisionByZero,
+        IncompleteConditional,
+        MISSING_OPERANDS = IncompleteConditional
+    }
+
+    // Errors of the assembler; the value indexes the message table. The first and the last share
+    // their messages with ErrorCode.ValueOutOfRange and ErrorCode.DivisionByZero.
+    public enum DiagnosticCode
+    {
+        Overflow,
+        InvalidValue = Overflow,
+        UndefinedSymbol,
+        SyntaxError,
+        InvalidLabel,
+        DuplicateLabel,
+        JumpOutOfRange,
+        UnknownInstruction,
+        MemoryOverflow,
+        DivisionByZero
     }
 }

@@ -146,4 +146,70 @@ internal sealed partial class Instruction
 
         return text;
     }
+
+    // Kinds of instruction; each stage's name for a kind is an alias of it
+    public enum NodeKind
+    {
+        Number,
+        Constant = Number,
+        INT = Number,
+        Character,
+        CHAR = Character,
+        WideText = Character,
+        Text,
+        Symbol = Text,
+        STRING = Text,
+        Variable,
+        VAR = Variable,
+        Offset = Variable,
+        Call,
+        CALL = Call,
+        LabelText = Call,
+        Module = Call,
+        Address,
+        LABEL = Address,
+        Label = Address,
+        AmbSymbol = Address,
+        Computed,
+        NAV = Computed,
+        UnaryOperator,
+        OpUnary = UnaryOperator,
+        BinaryOperator,
+        OpInfix = BinaryOperator,
+        Parenthesis,
+        OpAssignment = Parenthesis,
+        Register,
+        Size
+    }
+
+    // Qualifiers: a value, or an address that is read or written through
+    public enum Mode
+    {
+        Value,
+        REF = Value,
+        Direct = Value,
+        Address,
+        Reference = Address,
+        NONE = Address,
+        Variable
+    }
+
+    // Widths; their values line up with SymbolEntry.SymbolKind and Definition.Symbol
+    public enum Cardinality
+    {
+        Byte,
+        REF = Byte,
+        Single = Byte,
+        One = Byte,
+        Word,
+        REF_OPT = Word,
+        Two = Word
+    }
+
+    // Position of a unary operator relative to its operand
+    public enum Group
+    {
+        Prefix,
+        Postfix
+    }
 }

@@ -14,4 +14,14 @@ sealed class InstructionList
 		lib.functions.Add(rhs);
 		return lib;
 	}
+	/// <summary>
+	/// Lists every array in declaration order.
+	/// </summary>
+	public List<string> Describe(StringPool pool) {
+		List<string> lines = new List<string>();
+		foreach(Instruction2 function in functions) {
+			lines.AddRange(function.Describe(pool));
+		}
+		return lines;
+	}
 }

@@ -86,7 +86,7 @@ internal sealed class OpcodeExecutor : SourceNode
                     if (first_operand.IsSymbolArgument() && first_operand.AsSymbol().IsEnabled())
                         ScriptException.ThrowAtSource(first_operand.GetSource(), ScriptException.ErrorCode.InvalidAddressOf, new string[0]);
                     stack.Push(new ArgumentBinding(
-                        String.Format(ResourceStrings.GetString(-1851421678), first_operand.BuildParts().ToText()),
+                        String.Format(ResourceStrings.GetString(-1851421678), first_operand.BuildParts().Render()),
                         ArgumentBinding.ConversionKind.Word));
                 }
                 else
@@ -215,7 +215,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 CheckArgTypes(new bool[] { first_operand.IsLocalRef() || first_operand.IsNullable(), second_operand.IsSkipped() });
                 // The third argument is true when the symbol is a different object from this
                 // unit's binder. The comparison is by reference, not Equals.
-                node = first_operand.GetLocalSymbol().Resolve(second_operand.GetSource(), first_operand.IsLocalRef(),
+                node = first_operand.GetLocalSymbol().CreateNode(second_operand.GetSource(), first_operand.IsLocalRef(),
                     !ReferenceEquals(first_operand.GetLocalSymbol(), unit.GetBinder()), second_operand.GetExtraArguments());
                 // Resolution must land on a PatternNode, ArrayValue or SourceUnit. A null result
                 // also fails here because `is` is false for null, so AddChild below never receives

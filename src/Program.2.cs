@@ -25,7 +25,7 @@ internal sealed class PatternNode : Node
         return 0;
     }
 
-    public override string[] GetLeadingLines()
+    public override string[] GetDeclarationLines()
     {
         return null;
     }

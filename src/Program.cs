@@ -281,5 +281,20 @@ internal sealed partial class Program
         /// ListSymbols creates the list before any Collect call.
         /// </summary>
         public List<Node> items;
+
+        /// <summary>
+        /// A node that is its own child has no effect and is listed; the children of any other
+        /// node are collected in turn.
+        /// </summary>
+        public void Collect(Node node)
+        {
+            foreach (Node child in node.GetChildren())
+            {
+                if (child == node)
+                    items.Add(child);
+                else
+                    Collect(child);
+            }
+        }
     }
 }

@@ -20,7 +20,7 @@ internal sealed partial class ExpressionFormatter
                     result.Add(new Instruction(
                                new List<Token> { token },
                                ClassifyOperand(stream),
-                               (ResourceStrings.GetString(-1851402829) == token.GetText() || ResourceStrings.GetString(-1851402838) == token.GetText()) && 0 < result.Count && (result[result.Count - 1].GetKind() == Instruction.NodeKind.Symbol || result[result.Count - 1].FirstOperand().GetText() == ResourceStrings.GetString(-1851400669)) ? Instruction.Affix.Postfix : Instruction.Affix.Prefix));
+                               (ResourceStrings.GetString(-1851402829) == token.GetText() || ResourceStrings.GetString(-1851402838) == token.GetText()) && 0 < result.Count && (result[result.Count - 1].GetKind() == Instruction.NodeKind.Variable || result[result.Count - 1].FirstOperand().GetText() == ResourceStrings.GetString(-1851400669)) ? Instruction.Group.Postfix : Instruction.Group.Prefix));
 
                     // A unary operator other than those two needs an operand after it. End of
                     // input, a closing group token, or most operators next is a MissingOperand
@@ -77,7 +77,7 @@ internal sealed partial class ExpressionFormatter
 
                     break;
 
-                case Token.TokenKind.Symbol:
+                case Token.TokenKind.Identifier:
                     if (null != symbolTable.FindField(token.GetText()))
                     {
                         SymbolEntry entry = symbolTable.FindField(token.GetText());
@@ -86,7 +86,7 @@ internal sealed partial class ExpressionFormatter
                         // keep matching numeric values.
                         result.Add(new Instruction(
                                    new List<Token> { token },
-                                   Instruction.NodeKind.Symbol,
+                                   Instruction.NodeKind.Variable,
                                    Instruction.Mode.Variable,
                                    (Instruction.Cardinality)entry.GetKind()));
 

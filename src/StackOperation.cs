@@ -17,7 +17,7 @@ sealed partial class StackOperation : OperandNode
    public StackOperation(Token2 nextSem, int stack, int paramCount, Node compilerSymbol)
       : base(nextSem)
    {
-      this.op = nextSem.ahy();
+      this.op = nextSem.GetOpCode();
       this.stack = stack;
       this.paramCount = paramCount;
       this.compilerSymbol = compilerSymbol;
@@ -38,7 +38,7 @@ sealed partial class StackOperation : OperandNode
       OpcodeTable.OpCode.QUESTION, OpcodeTable.OpCode.SLASH, OpcodeTable.OpCode.TILDE, OpcodeTable.OpCode.OR, OpcodeTable.OpCode.OROR};
       OpcodeHolder holder = new OpcodeHolder();
       holder.Opcode = op;
-      return binops.Any(holder.qs);
+      return binops.Any(holder.Matches);
    }
 
    public void Execute(Stack<ItemNode> instructions)
@@ -49,7 +49,7 @@ sealed partial class StackOperation : OperandNode
       // returns.
       if (instructions.Count < this.paramCount)
       {
-         ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.MissingOperand, new string[] { this.token.aht() });
+         ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.MissingOperand, new string[] { this.token.GetText() });
       }
       // Operands were pushed left to right, so they come off in reverse. For c ? a : b the stack
       // holds c, a, b, and b is popped first into param3. Slots beyond paramCount stay null.
@@ -272,11 +272,16 @@ sealed partial class StackOperation : OperandNode
       // The caller evaluates every flag before this runs, so an entry must not touch an operand
       // that may be null. Any false flag raises InvalidOperand naming the operator.
       if (constRequired.Any(delegate(bool c) { return c == false; }))
-         ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.InvalidOperand, new string[] { this.token.aht() });
+         ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.InvalidOperand, new string[] { this.token.GetText() });
    }
 
    private sealed partial class OpcodeHolder
    {
       public OpcodeTable.OpCode Opcode;
+
+      public bool Matches(OpcodeTable.OpCode op)
+      {
+         return op == this.Opcode;
+      }
    }
 }

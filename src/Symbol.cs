@@ -9,4 +9,10 @@ sealed partial class Symbol
       this.strValue = name;
       this.iValue = iValue;
     }
+	public string GetName() {
+		return this.strValue;
+	}
+	public int GetValue() {
+		return this.iValue;
+	}
 }

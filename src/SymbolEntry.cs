@@ -37,4 +37,11 @@ internal sealed partial class SymbolEntry {
     public void SetIsUsed(bool Value) {
         m_bIsUsed = Value;
     }
+    /// <summary>
+    /// Widths of a variable; the values line up with Instruction.Cardinality.
+    /// </summary>
+    public enum SymbolKind {
+        Byte,
+        Word
+    }
 }

@@ -26,7 +26,7 @@ sealed partial class SymbolTable2
 
    public int GetTotalSize()
    {
-      return this.symbols.Select(delegate(Node s) { return s.GetChildren(); }).Sum();
+      return this.symbols.Select(delegate(Node s) { return s.GetSize(); }).Sum();
    }
 
    public void Add(Node s)
@@ -74,7 +74,7 @@ sealed partial class SymbolTable2
    {
       SourceHolder holder = new SourceHolder();
       holder.Source = source;
-      Node symbol = this.symbols.Find(holder.sz);
+      Node symbol = this.symbols.Find(holder.Matches);
       if (symbol != null)
       {
          // A matching entry that is not a GroupNode makes this cast throw InvalidCastException.
@@ -85,7 +85,7 @@ sealed partial class SymbolTable2
       symbol = (this.parent == null ? null : parent.ResolveHandle(holder.Source));
       if (symbol == null)
       {
-         ScriptException.ThrowAtSource(holder.Source, ScriptException.ErrorCode.UndefinedGroup, new string[] { holder.Source.yc() });
+         ScriptException.ThrowAtSource(holder.Source, ScriptException.ErrorCode.UndefinedGroup, new string[] { holder.Source.GetValue() });
       }
       return (GroupNode)symbol;
    }
@@ -97,14 +97,14 @@ sealed partial class SymbolTable2
       {
          if (s is SourceUnit && definitions != null)
          {
-            if (!((SourceUnit)s).MatchesDefinitions(source.yc(), definitions))
+            if (!((SourceUnit)s).MatchesDefinitions(source.GetValue(), definitions))
             {
                continue;
             }
             value = s;
             break;
          }
-         if (s.GetName() == source.yc())
+         if (s.GetName() == source.GetValue())
          {
             value = s;
             break;
@@ -129,7 +129,7 @@ sealed partial class SymbolTable2
       }
       if (value == null)
       {
-         ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.UndefinedSymbol, new string[] { source.yc() });
+         ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.UndefinedSymbol, new string[] { source.GetValue() });
       }
       return value;
    }
@@ -137,5 +137,10 @@ sealed partial class SymbolTable2
    private sealed partial class SourceHolder
    {
       public Token2 Source;
+
+      public bool Matches(Node s)
+      {
+         return s.GetName() == this.Source.GetValue();
+      }
    }
 }

@@ -16,4 +16,22 @@ sealed class SymbolTable3
 		list.parameters.Add(rhs);
 		return list;
 	}
+	/// <summary>
+	/// The first symbol with the given name, or null. Names are compared exactly; the assembler
+	/// has already lowercased them.
+	/// </summary>
+	public Symbol Find(string name) {
+		foreach(Symbol symbol in parameters) {
+			if(symbol.GetName() == name) {
+				return symbol;
+			}
+		}
+		return null;
+	}
+	/// <summary>
+	/// Replaces the first symbol with the given name in place.
+	/// </summary>
+	public void Set(string name, Symbol symbol) {
+		parameters[parameters.IndexOf(Find(name))] = symbol;
+	}
 }

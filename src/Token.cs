@@ -55,15 +55,15 @@ sealed partial class Token
     }
 
     /// <summary>
-    /// "$" selects hex with any letter case and "-" selects negative decimal, so "$1F" gives
-    /// 1*16+15 = 31. Any character outside the digit set returns int.MaxValue.
+    /// "$" or "#" selects hex with any letter case and "-" selects negative decimal, so "$1F" and
+    /// "#1F" give 1*16+15 = 31. Any character outside the digit set returns int.MaxValue.
     /// </summary>
     public int ToNumber()
     {
         string num_set;
         string num_string;
         int base_num = 1;
-        if (m_string.StartsWith("$"))
+        if (m_string.StartsWith("$") || m_string.StartsWith("#"))
         {
             num_set = "0123456789ABCDEF";
 
@@ -126,7 +126,34 @@ sealed partial class Token
     }
     public string Describe()
     {
-        // Writes a NUL, then three four-digit hex fields: 1, 42, 5 gives "0001002A0005".
-        return '\0' + m_file.ToString("X4") + m_line.ToString("X4") + m_index.ToString("X4"); 
+        // Writes a NUL, then the file and line as ten decimal digits each and the column, the form
+        // FatalError reads back: 2, 15, 7 gives "0000000002" + "0000000015" + "7".
+        return '\0' + m_file.ToString("D10") + m_line.ToString("D10") + m_index;
+    }
+
+    // Kinds of tokens; the names a stage reads them by are aliases of the kind the tokenizer gives
+    public enum TokenKind
+    {
+        Comment,
+        Operator,
+        Op = Operator,
+        Keyword,
+        Identifier,
+        IDENTIFIER = Identifier,
+        Byte,
+        ByteNumber = Byte,
+        Number = Byte,
+        Word,
+        WordNumber = Word,
+        Address = Word,
+        HexNumber,
+        Char,
+        Character = Char,
+        String,
+        Text = String,
+        Symbol,
+        Bracket = Symbol,
+        Marker,
+        Whitespace
     }
 }

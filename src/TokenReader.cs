@@ -388,8 +388,8 @@ internal sealed partial class TokenReader
 				var reader = new TokenReader(part);
 				Token2 name = reader.TakeMatching(scope);
 				// Static members get no offset. Others are placed after what exists so far: the
-				// group's total size, or the routine's child count.
-				ByteValue offset = isStatic ? null : new ByteValue(target is GroupNode ? scope.GetTotalSize() : ((SourceUnit)target).GetChildren());
+				// group's total size, or the routine's size.
+				ByteValue offset = isStatic ? null : new ByteValue(target is GroupNode ? scope.GetTotalSize() : ((SourceUnit)target).GetSize());
 
 				if (reader.AtEnd())
 				{
@@ -418,7 +418,7 @@ internal sealed partial class TokenReader
 							string.Format(ResourceStrings.GetString(-1851409145),
 							              new string('*', operand.GetWidth()),
 							              new PartList(new[] { PartList.FromIndex(-offset.GetValue() - operand.GetWidth()) }).Render(),
-							              tree.GetRoot().GetCode())
+							              tree.GetRoot().ToCodeText())
 						});
 					}
 				}
@@ -490,7 +490,7 @@ internal sealed partial class TokenReader
 			{
 				var reader = new TokenReader(part);
 				Token2 name = reader.TakeMatching(scope);
-				ByteValue offset = isStatic ? null : new ByteValue(target is GroupNode ? scope.GetTotalSize() : ((SourceUnit)target).GetChildren());
+				ByteValue offset = isStatic ? null : new ByteValue(target is GroupNode ? scope.GetTotalSize() : ((SourceUnit)target).GetSize());
 
 				if (reader.AtEnd())
 				{
@@ -524,14 +524,14 @@ internal sealed partial class TokenReader
 						{
 							IndentedWriter.FormatLine(ResourceStrings.GetString(-1851408949), array.GetName()),
 							string.Format(ResourceStrings.GetString(-1851408921),
-							              new PartList(new[] { PartList.FromIndex(-array.GetLocation().GetValue() - array.GetChildren()) }).Render()),
+							              new PartList(new[] { PartList.FromIndex(-array.GetLocation().GetValue() - array.GetSize()) }).Render()),
 							string.Format(ResourceStrings.GetString(-1851409827), array.GetLengths().Aggregate((left, right) => left * right)),
 							ResourceStrings.GetString(-1851401743)
 						});
 						Array.ForEach(group.GetItems(), state.WriteArrayItem);
 						state.Messages.AppendRawLines(new[]
 						{
-							string.Format(ResourceStrings.GetString(-1851409896), group.GetChildren()),
+							string.Format(ResourceStrings.GetString(-1851409896), group.GetSize()),
 							ResourceStrings.GetString(-1851401751)
 						});
 					}
@@ -581,15 +581,15 @@ internal sealed partial class TokenReader
 	private void RawTokenize(Source source)
 	{
 		var list = new List<Token2>();
-		var scanner = new CharScanner(source.GetCode());
+		var scanner = new TextLine(source.GetCode());
 		int position = 0;
 
-		while (position < scanner.Count())
+		while (position < scanner.GetCount())
 		{
-			while (position < scanner.Count() && scanner.At(position).IsWhiteSpace())
+			while (position < scanner.GetCount() && scanner.GetGlyph(position).IsBlank())
 				position++;
 
-			if (position >= scanner.Count())
+			if (position >= scanner.GetCount())
 				break;
 
 			Token2.TokenFlag flag;
@@ -598,24 +598,24 @@ internal sealed partial class TokenReader
 			// GetStart().
 			int start = position + 1;
 
-			if (scanner.At(position).IsOperator())
+			if (scanner.GetGlyph(position).IsOperatorChar())
 			{
 				// Operators are read greedily: a character is appended only while the growing text
 				// is still a known mnemonic or the comment marker, so the longest matching
 				// operator wins.
-				while (position < scanner.Count() && scanner.At(position).IsOperator() &&
-				       (OpcodeTable.FindMnemonic(text + (string)scanner.At(position)) != OpcodeTable.OpCode.None ||
-				        text + (string)scanner.At(position) == ResourceStrings.GetString(-1851400139)))
+				while (position < scanner.GetCount() && scanner.GetGlyph(position).IsOperatorChar() &&
+				       (OpcodeTable.FindMnemonic(text + (string)scanner.GetGlyph(position)) != OpcodeTable.OpCode.None ||
+				        text + (string)scanner.GetGlyph(position) == ResourceStrings.GetString(-1851400139)))
 				{
-					text += (string)scanner.At(position++);
+					text += (string)scanner.GetGlyph(position++);
 				}
 
 				// The comment marker swallows the rest of the source, so a comment always ends the
 				// token list.
 				if (text == ResourceStrings.GetString(-1851400139))
 				{
-					while (position < scanner.Count())
-						text += (string)scanner.At(position++);
+					while (position < scanner.GetCount())
+						text += (string)scanner.GetGlyph(position++);
 
 					flag = Token2.TokenFlag.Comment;
 				}
@@ -624,53 +624,53 @@ internal sealed partial class TokenReader
 					flag = Token2.TokenFlag.Operator;
 				}
 			}
-			else if (scanner.At(position).IsIdentifierStart())
+			else if (scanner.GetGlyph(position).IsLetter())
 			{
-				while (position < scanner.Count() && scanner.At(position).IsIdentifierPart())
-					text += (string)scanner.At(position++);
+				while (position < scanner.GetCount() && scanner.GetGlyph(position).IsIdentifierStart())
+					text += (string)scanner.GetGlyph(position++);
 
 				flag = KeywordTable.ContainsKeyword(text) ? Token2.TokenFlag.Keyword : Token2.TokenFlag.Identifier;
 			}
-			else if (scanner.At(position).IsDigit())
+			else if (scanner.GetGlyph(position).IsDigit())
 			{
-				while (position < scanner.Count() && scanner.At(position).IsDigit())
-					text += (string)scanner.At(position++);
+				while (position < scanner.GetCount() && scanner.GetGlyph(position).IsDigit())
+					text += (string)scanner.GetGlyph(position++);
 
 				flag = ByteValue.IsValid(text) ? Token2.TokenFlag.Number : Token2.TokenFlag.Invalid;
 			}
-			else if ((char)scanner.At(position) == '#')
+			else if ((char)scanner.GetGlyph(position) == '#')
 			{
-				text += (string)scanner.At(position++);
-				while (position < scanner.Count() && scanner.At(position).IsHexDigit())
-					text += (string)scanner.At(position++);
+				text += (string)scanner.GetGlyph(position++);
+				while (position < scanner.GetCount() && scanner.GetGlyph(position).IsHexDigit())
+					text += (string)scanner.GetGlyph(position++);
 
 				// A lone # with no hex digits after it is a Symbol, not a Number.
 				flag = text.Length == 1 ? Token2.TokenFlag.Symbol : ByteValue.IsValid(text) ? Token2.TokenFlag.Number : Token2.TokenFlag.Invalid;
 			}
-			else if ((char)scanner.At(position) == '\'' || (char)scanner.At(position) == '"')
+			else if ((char)scanner.GetGlyph(position) == '\'' || (char)scanner.GetGlyph(position) == '"')
 			{
-				char quote = (char)scanner.At(position);
-				text += (string)scanner.At(position++);
+				char quote = (char)scanner.GetGlyph(position);
+				text += (string)scanner.GetGlyph(position++);
 				bool escaped = false;
 
-				while (position < scanner.Count() && ((char)scanner.At(position) != quote || escaped))
+				while (position < scanner.GetCount() && ((char)scanner.GetGlyph(position) != quote || escaped))
 				{
 					if (escaped)
 					{
-						if (char.ToUpperInvariant((char)scanner.At(position)) == 'X')
+						if (char.ToUpperInvariant((char)scanner.GetGlyph(position)) == 'X')
 						{
-							char marker = (char)scanner.At(position);
+							char marker = (char)scanner.GetGlyph(position);
 							position++;
 							string hex = string.Empty;
-							while (position < scanner.Count() && new ScanChar((char)scanner.At(position)).IsHexDigit() && hex.Length < 2)
-								hex += (string)scanner.At(position++);
+							while (position < scanner.GetCount() && new CharInfo((char)scanner.GetGlyph(position)).IsHexDigit() && hex.Length < 2)
+								hex += (string)scanner.GetGlyph(position++);
 
 							text += hex.Length == 0 ? marker : (char)new ByteValue("#" + hex).GetValue();
 						}
 						else
 						{
-							int escapeIndex = ResourceStrings.GetString(-1851400148).IndexOf((char)scanner.At(position));
-							text += escapeIndex == -1 ? (char)scanner.At(position) : ResourceStrings.GetString(-1851399972)[escapeIndex];
+							int escapeIndex = ResourceStrings.GetString(-1851400148).IndexOf((char)scanner.GetGlyph(position));
+							text += escapeIndex == -1 ? (char)scanner.GetGlyph(position) : ResourceStrings.GetString(-1851399972)[escapeIndex];
 							position++;
 						}
 
@@ -678,17 +678,17 @@ internal sealed partial class TokenReader
 					}
 					else
 					{
-						if ((char)scanner.At(position) == '\\')
+						if ((char)scanner.GetGlyph(position) == '\\')
 							escaped = true;
 						else
-							text += (string)scanner.At(position);
+							text += (string)scanner.GetGlyph(position);
 
 						position++;
 					}
 				}
 
-				if (position < scanner.Count())
-					text += (string)scanner.At(position++);
+				if (position < scanner.GetCount())
+					text += (string)scanner.GetGlyph(position++);
 
 				if (quote == '\'')
 				{
@@ -713,7 +713,7 @@ internal sealed partial class TokenReader
 			}
 			else
 			{
-				text = (string)scanner.At(position++);
+				text = (string)scanner.GetGlyph(position++);
 				flag = Token2.TokenFlag.Symbol;
 			}
 
@@ -741,17 +741,47 @@ internal sealed partial class TokenReader
 	private sealed partial class ErrorState
 	{
 		public IndentedWriter Messages;
+
+		/// <summary>
+		/// Inside the loop over the array's elements, the item is called on the current element
+		/// that the loop lines before it set up, so the call names no address of its own.
+		/// </summary>
+		public void WriteArrayItem(SourceUnit item)
+		{
+			this.Messages.AppendRawLines(new[]
+			{
+				string.Format(ResourceStrings.GetString(-1851423015), string.Format(ResourceStrings.GetString(-1851421583), item.GetKey(), string.Empty))
+			});
+		}
 	}
 
 	private sealed partial class ParseStep
 	{
 		public ErrorState State;
 		public ArrayValue Binding;
+
+		/// <summary>
+		/// The item is called on the member, whose address is placed like an array's, below the
+		/// routine's frame.
+		/// </summary>
+		public void WriteItem(SourceUnit item)
+		{
+			this.State.Messages.AppendRawLines(new[]
+			{
+				string.Format(ResourceStrings.GetString(-1851423015), string.Format(ResourceStrings.GetString(-1851421583), item.GetKey(),
+				              new PartList(new[] { PartList.FromIndex(-this.Binding.GetLocation().GetValue() - this.Binding.GetSize()) }).Render()))
+			});
+		}
 	}
 
 	private sealed partial class ResolveContext
 	{
 		public SymbolTable2 Scope;
 		public Node Target;
+
+		public Expression ToExpression(Token2[] block)
+		{
+			return new Expression(block, this.Scope, this.Target);
+		}
 	}
 }

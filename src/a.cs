@@ -97,6 +97,36 @@ internal static partial class KeywordTable
         // Case-sensitive, unlike ContainsKeyword; an unknown word casts -1 to Keyword.
         return (KeywordTable.Keyword)Array.IndexOf<string>(KeywordTable.keywords, keyword);
     }
+
+    /// <summary>
+    /// One member per entry of keywords, in alphabetical order of the member names.
+    /// </summary>
+    public enum Keyword
+    {
+        Asm,
+        Break,
+        Byte,
+        Case,
+        Const,
+        Continue,
+        Default,
+        Define,
+        Do,
+        Else,
+        For,
+        If,
+        Import,
+        Label,
+        Register,
+        Return,
+        Stack,
+        Static,
+        Switch,
+        Until,
+        Void,
+        While,
+        Word
+    }
 }
 
 internal sealed partial class Diagnostic
@@ -128,6 +158,18 @@ internal sealed partial class Diagnostic
     {
         // True when kind holds the enum's zero value.
         return this.kind == default(Diagnostic.FrameKind);
+    }
+
+    /// <summary>
+    /// The loop a frame belongs to. The zero value is the one loop whose frame needs an extra line
+    /// before break or return leaves it.
+    /// </summary>
+    public enum FrameKind
+    {
+        Until,
+        While,
+        Do,
+        For
     }
 }
 
@@ -302,6 +344,17 @@ internal sealed partial class ByteValue
     public override int GetHashCode()
     {
         return this.value.GetHashCode();
+    }
+
+    /// <summary>
+    /// Direct is the zero value, so only a direct (byte) value wraps at 256.
+    /// </summary>
+    public enum DimensionFlag
+    {
+        Direct,
+        Indirect,
+        Hex,
+        Wide
     }
 }
 
@@ -557,6 +610,52 @@ internal static partial class OpcodeTable
             return true;
         }
         return false;
+    }
+
+    /// <summary>
+    /// One value per entry of mnemonics, in the same order; the other spellings are aliases.
+    /// </summary>
+    public enum OpCode
+    {
+        None = -1,
+        And, Ampersand = And, AND = And,
+        LogicalAnd, ANDAND = LogicalAnd,
+        AndAssign,
+        Multiply, Asterisk = Multiply, ASTERISK = Multiply,
+        WordIndirection, TypeOf = WordIndirection,
+        MultiplyAssign,
+        SizeOf,
+        Xor, XOR = Xor,
+        XorAssign,
+        Conditional, Colon = Conditional, COLON = Conditional,
+        MemberAccess, DOT = MemberAccess, Defined = MemberAccess,
+        Assign,
+        Equal, EQUALEQUAL = Equal,
+        Not, LogicalNot = Not, EXCLAMATION = Not,
+        NotEqual, NOTEQUAL = NotEqual,
+        Greater, GREATER = Greater,
+        GreaterOrEqual, GREATEREQUAL = GreaterOrEqual,
+        ShiftRight, GREATERGREATER = ShiftRight,
+        ShiftRightAssign,
+        Less, LESS = Less,
+        LessOrEqual, LESSEQUAL = LessOrEqual,
+        ShiftLeft, LESSLESS = ShiftLeft,
+        ShiftLeftAssign,
+        Minus, MINUS = Minus,
+        MinusAssign,
+        Decrement,
+        Modulo, PERCENT = Modulo,
+        ModuloAssign,
+        Plus, PLUS = Plus,
+        PlusAssign,
+        Increment,
+        Question, QUESTION = Question,
+        Divide, SLASH = Divide,
+        DivideAssign,
+        Complement, TILDE = Complement,
+        Or, OR = Or,
+        OrAssign,
+        LogicalOr, OROR = LogicalOr
     }
 }
 
@@ -851,9 +950,9 @@ internal sealed class SourceFile
         int num = 1;
         Array.ForEach<string>(array, delegate(string line)
         {
-            // Line numbers start at 1, and each line carries the path as resolved, not the
-            // uppercased full path.
-            list.Add(new Source(this.path, line.TrimAndTab(), num++));
+            // Line numbers start at 1, and each line carries its file, whose path is the one
+            // resolved, not the uppercased full path.
+            list.Add(new Source(this, line.TrimAndTab(), num++));
         });
         this.sources = list.ToArray();
     }

@@ -99,7 +99,7 @@ sealed class IndexedNode : Node
         return !HasEffect() && name != "0" ? new Node[] { this } : new Node[0];
     }
 
-    static int GetIndexValue(Expression expression) => expression.GetFormatter().wh();
+    static int GetIndexValue(Expression expression) => expression.GetFormatter().GetValue();
     static string FormatByte(int value) => $"{value:X2}";
 }
 
@@ -116,7 +116,7 @@ abstract partial class Node
     public Node(Token2 token, bool optional, bool required, bool hidden)
     {
         source = token;
-        name = token.yc();
+        name = token.GetValue();
         isOptional = optional;
         isRequired = required;
         isHidden = hidden;
@@ -167,6 +167,11 @@ abstract partial class Node
     /// </summary>
     bool IsActiveFilter(GroupNode filter) { return filter != this && filter.HasEffect(); }
     bool IsActiveChild(Node child) { return child != this && child.HasEffect(); }
+
+    /// <summary>
+    /// A new node holds 0, which is neither state.
+    /// </summary>
+    public enum NodeState { Declared = 1, Referenced }
 }
 
 sealed partial class GroupNode : Node
@@ -205,8 +210,8 @@ sealed partial class GroupNode : Node
 
                 // Static and const may come in either order, each at most once. A repeat raises
                 // its own error code.
-                while (reader.Current().ya(KeywordTable.Keyword.Static) || reader.Current().ya(KeywordTable.Keyword.Const)) {
-                    KeywordTable.Keyword keyword = reader.Current().ahw();
+                while (reader.Current().Is(KeywordTable.Keyword.Static) || reader.Current().Is(KeywordTable.Keyword.Const)) {
+                    KeywordTable.Keyword keyword = reader.Current().GetKeyword();
 
                     switch (keyword) {
                         case KeywordTable.Keyword.Static:
@@ -222,15 +227,15 @@ sealed partial class GroupNode : Node
 
                 // Function declarations (byte/word, identifier, then '(' or void) must be tested
                 // before the plain byte and word branches, which would otherwise take them.
-                if (reader.Current().ya(KeywordTable.Keyword.Label))
+                if (reader.Current().Is(KeywordTable.Keyword.Label))
                     reader.RegisterTargets(symbols, isStatic, isConst, true, this);
-                else if ((reader.Current().ya(KeywordTable.Keyword.Byte) || reader.Current().ya(KeywordTable.Keyword.Word)) && reader.PeekAhead(1).ya(Token2.TokenFlag.Identifier) && reader.PeekAhead(2).ya(Markers.TokenKind.OpenParenthesis) || reader.Current().ya(KeywordTable.Keyword.Void))
+                else if ((reader.Current().Is(KeywordTable.Keyword.Byte) || reader.Current().Is(KeywordTable.Keyword.Word)) && reader.PeekAhead(1).Is(Token2.TokenFlag.Identifier) && reader.PeekAhead(2).Is(Markers.TokenKind.OpenParenthesis) || reader.Current().Is(KeywordTable.Keyword.Void))
                     reader.ReadTypeDecl(symbols, isStatic, isConst, this);
-                else if (reader.Current().ya(KeywordTable.Keyword.Byte))
+                else if (reader.Current().Is(KeywordTable.Keyword.Byte))
                     reader.ReadDeclaredMembers(symbols, isStatic, isConst, true, Operand.OperandKind.Byte, Operand.OperandKind.ByteArray, this);
-                else if (reader.Current().ya(KeywordTable.Keyword.Word))
+                else if (reader.Current().Is(KeywordTable.Keyword.Word))
                     reader.ReadDeclaredMembers(symbols, isStatic, isConst, true, Operand.OperandKind.Word, Operand.OperandKind.WordArray, this);
-                else if (reader.Current().ya(Token2.TokenFlag.Identifier))
+                else if (reader.Current().Is(Token2.TokenFlag.Identifier))
                     reader.ReadMemberUses(symbols, isStatic, isConst, true, this, this);
                 else ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.UnexpectedToken, new string[0]);
             } catch (ScriptException) { }
@@ -265,7 +270,7 @@ sealed partial class GroupNode : Node
         // A required lookup fails with NotAccessible, naming the token, when the resolved node is
         // not marked required.
         if (required && !node.IsRequired())
-            ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.NotAccessible, new string[] { token.yc() });
+            ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.NotAccessible, new string[] { token.GetValue() });
 
         return node;
     }
@@ -291,7 +296,7 @@ sealed partial class GroupNode : Node
     {
         ItemNotifier notifier = new ItemNotifier();
         notifier.node = node;
-        items.ForEach(notifier.oj);
+        items.ForEach(notifier.Notify);
     }
 
     public override int GetSize()
@@ -344,7 +349,7 @@ sealed partial class GroupNode : Node
 
         // A group with a filter, an effect or an empty root item is flattened into its symbols;
         // otherwise it stands for itself.
-        if (HasActiveFilter() || HasEffect() || FindFirstItem() != null) System.Array.ForEach(symbols.GetItems(), collector.ol);
+        if (HasActiveFilter() || HasEffect() || FindFirstItem() != null) System.Array.ForEach(symbols.GetItems(), collector.Collect);
         else collector.results.Add(this);
 
         return collector.results.ToArray();
@@ -355,11 +360,17 @@ sealed partial class GroupNode : Node
     sealed partial class ItemNotifier
     {
         public Node node;
+
+        // The node now uses the item, so the item has an effect when the node has one.
+        public void Notify(SourceUnit unit) { unit.AddChild(node); }
     }
 
     sealed partial class ChildCollector
     {
         public List<Node> results;
+
+        // Each symbol gives its own children: itself while it has no effect.
+        public void Collect(Node node) { results.AddRange(node.GetChildren()); }
     }
 }
 
@@ -371,7 +382,7 @@ sealed partial class IndentedWriter
     {
         // A blank separator goes in only between blocks, never after an existing blank line or
         // right after the opening marker.
-        if (Helpers.ew(block) && lines.Any() && !string.IsNullOrEmpty(lines.Last()) && lines.Last() != ";έλος τους χώρους των σημάτων.") lines.Add(string.Empty);
+        if (Helpers.HasItems(block) && lines.Any() && !string.IsNullOrEmpty(lines.Last()) && lines.Last() != ";έλος τους χώρους των σημάτων.") lines.Add(string.Empty);
         lines.AddRange(block);
     }
 
@@ -458,7 +469,7 @@ sealed partial class IndentedWriter
         return block.ToArray();
     }
 
-    public static string FormatLine(string template, object[] args)
+    public static string FormatLine(string template, params object[] args)
     {
         var replacements = new Pair<string, string>[] { new Pair<string, string>("Ιφ", "ebJ.ifax!"), new Pair<string, string>("ΕΑν", "ebJ.elifx!"), new Pair<string, string>("Προ", "ebJ.loopax!"), new Pair<string, string>("Έως", "ebJ.loopaxend!") };
 
@@ -466,14 +477,14 @@ sealed partial class IndentedWriter
 
         holder.template = template;
 
-        System.Array.ForEach(replacements, holder.oo);
+        System.Array.ForEach(replacements, holder.Replace);
 
         // The template goes through string.Format, so literal braces must be doubled. The CR LF of
         // the added prefix are below 32 and get escaped too.
         return EscapeString(string.Format("    @ExecIF = 1\r\n{0}", string.Format(holder.template, args)), false);
     }
 
-    public static string[] FormatBanner(bool framed, string format, object[] args)
+    public static string[] FormatBanner(bool framed, string format, params object[] args)
     {
         // For name "x", the text is CR, four spaces and ";Εκχώρηση x:" (17 chars). That gives 17
         // stars in the border and 15 spaces in the spacer.
@@ -512,7 +523,7 @@ sealed partial class IndentedWriter
         do {
             previous = state.current;
 
-            System.Array.ForEach(replacements, state.oq);
+            System.Array.ForEach(replacements, state.Replace);
         } while (state.current != previous);
 
         return state.current;
@@ -530,10 +541,14 @@ sealed partial class IndentedWriter
     sealed partial class TemplateHolder
     {
         public string template;
+
+        public void Replace(Pair<string, string> replacement) { template = template.Replace(replacement.GetFirst(), replacement.GetSecond()); }
     }
 
     sealed partial class ReplacementState
     {
         public string current;
+
+        public void Replace(Pair<string, string> replacement) { current = current.Replace(replacement.GetFirst(), replacement.GetSecond()); }
     }
 }

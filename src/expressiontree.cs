@@ -16,7 +16,7 @@ sealed class ExpressionTree
       this.sources = sources;
       this.unit = unit;
       // When this check fails, no symbols are resolved and GetRoot returns null.
-      if (Helpers.ew<Token2>(sources))
+      if (Helpers.HasItems<Token2>(sources))
       {
          build(symbols, requireEffect);
          return;
@@ -74,12 +74,12 @@ sealed class ExpressionTree
       {
          // An open paren goes on the operator stack as a marker. Its close paren moves operators
          // to the output down to the marker, then drops it.
-         if (reader.Current().ya(new Markers.TokenKind[] { Markers.TokenKind.OpenParen }))
+         if (reader.Current().Is(new Markers.TokenKind[] { Markers.TokenKind.OpenParen }))
          {
             operators.Push(new SourceNode(reader.Current()));
             reader.Skip(1);
          }
-         else if (reader.Current().ya(new Markers.TokenKind[] { Markers.TokenKind.CloseParen }))
+         else if (reader.Current().Is(new Markers.TokenKind[] { Markers.TokenKind.CloseParen }))
          {
             while (operators.Any() && !operators.Peek().IsOpenMarker())
             {
@@ -95,11 +95,11 @@ sealed class ExpressionTree
             }
             reader.Skip(1);
          }
-         else if (reader.Current().ya(Token2.TokenFlag.Operator))
+         else if (reader.Current().Is(Token2.TokenFlag.Operator))
          {
             OpcodeExecutor executor = new OpcodeExecutor(reader.Current(),
-               OpcodeTable.GetOpcodeCode(reader.Current().ahy(), reader.Previous()),
-               OpcodeTable.GetArgumentCount(reader.Current().ahy(), false, reader.Previous()),
+               OpcodeTable.GetOpcodeCode(reader.Current().GetOpCode(), reader.Previous()),
+               OpcodeTable.GetArgumentCount(reader.Current().GetOpCode(), false, reader.Previous()),
                OpcodeTable.IsValidTarget(reader.Previous()),
                unit);
             // Operators with an equal or higher GetPosition leave first, so equal ranks group left
@@ -111,18 +111,18 @@ sealed class ExpressionTree
             operators.Push(executor);
             reader.Skip(1);
          }
-         else if (reader.Current().aia())
+         else if (reader.Current().IsOperand())
          {
             Token2 name = reader.Current();
-            bool afterDot = reader.Previous() != null && reader.Previous().ya(OpcodeTable.OpCode.DOT);
+            bool afterDot = reader.Previous() != null && reader.Previous().Is(OpcodeTable.OpCode.DOT);
             reader.Skip(1);
             // A bracket or paren directly after a name is consumed here as that name's blocks or
             // groups, never as an operator or a grouping paren.
-            if (reader.Current().ya(new Markers.TokenKind[] { Markers.TokenKind.OpenBracket }))
+            if (reader.Current().Is(new Markers.TokenKind[] { Markers.TokenKind.OpenBracket }))
             {
                output.Add(new ArgumentBinding(name, symbols, unit, afterDot, reader.ReadBlocks(false), null));
             }
-            else if (reader.Current().ya(new Markers.TokenKind[] { Markers.TokenKind.OpenParen }))
+            else if (reader.Current().Is(new Markers.TokenKind[] { Markers.TokenKind.OpenParen }))
             {
                output.Add(new ArgumentBinding(name, symbols, unit, afterDot, null, reader.ReadGroups()));
             }

@@ -61,7 +61,7 @@ sealed partial class Operand
 
    /// <summary>
    /// Width by kind: literal and field are 1, variable and property are 2. The indexed kinds take
-   /// the reference's child count, so the reference must be non-null for them. Any other kind is 0.
+   /// the reference's size, so the reference must be non-null for them. Any other kind is 0.
    /// </summary>
    public int GetWidth()
    {
@@ -75,7 +75,7 @@ sealed partial class Operand
             return 2;
          case OperandKind.Indexed:
          case OperandKind.IndexedMember:
-            return ((Node)reference).GetChildren();
+            return ((Node)reference).GetSize();
          default:
             return 0;
       }
@@ -88,5 +88,19 @@ sealed partial class Operand
    public bool IsSameAs(Operand other)
    {
       return kind == other.kind && ReferenceEquals(reference, other.reference);
+   }
+
+   /// <summary>
+   /// Byte and word are direct values; a reference is an object of a group type. The other
+   /// spellings are aliases.
+   /// </summary>
+   public enum OperandKind
+   {
+      Byte, Literal = Byte,
+      Word, Variable = Word,
+      ByteArray, Field = ByteArray, String = ByteArray,
+      WordArray, Property = WordArray,
+      Reference, Indexed = Reference, Object = Reference, Label = Reference, Group = Reference,
+      ReferenceArray, IndexedMember = ReferenceArray, ObjectArray = ReferenceArray, LabelArray = ReferenceArray, GroupArray = ReferenceArray
    }
 }

@@ -39,8 +39,8 @@ internal sealed partial class SourceUnit : Node
 
     /// <summary>
     /// Expected call order is BindStatements, then CollectDependencies, after the units it
-    /// references have collected. RenderBody comes next, then GetLines and GetTrailingLines, since
-    /// each reads what the earlier step sets.
+    /// references have collected. RenderBody comes next, then GetDeclarationLines and
+    /// GetTrailingLines, since each reads what the earlier step sets.
     /// </summary>
     public SourceUnit(Token2 source, bool optional, bool required, DeclKind category, Token2[][] parameterTokens,
         bool isPrimary, bool isEnabled, Token2[][] dependencyTokens, string[] inlineLines, Token2[] bodyTokens,
@@ -129,9 +129,9 @@ internal sealed partial class SourceUnit : Node
             try
             {
                 ExpressionTree tree = new ExpressionTree(tokens, symbols, this, true);
-                SourceUnit module = tree.GetRoot().GetUnit();
+                SourceUnit module = tree.GetRoot().AsSymbol();
                 // A dependency must be a reference to a unit that is ready and not enabled.
-                if (!tree.GetRoot().IsUnitReference() || !module.IsReady())
+                if (!tree.GetRoot().IsSymbolArgument() || !module.IsReady())
                     ScriptException.ThrowAtSource(tree.GetSources().First(), ErrorCode.InvalidDependency, new string[0]);
                 if (module.IsEnabled())
                     ScriptException.ThrowAtSource(tree.GetSources().First(), ErrorCode.InlineDependency, new string[0]);
@@ -279,8 +279,8 @@ internal sealed partial class SourceUnit : Node
         TokenReader reader = new TokenReader(tokens);
         SymbolTable2 table = new SymbolTable2(outer);
         table.AddRange(locals);
-        // Every block table is kept so GetSize, GetLines and GetChildren see the locals of all
-        // nested blocks.
+        // Every block table is kept so GetSize, GetDeclarationLines and GetChildren see the locals
+        // of all nested blocks.
         localTables.Add(table);
 
         while (!reader.AtEnd())
@@ -375,7 +375,7 @@ internal sealed partial class SourceUnit : Node
             elseLines = WriteBody(reader, table);
         }
 
-        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851421771), condition.GetRoot().ToCode()), ResourceStrings.GetString(-1851401743) });
+        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851421771), condition.GetRoot().ToCodeText()), ResourceStrings.GetString(-1851401743) });
         writer.AppendRawLines(thenLines);
         writer.AppendRawLines(new[] { ResourceStrings.GetString(-1851401751) });
         if (elseLines != null)
@@ -460,7 +460,7 @@ internal sealed partial class SourceUnit : Node
         // default, or nothing, execution runs straight into the case bodies.
         if (caseLabels.Any())
         {
-            writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422497), selector.GetRoot().ToCode()) });
+            writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422497), selector.GetRoot().ToCodeText()) });
             foreach (KeyValuePair<ByteValue, string> entry in caseLabels)
             {
                 // The first entry gets an empty prefix and every later one gets the other prefix.
@@ -500,7 +500,7 @@ internal sealed partial class SourceUnit : Node
         string[] loopBody = WriteBody(reader, table);
         loopFrames.Pop();
 
-        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422381), condition.GetRoot().ToCode()), ResourceStrings.GetString(-1851401743) });
+        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422381), condition.GetRoot().ToCodeText()), ResourceStrings.GetString(-1851401743) });
         writer.AppendRawLines(loopBody);
         // The start label sits after the body, before the closing line, so continue lands at the
         // end of the iteration. The end label follows the closing line.
@@ -540,7 +540,7 @@ internal sealed partial class SourceUnit : Node
             IndentedWriter.FormatLine(ResourceStrings.GetString(-1851422400), new object[0]),
             string.Format(ResourceStrings.GetString(-1851422695), startLabel),
             ResourceStrings.GetString(-1851401751),
-            string.Format(ResourceStrings.GetString(-1851422414), condition.GetRoot().ToCode()),
+            string.Format(ResourceStrings.GetString(-1851422414), condition.GetRoot().ToCodeText()),
             string.Empty,
             IndentedWriter.FormatLine(ResourceStrings.GetString(-1851422353), new object[0]),
             string.Format(ResourceStrings.GetString(-1851422695), endLabel) });
@@ -558,7 +558,7 @@ internal sealed partial class SourceUnit : Node
         string[] loopBody = WriteBody(reader, table);
         loopFrames.Pop();
 
-        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422214), condition.GetRoot().ToCode()), ResourceStrings.GetString(-1851401743) });
+        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422214), condition.GetRoot().ToCodeText()), ResourceStrings.GetString(-1851401743) });
         writer.AppendRawLines(loopBody);
         writer.AppendLines(new[] {
             IndentedWriter.FormatLine(ResourceStrings.GetString(-1851422400), new object[0]),
@@ -595,9 +595,9 @@ internal sealed partial class SourceUnit : Node
 
         writer.AppendRawLines(new[] {
             string.Format(ResourceStrings.GetString(-1851422321),
-                string.Join(ResourceStrings.GetString(-1851400604), Array.ConvertAll<ExpressionTree, string>(initializers, initializer => initializer.GetRoot().ToCode())),
-                condition.GetRoot() == null ? string.Empty : condition.GetRoot().ToCode(),
-                string.Join(ResourceStrings.GetString(-1851400604), Array.ConvertAll<ExpressionTree, string>(steps, step => step.GetRoot().ToCode()))),
+                string.Join(ResourceStrings.GetString(-1851400604), Array.ConvertAll<ExpressionTree, string>(initializers, initializer => initializer.GetRoot().ToCodeText())),
+                condition.GetRoot() == null ? string.Empty : condition.GetRoot().ToCodeText(),
+                string.Join(ResourceStrings.GetString(-1851400604), Array.ConvertAll<ExpressionTree, string>(steps, step => step.GetRoot().ToCodeText()))),
             ResourceStrings.GetString(-1851401743) });
         writer.AppendRawLines(loopBody);
         writer.AppendLines(new[] {
@@ -667,12 +667,12 @@ internal sealed partial class SourceUnit : Node
                 // the reader's position.
                 if (value.GetRoot() == null)
                     ScriptException.ThrowAtSource(reader.Previous(), ErrorCode.ReturnValueExpected, new string[0]);
-                writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851423141), value.GetRoot().ToCode()) });
+                writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851423141), value.GetRoot().ToCodeText()) });
                 break;
             case DeclKind.Word:
                 if (value.GetRoot() == null)
                     ScriptException.ThrowAtSource(reader.Previous(), ErrorCode.ReturnValueExpected, new string[0]);
-                writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851423156), value.GetRoot().ToCode()) });
+                writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851423156), value.GetRoot().ToCodeText()) });
                 break;
         }
 
@@ -694,7 +694,7 @@ internal sealed partial class SourceUnit : Node
                 new Pair<string, string>(ResourceStrings.GetString(-1851423169), ResourceStrings.GetString(-1851423217)) };
             writer.AppendLines(new[] {
                 IndentedWriter.FormatLine(IndentedWriter.ApplyReplacements(sourceText, replacements), new object[0]),
-                string.Format(ResourceStrings.GetString(-1851423015), new ExpressionTree(tokens, table, this, true).GetRoot().ToCode()) });
+                string.Format(ResourceStrings.GetString(-1851423015), new ExpressionTree(tokens, table, this, true).GetRoot().ToCodeText()) });
         }
 
         return writer.GetLines();
@@ -746,11 +746,11 @@ internal sealed partial class SourceUnit : Node
     public override int GetSize()
     {
         // Only ArrayValue entries count toward the size. The total is zero until RenderBody has
-        // filled localTables, and GetLines picks its layout from it.
+        // filled localTables, and GetDeclarationLines picks its layout from it.
         return localTables.Sum(table => table.GetItems().Where(node => node is ArrayValue).Sum(node => node.GetSize()));
     }
 
-    public override string[] GetLines()
+    public override string[] GetDeclarationLines()
     {
         string parameterKinds = string.Join(ResourceStrings.GetString(-1851400604), Array.ConvertAll<IndexedNode, string>(parameters, parameter => parameter.GetKindLabel()));
         IndentedWriter lines = new IndentedWriter();
@@ -906,7 +906,7 @@ internal sealed partial class SourceUnit : Node
 
     public override string[] GetTrailingLines()
     {
-        // Ready units are written completely by GetLines.
+        // Ready units are written completely by GetDeclarationLines.
         if (readyState == ReadyState.Ready)
             return null;
 
@@ -940,5 +940,24 @@ internal sealed partial class SourceUnit : Node
             nodes.Add(this);
 
         return nodes.ToArray();
+    }
+
+    /// <summary>
+    /// Ready units carry inline lines; pending ones get a generated body.
+    /// </summary>
+    public enum ReadyState
+    {
+        Pending,
+        Ready
+    }
+
+    /// <summary>
+    /// Void is the zero value that ParseCategory gives for unknown text.
+    /// </summary>
+    public enum DeclKind
+    {
+        Void,
+        Byte,
+        Word
     }
 }

@@ -44,23 +44,23 @@ sealed partial class ScriptException : Exception
       ResourceStrings.GetString(-1851420873), ResourceStrings.GetString(-1851420712)
    };
 
-   public static void ThrowCode(ErrorCode code, string[] args)
+   public static void ThrowCode(ErrorCode code, params string[] args)
    {
       // The code's message is filled with args, then wrapped in one more format string. A message
       // with more placeholders than args throws FormatException.
       Throw(string.Format(ResourceStrings.GetString(-1851420678), string.Format(GetMessage(code), args)));
    }
 
-   public static void ThrowAtSource(Token2 source, ErrorCode code, string[] args)
+   public static void ThrowAtSource(Token2 source, ErrorCode code, params string[] args)
    {
       // The format receives the filled message first, then three values taken from the token.
       string format = ResourceStrings.GetString(-1851420681);
       object[] values = new object[]
       {
          string.Format(GetMessage(code), args),
-         source.ya().xo().xd(),
-         source.ya().ahp(),
-         source.ahs()
+         source.GetSource().GetFile().GetPath(),
+         source.GetSource().GetLine(),
+         source.GetColumn()
       };
       Throw(string.Format(format, values));
    }
@@ -80,5 +80,79 @@ sealed partial class ScriptException : Exception
    private static string GetMessage(ErrorCode code)
    {
       return messages[(int)code];
+   }
+
+   /// <summary>
+   /// One value per entry of messages, in alphabetical order of the member names; the other
+   /// spellings are aliases.
+   /// </summary>
+   public enum ErrorCode
+   {
+      Arg_ExpectedIdentifier,
+      Arg_ExpectedToken1,
+      Arg_ExpectedValue,
+      CannotOpenFile,
+      CaseAfterDefault,
+      CaseExpected,
+      ConstantExpected,
+      Declare_ArraySizeRequired1,
+      Declare_ConstantArraySize,
+      Declare_ExpectedAssignment,
+      Declare_ExpectedConstant,
+      Declare_IdentifyExists1,
+      Declare_InvalidArraySize,
+      Declare_InvalidItem,
+      Declare_LocalOutsideRoutine,
+      Declare_RecursiveType,
+      Declare_SingleArgumentRequired,
+      Declare_StaticNotAllowed,
+      Declare_TooManyArguments,
+      DivisionByZero,
+      DuplicateBinding,
+      DuplicateCase,
+      DuplicateConst,
+      DuplicateDefault,
+      DuplicateFunction,
+      DuplicateOption,
+      DuplicateParameter,
+      DuplicateStatic,
+      ExpressionHasNoEffect,
+      IndexCountMismatch,
+      IndexOutOfRange,
+      InlineDependency,
+      InvalidAddressOf,
+      InvalidDependency,
+      InvalidExpression,
+      InvalidFileName,
+      InvalidForStatement,
+      InvalidIndex,
+      InvalidOperand,
+      InvalidOption,
+      InvalidToken1,
+      KeywordExpected,
+      LiteralInitializer,
+      MissingArguments,
+      MissingInputFile,
+      MissingOperand,
+      ModifierNotAllowed,
+      MultipleEntryLabels,
+      MultipleInputFiles,
+      NotAFunction,
+      NotAnArray,
+      NotEntryLabel,
+      NotInLoop,
+      ParameterTypeExpected,
+      ReturnValueExpected,
+      SymbolNotAccessible, NotAccessible = SymbolNotAccessible,
+      UnableToWriteFile,
+      UnbalancedParentheses, UnbalancedParenthesis = UnbalancedParentheses,
+      UndefinedGroup,
+      UndefinedSymbol,
+      UnexpectedDirective,
+      UnexpectedReturnValue,
+      UnexpectedToken,
+      UnknownOperator,
+      UnresolvedDependency,
+      ValueOutOfRange
    }
 }

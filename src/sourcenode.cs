@@ -17,6 +17,6 @@ class SourceNode
    /// </summary>
    public bool IsOpenMarker()
    {
-      return source.ya(new Markers.TokenKind[] { Markers.TokenKind.OpenParen });
+      return source.Is(new Markers.TokenKind[] { Markers.TokenKind.OpenParen });
    }
 }
