@@ -938,7 +938,7 @@ internal sealed class SourceFile
         string[] array = null;
         try
         {
-            array = File.ReadAllLines(this.fullPath);
+            array = File.ReadAllLines(this.path);
         }
         catch
         {
@@ -972,14 +972,15 @@ internal sealed class SourceFileRegistry
     }
 
     /// <summary>
-    /// Compares against the resolved path with an exact, case-sensitive match; returns null when
-    /// nothing matches, and the first file added wins on duplicates.
+    /// Compares against the uppercased full path, so one file reached through different paths or
+    /// letter case matches; returns null when nothing matches, and the first file added wins on
+    /// duplicates.
     /// </summary>
     public SourceFile Find(string name)
     {
         return this.files.Find(delegate(SourceFile file)
         {
-            return file.GetPath() == name;
+            return file.GetFullPath() == name;
         });
     }
 }
