@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+
+// Rules of the front end that the program's jobs rest on.
+public class FrontEndTests
+{
+    [Fact]
+    public void Tokenizer_GivesFlagsKindsAndColumns()
+    {
+        Token2[] tokens = new TokenReader(new Source(null, "l base { c x1; } 7 70000 #", 4)).Tokens();
+
+        Assert.Equal(new[] { "l", "base", "{", "c", "x1", ";", "}", "7", "70000", "#" }, tokens.Select(t => t.GetText()));
+        Assert.Equal(new[]
+        {
+            Token2.TokenFlag.Keyword, Token2.TokenFlag.Identifier, Token2.TokenFlag.Symbol, Token2.TokenFlag.Keyword,
+            Token2.TokenFlag.Identifier, Token2.TokenFlag.Symbol, Token2.TokenFlag.Symbol, Token2.TokenFlag.Number,
+            Token2.TokenFlag.Invalid, Token2.TokenFlag.Symbol
+        }, tokens.Select(t => t.GetFlag()));
+        Assert.Equal(new[] { 1, 3, 8, 10, 12, 14, 16, 18, 20, 26 }, tokens.Select(t => t.GetColumn()));
+        Assert.True(tokens[2].Is(Markers.TokenKind.OpenBrace) && tokens[6].Is(Markers.TokenKind.BracketClose) && tokens[5].Is(Markers.TokenKind.Semicolon));
+        Assert.True(tokens[0].Is(KeywordTable.Keyword.Define) && tokens[3].Is(KeywordTable.Keyword.Byte));
+        Assert.Equal(new[] { 9 }, Enumerable.Range(0, tokens.Length).Where(i => tokens[i].IsLineEnd()));
+        Assert.All(tokens, t => Assert.Equal(4, t.GetSource().GetLine()));
+    }
+
+    [Fact]
+    public void Groups_TakeTheirParentsMembers()
+    {
+        string path = Run.Source("groups.txt", "l base { c x; sp y; }\nl derived : base { c z; }\nl other { }\n");
+        SymbolTable2 symbols = new SymbolTable2(null);
+
+        typeof(Program).GetMethod("LoadFile", BindingFlags.NonPublic | BindingFlags.Static)
+            .Invoke(null, new object[] { new SourceFile(path, new string[0]), new string[0], symbols, new SourceFileRegistry() });
+
+        Node[] groups = symbols.GetItems();
+        Assert.Equal(new[] { "base", "derived", "other" }, groups.Select(g => g.GetName()));
+        Assert.All(groups, g => Assert.IsType<GroupNode>(g));
+        Assert.Equal(new[] { 3, 4, 0 }, groups.Select(g => g.GetSize()));
+    }
+}

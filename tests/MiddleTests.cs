@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+// Rules of the middle compiler and the assembler that the Driver's jobs rest on.
+public class MiddleTests
+{
+    [Fact]
+    public void ToNumber_ReadsItsPrefixes()
+    {
+        Assert.Equal(31, new Token("$1f").ToNumber());
+        Assert.Equal(31, new Token("#1F").ToNumber());
+        Assert.Equal(-12, new Token("-12").ToNumber());
+        Assert.Equal(65535, new Token("65535").ToNumber());
+        Assert.Equal(int.MaxValue, new Token("1g").ToNumber());
+    }
+
+    [Fact]
+    public void Tokenizer_GivesKindsValuesAndColumns()
+    {
+        TokenStream stream = new TokenStream("255 256 #ff #100  x9 (", 3, 7);
+
+        Token.TokenKind[] kinds =
+        {
+            Token.TokenKind.Byte, Token.TokenKind.Word, Token.TokenKind.Byte, Token.TokenKind.Word,
+            Token.TokenKind.Identifier, Token.TokenKind.Symbol
+        };
+        int[] columns = { 1, 5, 9, 13, 19, 22 };
+        Assert.Equal(kinds.Length, stream.Count());
+        for (int i = 0; i < kinds.Length; i++)
+        {
+            Assert.Equal(kinds[i], stream.TokenAt(i).GetKind());
+            Assert.Equal(columns[i], stream.TokenAt(i).GetColumn());
+            Assert.Equal(3, stream.TokenAt(i).GetLine());
+            Assert.Equal(7, stream.TokenAt(i).GetOffset());
+        }
+        Assert.Equal(255, stream.TokenAt(2).ToNumber());
+        Assert.Equal(256, stream.TokenAt(3).ToNumber());
+    }
+
+    [Fact]
+    public void Describe_WritesThePositionThatFatalErrorReads()
+    {
+        string text = new Token("x", 2, 15, 7, Token.TokenKind.Identifier).Describe();
+
+        // FatalError reads 10 digits of file, 10 of line and the rest as the column.
+        Assert.Equal('\0', text[0]);
+        Assert.Equal(2, int.Parse(text.Substring(1, 10)));
+        Assert.Equal(15, int.Parse(text.Substring(11, 10)));
+        Assert.Equal(7, int.Parse(text.Substring(21)));
+    }
+
+    [Fact]
+    public void AlignColumns_PadsLabelsAndLinesUpComments()
+    {
+        List<string> lines = ColumnAligner.AlignColumns(new List<string> { "_long: x ;c", "_a: yy ;d", "z" });
+
+        Assert.Equal(new List<string> { "_long: x  ;c", "_a:    yy ;d", "       z" }, lines);
+    }
+
+    [Fact]
+    public void Expression2_ReadsNumbersWithinTheAssemblerRanges()
+    {
+        Assert.Equal(5, new Expression2("%101").ToWord(false));
+        Assert.Equal(new List<byte> { 0x34, 0x12 }, new Expression2("4660").ToWordBytes(false));
+        Assert.True(new Expression2("255").IsByteValue());
+        Assert.False(new Expression2("256").IsByteValue());
+        Assert.True(new Expression2("65535").IsWordValue());
+        Assert.False(new Expression2("65536").IsWordValue());
+    }
+
+    [Fact]
+    public void Assemble_WithoutBytes_ReturnsAnEmptyRangeAndKeepsTheLocation()
+    {
+        IlAssembler assembler = new IlAssembler();
+
+        List<byte> bytes = assembler.Assemble(new List<string> { string.Empty, "   \0" + "0000000001" + "0000000002" + "3" });
+
+        Assert.Empty(bytes);
+        Assert.Equal(int.MaxValue, assembler.GetMinOffset());
+        Assert.Equal(int.MinValue, assembler.GetMaxOffset());
+        Assert.Equal("0000000001" + "0000000002" + "3", assembler.GetSourceLocation());
+    }
+}
