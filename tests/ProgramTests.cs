@@ -35,8 +35,9 @@ public class ProgramTests
     }
 
     [Fact]
-    public void UnexpectedDirective_IsReportedAtItsToken()
+    public void UnexpectedDirective_InFileOfLowerCaseFolder_IsReportedAtItsToken()
     {
+        // Read, the file's directive error shows; unread, only the error without a position would.
         Run.Result run = Run.Program(Run.Source("bad.txt", "\n  zork 5\n"));
 
         Assert.Equal(1, run.Code);
@@ -59,16 +60,6 @@ public class ProgramTests
 
         Assert.Equal(1, run.Code);
         Assert.Equal(Coded, run.Err);
-    }
-
-    [Fact]
-    public void FileInLowerCaseFolder_IsRead()
-    {
-        // Read, the file's directive error shows; unread, only the error without a position would.
-        Run.Result run = Run.Program(Run.Source("lower.txt", "zork\n"));
-
-        Assert.Equal(1, run.Code);
-        Assert.Equal(AtToken, run.Err);
     }
 
     [Fact]
