@@ -134,10 +134,11 @@ sealed partial class Token
     // Kinds of tokens; the names a stage reads them by are aliases of the kind the tokenizer gives
     public enum TokenKind
     {
+        Keyword,
         Comment,
+        Whitespace = Comment,
         Operator,
         Op = Operator,
-        Keyword,
         Identifier,
         IDENTIFIER = Identifier,
         Byte,
@@ -153,7 +154,6 @@ sealed partial class Token
         Text = String,
         Symbol,
         Bracket = Symbol,
-        Marker,
-        Whitespace
+        Marker
     }
 }

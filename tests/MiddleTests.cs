@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Reflection;
 using Xunit;
 
 // Rules of the middle compiler and the assembler that the Driver's jobs rest on.
@@ -36,6 +38,30 @@ public class MiddleTests
         }
         Assert.Equal(255, stream.TokenAt(2).ToNumber());
         Assert.Equal(256, stream.TokenAt(3).ToNumber());
+    }
+
+    [Fact]
+    public void Trivia_AndParameterKinds_AreSortedByTokenKind()
+    {
+        Token comment = new Token("c", 1, 1, 3, Token.TokenKind.Comment);
+        Token name = new Token("x", 1, 1, 1, Token.TokenKind.Identifier);
+        TokenStream source = new TokenStream(new List<Token> { name, comment });
+
+        TokenStream kept = (TokenStream)typeof(ExpressionFormatter).GetMethod("RemoveTrivia", BindingFlags.NonPublic | BindingFlags.Static)
+            .Invoke(null, new object[] { source });
+
+        Assert.Equal(1, kept.Count());
+        Assert.Same(name, kept.TokenAt(0));
+
+        // ExportScript filters parameters through one default kind, and only a type keyword may pass.
+        Token type = new Token("t", 1, 1, 2, Token.TokenKind.Keyword);
+        Assert.Equal(new List<Token> { type },
+            TokenStream.ExtractSingleTokens(new List<TokenStream> { new TokenStream(new List<Token> { type }) }, false, type, new Token.TokenKind[1]));
+        // The refusal is a FatalError. No source is loaded in this process, so it fails on the
+        // lookup of the token's file instead of ending the process.
+        Exception refused = Assert.ThrowsAny<Exception>(() =>
+            TokenStream.ExtractSingleTokens(new List<TokenStream> { new TokenStream(new List<Token> { name }) }, false, type, new Token.TokenKind[1]));
+        Assert.Contains(new StackTrace(refused).GetFrames(), frame => frame.GetMethod().DeclaringType == typeof(FatalError));
     }
 
     [Fact]
