@@ -32,12 +32,12 @@ public class DriverTests
     public void ErrorInSource_IsReportedWithFileLineAndColumn()
     {
         // The statement never meets its terminator, so the end is reported just past "1".
-        string path = Run.Source("error.src", "\nx = 1\n");
+        string path = Run.Source("error.src", "\nBeta = 1\n");
 
         Run.Result run = Run.Driver(path);
 
         Assert.Equal(1, run.Code);
-        Assert.EndsWith(S(-1851397484) + path + S(-1851397500) + "2" + S(-1851397449) + "6\nx = 1", run.Out.TrimEnd());
+        Assert.EndsWith(S(-1851397484) + path + S(-1851397500) + "2" + S(-1851397449) + "9\nBeta = 1", run.Out.TrimEnd());
     }
 
     [Fact]

@@ -25,8 +25,8 @@ public class ProgramTests
     public void GroupsAndImport_AreParsedAndEndWithNoEntryUnit()
     {
         // "if" is the import keyword, "l" define, "c" byte and "sp" word (see the README).
-        string other = Run.Source("other.txt", "l base { c x; sp y; }\n");
-        string main = Run.Source("main.txt", "if " + other + "\nl derived : base { c z; }\n");
+        string other = Run.Source(Path.Combine("Inc", "Shapes.txt"), "l Base { c Width; sp y; }\n");
+        string main = Run.Source("Main.txt", "if " + other + "\nl Frame : Base { c Border; }\n");
 
         Run.Result run = Run.Program(main);
 

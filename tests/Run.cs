@@ -23,8 +23,8 @@ internal static class Run
     public static string Source(string name, string text)
     {
         string folder = Path.Combine(Path.GetTempPath(), "program-tests", Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
         string path = Path.Combine(folder, name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, text);
         return path;
     }
