@@ -560,7 +560,7 @@ sealed class Expression2
 			else if(Opp(token) != 0) {
 				// A sign in prefix position gets a trailing space appended, so it is pushed as a
 				// token distinct from the binary operator.
-				if((token == ResourceStrings.GetString(-1851400503) || token == ResourceStrings.GetString(-1851400511)) && (lastToken == null || lastToken == ResourceStrings.GetString(-1851400669) || Opp(lastToken) != 0)) {
+				if((token == ResourceStrings.GetString(-1851400503) || token == ResourceStrings.GetString(-1851400511)) && (lastToken == null || lastToken == ResourceStrings.GetString(-1851400661) || Opp(lastToken) != 0)) {
 					opStack.Push(token + ' ');
 				}
 				else {

@@ -156,7 +156,9 @@ internal sealed partial class ExpressionFormatter
                     {
                         // The quotient is pushed unmasked; only its width comes from
                         // GetOperandKind. Integer division truncates toward zero, so -7 / 2 gives
-                        // -3, and a zero divisor throws DivideByZeroException.
+                        // -3, and a zero divisor is reported at the divisor.
+                        if (right.FirstOperand().ToNumber() == 0)
+                            new FatalError(ErrorCode.DivisionByZero, right.FirstOperand());
                         value = left.FirstOperand().ToNumber() / right.FirstOperand().ToNumber();
                         PushValue(operands, value.ToString(), NodeKind.Number, GetOperandKind(value));
                         break;
@@ -195,8 +197,9 @@ internal sealed partial class ExpressionFormatter
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
                     {
                         // The C# remainder takes the sign of the dividend, so -7 % 3 gives -1, and
-                        // a zero divisor throws DivideByZeroException. The value is pushed
-                        // unmasked.
+                        // a zero divisor is reported at the divisor. The value is pushed unmasked.
+                        if (right.FirstOperand().ToNumber() == 0)
+                            new FatalError(ErrorCode.DivisionByZero, right.FirstOperand());
                         value = left.FirstOperand().ToNumber() % right.FirstOperand().ToNumber();
                         PushValue(operands, value.ToString(), NodeKind.Number, GetOperandKind(value));
                         break;

@@ -443,9 +443,9 @@ internal sealed partial class ExpressionFormatter
         if (i_op_params.IndexOfAny(ResourceStrings.GetString(-1851402803).ToCharArray()) != -1 && i_eval_order != ResourceStrings.GetString(-1851402803))
             l_result.Add(ResourceStrings.GetString(-1851395640));
 
-        // The suffix goes on the last save line. This assumes that a non-empty i_op_params always
-        // produced at least one save line. Otherwise the list is empty and the index is -1.
-        if (i_op_params.Length > 0)
+        // The suffix goes on the last save line. When every listed register is the destination,
+        // or none is one of the saved registers, there is no save line and no suffix.
+        if (l_result.Count > 0)
             l_result[l_result.Count - 1] += ResourceStrings.GetString(-1851395590);
 
         // The callee is looked up by the first operand's text, and its parameter list is copied so

@@ -246,7 +246,7 @@ sealed partial class ExpressionFormatter {
                     var text = definition.Current().GetText().ToLower();
                     // A body that mentions the macro's own name is rejected, since expanding it
                     // would never terminate.
-                    if (text == name.GetText()) {
+                    if (text == name.GetText().ToLower()) {
                         new FatalError(FatalError.ErrorCode.RecursiveMacro, definition.Current());
                     }
 

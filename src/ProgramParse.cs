@@ -214,8 +214,8 @@ internal sealed partial class ExpressionFormatter
                 .Contains(instruction.GetKind()))
                 {
                     // Equal precedence pops the stacked operator first, so it groups left, for
-                    // every level above 1. Only level 1 operators group right.
-                    while (0 < operators.Count && ResourceStrings.GetString(-1851400661) != operators.Peek().FirstOperand().GetText() && (GetPrecedence(operators.Peek()) > GetPrecedence(instruction) || (GetPrecedence(operators.Peek()) == GetPrecedence(instruction) && GetPrecedence(operators.Peek()) > 1)))
+                    // every level above 1. Only level 1 and unary operators group right.
+                    while (0 < operators.Count && ResourceStrings.GetString(-1851400661) != operators.Peek().FirstOperand().GetText() && (GetPrecedence(operators.Peek()) > GetPrecedence(instruction) || (GetPrecedence(operators.Peek()) == GetPrecedence(instruction) && GetPrecedence(operators.Peek()) > 1 && Instruction.NodeKind.OpUnary != instruction.GetKind())))
                         output.Add(operators.Pop());
 
                     operators.Push(instruction);

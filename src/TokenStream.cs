@@ -507,7 +507,7 @@ internal sealed class TokenStream {
                     new FatalError(FatalError.ErrorCode.MissingOperand, Str);
                 }
                 INT vA = oStack.Pop();
-                if (Str.GetText() == ResourceStrings.GetString(-1851401497) && vA == 0) {
+                if ((Str.GetText() == ResourceStrings.GetString(-1851401497) || Str.GetText() == ResourceStrings.GetString(-1851404567)) && vA == 0) {
                     new FatalError(FatalError.ErrorCode.DivisionByZero, Str);
                 }
                 INT vB = oStack.Pop();
@@ -634,8 +634,9 @@ internal sealed class TokenStream {
                 oOps.Pop();
             } else if (oToken.GetKind() == Token.TokenKind.Operator) {
                 // Popping while the stacked precedence is >= the incoming one makes equal levels
-                // left-associative, so a - b - c is evaluated as (a - b) - c.
-                while (oOps.Count > 0 && oOps.Peek().GetText() != ResourceStrings.GetString(-1851400661) && OpPrecedence(oOps.Peek()) >= OpPrecedence(oToken)) {
+                // left-associative, so a - b - c is evaluated as (a - b) - c. A unary operator, at
+                // level 12, pops nothing, so two in a row apply right to left.
+                while (oOps.Count > 0 && oOps.Peek().GetText() != ResourceStrings.GetString(-1851400661) && OpPrecedence(oOps.Peek()) >= OpPrecedence(oToken) && OpPrecedence(oToken) != 12) {
                     oOut.Add(oOps.Pop());
                 }
                 oOps.Push(oToken);

@@ -1,12 +1,34 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using Xunit;
 
 // Rules of the middle compiler and the assembler that the Driver's jobs rest on.
 public class MiddleTests
 {
+    private static string S(int id) => ResourceStrings.GetString(id);
+
+    private static Token Op(string text) => new Token(text, 1, 1, 1, Token.TokenKind.Operator);
+
+    private static Token Number(string text) => new Token(text, 1, 1, 1, Token.TokenKind.Byte);
+
+    private static object Call(object target, string method, params object[] args)
+    {
+        BindingFlags flags = BindingFlags.NonPublic | (target == null ? BindingFlags.Static : BindingFlags.Instance);
+        return typeof(ExpressionFormatter).GetMethod(method, flags, null, args.Select(arg => arg.GetType()).ToArray(), null).Invoke(target, args);
+    }
+
+    // A FatalError ends the process. No source is loaded in this process, so it fails on the
+    // lookup of the token's file instead.
+    private static void AssertFatal(Action action)
+    {
+        Exception error = Assert.ThrowsAny<Exception>(action);
+        Exception thrown = error is TargetInvocationException ? error.InnerException : error;
+        Assert.Contains(new StackTrace(thrown).GetFrames(), frame => frame.GetMethod().DeclaringType == typeof(FatalError));
+    }
+
     [Fact]
     public void ToNumber_ReadsItsPrefixes()
     {
@@ -106,5 +128,67 @@ public class MiddleTests
         Assert.Equal(int.MaxValue, assembler.GetMinOffset());
         Assert.Equal(int.MinValue, assembler.GetMaxOffset());
         Assert.Equal("0000000001" + "0000000002" + "3", assembler.GetSourceLocation());
+    }
+
+    [Fact]
+    public void UnaryOperatorsInARow_FollowTheirOperand()
+    {
+        // Constant folding: minus minus 5 is 5.
+        string minus = S(-1851400511);
+        Assert.Equal("5", new TokenStream(new List<Token> { Op(minus), Op(minus), Number("5") }).FoldConstants().TokenAt(0).GetText());
+
+        // Expression code: the operand comes first, then the inner operator, then the outer one.
+        List<Instruction> instructions = new List<Instruction>
+        {
+            new Instruction(new List<Token> { Op("n") }, Instruction.NodeKind.OpUnary, Instruction.Mode.Value, Instruction.Cardinality.One),
+            new Instruction(new List<Token> { Op("c") }, Instruction.NodeKind.OpUnary, Instruction.Mode.Value, Instruction.Cardinality.One),
+            new Instruction(new List<Token> { Number("5") }, Instruction.NodeKind.Number, Instruction.Mode.Value, Instruction.Cardinality.One)
+        };
+        List<Instruction> postfix = (List<Instruction>)Call(null, "NormalizeLines", instructions);
+        Assert.Equal(new[] { "5", "c", "n" }, postfix.Select(instruction => instruction.FirstOperand().GetText()));
+    }
+
+    [Fact]
+    public void RemainderByZero_IsAFatalError()
+    {
+        AssertFatal(() => new TokenStream(new List<Token> { Number("5"), Op(S(-1851404567)), Number("0") }).FoldConstants());
+    }
+
+    [Fact]
+    public void Macro_WhoseBodyNamesItselfInOtherCase_IsAFatalError()
+    {
+        TokenStream statement = new TokenStream(new List<Token>
+        {
+            new Token(S(-1851401759), 1, 1, 1, Token.TokenKind.Keyword), new Token("Twice", 1, 1, 2, Token.TokenKind.Identifier),
+            Op(S(-1851401771)), new Token("twice", 1, 1, 4, Token.TokenKind.Identifier), Op(S(-1851400645))
+        });
+
+        AssertFatal(() => Call(new ExpressionFormatter(), "EmitNode", statement));
+    }
+
+    [Fact]
+    public void Call_WhoseOnlyRegisterIsTheDestination_SavesNothing()
+    {
+        ExpressionFormatter formatter = new ExpressionFormatter();
+        FieldInfo functions = typeof(ExpressionFormatter).GetField("functions", BindingFlags.NonPublic | BindingFlags.Instance);
+        functions.SetValue(formatter, (SymbolTable)functions.GetValue(formatter)
+            + new Definition("f", Definition.Symbol.Byte, new List<Definition.Symbol>(), new List<string>(), false, false, new List<Token>()));
+
+        // "A" is the one register to save, and it is also the destination, so only the call is left.
+        List<string> lines = (List<string>)Call(formatter, "EmitNodeLines",
+            new Instruction(new List<Token> { new Token("f") }), S(-1851402812), "A", new ValueSet<string>());
+
+        Assert.Equal(new List<string> { S(-1851396597) + "f" + S(-1851396602) + S(-1851396130) }, lines);
+    }
+
+    [Fact]
+    public void Expression2_SignAfterAClosingBracket_IsBinary()
+    {
+        // With a line position, an assembler error fails on the lookup of the file instead of
+        // ending the process, as no source is loaded in this process.
+        Driver.GetWriter().Assemble(new List<string> { "   \0" + "0000000001" + "0000000002" + "3" });
+        List<string> tokens = new List<string> { S(-1851400661), "1", S(-1851400669), S(-1851400511), "1" };
+
+        Assert.Equal(0, typeof(Expression2).GetMethod("ParsePostFormat", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { tokens, false }));
     }
 }
