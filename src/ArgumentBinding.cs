@@ -41,13 +41,12 @@ internal sealed partial class ArgumentBinding : SourceNode
 				this.conversion = ConversionKind.Text;
 				return;
 			case Token2.TokenFlag.Identifier:
-				// Only one argument list is parsed. If both lead and extra tokens are given, the
-				// extra tokens are ignored.
+				// Both argument lists are parsed, so Validate sees each one that is given.
 				if (leadTokens != null)
 				{
 					this.leadArguments = ParseArguments(leadTokens, this.symbols);
 				}
-				else if (extraTokens != null)
+				if (extraTokens != null)
 				{
 					this.extraArguments = ParseArguments(extraTokens, this.symbols);
 				}

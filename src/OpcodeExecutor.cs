@@ -546,7 +546,7 @@ internal sealed class OpcodeExecutor : SourceNode
 
             case OpcodeTable.OpCode.Plus:
                 // With a left operand that does not pass NeedsCopy, + concatenates two string
-                // literals at compile time into a new literal.
+                // literals at compile time into a new literal; unary + on it is an invalid operand.
                 if (first_operand.NeedsCopy())
                 {
                     if (num_args == 1)
@@ -574,7 +574,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 }
                 else
                 {
-                    CheckArgTypes(new bool[] { first_operand.IsStringLiteral(), second_operand.IsStringLiteral() });
+                    CheckArgTypes(new bool[] { first_operand.IsStringLiteral(), num_args == 2 && second_operand.IsStringLiteral() });
                     stack.Push(new ArgumentBinding(first_operand.GetText() + second_operand.GetText()));
                 }
                 break;

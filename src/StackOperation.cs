@@ -217,7 +217,7 @@ sealed partial class StackOperation : OperandNode
             break;
          case OpcodeTable.OpCode.PLUS:
             // A numeric left operand means unary plus or numeric addition. Otherwise both operands
-            // must be text and are concatenated.
+            // must be text and are concatenated; unary plus on text is an invalid operand.
             if (param1.IsFormatted())
             {
                checkOperands(new bool[] { param1.IsFormatted() });
@@ -233,7 +233,7 @@ sealed partial class StackOperation : OperandNode
             }
             else
             {
-               checkOperands(new bool[] { param1.IsText(), param2.IsText() });
+               checkOperands(new bool[] { param1.IsText(), this.paramCount == 2 && param2.IsText() });
                instructions.Push(new ItemNode(param1.GetText() + param2.GetText()));
             }
             break;

@@ -299,7 +299,7 @@ internal sealed partial class SourceUnit : Node
                 }
 
                 if (reader.Current().Is(new[] { TokenKind.OpenBrace }))
-                    writer.AppendLines(WriteBlock(reader.ReadUntilKind(TokenKind.CloseBrace, false, true), table, outer.GetAdapters()));
+                    writer.AppendLines(WriteBlock(reader.ReadUntilKind(TokenKind.CloseBrace, false, true), table, table.GetAdapters()));
                 else if (reader.Current().Is(new[] { Keyword.Const }))
                     reader.RegisterTargets(table, isStatic, false, false, this);
                 else if (reader.Current().Is(new[] { Keyword.Byte }))

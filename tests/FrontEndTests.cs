@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Xunit;
@@ -38,5 +39,22 @@ public class FrontEndTests
         Assert.Equal(new[] { "base", "derived", "other" }, groups.Select(g => g.GetName()));
         Assert.All(groups, g => Assert.IsType<GroupNode>(g));
         Assert.Equal(new[] { 3, 4, 0 }, groups.Select(g => g.GetSize()));
+    }
+
+    [Fact]
+    public void UnaryPlusOnText_IsAnInvalidOperand()
+    {
+        // An error is reported before it is thrown, and a report equal to the last one ends the
+        // process, so the reports are cleared around each error.
+        List<ScriptException> errors = (List<ScriptException>)typeof(ErrorReporter).GetField("errors", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        SourceFile file = new SourceFile(Run.Source("plus.txt", string.Empty), new string[0]);
+        Token2 plus = new Token2(new Source(file, string.Empty, 1), 1, ResourceStrings.GetString(-1851400503), Token2.TokenFlag.Operator);
+        bool changed = false;
+
+        errors.Clear();
+        Assert.Throws<ScriptException>(() => new StackOperation(plus, 0, 1, null).Execute(new Stack<ItemNode>(new[] { new ItemNode("t") })));
+        errors.Clear();
+        Assert.Throws<ScriptException>(() => new OpcodeExecutor(plus, 0, 1, false, null).Execute(new Stack<ArgumentBinding>(new[] { new ArgumentBinding("t") }), ref changed));
+        errors.Clear();
     }
 }
