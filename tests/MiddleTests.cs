@@ -69,8 +69,7 @@ public class MiddleTests
         Token name = new Token("x", 1, 1, 1, Token.TokenKind.Identifier);
         TokenStream source = new TokenStream(new List<Token> { name, comment });
 
-        TokenStream kept = (TokenStream)typeof(ExpressionFormatter).GetMethod("RemoveTrivia", BindingFlags.NonPublic | BindingFlags.Static)
-            .Invoke(null, new object[] { source });
+        TokenStream kept = (TokenStream)Call(null, "RemoveTrivia", source);
 
         Assert.Equal(1, kept.Count());
         Assert.Same(name, kept.TokenAt(0));
@@ -79,11 +78,9 @@ public class MiddleTests
         Token type = new Token("t", 1, 1, 2, Token.TokenKind.Keyword);
         Assert.Equal(new List<Token> { type },
             TokenStream.ExtractSingleTokens(new List<TokenStream> { new TokenStream(new List<Token> { type }) }, false, type, new Token.TokenKind[1]));
-        // The refusal is a FatalError. No source is loaded in this process, so it fails on the
-        // lookup of the token's file instead of ending the process.
-        Exception refused = Assert.ThrowsAny<Exception>(() =>
+        // The refusal is a FatalError.
+        AssertFatal(() =>
             TokenStream.ExtractSingleTokens(new List<TokenStream> { new TokenStream(new List<Token> { name }) }, false, type, new Token.TokenKind[1]));
-        Assert.Contains(new StackTrace(refused).GetFrames(), frame => frame.GetMethod().DeclaringType == typeof(FatalError));
     }
 
     [Fact]
