@@ -434,8 +434,8 @@ internal sealed partial class ArgumentBinding : SourceNode
 				return string.Format(ResourceStrings.GetString(-1851420748), BuildParts().Render());
 			case OperandKind.Word:
 				return string.Format(ResourceStrings.GetString(-1851420763), BuildParts().Render());
-			case OperandKind.Label:
-			case OperandKind.LabelArray:
+			case OperandKind.Reference:
+			case OperandKind.ReferenceArray:
 				return BuildParts().Render();
 			case OperandKind.ByteArray:
 				// With subscripts a single element is read like a byte scalar. Without them the
@@ -462,11 +462,11 @@ internal sealed partial class ArgumentBinding : SourceNode
 		{
 			case OperandKind.Byte:
 			case OperandKind.Word:
-			case OperandKind.Label:
+			case OperandKind.Reference:
 				return new PartList(head);
 			case OperandKind.ByteArray:
 			case OperandKind.WordArray:
-			case OperandKind.LabelArray:
+			case OperandKind.ReferenceArray:
 				if (this.leadArguments != null)
 				{
 					List<PartList> parts = new List<PartList>(head);
@@ -645,17 +645,17 @@ internal sealed partial class ArgumentBinding : SourceNode
 
 	/// <summary>
 	/// GetMaxType and GetMinType compare these by value: numbers rank by width, so a byte and a
-	/// word give word, and within one width the pointer kind ranks below the plain value, so a
-	/// byte pointer with a byte value gives a plain byte.
+	/// word give word, and within one width the expression kind ranks below the plain value, so a
+	/// byte expression with a byte value gives a plain byte.
 	/// </summary>
 	public enum ConversionKind
 	{
 		None,
 		Void,
 		Text,
-		ByteExpression, BytePointer = ByteExpression,
+		ByteExpression,
 		Byte,
-		WordExpression, WordPointer = WordExpression,
+		WordExpression,
 		Word
 	}
 }

@@ -8,7 +8,7 @@ sealed class Binding
     {
         _name = name;
 
-        if (data.GetKind() == Token.TokenKind.IDENTIFIER)
+        if (data.GetKind() == Token.TokenKind.Identifier)
         {
             _operand = data.GetText();
             _type = BindingKind.LABEL;

@@ -254,12 +254,12 @@ internal sealed partial class ExpressionFormatter
                         }
                         break;
                     case UnaryOperator.LogicalNot:
-                        if (operand.GetKind() == NodeKind.Constant)
+                        if (operand.GetKind() == NodeKind.Number)
                         {
                             // Folded at compile time: zero becomes one constant and any other
                             // value the other, always of byte width.
                             Token value = new Token(operand.FirstOperand().ToNumber() == 0 ? ResourceStrings.GetString(-1851404121) : ResourceStrings.GetString(-1851401535));
-                            operands.Push(new Instruction(new ValueSet<Token>(new[] { value }).ToList(), NodeKind.Constant, Mode.Value, Cardinality.Byte));
+                            operands.Push(new Instruction(new ValueSet<Token>(new[] { value }).ToList(), NodeKind.Number, Mode.Value, Cardinality.Byte));
                         }
                         else if (new ValueSet<NodeKind>(new[] { NodeKind.Variable, NodeKind.Call, NodeKind.Computed }).Contains(operand.GetKind()))
                         {
@@ -291,13 +291,13 @@ internal sealed partial class ExpressionFormatter
                         }
                         break;
                     case UnaryOperator.Negate:
-                        if (operand.GetKind() == NodeKind.Constant)
+                        if (operand.GetKind() == NodeKind.Number)
                         {
                             int negated = -operand.FirstOperand().ToNumber();
                             Token value = new Token(negated.ToString());
                             // The width of a folded negation is chosen from the new value, so it
                             // can differ from the operand's width.
-                            operands.Push(new Instruction(new ValueSet<Token>(new[] { value }).ToList(), NodeKind.Constant, Mode.Value, GetOperandKind(negated)));
+                            operands.Push(new Instruction(new ValueSet<Token>(new[] { value }).ToList(), NodeKind.Number, Mode.Value, GetOperandKind(negated)));
                         }
                         else if (new ValueSet<NodeKind>(new[] { NodeKind.Variable, NodeKind.Call, NodeKind.Computed }).Contains(operand.GetKind()))
                         {
@@ -366,12 +366,12 @@ internal sealed partial class ExpressionFormatter
                         }
                         break;
                     case UnaryOperator.Complement:
-                        if (operand.GetKind() == NodeKind.Constant)
+                        if (operand.GetKind() == NodeKind.Number)
                         {
                             // The complement is masked to 16 bits. For example, 5 gives ~5 = -6,
                             // and -6 & 65535 = 65530. The result is always word-wide.
                             Token value = new Token((~operand.FirstOperand().ToNumber() & 65535).ToString());
-                            operands.Push(new Instruction(new ValueSet<Token>(new[] { value }).ToList(), NodeKind.Constant, Mode.Value, Cardinality.Word));
+                            operands.Push(new Instruction(new ValueSet<Token>(new[] { value }).ToList(), NodeKind.Number, Mode.Value, Cardinality.Word));
                         }
                         else if (new ValueSet<NodeKind>(new[] { NodeKind.Variable, NodeKind.Call, NodeKind.Computed }).Contains(operand.GetKind()))
                         {

@@ -17,7 +17,7 @@ internal sealed partial class ExpressionFormatter
 
     /// <summary>
     /// Operand kinds accepted by multiplication, division, remainder, shifts and the bitwise and
-    /// logical operators. Character, Address and Symbol are rejected there.
+    /// logical operators. Character, Address and Text are rejected there.
     /// </summary>
     private static readonly NodeKind[] MathKinds =
     {
@@ -30,7 +30,7 @@ internal sealed partial class ExpressionFormatter
     /// </summary>
     private static readonly NodeKind[] ValueKinds =
     {
-        NodeKind.Variable, NodeKind.Number, NodeKind.Character, NodeKind.Call, NodeKind.Address, NodeKind.Symbol, NodeKind.Computed
+        NodeKind.Variable, NodeKind.Number, NodeKind.Character, NodeKind.Call, NodeKind.Address, NodeKind.Text, NodeKind.Computed
     };
 
     /// <summary>
@@ -54,7 +54,7 @@ internal sealed partial class ExpressionFormatter
     /// </summary>
     private static readonly NodeKind[] ImmediateKinds =
     {
-        NodeKind.Number, NodeKind.Character, NodeKind.Symbol, NodeKind.Address
+        NodeKind.Number, NodeKind.Character, NodeKind.Text, NodeKind.Address
     };
 
     /// <summary>
@@ -101,14 +101,14 @@ internal sealed partial class ExpressionFormatter
         int depth = operands.Count;
 
         // A statement-level expression whose value is discarded. Non-assignment operators report
-        // ExpressionHasNoEffect, while assignments still emit code and push null instead of a
+        // ExpressionWithoutEffect, while assignments still emit code and push null instead of a
         // result.
         bool resultUnused = topLevel && !valueUsed;
         // Only a top-level comparison can become a conditional jump. Nested comparisons always
         // produce a Byte value.
         bool branch = topLevel && asBranch;
         // A null or unknown text matches no case, so nothing is pushed and the method ends with
-        // InvalidOperands.
+        // InvalidOperand.
         string text = op.FirstOperand().GetText();
         int index;
         if (text != null && BinaryOperators().TryGetValue(text, out index))
@@ -121,11 +121,11 @@ internal sealed partial class ExpressionFormatter
                 case 0: // multiplication
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     // Only two Number nodes fold. A Character operand fails the MathKinds check
-                    // below and ends in InvalidOperands.
+                    // below and ends in InvalidOperand.
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
                     {
                         value = left.FirstOperand().ToNumber() * right.FirstOperand().ToNumber();
@@ -149,7 +149,7 @@ internal sealed partial class ExpressionFormatter
                 case 1: // division
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
@@ -191,7 +191,7 @@ internal sealed partial class ExpressionFormatter
                 case 2: // remainder
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
@@ -236,7 +236,7 @@ internal sealed partial class ExpressionFormatter
                 case 3: // addition
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     // IsConstant also accepts Character, so a character combined with a number
@@ -249,21 +249,21 @@ internal sealed partial class ExpressionFormatter
                         PushValue(operands, value.ToString(), NodeKind.Number, width);
                         break;
                     }
-                    // A Symbol or Address plus a Number stays symbolic as a Word Address whose
+                    // A Text or Address plus a Number stays symbolic as a Word Address whose
                     // text is the label followed by "+n". For example, "buf" and 3 give "buf+3".
-                    if ((left.GetKind() == NodeKind.Symbol || left.GetKind() == NodeKind.Address) && right.GetKind() == NodeKind.Number)
+                    if ((left.GetKind() == NodeKind.Text || left.GetKind() == NodeKind.Address) && right.GetKind() == NodeKind.Number)
                     {
                         PushValue(operands, SymbolText(left) + "+" + right.FirstOperand().ToNumber(), NodeKind.Address, Cardinality.Word);
                         break;
                     }
                     // A Number on the left still puts the label first, so 3 plus "buf" also gives
                     // "buf+3".
-                    if (left.GetKind() == NodeKind.Number && (right.GetKind() == NodeKind.Symbol || right.GetKind() == NodeKind.Address))
+                    if (left.GetKind() == NodeKind.Number && (right.GetKind() == NodeKind.Text || right.GetKind() == NodeKind.Address))
                     {
                         PushValue(operands, SymbolText(right) + "+" + left.FirstOperand().ToNumber(), NodeKind.Address, Cardinality.Word);
                         break;
                     }
-                    // ValueKinds admits Symbol and Address, so a label combined with a
+                    // ValueKinds admits Text and Address, so a label combined with a
                     // non-constant is computed in emitted code.
                     if (!IsKind(left, ValueKinds) || !IsKind(right, ValueKinds))
                         break;
@@ -273,7 +273,7 @@ internal sealed partial class ExpressionFormatter
                 case 4: // subtraction
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     // Subtraction has no symbolic-offset case; a label minus a Number goes through
@@ -296,7 +296,7 @@ internal sealed partial class ExpressionFormatter
                 case 5: // shift left
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
@@ -322,7 +322,7 @@ internal sealed partial class ExpressionFormatter
                 case 6: // shift right
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
@@ -345,7 +345,7 @@ internal sealed partial class ExpressionFormatter
                 case 7: // less than
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (IsConstant(left) && IsConstant(right))
@@ -355,7 +355,7 @@ internal sealed partial class ExpressionFormatter
                         PushValue(operands, (ConstantValue(left) < ConstantValue(right) ? 1 : 0).ToString(), NodeKind.Number, Cardinality.Byte);
                         break;
                     }
-                    // ComparableKinds excludes Address and Symbol, so ordering against a label
+                    // ComparableKinds excludes Address and Text, so ordering against a label
                     // pushes nothing.
                     if (!IsKind(left, ComparableKinds) || !IsKind(right, ComparableKinds))
                         break;
@@ -365,7 +365,7 @@ internal sealed partial class ExpressionFormatter
                 case 8: // less than or equal
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (IsConstant(left) && IsConstant(right))
@@ -381,7 +381,7 @@ internal sealed partial class ExpressionFormatter
                 case 9: // greater than
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (IsConstant(left) && IsConstant(right))
@@ -397,7 +397,7 @@ internal sealed partial class ExpressionFormatter
                 case 10: // greater than or equal
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (IsConstant(left) && IsConstant(right))
@@ -413,7 +413,7 @@ internal sealed partial class ExpressionFormatter
                 case 11: // equal
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (IsConstant(left) && IsConstant(right))
@@ -430,7 +430,7 @@ internal sealed partial class ExpressionFormatter
                 case 12: // not equal
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (IsConstant(left) && IsConstant(right))
@@ -446,7 +446,7 @@ internal sealed partial class ExpressionFormatter
                 case 13: // bitwise and
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
@@ -465,7 +465,7 @@ internal sealed partial class ExpressionFormatter
                 case 14: // bitwise exclusive or
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
@@ -482,7 +482,7 @@ internal sealed partial class ExpressionFormatter
                 case 15: // bitwise or
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
@@ -499,7 +499,7 @@ internal sealed partial class ExpressionFormatter
                 case 16: // logical and
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
@@ -543,7 +543,7 @@ internal sealed partial class ExpressionFormatter
                 case 17: // logical or
                     if (resultUnused)
                     {
-                        new FatalError(ErrorCode.ExpressionHasNoEffect, errorToken);
+                        new FatalError(ErrorCode.ExpressionWithoutEffect, errorToken);
                         break;
                     }
                     if (left.GetKind() == NodeKind.Number && right.GetKind() == NodeKind.Number)
@@ -581,8 +581,8 @@ internal sealed partial class ExpressionFormatter
                         }
                         break;
                     }
-                    // Any other target must be a Computed node in Reference mode. Anything else
-                    // pushes nothing and ends in InvalidOperands.
+                    // Any other target must be a Computed node in Address mode. Anything else
+                    // pushes nothing and ends in InvalidOperand.
                     if (!IsStoredAddress(left))
                         break;
                     if (IsByte(left))
@@ -597,7 +597,7 @@ internal sealed partial class ExpressionFormatter
                             if (right.GetKind() == NodeKind.Number)
                             {
                                 value = token.ToNumber();
-                                // Number, Symbol and Address operands get the suffix id
+                                // Number, Text and Address operands get the suffix id
                                 // -1851406995, while a character code is written bare.
                                 operand = value.ToString() + Resource(-1851406995);
                             }
@@ -606,9 +606,9 @@ internal sealed partial class ExpressionFormatter
                                 value = token.ToCharCode();
                                 operand = value.ToString();
                             }
-                            else if (right.GetKind() == NodeKind.Symbol)
+                            else if (right.GetKind() == NodeKind.Text)
                             {
-                                // A Symbol is resolved through the import list; an Address keeps
+                                // A Text node is resolved through the import list; an Address keeps
                                 // its own text with just a "_" prefix.
                                 operand = string.Concat(Resource(-1851400595), importList.Intern(token.GetText()), Resource(-1851406995));
                             }
@@ -620,9 +620,9 @@ internal sealed partial class ExpressionFormatter
                         }
                         else
                         {
-                            // The target address is loaded in Reference mode into WordRegister and
+                            // The target address is loaded in Address mode into WordRegister and
                             // the value into ByteRegister.
-                            LoadOperands(lines, left, Mode.Reference, WordRegister, right, ByteRegister);
+                            LoadOperands(lines, left, Mode.Address, WordRegister, right, ByteRegister);
                             lines.Add(Resource(-1851407068));
                         }
                         // Reached from both byte paths, so a used result is described exactly
@@ -632,14 +632,14 @@ internal sealed partial class ExpressionFormatter
                     }
                     // Word target: the address goes in WordRegister and the value in
                     // SecondWordRegister.
-                    LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                    LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                     lines.Add(Resource(-1851406892));
                     FinishAssignment(lines, operands, resultUnused, -1851406869, left, -1851407014, right, Cardinality.Word);
                     break;
 
                 case 19:
                     // Cases 19 to 28 follow the assignment layout. A Variable target is updated by
-                    // label, a stored address is loaded in Reference mode into WordRegister, and
+                    // label, a stored address is loaded in Address mode into WordRegister, and
                     // any other target pushes nothing.
                     if (left.GetKind() == NodeKind.Variable)
                     {
@@ -672,25 +672,25 @@ internal sealed partial class ExpressionFormatter
                         break;
                     if (IsByte(left) && IsByte(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondByteRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondByteRegister);
                         lines.Add(Resource(-1851407494));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851407748, right, Cardinality.Byte);
                     }
                     else if (IsByte(left) && IsWord(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851407565));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851407748, right, Cardinality.Byte);
                     }
                     else if (IsWord(left) && IsByte(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondByteRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondByteRegister);
                         lines.Add(Resource(-1851407463));
                         FinishAssignment(lines, operands, resultUnused, -1851408355, left, -1851407748, right, Cardinality.Word);
                     }
                     else
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851408332));
                         FinishAssignment(lines, operands, resultUnused, -1851408355, left, -1851407748, right, Cardinality.Word);
                     }
@@ -723,19 +723,19 @@ internal sealed partial class ExpressionFormatter
                         break;
                     if (IsByte(left) && IsByte(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondByteRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondByteRegister);
                         lines.Add(Resource(-1851407895));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851408015, right, Cardinality.Byte);
                     }
                     else if (IsByte(left) && IsWord(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851407958));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851408015, right, Cardinality.Byte);
                     }
                     else
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851392500));
                         FinishAssignment(lines, operands, resultUnused, -1851408355, left, -1851408015, right, Cardinality.Word);
                     }
@@ -766,19 +766,19 @@ internal sealed partial class ExpressionFormatter
                         break;
                     if (IsByte(left) && IsByte(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondByteRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondByteRegister);
                         lines.Add(Resource(-1851392209));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851392350, right, Cardinality.Byte);
                     }
                     else if (IsByte(left) && IsWord(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851392003));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851392350, right, Cardinality.Byte);
                     }
                     else
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851392949));
                         FinishAssignment(lines, operands, resultUnused, -1851408355, left, -1851392350, right, Cardinality.Word);
                     }
@@ -826,25 +826,25 @@ internal sealed partial class ExpressionFormatter
                         break;
                     if (IsByte(left) && IsByte(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondByteRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondByteRegister);
                         lines.Add(Resource(-1851393196));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851393520, right, Cardinality.Byte);
                     }
                     else if (IsByte(left) && IsWord(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851393273));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851393520, right, Cardinality.Byte);
                     }
                     else if (IsWord(left) && IsByte(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, ByteRegister, SecondByteRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, ByteRegister, SecondByteRegister);
                         lines.Add(Resource(-1851393035));
                         FinishAssignment(lines, operands, resultUnused, -1851408355, left, -1851393520, right, Cardinality.Word);
                     }
                     else
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851393976));
                         FinishAssignment(lines, operands, resultUnused, -1851408355, left, -1851393520, right, Cardinality.Word);
                     }
@@ -880,25 +880,25 @@ internal sealed partial class ExpressionFormatter
                         break;
                     if (IsByte(left) && IsByte(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondByteRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondByteRegister);
                         lines.Add(Resource(-1851393573));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851393817, right, Cardinality.Byte);
                     }
                     else if (IsByte(left) && IsWord(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851393642));
                         FinishAssignment(lines, operands, resultUnused, -1851405899, left, -1851393817, right, Cardinality.Byte);
                     }
                     else if (IsWord(left) && IsByte(right))
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, ByteRegister, SecondByteRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, ByteRegister, SecondByteRegister);
                         lines.Add(Resource(-1851394492));
                         FinishAssignment(lines, operands, resultUnused, -1851408355, left, -1851393817, right, Cardinality.Word);
                     }
                     else
                     {
-                        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+                        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
                         lines.Add(Resource(-1851394337));
                         FinishAssignment(lines, operands, resultUnused, -1851408355, left, -1851393817, right, Cardinality.Word);
                     }
@@ -926,7 +926,7 @@ internal sealed partial class ExpressionFormatter
         // the operator text was not in the table.
         if (depth == operands.Count)
         {
-            new FatalError(ErrorCode.InvalidOperands, op.FirstOperand());
+            new FatalError(ErrorCode.InvalidOperand, op.FirstOperand());
         }
         return lines;
     }
@@ -985,11 +985,11 @@ internal sealed partial class ExpressionFormatter
     }
 
     /// <summary>
-    /// Only a Computed node in Reference mode counts as an assignable address.
+    /// Only a Computed node in Address mode counts as an assignable address.
     /// </summary>
     private static bool IsStoredAddress(Instruction node)
     {
-        return node.GetKind() == NodeKind.Computed && node.GetQualifier() == Mode.Reference;
+        return node.GetKind() == NodeKind.Computed && node.GetQualifier() == Mode.Address;
     }
 
     private static int WidthMask(Cardinality width)
@@ -1028,9 +1028,9 @@ internal sealed partial class ExpressionFormatter
 
     private string SymbolText(Instruction node)
     {
-        // A Symbol becomes "_" plus its import-resolved name; other nodes use their token text
+        // A Text node becomes "_" plus its import-resolved name; other nodes use their token text
         // unchanged.
-        return node.GetKind() == NodeKind.Symbol ? "_" + importList.Intern(node.FirstOperand().GetText()) : node.FirstOperand().GetText();
+        return node.GetKind() == NodeKind.Text ? "_" + importList.Intern(node.FirstOperand().GetText()) : node.FirstOperand().GetText();
     }
 
     private string VariableLabel(Instruction node)
@@ -1198,12 +1198,12 @@ internal sealed partial class ExpressionFormatter
             return;
         if (IsByte(left))
         {
-            LoadOperands(lines, left, Mode.Reference, WordRegister, right, byteOperandRegister);
+            LoadOperands(lines, left, Mode.Address, WordRegister, right, byteOperandRegister);
             lines.Add(Resource(byteOpId));
             FinishAssignment(lines, operands, resultUnused, -1851405899, left, symbolId, right, Cardinality.Byte);
             return;
         }
-        LoadOperands(lines, left, Mode.Reference, WordRegister, right, SecondWordRegister);
+        LoadOperands(lines, left, Mode.Address, WordRegister, right, SecondWordRegister);
         // A discarded word result can use its own routine id. Callers that pass the same id for
         // both get one routine either way.
         lines.Add(Resource(resultUnused ? wordUnusedOpId : wordOpId));

@@ -24,13 +24,13 @@ internal sealed partial class ExpressionFormatter
             --io_stack_num;
             if (io_stack_num < 0)
             {
-                new FatalError(FatalError.ErrorCode.EXPR_STACK_UNDERFLOW, i_expr.FirstOperand());
+                new FatalError(FatalError.ErrorCode.UnexpectedToken, i_expr.FirstOperand());
             }
 
             // A selection needs three operands: condition, second value, third value.
             if (i_stack_expr.Count < 3)
             {
-                new FatalError(FatalError.ErrorCode.MISSING_OPERANDS, i_expr.FirstOperand());
+                new FatalError(FatalError.ErrorCode.IncompleteConditional, i_expr.FirstOperand());
             }
 
             // The operands come off in reverse push order: l_expr1 was pushed first and is the
@@ -40,41 +40,41 @@ internal sealed partial class ExpressionFormatter
             Instruction l_expr2 = i_stack_expr.Pop();
             Instruction l_expr1 = i_stack_expr.Pop();
 
-            // Only the false-jump form is reduced. The true form is reported as ASSERT_FAILED.
+            // Only the false-jump form is reduced. The true form is reported as ExpressionWithoutEffect.
             if (i_jump_flag_true)
             {
-                new FatalError(FatalError.ErrorCode.ASSERT_FAILED, i_eval_order);
+                new FatalError(FatalError.ErrorCode.ExpressionWithoutEffect, i_eval_order);
             }
             else
             {
-                // The condition must be INT, VAR, CALL or NAV. CHAR, STRING and LABEL conditions
-                // are reported as INVALID_DEREF_EXPR.
+                // The condition must be Number, Variable, Call or Computed. Character, Text and Address conditions
+                // are reported as InvalidOperand.
                 if (new ValueSet<Instruction.NodeKind>(new Instruction.NodeKind[]
                 {
-                    Instruction.NodeKind.INT, Instruction.NodeKind.VAR, Instruction.NodeKind.CALL, Instruction.NodeKind.NAV
+                    Instruction.NodeKind.Number, Instruction.NodeKind.Variable, Instruction.NodeKind.Call, Instruction.NodeKind.Computed
                 }).Contains(l_expr1.GetKind()))
                 {
                     // For an already evaluated condition, the lead line depends on how many branch
                     // values are also already evaluated: one line for both, another for just one,
                     // none for neither.
-                    if (l_expr1.GetKind() == Instruction.NodeKind.NAV)
+                    if (l_expr1.GetKind() == Instruction.NodeKind.Computed)
                     {
-                        if (l_expr2.GetKind() == Instruction.NodeKind.NAV && l_expr3.GetKind() == Instruction.NodeKind.NAV)
+                        if (l_expr2.GetKind() == Instruction.NodeKind.Computed && l_expr3.GetKind() == Instruction.NodeKind.Computed)
                             l_result.Add(ResourceStrings.GetString(-1851394667));
-                        else if (l_expr2.GetKind() == Instruction.NodeKind.NAV || l_expr3.GetKind() == Instruction.NodeKind.NAV)
+                        else if (l_expr2.GetKind() == Instruction.NodeKind.Computed || l_expr3.GetKind() == Instruction.NodeKind.Computed)
                             l_result.Add(ResourceStrings.GetString(-1851395520));
                     }
 
                     // The condition's width selects the destination it is loaded to and the line
                     // that follows it.
-                    if (l_expr1.GetWidth() == Instruction.Cardinality.REF)
+                    if (l_expr1.GetWidth() == Instruction.Cardinality.Byte)
                     {
-                        l_result.AddRange(EmitTerminal(l_expr1, Instruction.Mode.REF, ResourceStrings.GetString(-1851402812), string.Empty));
+                        l_result.AddRange(EmitTerminal(l_expr1, Instruction.Mode.Value, ResourceStrings.GetString(-1851402812), string.Empty));
                         l_result.Add(ResourceStrings.GetString(-1851395582));
                     }
                     else
                     {
-                        l_result.AddRange(EmitTerminal(l_expr1, Instruction.Mode.REF, ResourceStrings.GetString(-1851402803), string.Empty));
+                        l_result.AddRange(EmitTerminal(l_expr1, Instruction.Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
                         l_result.Add(ResourceStrings.GetString(-1851395552));
                     }
 
@@ -87,7 +87,7 @@ internal sealed partial class ExpressionFormatter
                     // branches are then loaded to the same destination, so the value on the stack
                     // at l_label4 has one width whichever path was taken.
                     Instruction.Cardinality l_res_type = l_expr2.GetWidth() > l_expr3.GetWidth() ? l_expr2.GetWidth() : l_expr3.GetWidth();
-                    string l_res_type_str = l_res_type == Instruction.Cardinality.REF ? ResourceStrings.GetString(-1851402812) : ResourceStrings.GetString(-1851402803);
+                    string l_res_type_str = l_res_type == Instruction.Cardinality.Byte ? ResourceStrings.GetString(-1851402812) : ResourceStrings.GetString(-1851402803);
                     // Layout: second operand, line naming l_label4, l_label3 definition, third
                     // operand, l_label4 definition. So the third operand's code follows only the
                     // l_label3 definition.
@@ -95,25 +95,25 @@ internal sealed partial class ExpressionFormatter
                     // When the third operand is already evaluated, its line is placed on the
                     // second operand's path, the path that does not consume it. Line 79 does the
                     // same for the second operand on the third operand's path.
-                    if (l_expr3.GetKind() == Instruction.NodeKind.NAV)
+                    if (l_expr3.GetKind() == Instruction.NodeKind.Computed)
                         l_result.Add(ResourceStrings.GetString(-1851395418));
-                    l_result.AddRange(EmitTerminal(l_expr2, Instruction.Mode.REF, l_res_type_str, string.Empty));
+                    l_result.AddRange(EmitTerminal(l_expr2, Instruction.Mode.Value, l_res_type_str, string.Empty));
                     l_result.Add(ResourceStrings.GetString(-1851402525) + l_label4);
                     l_result.Add(string.Concat(ResourceStrings.GetString(-1851400595), l_label3, ':'));
-                    l_result.AddRange(EmitTerminal(l_expr3, Instruction.Mode.REF, l_res_type_str, string.Empty));
-                    if (l_expr2.GetKind() == Instruction.NodeKind.NAV)
+                    l_result.AddRange(EmitTerminal(l_expr3, Instruction.Mode.Value, l_res_type_str, string.Empty));
+                    if (l_expr2.GetKind() == Instruction.NodeKind.Computed)
                         l_result.Add(ResourceStrings.GetString(-1851395201));
                     l_result.Add(string.Concat(ResourceStrings.GetString(-1851400595), l_label4, ':'));
 
                     // push result
-                    l_result.Add(ResourceStrings.GetString(-1851405280) + (l_res_type == Instruction.Cardinality.REF ? ResourceStrings.GetString(-1851400446) : ResourceStrings.GetString(-1851400437)) + ResourceStrings.GetString(-1851395311));
-                    // The result goes back on the expression stack as an evaluated REF node of the
-                    // chosen width, so an enclosing reduction treats it like any NAV operand.
-                    i_stack_expr.Push(new Instruction(Instruction.NodeKind.NAV, Instruction.Mode.REF, l_res_type));
+                    l_result.Add(ResourceStrings.GetString(-1851405280) + (l_res_type == Instruction.Cardinality.Byte ? ResourceStrings.GetString(-1851400446) : ResourceStrings.GetString(-1851400437)) + ResourceStrings.GetString(-1851395311));
+                    // The result goes back on the expression stack as an evaluated Computed node in Value mode of the
+                    // chosen width, so an enclosing reduction treats it like any Computed operand.
+                    i_stack_expr.Push(new Instruction(Instruction.NodeKind.Computed, Instruction.Mode.Value, l_res_type));
                 }
                 else
                 {
-                    new FatalError(FatalError.ErrorCode.INVALID_DEREF_EXPR, l_expr1.FirstOperand());
+                    new FatalError(FatalError.ErrorCode.InvalidOperand, l_expr1.FirstOperand());
                 }
             }
         }
@@ -133,14 +133,14 @@ internal sealed partial class ExpressionFormatter
         string l_text;
 
         #region terminal
-        if (i_expr.GetKind() == Instruction.NodeKind.VAR && i_expr.GetWidth() == Instruction.Cardinality.REF)
+        if (i_expr.GetKind() == Instruction.NodeKind.Variable && i_expr.GetWidth() == Instruction.Cardinality.Byte)
         {
             // Source names become assembler symbols with a leading underscore: count becomes
             // _count.
             l_var = "_" + i_expr.FirstOperand().GetText();
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851407104) + l_var + ResourceStrings.GetString(-1851406995) }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851406974) + l_var + ")" }).ToList();
@@ -148,9 +148,9 @@ internal sealed partial class ExpressionFormatter
             else if (i_eval_order == ResourceStrings.GetString(-1851404507))
             {
                 // For this destination, the sequence also depends on whether i_eval_order_extra
-                // names the -1851402812 destination. The NAV branches below apply the same kind of
+                // names the -1851402812 destination. The Computed branches below apply the same kind of
                 // test to other names.
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395273) + l_var + ResourceStrings.GetString(-1851406995) }).ToList();
                 else if (i_eval_order_extra.IndexOf(ResourceStrings.GetString(-1851402812)) != -1)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395293) + l_var, ResourceStrings.GetString(-1851395106) }).ToList();
@@ -159,32 +159,32 @@ internal sealed partial class ExpressionFormatter
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851402803))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395293) + l_var }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851407655) + l_var + ")", ResourceStrings.GetString(-1851395079) }).ToList();
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395084) + l_var }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395097) + l_var + ")", ResourceStrings.GetString(-1851395183) }).ToList();
             }
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.VAR && i_expr.GetWidth() == Instruction.Cardinality.REF_OPT)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Variable && i_expr.GetWidth() == Instruction.Cardinality.Word)
         {
             l_var = "_" + i_expr.FirstOperand().GetText();
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851407104) + l_var + ResourceStrings.GetString(-1851406995) }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851406974) + l_var + ")" }).ToList();
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851404507))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395273) + l_var + ResourceStrings.GetString(-1851406995) }).ToList();
                 else if (i_eval_order_extra.IndexOf(ResourceStrings.GetString(-1851402812)) != -1)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395293) + l_var, ResourceStrings.GetString(-1851395106) }).ToList();
@@ -193,20 +193,20 @@ internal sealed partial class ExpressionFormatter
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851402803))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395293) + l_var }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851407655) + l_var + ")" }).ToList();
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395188) + l_var }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395097) + l_var + ")" }).ToList();
             }
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.INT && i_expr.GetWidth() == Instruction.Cardinality.REF)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Number && i_expr.GetWidth() == Instruction.Cardinality.Byte)
         {
             l_number = i_expr.FirstOperand().ToNumber();
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
@@ -218,11 +218,11 @@ internal sealed partial class ExpressionFormatter
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
                 l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395084) + l_number }).ToList();
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.INT && i_expr.GetWidth() == Instruction.Cardinality.REF_OPT)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Number && i_expr.GetWidth() == Instruction.Cardinality.Word)
         {
             l_number = i_expr.FirstOperand().ToNumber();
-            // Unlike REF at 179, the first two destinations get the same suffix used for variables
-            // in NONE mode.
+            // Unlike the byte number above, the first two destinations get the same suffix used for variables
+            // in Address mode.
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
                 l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851407104) + l_number + ResourceStrings.GetString(-1851406995) }).ToList();
             else if (i_eval_order == ResourceStrings.GetString(-1851404507))
@@ -232,7 +232,7 @@ internal sealed partial class ExpressionFormatter
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
                 l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395084) + l_number }).ToList();
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.CHAR)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Character)
         {
             // Characters ignore width and mode and depend only on the destination.
             l_char = i_expr.FirstOperand().ToCharCode();
@@ -245,7 +245,7 @@ internal sealed partial class ExpressionFormatter
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
                 l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395084) + TextFormat.FormatChar(l_char) }).ToList();
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.STRING)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Text)
         {
             l_text = i_expr.FirstOperand().GetText();
             // The literal goes through importList.Intern, and only the value Intern returns
@@ -259,7 +259,7 @@ internal sealed partial class ExpressionFormatter
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
                 l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396011) + importList.Intern(l_text) }).ToList();
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.LABEL)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Address)
         {
             // Labels use the same underscore prefix as variables and ignore mode.
             l_var = "_" + i_expr.FirstOperand().GetText();
@@ -275,10 +275,10 @@ internal sealed partial class ExpressionFormatter
         #endregion
 
         #region call
-        else if (i_expr.GetKind() == Instruction.NodeKind.CALL && i_expr.GetWidth() == Instruction.Cardinality.REF)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Call && i_expr.GetWidth() == Instruction.Cardinality.Byte)
         {
             // Calls go through EmitNodeLines, and each destination supplies the lines appended
-            // after the call. The first destination needs none for REF width.
+            // after the call. The first destination needs none for Byte width.
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
                 l_result = EmitNodeLines(i_expr, ResourceStrings.GetString(-1851402812), i_eval_order_extra, new ValueSet<string>(new string[0]));
             else if (i_eval_order == ResourceStrings.GetString(-1851404507))
@@ -288,9 +288,9 @@ internal sealed partial class ExpressionFormatter
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
                 l_result = EmitNodeLines(i_expr, ResourceStrings.GetString(-1851405245), i_eval_order_extra, new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395983), ResourceStrings.GetString(-1851395183) }));
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.CALL && i_expr.GetWidth() == Instruction.Cardinality.REF_OPT)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Call && i_expr.GetWidth() == Instruction.Cardinality.Word)
         {
-            // For REF_OPT width it is the third destination that needs no extra lines.
+            // For Word width it is the third destination that needs no extra lines.
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
                 l_result = EmitNodeLines(i_expr, ResourceStrings.GetString(-1851402812), i_eval_order_extra, new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395988) }));
             else if (i_eval_order == ResourceStrings.GetString(-1851404507))
@@ -303,13 +303,13 @@ internal sealed partial class ExpressionFormatter
         #endregion
 
         #region evaluated
-        else if (i_expr.GetKind() == Instruction.NodeKind.NAV && i_expr.GetQualifier() == Instruction.Mode.NONE && i_expr.GetWidth() == Instruction.Cardinality.REF)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Computed && i_expr.GetQualifier() == Instruction.Mode.Address && i_expr.GetWidth() == Instruction.Cardinality.Byte)
         {
-            // The qualifier separates plain evaluated values, NONE, from those pushed by
-            // ReduceStack, REF.
+            // The qualifier separates plain evaluated values, Address, from those pushed by
+            // ReduceStack, Value.
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851396061) }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851395874) }).ToList();
@@ -318,7 +318,7 @@ internal sealed partial class ExpressionFormatter
             {
                 // Here the test is for -1851402803 in i_eval_order_extra, not the name used for
                 // variables at 121.
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851395890) }).ToList();
                 else if (i_eval_order_extra.IndexOf(ResourceStrings.GetString(-1851402803)) != -1)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851395874), ResourceStrings.GetString(-1851395122) }).ToList();
@@ -327,16 +327,16 @@ internal sealed partial class ExpressionFormatter
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851402803))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395847) }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395847), ResourceStrings.GetString(-1851395852), ResourceStrings.GetString(-1851395079) }).ToList();
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
             {
-                // This branch tests i_eval_order_extra for -1851402812, unlike the REF_OPT branch
-                // at 327.
-                if (i_mode == Instruction.Mode.NONE)
+                // This branch tests i_eval_order_extra for -1851402812, unlike the -1851402803 branch
+                // above.
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395868) }).ToList();
                 else if (i_eval_order_extra.IndexOf(ResourceStrings.GetString(-1851402812)) != -1)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395847), ResourceStrings.GetString(-1851395945), ResourceStrings.GetString(-1851395183) }).ToList();
@@ -344,18 +344,18 @@ internal sealed partial class ExpressionFormatter
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851395874), ResourceStrings.GetString(-1851395983), ResourceStrings.GetString(-1851395183) }).ToList();
             }
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.NAV && i_expr.GetQualifier() == Instruction.Mode.NONE && i_expr.GetWidth() == Instruction.Cardinality.REF_OPT)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Computed && i_expr.GetQualifier() == Instruction.Mode.Address && i_expr.GetWidth() == Instruction.Cardinality.Word)
         {
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851396061) }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851395874) }).ToList();
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851404507))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851395890) }).ToList();
                 else if (i_eval_order_extra.IndexOf(ResourceStrings.GetString(-1851402803)) != -1)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851395874), ResourceStrings.GetString(-1851395122) }).ToList();
@@ -364,14 +364,14 @@ internal sealed partial class ExpressionFormatter
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851402803))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395847) }).ToList();
                 else
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395847), ResourceStrings.GetString(-1851395961), ResourceStrings.GetString(-1851395913), ResourceStrings.GetString(-1851395934), ResourceStrings.GetString(-1851395758) }).ToList();
             }
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
             {
-                if (i_mode == Instruction.Mode.NONE)
+                if (i_mode == Instruction.Mode.Address)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395868) }).ToList();
                 else if (i_eval_order_extra.IndexOf(ResourceStrings.GetString(-1851402803)) != -1)
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395773), ResourceStrings.GetString(-1851395945), ResourceStrings.GetString(-1851395913), ResourceStrings.GetString(-1851395106), ResourceStrings.GetString(-1851395847) }).ToList();
@@ -379,7 +379,7 @@ internal sealed partial class ExpressionFormatter
                     l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395847), ResourceStrings.GetString(-1851395945), ResourceStrings.GetString(-1851395913), ResourceStrings.GetString(-1851395106) }).ToList();
             }
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.NAV && i_expr.GetQualifier() == Instruction.Mode.REF && i_expr.GetWidth() == Instruction.Cardinality.REF)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Computed && i_expr.GetQualifier() == Instruction.Mode.Value && i_expr.GetWidth() == Instruction.Cardinality.Byte)
         {
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
                 l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395726) }).ToList();
@@ -390,7 +390,7 @@ internal sealed partial class ExpressionFormatter
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
                 l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395868), ResourceStrings.GetString(-1851395816), ResourceStrings.GetString(-1851395183) }).ToList();
         }
-        else if (i_expr.GetKind() == Instruction.NodeKind.NAV && i_expr.GetQualifier() == Instruction.Mode.REF && i_expr.GetWidth() == Instruction.Cardinality.REF_OPT)
+        else if (i_expr.GetKind() == Instruction.NodeKind.Computed && i_expr.GetQualifier() == Instruction.Mode.Value && i_expr.GetWidth() == Instruction.Cardinality.Word)
         {
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
                 l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396048), ResourceStrings.GetString(-1851396061) }).ToList();
@@ -407,7 +407,7 @@ internal sealed partial class ExpressionFormatter
         // i_eval_order other than the four destinations compared below.
         if (l_result.Count == 0)
         {
-            new FatalError(FatalError.ErrorCode.UNIMPLEMENTED, i_expr.FirstOperand());
+            new FatalError(FatalError.ErrorCode.InvalidOperand, i_expr.FirstOperand());
         }
 
         // A result made of exactly this one line is replaced by another single line. Multi-line
@@ -419,7 +419,7 @@ internal sealed partial class ExpressionFormatter
 
         // Every result except a call gets the node's Describe text appended to its last line. This
         // needs at least one line, which the check at 359 is there to ensure.
-        if (i_expr.GetKind() != Instruction.NodeKind.CALL)
+        if (i_expr.GetKind() != Instruction.NodeKind.Call)
             l_result[l_result.Count - 1] += ResourceStrings.GetString(-1851395790) + i_expr.Describe();
 
         return l_result;
@@ -457,7 +457,7 @@ internal sealed partial class ExpressionFormatter
         // lists with the same i.
         if (l_f_ref_expr_stacks.Count != l_stack_expr.Count)
         {
-            new FatalError(FatalError.ErrorCode.PARAM_COUNT_MISMATCH, i_expr.FirstOperand());
+            new FatalError(FatalError.ErrorCode.WrongArgumentCount, i_expr.FirstOperand());
         }
 
         // Optional-flag routines take at most the first argument. The routine's tags are emitted
@@ -488,7 +488,7 @@ internal sealed partial class ExpressionFormatter
                 // An argument with no tokens has nothing to evaluate.
                 if (l_stack_expr[i].Count() == 0)
                 {
-                    new FatalError(FatalError.ErrorCode.INTERNAL_ERROR, i_expr.FirstOperand());
+                    new FatalError(FatalError.ErrorCode.UnexpectedEnd, i_expr.FirstOperand());
                 }
 
                 // Each parameter entry is read as the width its argument must be produced in.
@@ -502,9 +502,9 @@ internal sealed partial class ExpressionFormatter
                 // behind.
                 if (i == 0 || !(l_stack_expr[i].MatchesText(l_stack_expr[i - 1])) || l_f_ref_expr_stacks[i] != l_f_ref_expr_stacks[i - 1])
                     l_result.AddRange(EmitChildren(l_stack_expr[i], l_ref_expr, true));
-                // Arguments are pushed left to right, REF width with one line and other widths
+                // Arguments are pushed left to right, Byte width with one line and other widths
                 // with another.
-                l_result.Add((l_ref_expr == Instruction.Cardinality.REF ? ResourceStrings.GetString(-1851395796) : ResourceStrings.GetString(-1851395640)) + ResourceStrings.GetString(-1851396353) + (i + 1));
+                l_result.Add((l_ref_expr == Instruction.Cardinality.Byte ? ResourceStrings.GetString(-1851395796) : ResourceStrings.GetString(-1851395640)) + ResourceStrings.GetString(-1851396353) + (i + 1));
             }
 
             // call the operation routine

@@ -110,7 +110,7 @@ sealed partial class ExpressionFormatter {
         // Only whitespace tokens are dropped. The work is done on a copy so that the cursor of the
         // source stream is left where it was.
         while (copy.Current() != null) {
-            if (copy.Current().GetKind() != Token.TokenKind.Whitespace) {
+            if (copy.Current().GetKind() != Token.TokenKind.Comment) {
                 result += copy.Current();
             }
 
@@ -160,7 +160,7 @@ sealed partial class ExpressionFormatter {
                 Token.TokenKind[] pathKinds = {Token.TokenKind.String};
                 var path = ResolveIncludePath(pathStream.ExpectKind(pathKinds), currentFileName);
                 var valueStream = group.FoldConstants();
-                Token.TokenKind[] valueKinds = {Token.TokenKind.Identifier, Token.TokenKind.Number, Token.TokenKind.Address};
+                Token.TokenKind[] valueKinds = {Token.TokenKind.Identifier, Token.TokenKind.Byte, Token.TokenKind.Word};
                 var value = valueStream.ExpectKind(valueKinds);
                 if (value.GetKind() == Token.TokenKind.Identifier) {
                     if (procedureTable.FindItem(value.GetText()) != null || symbolTable.FindField(value.GetText()) != null || functions.FindEntry(value.GetText()) != null) {
@@ -299,17 +299,17 @@ sealed partial class ExpressionFormatter {
                 Token value;
                 // A declaration without a value takes the default number token.
                 if (declaration.Current() == null) {
-                    value = new Token(ResourceStrings.GetString(-1851401535), Token.TokenKind.Number);
+                    value = new Token(ResourceStrings.GetString(-1851401535), Token.TokenKind.Byte);
                 } else {
                     declaration.ExpectText(ResourceStrings.GetString(-1851401771));
                     declaration.FoldConstants();
                     if (kind == SymbolEntry.SymbolKind.Byte) {
                         var valueStream = declaration;
-                        Token.TokenKind[] valueKinds = {Token.TokenKind.Number, Token.TokenKind.Character};
+                        Token.TokenKind[] valueKinds = {Token.TokenKind.Byte, Token.TokenKind.Char};
                         value = valueStream.ExpectKind(valueKinds);
                     } else {
                         var valueStream = declaration;
-                        Token.TokenKind[] valueKinds = {Token.TokenKind.Number, Token.TokenKind.Address, Token.TokenKind.Character, Token.TokenKind.String, Token.TokenKind.Identifier};
+                        Token.TokenKind[] valueKinds = {Token.TokenKind.Byte, Token.TokenKind.Word, Token.TokenKind.Char, Token.TokenKind.String, Token.TokenKind.Identifier};
                         value = valueStream.ExpectKind(valueKinds);
                     }
 
@@ -337,7 +337,7 @@ sealed partial class ExpressionFormatter {
                 var entry = DeclareOrUpdateSymbol(nameStream.ExpectKind(nameKinds));
                 if (declaration.ExpectAnyText(new[] {ResourceStrings.GetString(-1851401806), ResourceStrings.GetString(-1851401771)}).GetText() == ResourceStrings.GetString(-1851401806)) {
                     var sizeStream = declaration.ReadGroup(ResourceStrings.GetString(-1851401814)).FoldConstants();
-                    Token.TokenKind[] sizeKinds = {Token.TokenKind.Number, Token.TokenKind.Address};
+                    Token.TokenKind[] sizeKinds = {Token.TokenKind.Byte, Token.TokenKind.Word};
                     var size = sizeStream.ExpectKind(sizeKinds).ToNumber();
                     // A zero size is rejected. The error is reported at the statement keyword, not
                     // at the size expression.
@@ -359,7 +359,7 @@ sealed partial class ExpressionFormatter {
                             var groups = declaration.ReadGroup(ResourceStrings.GetString(-1851401751)).SplitGroups(ResourceStrings.GetString(-1851401553));
                             const bool strict = true;
                             var opener = open;
-                            Token.TokenKind[] kinds = {Token.TokenKind.Number, Token.TokenKind.Character};
+                            Token.TokenKind[] kinds = {Token.TokenKind.Byte, Token.TokenKind.Char};
                             callTable = callTable + new Instruction2(entry, kind, Instruction2.OperandSize.Values, TokenStream.ExtractSingleTokens(groups, strict, opener, kinds));
                             declaration.RequireEnd();
                         }
@@ -368,7 +368,7 @@ sealed partial class ExpressionFormatter {
                         var groups = declaration.ReadGroup(ResourceStrings.GetString(-1851401751)).SplitGroups(ResourceStrings.GetString(-1851401553));
                         const bool strict = true;
                         var opener = open;
-                        Token.TokenKind[] kinds = {Token.TokenKind.Number, Token.TokenKind.Address, Token.TokenKind.String, Token.TokenKind.Identifier};
+                        Token.TokenKind[] kinds = {Token.TokenKind.Byte, Token.TokenKind.Word, Token.TokenKind.String, Token.TokenKind.Identifier};
                         var values = TokenStream.ExtractSingleTokens(groups, strict, opener, kinds);
                         // The end of the declaration is checked before the values are registered.
                         // Strings are interned and identifiers are recorded as references.
@@ -393,7 +393,7 @@ sealed partial class ExpressionFormatter {
                 var entry = DeclareOrUpdateSymbol(nameStream.ExpectKind(nameKinds));
                 if (declaration.ExpectAnyText(new[] {ResourceStrings.GetString(-1851401806), ResourceStrings.GetString(-1851401771)}).GetText() == ResourceStrings.GetString(-1851401806)) {
                     var sizeStream = declaration.ReadGroup(ResourceStrings.GetString(-1851401814)).FoldConstants();
-                    Token.TokenKind[] sizeKinds = {Token.TokenKind.Number, Token.TokenKind.Address};
+                    Token.TokenKind[] sizeKinds = {Token.TokenKind.Byte, Token.TokenKind.Word};
                     var size = sizeStream.ExpectKind(sizeKinds).ToNumber();
                     if (size == 0) {
                         new FatalError(FatalError.ErrorCode.ZeroSize, token);
@@ -507,7 +507,7 @@ sealed partial class ExpressionFormatter {
             stream.Advance(1);
             stream.ExpectText(ResourceStrings.GetString(-1851400661));
             string condition;
-            list.AddRange(Format(stream.ReadGroup(ResourceStrings.GetString(-1851400669)), Instruction.Cardinality.Single, true, true, out condition));
+            list.AddRange(Format(stream.ReadGroup(ResourceStrings.GetString(-1851400669)), Instruction.Cardinality.Byte, true, true, out condition));
             // Prefixing 'n' inverts a Z80 condition code such as z into nz. The Replace then
             // normalizes the text, so the jump skips the block exactly when the condition does not
             // hold.
@@ -542,7 +542,7 @@ sealed partial class ExpressionFormatter {
             // on every pass.
             list.Add(ResourceStrings.GetString(-1851400595) + startLabel + ':');
             string condition;
-            list.AddRange(Format(stream.ReadGroup(ResourceStrings.GetString(-1851400669)), Instruction.Cardinality.Single, true, true, out condition));
+            list.AddRange(Format(stream.ReadGroup(ResourceStrings.GetString(-1851400669)), Instruction.Cardinality.Byte, true, true, out condition));
             list.Add(ResourceStrings.GetString(-1851402747) + ('n' + condition).Replace(ResourceStrings.GetString(-1851402701), string.Empty) + ResourceStrings.GetString(-1851402710) + endLabel +
                      ResourceStrings.GetString(-1851402720));
             stream.RequireTokenAvailable();
@@ -561,7 +561,7 @@ sealed partial class ExpressionFormatter {
             stream.ExpectText(ResourceStrings.GetString(-1851402585));
             stream.ExpectText(ResourceStrings.GetString(-1851400661));
             string condition;
-            list.AddRange(Format(stream.ReadGroup(ResourceStrings.GetString(-1851400669)), Instruction.Cardinality.Single, true, true, out condition));
+            list.AddRange(Format(stream.ReadGroup(ResourceStrings.GetString(-1851400669)), Instruction.Cardinality.Byte, true, true, out condition));
             // Unlike the other loops, the condition is not inverted here: the jump back to the
             // loop label is taken while the condition holds.
             list.Add(ResourceStrings.GetString(-1851402747) + condition + ResourceStrings.GetString(-1851402710) + loopLabel + ResourceStrings.GetString(-1851402241));
@@ -580,7 +580,7 @@ sealed partial class ExpressionFormatter {
                     new FatalError(FatalError.ErrorCode.UnexpectedEnd, token);
                 }
 
-                list.AddRange(EmitChildren(group, Instruction.Cardinality.Single, false));
+                list.AddRange(EmitChildren(group, Instruction.Cardinality.Byte, false));
             }
 
             // The initializer groups above are emitted once, before the start label, so they do
@@ -592,7 +592,7 @@ sealed partial class ExpressionFormatter {
             if (conditionStream.Count() > 0) {
                 list.Add(ResourceStrings.GetString(-1851403173));
                 string condition;
-                list.AddRange(Format(conditionStream, Instruction.Cardinality.Single, true, true, out condition));
+                list.AddRange(Format(conditionStream, Instruction.Cardinality.Byte, true, true, out condition));
                 list.Add(ResourceStrings.GetString(-1851402747) + ('n' + condition).Replace(ResourceStrings.GetString(-1851402701), string.Empty) + ResourceStrings.GetString(-1851402710) +
                          endLabel + ResourceStrings.GetString(-1851402720));
             }
@@ -603,7 +603,7 @@ sealed partial class ExpressionFormatter {
                     new FatalError(FatalError.ErrorCode.UnexpectedEnd, token);
                 }
 
-                increments.AddRange(EmitChildren(group, Instruction.Cardinality.Single, false));
+                increments.AddRange(EmitChildren(group, Instruction.Cardinality.Byte, false));
             }
 
             list.Add(ResourceStrings.GetString(-1851403197));
@@ -619,7 +619,7 @@ sealed partial class ExpressionFormatter {
             list.Add(ResourceStrings.GetString(-1851401733) + stream.ReadRemainingText(ResourceStrings.GetString(-1851400669)));
             stream.Advance(1);
             stream.ExpectText(ResourceStrings.GetString(-1851400661));
-            list.AddRange(EmitChildren(stream.ReadGroup(ResourceStrings.GetString(-1851400669)), Instruction.Cardinality.Single, true));
+            list.AddRange(EmitChildren(stream.ReadGroup(ResourceStrings.GetString(-1851400669)), Instruction.Cardinality.Byte, true));
             list.Add(ResourceStrings.GetString(-1851400595) + startLabel + ResourceStrings.GetString(-1851403045) + endLabel + ResourceStrings.GetString(-1851403065));
             stream.RequireTokenAvailable();
             list.Add(ResourceStrings.GetString(-1851403132));
@@ -650,7 +650,7 @@ sealed partial class ExpressionFormatter {
                 list.Add('_' + token.GetText() + ':');
             } else {
                 list.Add(ResourceStrings.GetString(-1851401733) + stream.ReadRemainingText(ResourceStrings.GetString(-1851400645)));
-                list.AddRange(EmitChildren(stream.ReadGroup(ResourceStrings.GetString(-1851400645)), Instruction.Cardinality.Single, false));
+                list.AddRange(EmitChildren(stream.ReadGroup(ResourceStrings.GetString(-1851400645)), Instruction.Cardinality.Byte, false));
             }
 
             if (!new ValueSet<string>(new[] {ResourceStrings.GetString(-1851401942), ResourceStrings.GetString(-1851401948), ResourceStrings.GetString(-1851401779), ResourceStrings.GetString(-1851401759), ResourceStrings.GetString(-1851401828),

@@ -111,20 +111,14 @@ internal sealed partial class FatalError
         Environment.Exit(1);
     }
 
-    // Errors of the compiler; the value indexes the message table, and each stage's name for an
-    // error is an alias of it
+    // Errors of the compiler; the value indexes the message table
     public enum ErrorCode
     {
         ValueOutOfRange,
         InvalidExpression,
         ExpressionWithoutEffect,
-        ExpressionHasNoEffect = ExpressionWithoutEffect,
-        ASSERT_FAILED = ExpressionWithoutEffect,
         MissingOperand,
         InvalidOperand,
-        InvalidOperands = InvalidOperand,
-        INVALID_DEREF_EXPR = InvalidOperand,
-        UNIMPLEMENTED = InvalidOperand,
         NameInUse,
         VariableRedefined,
         MacroRedefined,
@@ -137,11 +131,8 @@ internal sealed partial class FatalError
         TooManyParameters,
         WrongParameterCount,
         UnexpectedEnd,
-        INTERNAL_ERROR = UnexpectedEnd,
         UnexpectedToken,
-        EXPR_STACK_UNDERFLOW = UnexpectedToken,
         UnbalancedParentheses,
-        MismatchedBrackets = UnbalancedParentheses,
         FileNotFound,
         UnknownDefinition,
         OptionalDefinition,
@@ -149,10 +140,8 @@ internal sealed partial class FatalError
         UnterminatedString,
         ExtraTokens,
         WrongArgumentCount,
-        PARAM_COUNT_MISMATCH = WrongArgumentCount,
         DivisionByZero,
-        IncompleteConditional,
-        MISSING_OPERANDS = IncompleteConditional
+        IncompleteConditional
     }
 
     // Errors of the assembler; the value indexes the message table. The first and the last share
@@ -160,7 +149,6 @@ internal sealed partial class FatalError
     public enum DiagnosticCode
     {
         Overflow,
-        InvalidValue = Overflow,
         UndefinedSymbol,
         SyntaxError,
         InvalidLabel,

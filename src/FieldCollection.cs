@@ -46,16 +46,16 @@ sealed class FieldCollection
                 if (entry.GetKind() == 0) {
                     value = "ebJ.bytevars!";
 
-                    if (entry.GetToken().GetKind() == Token.TokenKind.ByteNumber)
+                    if (entry.GetToken().GetKind() == Token.TokenKind.Byte)
                         value += entry.GetToken().ToNumber();
                     else
                         value += entry.GetToken().ToCharCode();
                 } else {
                     value = "ebJ.wordvars!";
 
-                    if (entry.GetToken().GetKind() == Token.TokenKind.ByteNumber || entry.GetToken().GetKind() == Token.TokenKind.WordNumber)
+                    if (entry.GetToken().GetKind() == Token.TokenKind.Byte || entry.GetToken().GetKind() == Token.TokenKind.Word)
                         value += entry.GetToken().ToNumber();
-                    else if (entry.GetToken().GetKind() == Token.TokenKind.Character)
+                    else if (entry.GetToken().GetKind() == Token.TokenKind.Char)
                         value += entry.GetToken().ToCharCode();
                     else if (entry.GetToken().GetKind() == Token.TokenKind.String)
                         value += "[" + pool.Intern(entry.GetToken().GetText());

@@ -206,7 +206,7 @@ internal sealed class IlAssembler
                     // Every operand must be a byte value, and each emits exactly one byte.
                     if (!item.IsByteValue ())
                     {
-                        new FatalError (FatalError.DiagnosticCode.InvalidValue, sourceLocation);
+                        new FatalError (FatalError.DiagnosticCode.Overflow, sourceLocation);
                     }
                     code.Add (item.ToByte (finalPass));
                 }
@@ -219,7 +219,7 @@ internal sealed class IlAssembler
                     // ToWordBytes returns them.
                     if (!item.IsWordValue ())
                     {
-                        new FatalError (FatalError.DiagnosticCode.InvalidValue, sourceLocation);
+                        new FatalError (FatalError.DiagnosticCode.Overflow, sourceLocation);
                     }
                     code.AddRange (item.ToWordBytes (finalPass));
                 }

@@ -100,7 +100,7 @@ internal sealed partial class Instruction
         {
             text = ResourceStrings.GetString(-1851397226) + operands[0].GetText();
         }
-        else if (kind == NodeKind.Label)
+        else if (kind == NodeKind.Address)
         {
             text = ResourceStrings.GetString(-1851397192) + operands[0].GetText();
         }
@@ -108,7 +108,7 @@ internal sealed partial class Instruction
         {
             text = ResourceStrings.GetString(-1851397215) + operands[0].GetText();
         }
-        else if (kind == NodeKind.Module)
+        else if (kind == NodeKind.Call)
         {
             text = ResourceStrings.GetString(-1851398067) + operands[0].GetText();
         }
@@ -116,7 +116,7 @@ internal sealed partial class Instruction
         {
             text = ResourceStrings.GetString(-1851398019) + TextFormat.EscapeChars(operands[0].GetText());
         }
-        else if (kind == NodeKind.Symbol)
+        else if (kind == NodeKind.Text)
         {
             text = ResourceStrings.GetString(-1851398117) + operands[0].GetText();
         }
@@ -124,60 +124,42 @@ internal sealed partial class Instruction
         {
             text = ResourceStrings.GetString(-1851398122) + operands[0].GetText();
         }
-        else if (kind == NodeKind.WideText)
+        else if (kind == NodeKind.Character)
         {
             text = ResourceStrings.GetString(-1851398081) + TextFormat.EscapeChars(operands[0].GetText());
         }
-        else if (kind == NodeKind.Offset)
+        else if (kind == NodeKind.Variable)
         {
-            // Single width selects one size word, every other width the other.
-            text = (width == Cardinality.Single ? ResourceStrings.GetString(-1851401828) : ResourceStrings.GetString(-1851401847)) +
+            // Byte width selects one size word, every other width the other.
+            text = (width == Cardinality.Byte ? ResourceStrings.GetString(-1851401828) : ResourceStrings.GetString(-1851401847)) +
                 ResourceStrings.GetString(-1851398112) +
                 operands[0].GetText();
         }
         else
         {
             // This branch reads no operand, so it also serves instructions built without operands.
-            text = (width == Cardinality.Single ? ResourceStrings.GetString(-1851401828) : ResourceStrings.GetString(-1851401847)) +
+            text = (width == Cardinality.Byte ? ResourceStrings.GetString(-1851401828) : ResourceStrings.GetString(-1851401847)) +
                 ' ' +
-                (qualifier == Mode.Direct ? ResourceStrings.GetString(-1851397949) : ResourceStrings.GetString(-1851397929)) +
+                (qualifier == Mode.Value ? ResourceStrings.GetString(-1851397949) : ResourceStrings.GetString(-1851397929)) +
                 ResourceStrings.GetString(-1851397891);
         }
 
         return text;
     }
 
-    // Kinds of instruction; each stage's name for a kind is an alias of it
+    // Kinds of instruction
     public enum NodeKind
     {
         Number,
-        Constant = Number,
-        INT = Number,
         Character,
-        CHAR = Character,
-        WideText = Character,
         Text,
-        Symbol = Text,
-        STRING = Text,
         Variable,
-        VAR = Variable,
-        Offset = Variable,
         Call,
-        CALL = Call,
-        LabelText = Call,
-        Module = Call,
         Address,
-        LABEL = Address,
-        Label = Address,
-        AmbSymbol = Address,
         Computed,
-        NAV = Computed,
         UnaryOperator,
-        OpUnary = UnaryOperator,
         BinaryOperator,
-        OpInfix = BinaryOperator,
         Parenthesis,
-        OpAssignment = Parenthesis,
         Register,
         Size
     }
@@ -186,11 +168,7 @@ internal sealed partial class Instruction
     public enum Mode
     {
         Value,
-        REF = Value,
-        Direct = Value,
         Address,
-        Reference = Address,
-        NONE = Address,
         Variable
     }
 
@@ -198,12 +176,7 @@ internal sealed partial class Instruction
     public enum Cardinality
     {
         Byte,
-        REF = Byte,
-        Single = Byte,
-        One = Byte,
-        Word,
-        REF_OPT = Word,
-        Two = Word
+        Word
     }
 
     // Position of a unary operator relative to its operand

@@ -47,7 +47,7 @@ sealed partial class Instruction2
 			// Strings stand for the label of their pooled text and identifiers for their label.
 			List<string> values = new List<string>();
 			foreach(Token arg in args) {
-				if(arg.GetKind() == Token.TokenKind.Character)
+				if(arg.GetKind() == Token.TokenKind.Char)
 					values.Add(arg.ToCharCode().ToString());
 				else if(arg.GetKind() == Token.TokenKind.String)
 					values.Add(ResourceStrings.GetString(-1851400595) + pool.Intern(arg.GetText()));

@@ -8,16 +8,16 @@ internal static class Markers
     public enum TokenKind
     {
         None = -1,
-        OpenParen, ParenthesisOpen = OpenParen, OpenParenthesis = OpenParen,
-        CloseParen, ParenthesisClose = CloseParen, Delimiter = CloseParen,
-        SquareOpen, OpenBracket = SquareOpen,
-        SquareClose, Register = SquareClose,
-        OpenBrace, BracketOpen = OpenBrace,
-        CloseBrace, BracketClose = CloseBrace,
+        OpenParen,
+        CloseParen,
+        SquareOpen,
+        SquareClose,
+        OpenBrace,
+        CloseBrace,
         Comma,
         Semicolon,
         Colon,
-        Assign, Assignment = Assign
+        Assign
     }
 
     private static string[] texts = new string[] { "(", ")", "[", "]", "{", "}", ",", ";", ":", "=" };

@@ -138,7 +138,7 @@ internal sealed class OpcodeExecutor : SourceNode
                     CheckArgTypes(new bool[] { first_operand.NeedsCopy() });
                     stack.Push(new ArgumentBinding(
                         String.Format(ResourceStrings.GetString(-1851421334), first_operand.ToCodeText()),
-                        ArgumentBinding.ConversionKind.BytePointer));
+                        ArgumentBinding.ConversionKind.ByteExpression));
                 }
                 else
                 {
@@ -160,7 +160,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 CheckArgTypes(new bool[] { first_operand.NeedsCopy() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421429), first_operand.ToCodeText()),
-                    ArgumentBinding.ConversionKind.WordPointer));
+                    ArgumentBinding.ConversionKind.WordExpression));
                 break;
 
             case OpcodeTable.OpCode.MultiplyAssign:

@@ -185,7 +185,7 @@ internal sealed class Expression
                 if (operators.Any())
                     operators.Pop();
                 else
-                    ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.UnbalancedParenthesis);
+                    ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.UnbalancedParentheses);
                 reader.Skip(1);
             }
             else if (reader.Current().Is(Token2.TokenFlag.Operator))
@@ -215,7 +215,7 @@ internal sealed class Expression
                 // An identifier right after Defined is marked skipped and not resolved against the
                 // table.
                 output.Add(new ItemNode(reader.Current(), symbols,
-                    reader.Previous() != null && reader.Previous().Is(OpcodeTable.OpCode.Defined), owner));
+                    reader.Previous() != null && reader.Previous().Is(OpcodeTable.OpCode.MemberAccess), owner));
                 reader.Skip(1);
             }
             else
@@ -228,7 +228,7 @@ internal sealed class Expression
         {
             OperandNode node = operators.Pop();
             if (node.IsOpening())
-                ScriptException.ThrowAtSource(node.GetToken(), ScriptException.ErrorCode.UnbalancedParenthesis);
+                ScriptException.ThrowAtSource(node.GetToken(), ScriptException.ErrorCode.UnbalancedParentheses);
             output.Add(node);
         }
         return output.ToArray();

@@ -13,7 +13,7 @@ internal sealed partial class ExpressionFormatter
 
             switch (token.GetKind())
             {
-                case Token.TokenKind.Op:
+                case Token.TokenKind.Operator:
                     // One of two operator texts counts as postfix when it follows a symbol or a
                     // closing group token; every other operator, and those two anywhere else, are
                     // prefix.
@@ -25,53 +25,53 @@ internal sealed partial class ExpressionFormatter
                     // A unary operator other than those two needs an operand after it. End of
                     // input, a closing group token, or most operators next is a MissingOperand
                     // error; two operator texts are still allowed to follow.
-                    if (Instruction.NodeKind.OpUnary == result[result.Count - 1].GetKind() && !(ResourceStrings.GetString(-1851402829) == token.GetText() || ResourceStrings.GetString(-1851402838) == token.GetText()) && (stream.Lookahead() == null || (Token.TokenKind.Op == stream.Lookahead().GetKind() && ResourceStrings.GetString(-1851401569) != stream.Lookahead().GetText() && ResourceStrings.GetString(-1851402847) != stream.Lookahead().GetText()) || ResourceStrings.GetString(-1851400669) == stream.Lookahead().GetText()))
+                    if (Instruction.NodeKind.UnaryOperator == result[result.Count - 1].GetKind() && !(ResourceStrings.GetString(-1851402829) == token.GetText() || ResourceStrings.GetString(-1851402838) == token.GetText()) && (stream.Lookahead() == null || (Token.TokenKind.Operator == stream.Lookahead().GetKind() && ResourceStrings.GetString(-1851401569) != stream.Lookahead().GetText() && ResourceStrings.GetString(-1851402847) != stream.Lookahead().GetText()) || ResourceStrings.GetString(-1851400669) == stream.Lookahead().GetText()))
                         new FatalError(FatalError.ErrorCode.MissingOperand, token);
 
                     stream.Advance(1);
                     break;
 
-                case Token.TokenKind.ByteNumber:
+                case Token.TokenKind.Byte:
                     result.Add(new Instruction(
                                new List<Token> { token },
                                Instruction.NodeKind.Number,
                                Instruction.Mode.Value,
-                               Instruction.Cardinality.One));
+                               Instruction.Cardinality.Byte));
 
                     stream.Advance(1);
                     break;
 
-                case Token.TokenKind.WordNumber:
+                case Token.TokenKind.Word:
                     result.Add(new Instruction(
                                new List<Token> { token },
                                Instruction.NodeKind.Number,
                                Instruction.Mode.Value,
-                               Instruction.Cardinality.Two));
+                               Instruction.Cardinality.Word));
 
                     stream.Advance(1);
                     break;
 
-                case Token.TokenKind.Character:
+                case Token.TokenKind.Char:
                     result.Add(new Instruction(
                                new List<Token> { token },
                                Instruction.NodeKind.Character,
                                Instruction.Mode.Value,
-                               Instruction.Cardinality.One));
+                               Instruction.Cardinality.Byte));
 
                     stream.Advance(1);
                     break;
 
-                case Token.TokenKind.Text:
+                case Token.TokenKind.String:
                     result.Add(new Instruction(
                                new List<Token> { token },
                                Instruction.NodeKind.Text,
                                Instruction.Mode.Value,
-                               Instruction.Cardinality.Two));
+                               Instruction.Cardinality.Word));
 
                     stream.Advance(1);
                     break;
 
-                case Token.TokenKind.Bracket:
+                case Token.TokenKind.Symbol:
                     result.Add(new Instruction(
                                new List<Token> { stream.ExpectAnyText(new[] { ResourceStrings.GetString(-1851400661), ResourceStrings.GetString(-1851400669) }) }));
 
@@ -118,9 +118,9 @@ internal sealed partial class ExpressionFormatter
                         // yields two bytes.
                         result.Add(new Instruction(
                                    list,
-                                   Instruction.NodeKind.LabelText,
+                                   Instruction.NodeKind.Call,
                                    Instruction.Mode.Value,
-                                   0 == definition.GetRoot() ? Instruction.Cardinality.One : Instruction.Cardinality.Two));
+                                   0 == definition.GetRoot() ? Instruction.Cardinality.Byte : Instruction.Cardinality.Word));
 
                         definition.SetVisited(true);
                     }
@@ -132,9 +132,9 @@ internal sealed partial class ExpressionFormatter
 
                         result.Add(new Instruction(
                                    new List<Token> { token },
-                                   Instruction.NodeKind.AmbSymbol,
+                                   Instruction.NodeKind.Address,
                                    Instruction.Mode.Value,
-                                   Instruction.Cardinality.Two));
+                                   Instruction.Cardinality.Word));
 
                         stream.Advance(1);
                     }
@@ -156,8 +156,8 @@ internal sealed partial class ExpressionFormatter
         // Values from -128 to 255 fit in one byte, whether signed or unsigned. -128 and 255 give
         // One, while -129 and 256 give Two.
         return value < -128 || value > 255
-               ? Instruction.Cardinality.Two
-               : Instruction.Cardinality.One;
+               ? Instruction.Cardinality.Word
+               : Instruction.Cardinality.Byte;
     }
 
     private static Instruction.NodeKind ClassifyOperand(TokenStream stream)
@@ -166,15 +166,15 @@ internal sealed partial class ExpressionFormatter
 
         // Find out what type of operator this token is
         if (ResourceStrings.GetString(-1851401577) == text || ResourceStrings.GetString(-1851401545) == text)
-            return Instruction.NodeKind.OpAssignment;
+            return Instruction.NodeKind.Parenthesis;
 
         // Three operator texts are infix only when the previous token is neither an operator nor
         // an opening group token. At the start of the stream, or after such a token, they are
         // unary. A fixed set of other texts is always unary.
-        if (ResourceStrings.GetString(-1851402829) != text && ResourceStrings.GetString(-1851402838) != text && ResourceStrings.GetString(-1851401593) != text && ResourceStrings.GetString(-1851402847) != text && ResourceStrings.GetString(-1851403688) != text && (ResourceStrings.GetString(-1851400511) != text && ResourceStrings.GetString(-1851401569) != text && ResourceStrings.GetString(-1851401585) != text || null != stream.Previous() && Token.TokenKind.Op != stream.Previous().GetKind() && ResourceStrings.GetString(-1851400661) != stream.Previous().GetText()))
-            return Instruction.NodeKind.OpInfix;       // This is an infix operator
+        if (ResourceStrings.GetString(-1851402829) != text && ResourceStrings.GetString(-1851402838) != text && ResourceStrings.GetString(-1851401593) != text && ResourceStrings.GetString(-1851402847) != text && ResourceStrings.GetString(-1851403688) != text && (ResourceStrings.GetString(-1851400511) != text && ResourceStrings.GetString(-1851401569) != text && ResourceStrings.GetString(-1851401585) != text || null != stream.Previous() && Token.TokenKind.Operator != stream.Previous().GetKind() && ResourceStrings.GetString(-1851400661) != stream.Previous().GetText()))
+            return Instruction.NodeKind.BinaryOperator;       // This is an infix operator
 
-        return Instruction.NodeKind.OpUnary;       // This is a unary operator
+        return Instruction.NodeKind.UnaryOperator;       // This is a unary operator
     }
 
     /// <summary>
@@ -207,15 +207,15 @@ internal sealed partial class ExpressionFormatter
             {
                 if (new List<Instruction.NodeKind>
                 {
-                    Instruction.NodeKind.OpUnary,
-                    Instruction.NodeKind.OpInfix,
-                    Instruction.NodeKind.OpAssignment
+                    Instruction.NodeKind.UnaryOperator,
+                    Instruction.NodeKind.BinaryOperator,
+                    Instruction.NodeKind.Parenthesis
                 }
                 .Contains(instruction.GetKind()))
                 {
                     // Equal precedence pops the stacked operator first, so it groups left, for
                     // every level above 1. Only level 1 and unary operators group right.
-                    while (0 < operators.Count && ResourceStrings.GetString(-1851400661) != operators.Peek().FirstOperand().GetText() && (GetPrecedence(operators.Peek()) > GetPrecedence(instruction) || (GetPrecedence(operators.Peek()) == GetPrecedence(instruction) && GetPrecedence(operators.Peek()) > 1 && Instruction.NodeKind.OpUnary != instruction.GetKind())))
+                    while (0 < operators.Count && ResourceStrings.GetString(-1851400661) != operators.Peek().FirstOperand().GetText() && (GetPrecedence(operators.Peek()) > GetPrecedence(instruction) || (GetPrecedence(operators.Peek()) == GetPrecedence(instruction) && GetPrecedence(operators.Peek()) > 1 && Instruction.NodeKind.UnaryOperator != instruction.GetKind())))
                         output.Add(operators.Pop());
 
                     operators.Push(instruction);
@@ -242,7 +242,7 @@ internal sealed partial class ExpressionFormatter
         string text = instruction.FirstOperand().GetText();
 
         // Unary operators outrank every binary one, whatever their text.
-        if (Instruction.NodeKind.OpUnary == instruction.GetKind()) return 13;
+        if (Instruction.NodeKind.UnaryOperator == instruction.GetKind()) return 13;
 
         if (ResourceStrings.GetString(-1851401569) == text || ResourceStrings.GetString(-1851401497) == text || ResourceStrings.GetString(-1851404567) == text) return 12;
 

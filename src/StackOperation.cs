@@ -32,10 +32,10 @@ sealed partial class StackOperation : OperandNode
    {
       // Besides binary operators, the list holds the unary and ternary ones: EXCLAMATION, TILDE,
       // QUESTION and COLON.
-      OpcodeTable.OpCode[] binops = new OpcodeTable.OpCode[] { OpcodeTable.OpCode.AND, OpcodeTable.OpCode.ANDAND, OpcodeTable.OpCode.ASTERISK, OpcodeTable.OpCode.XOR, OpcodeTable.OpCode.COLON, OpcodeTable.OpCode.DOT, 
-      OpcodeTable.OpCode.EQUALEQUAL, OpcodeTable.OpCode.EXCLAMATION, OpcodeTable.OpCode.NOTEQUAL, OpcodeTable.OpCode.GREATER, OpcodeTable.OpCode.GREATEREQUAL, OpcodeTable.OpCode.GREATERGREATER, 
-      OpcodeTable.OpCode.LESS, OpcodeTable.OpCode.LESSEQUAL, OpcodeTable.OpCode.LESSLESS, OpcodeTable.OpCode.MINUS, OpcodeTable.OpCode.PERCENT, OpcodeTable.OpCode.PLUS, 
-      OpcodeTable.OpCode.QUESTION, OpcodeTable.OpCode.SLASH, OpcodeTable.OpCode.TILDE, OpcodeTable.OpCode.OR, OpcodeTable.OpCode.OROR};
+      OpcodeTable.OpCode[] binops = new OpcodeTable.OpCode[] { OpcodeTable.OpCode.And, OpcodeTable.OpCode.LogicalAnd, OpcodeTable.OpCode.Multiply, OpcodeTable.OpCode.Xor, OpcodeTable.OpCode.Conditional, OpcodeTable.OpCode.MemberAccess, 
+      OpcodeTable.OpCode.Equal, OpcodeTable.OpCode.Not, OpcodeTable.OpCode.NotEqual, OpcodeTable.OpCode.Greater, OpcodeTable.OpCode.GreaterOrEqual, OpcodeTable.OpCode.ShiftRight, 
+      OpcodeTable.OpCode.Less, OpcodeTable.OpCode.LessOrEqual, OpcodeTable.OpCode.ShiftLeft, OpcodeTable.OpCode.Minus, OpcodeTable.OpCode.Modulo, OpcodeTable.OpCode.Plus, 
+      OpcodeTable.OpCode.Question, OpcodeTable.OpCode.Divide, OpcodeTable.OpCode.Complement, OpcodeTable.OpCode.Or, OpcodeTable.OpCode.LogicalOr};
       OpcodeHolder holder = new OpcodeHolder();
       holder.Opcode = op;
       return binops.Any(holder.Matches);
@@ -59,25 +59,25 @@ sealed partial class StackOperation : OperandNode
 
       switch(op)
       {
-         case OpcodeTable.OpCode.AND:
+         case OpcodeTable.OpCode.And:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             instructions.Push(new ItemNode(param1.GetFormatter().GetValue() & param2.GetFormatter().GetValue()));
             break;
-         case OpcodeTable.OpCode.ANDAND:
+         case OpcodeTable.OpCode.LogicalAnd:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             // Both operands are already constants, so nothing short-circuits. Any non-zero value
             // counts as true and the result is 0 or 1, e.g. 5 && 3 gives 1.
             instructions.Push(new ItemNode(param1.GetFormatter().GetValue() == 0 || param2.GetFormatter().GetValue() == 0 ? 0 : 1));
             break;
-         case OpcodeTable.OpCode.ASTERISK:
+         case OpcodeTable.OpCode.Multiply:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             instructions.Push(new ItemNode(ByteValue.ValidateRange(param1.GetFormatter().GetValue() * param2.GetFormatter().GetValue(), this.token)));
             break;
-         case OpcodeTable.OpCode.XOR:
+         case OpcodeTable.OpCode.Xor:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             instructions.Push(new ItemNode(param1.GetFormatter().GetValue() ^ param2.GetFormatter().GetValue()));
             break;
-         case OpcodeTable.OpCode.COLON:
+         case OpcodeTable.OpCode.Conditional:
             // && binds tighter than ||, so the branches pass when both are numeric or when either
             // one is text. The condition itself must be numeric.
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() && param3.IsFormatted() || param2.IsText() || param3.IsText() });
@@ -85,7 +85,7 @@ sealed partial class StackOperation : OperandNode
             // pushed unchanged: 0 ? 4 : 9 gives 9.
             instructions.Push(param1.GetFormatter().GetValue() == 0 ? param3 : param2);
             break;
-         case OpcodeTable.OpCode.DOT:
+         case OpcodeTable.OpCode.MemberAccess:
             this.checkOperands(new bool[] { param1.IsBlockContent(), param2.IsSkipped() });
             GroupNode group = (GroupNode)param1.GetContent();
             // The third argument is true when the group is not the compiler symbol's own group.
@@ -97,7 +97,7 @@ sealed partial class StackOperation : OperandNode
             instructions.Push(new ItemNode(sym));
             sym.AddChild(compilerSymbol);
             break;
-         case OpcodeTable.OpCode.EQUALEQUAL:
+         case OpcodeTable.OpCode.Equal:
             // The left operand's kind picks numeric or text comparison. The right operand must be
             // the same kind, or InvalidOperand is raised. Text equality with == is ordinal.
             if (param1.IsFormatted())
@@ -111,11 +111,11 @@ sealed partial class StackOperation : OperandNode
                instructions.Push(new ItemNode(param1.GetText() == param2.GetText() ? 1 : 0));
             }
             break;
-         case OpcodeTable.OpCode.EXCLAMATION:
+         case OpcodeTable.OpCode.Not:
             this.checkOperands(new bool[] { param1.IsFormatted() });
             instructions.Push(new ItemNode(param1.GetFormatter().GetValue() != 0 ? 0 : 1));
             break;
-         case OpcodeTable.OpCode.NOTEQUAL:
+         case OpcodeTable.OpCode.NotEqual:
             if (param1.IsFormatted())
             {
                checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
@@ -127,7 +127,7 @@ sealed partial class StackOperation : OperandNode
                instructions.Push(new ItemNode(param1.GetText() != param2.GetText() ? 1 : 0));
             }
             break;
-         case OpcodeTable.OpCode.GREATER:
+         case OpcodeTable.OpCode.Greater:
             if (param1.IsFormatted())
             {
                checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
@@ -141,7 +141,7 @@ sealed partial class StackOperation : OperandNode
                instructions.Push(new ItemNode(param1.GetText().CompareTo(param2.GetText()) > 0 ? 1 : 0));
             }
             break;
-         case OpcodeTable.OpCode.GREATEREQUAL:
+         case OpcodeTable.OpCode.GreaterOrEqual:
             if (param1.IsFormatted())
             {
                checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
@@ -154,12 +154,12 @@ sealed partial class StackOperation : OperandNode
                instructions.Push(new ItemNode(param1.GetText().CompareTo(param2.GetText()) < 0 ? 0 : 1));
             }
             break;
-         case OpcodeTable.OpCode.GREATERGREATER:
+         case OpcodeTable.OpCode.ShiftRight:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             // Shift results go through ValidateRange with the operator token, like +, - and *.
             instructions.Push(new ItemNode(ByteValue.ValidateRange(param1.GetFormatter().GetValue() >> param2.GetFormatter().GetValue(), this.token)));
             break;
-         case OpcodeTable.OpCode.LESS:
+         case OpcodeTable.OpCode.Less:
             if (param1.IsFormatted())
             {
                checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
@@ -171,7 +171,7 @@ sealed partial class StackOperation : OperandNode
                instructions.Push(new ItemNode(param1.GetText().CompareTo(param2.GetText()) < 0 ? 1 : 0));
             }
             break;
-         case OpcodeTable.OpCode.LESSEQUAL:
+         case OpcodeTable.OpCode.LessOrEqual:
             if (param1.IsFormatted())
             {
                checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
@@ -183,11 +183,11 @@ sealed partial class StackOperation : OperandNode
                instructions.Push(new ItemNode(param1.GetText().CompareTo(param2.GetText()) > 0 ? 0 : 1));
             }
             break;
-         case OpcodeTable.OpCode.LESSLESS:
+         case OpcodeTable.OpCode.ShiftLeft:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             instructions.Push(new ItemNode(ByteValue.ValidateRange(param1.GetFormatter().GetValue() << param2.GetFormatter().GetValue(), this.token)));
             break;
-         case OpcodeTable.OpCode.MINUS:
+         case OpcodeTable.OpCode.Minus:
             bool[] minusConstRequired = new bool[] { param1.IsFormatted() };
             // With one operand this is negation and param2 is null. That is why param2 is checked
             // separately, and only in the binary branch; putting it in this array would
@@ -204,7 +204,7 @@ sealed partial class StackOperation : OperandNode
                instructions.Push(new ItemNode(ByteValue.ValidateRange(param1.GetFormatter().GetValue() - param2.GetFormatter().GetValue(), this.token)));
             }
             break;
-         case OpcodeTable.OpCode.PERCENT:
+         case OpcodeTable.OpCode.Modulo:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             // Zero is checked first, so a zero divisor becomes a DivisionByZero compile error
             // instead of a DivideByZeroException. Integer % keeps the dividend's sign: -7 % 2
@@ -215,7 +215,7 @@ sealed partial class StackOperation : OperandNode
             }
             instructions.Push(new ItemNode(param1.GetFormatter().GetValue() % param2.GetFormatter().GetValue()));
             break;
-         case OpcodeTable.OpCode.PLUS:
+         case OpcodeTable.OpCode.Plus:
             // A numeric left operand means unary plus or numeric addition. Otherwise both operands
             // must be text and are concatenated; unary plus on text is an invalid operand.
             if (param1.IsFormatted())
@@ -237,7 +237,7 @@ sealed partial class StackOperation : OperandNode
                instructions.Push(new ItemNode(param1.GetText() + param2.GetText()));
             }
             break;
-         case OpcodeTable.OpCode.SLASH:
+         case OpcodeTable.OpCode.Divide:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             // This is the same zero check as for %. Integer division truncates toward zero, so -7
             // / 2 gives -3.
@@ -247,17 +247,17 @@ sealed partial class StackOperation : OperandNode
             }
             instructions.Push(new ItemNode(param1.GetFormatter().GetValue() / param2.GetFormatter().GetValue()));
             break;
-         case OpcodeTable.OpCode.TILDE:
+         case OpcodeTable.OpCode.Complement:
             this.checkOperands(new bool[] { param1.IsFormatted() });
             // The complement of a non-negative value is negative, e.g. ~5 gives -6, so the result
             // is range-checked.
             instructions.Push(new ItemNode(ByteValue.ValidateRange(~param1.GetFormatter().GetValue(), this.token)));
             break;
-         case OpcodeTable.OpCode.OR:
+         case OpcodeTable.OpCode.Or:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             instructions.Push(new ItemNode(param1.GetFormatter().GetValue() | param2.GetFormatter().GetValue()));
             break;
-         case OpcodeTable.OpCode.OROR:
+         case OpcodeTable.OpCode.LogicalOr:
             this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
             instructions.Push(new ItemNode(param1.GetFormatter().GetValue() == 0 && param2.GetFormatter().GetValue() == 0 ? 0 : 1));
             break;

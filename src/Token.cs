@@ -131,29 +131,19 @@ sealed partial class Token
         return '\0' + m_file.ToString("D10") + m_line.ToString("D10") + m_index;
     }
 
-    // Kinds of tokens; the names a stage reads them by are aliases of the kind the tokenizer gives
+    // Kinds of tokens that the tokenizer gives
     public enum TokenKind
     {
         Keyword,
         Comment,
-        Whitespace = Comment,
         Operator,
-        Op = Operator,
         Identifier,
-        IDENTIFIER = Identifier,
         Byte,
-        ByteNumber = Byte,
-        Number = Byte,
         Word,
-        WordNumber = Word,
-        Address = Word,
         HexNumber,
         Char,
-        Character = Char,
         String,
-        Text = String,
         Symbol,
-        Bracket = Symbol,
         Marker
     }
 }

@@ -183,19 +183,19 @@ internal sealed partial class TokenReader
 
 	public Token2[][] ReadGroups()
 	{
-		this.ExpectKind(Markers.TokenKind.ParenthesisOpen);
-		return new TokenReader(this.ReadUntilKind(Markers.TokenKind.ParenthesisClose, true, true)).ReadNested(Markers.TokenKind.Comma, false);
+		this.ExpectKind(Markers.TokenKind.OpenParen);
+		return new TokenReader(this.ReadUntilKind(Markers.TokenKind.CloseParen, true, true)).ReadNested(Markers.TokenKind.Comma, false);
 	}
 
 	public Expression[] ReadMembers(Operand.OperandKind kind, SymbolTable2 scope, Node target)
 	{
-		this.ExpectKind(Markers.TokenKind.BracketOpen);
+		this.ExpectKind(Markers.TokenKind.OpenBrace);
 		var items = new List<Expression>();
-		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.BracketClose, true, false)).ReadNested(Markers.TokenKind.Comma, false))
+		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.CloseBrace, true, false)).ReadNested(Markers.TokenKind.Comma, false))
 		{
 			var item = new Expression(part, scope, target);
 			// String-kind items must be unset; any given value is rejected.
-			if (kind == Operand.OperandKind.String && !item.IsUnset())
+			if (kind == Operand.OperandKind.ByteArray && !item.IsUnset())
 				ScriptException.ThrowAtSource(item.GetTokens().First(), ScriptException.ErrorCode.Declare_InvalidItem);
 
 			items.Add(item);
@@ -216,8 +216,8 @@ internal sealed partial class TokenReader
 
 	public string[] ReadStrings()
 	{
-		var reader = new TokenReader(this.Current().Is(Markers.TokenKind.BracketOpen) ?
-		                             this.ReadUntilKind(Markers.TokenKind.BracketClose, false, true) :
+		var reader = new TokenReader(this.Current().Is(Markers.TokenKind.OpenBrace) ?
+		                             this.ReadUntilKind(Markers.TokenKind.CloseBrace, false, true) :
 		                             this.ReadUntilSeparator());
 
 		var list = new List<string>();
@@ -241,7 +241,7 @@ internal sealed partial class TokenReader
 		while (!stop)
 		{
 			var nToken = this.AtEnd() ? null : this.tokens[this.index];
-			if (!this.AtEnd() && nToken.Is(Token2.TokenFlag.Symbol) && nToken.Is(Markers.TokenKind.ParenthesisOpen, Markers.TokenKind.SquareOpen, Markers.TokenKind.BracketOpen))
+			if (!this.AtEnd() && nToken.Is(Token2.TokenFlag.Symbol) && nToken.Is(Markers.TokenKind.OpenParen, Markers.TokenKind.SquareOpen, Markers.TokenKind.OpenBrace))
 			{
 				bracketStack.Push(nToken.GetKind());
 				tokenList.Add(nToken);
@@ -320,7 +320,7 @@ internal sealed partial class TokenReader
 			{
 				var reader = new TokenReader(part);
 				Token2 name = reader.TakeMatching(scope);
-				reader.ExpectKind(Markers.TokenKind.Assignment);
+				reader.ExpectKind(Markers.TokenKind.Assign);
 				var value = new Expression(reader.ReadRest(), scope, target);
 				scope.Add(new PatternNode(name, true, isPublic, isReadOnly, value));
 			}
@@ -357,14 +357,14 @@ internal sealed partial class TokenReader
 			if (register || stack)
 				this.Skip(1);
 
-			Token2[][] groups = this.Current().Is(Markers.TokenKind.ParenthesisOpen) ? this.ReadGroups() : new Token2[0][];
+			Token2[][] groups = this.Current().Is(Markers.TokenKind.OpenParen) ? this.ReadGroups() : new Token2[0][];
 			string[] lines = this.ReadStrings();
 			unit = new SourceUnit(name, isStatic, isPublic, kind, parameters, register, stack, groups, lines, null, scope, group);
 		}
 		else
 		{
-			this.ExpectKind(Markers.TokenKind.BracketOpen);
-			Token2[] body = this.ReadUntilKind(Markers.TokenKind.BracketClose, true, true);
+			this.ExpectKind(Markers.TokenKind.OpenBrace);
+			Token2[] body = this.ReadUntilKind(Markers.TokenKind.CloseBrace, true, true);
 			unit = new SourceUnit(name, isStatic, isPublic, kind, parameters, false, false, null, null, body, scope, group);
 		}
 
@@ -395,7 +395,7 @@ internal sealed partial class TokenReader
 				{
 					scope.Add(new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(kind, null), null, null, null, null, offset));
 				}
-				else if (reader.Current().Is(Markers.TokenKind.Assignment))
+				else if (reader.Current().Is(Markers.TokenKind.Assign))
 				{
 					reader.Skip(1);
 					var operand = new Operand(kind, null);
@@ -432,13 +432,13 @@ internal sealed partial class TokenReader
 							ScriptException.ThrowAtSource(reader.Previous(), ScriptException.ErrorCode.Declare_ArraySizeRequired1, reader.Previous().GetValue());
 
 						reader.Skip(2);
-						reader.ExpectKind(Markers.TokenKind.Assignment);
+						reader.ExpectKind(Markers.TokenKind.Assign);
 
-						if (arrayKind == Operand.OperandKind.String)
+						if (arrayKind == Operand.OperandKind.ByteArray)
 						{
 							// A string array can also be bound to a single literal instead of a
 							// brace list.
-							if (reader.Current().Is(Markers.TokenKind.BracketOpen))
+							if (reader.Current().Is(Markers.TokenKind.OpenBrace))
 							{
 								Expression[] items = reader.ReadMembers(arrayKind, scope, target);
 								scope.Add(new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(arrayKind, null), null, null, items, null, offset));
@@ -496,7 +496,7 @@ internal sealed partial class TokenReader
 				{
 					var step = new ParseStep();
 					step.State = state;
-					step.Binding = new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(Operand.OperandKind.Group, group), null, null, null, null, offset);
+					step.Binding = new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(Operand.OperandKind.Reference, group), null, null, null, null, offset);
 					scope.Add(step.Binding);
 
 					// Initialization lines are written only for non-static members inside a
@@ -515,7 +515,7 @@ internal sealed partial class TokenReader
 					// Entered only on [, so ReadBindings sees at least one block and does not
 					// return null.
 					Expression[] lengths = reader.ReadBindings(scope, target);
-					var array = new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(Operand.OperandKind.GroupArray, group), null, lengths, null, null, offset);
+					var array = new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(Operand.OperandKind.ReferenceArray, group), null, lengths, null, null, offset);
 					scope.Add(array);
 
 					if (target is SourceUnit && !isStatic && Helpers.HasItems(group.GetItems()))

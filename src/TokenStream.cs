@@ -311,10 +311,10 @@ internal sealed class TokenStream {
             // A closer of the wrong kind is reported. A closer with an empty stack is passed
             // through without error.
             if (Str == ResourceStrings.GetString(-1851400669) && oBracket.Count > 0 && oBracket.Pop().GetText() != ResourceStrings.GetString(-1851400661)) {
-                new FatalError(FatalError.ErrorCode.MismatchedBrackets, m_lisTokens[m_iPosition]);
+                new FatalError(FatalError.ErrorCode.UnbalancedParentheses, m_lisTokens[m_iPosition]);
             }
             if (Str == ResourceStrings.GetString(-1851401751) && oBracket.Count > 0 && oBracket.Pop().GetText() != ResourceStrings.GetString(-1851401743)) {
-                new FatalError(FatalError.ErrorCode.MismatchedBrackets, m_lisTokens[m_iPosition]);
+                new FatalError(FatalError.ErrorCode.UnbalancedParentheses, m_lisTokens[m_iPosition]);
             }
             if (Str == strToken && oBracket.Count == 0) {
                 // An empty group before a separator, such as two separators in a row, is reported.
@@ -629,7 +629,7 @@ internal sealed class TokenStream {
                     oOut.Add(oOps.Pop());
                 }
                 if (oOps.Count == 0) {
-                    new FatalError(FatalError.ErrorCode.MismatchedBrackets, oToken);
+                    new FatalError(FatalError.ErrorCode.UnbalancedParentheses, oToken);
                 }
                 oOps.Pop();
             } else if (oToken.GetKind() == Token.TokenKind.Operator) {
@@ -649,7 +649,7 @@ internal sealed class TokenStream {
         while (oOps.Count > 0) {
             // An opener left on the stack had no closer.
             if (oOps.Peek().GetText() == ResourceStrings.GetString(-1851400661)) {
-                new FatalError(FatalError.ErrorCode.MismatchedBrackets, oOps.Pop());
+                new FatalError(FatalError.ErrorCode.UnbalancedParentheses, oOps.Pop());
             }
             oOut.Add(oOps.Pop());
         }

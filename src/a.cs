@@ -441,7 +441,7 @@ internal static partial class OpcodeTable
         OpcodeTable.OpCode code = opCode;
         switch (code)
         {
-            case OpcodeTable.OpCode.Ampersand:
+            case OpcodeTable.OpCode.And:
                 // With no operand before it (see IsValidTarget), & is read as a prefix operator at
                 // level 13 instead of bitwise and at 7.
                 if (!OpcodeTable.IsValidTarget(previous))
@@ -463,20 +463,20 @@ internal static partial class OpcodeTable
             case OpcodeTable.OpCode.Assign:
             case OpcodeTable.OpCode.OrAssign:
                 return 1;
-            case OpcodeTable.OpCode.Asterisk:
+            case OpcodeTable.OpCode.Multiply:
                 if (!OpcodeTable.IsValidTarget(previous))
                 {
                     return 13;
                 }
                 return 12;
             case OpcodeTable.OpCode.Complement:
-            case OpcodeTable.OpCode.LogicalNot:
+            case OpcodeTable.OpCode.Not:
             case OpcodeTable.OpCode.SizeOf:
-            case OpcodeTable.OpCode.TypeOf:
+            case OpcodeTable.OpCode.WordIndirection:
                 return 13;
             case OpcodeTable.OpCode.Xor:
                 return 6;
-            case OpcodeTable.OpCode.Colon:
+            case OpcodeTable.OpCode.Conditional:
             case OpcodeTable.OpCode.Question:
                 return 2;
             case OpcodeTable.OpCode.MemberAccess:
@@ -527,8 +527,8 @@ internal static partial class OpcodeTable
         OpcodeTable.OpCode code = opCode;
         switch (code)
         {
-            case OpcodeTable.OpCode.Ampersand:
-            case OpcodeTable.OpCode.Asterisk:
+            case OpcodeTable.OpCode.And:
+            case OpcodeTable.OpCode.Multiply:
                 // The binary flag forces two operands for & and *; Plus and Minus ignore it and
                 // rely only on the previous token.
                 if (!binary)
@@ -575,15 +575,15 @@ internal static partial class OpcodeTable
             case OpcodeTable.OpCode.LogicalOr:
                 return 2;
             case OpcodeTable.OpCode.Complement:
-            case OpcodeTable.OpCode.LogicalNot:
+            case OpcodeTable.OpCode.Not:
             case OpcodeTable.OpCode.SizeOf:
             case OpcodeTable.OpCode.Increment:
             case OpcodeTable.OpCode.Decrement:
-            case OpcodeTable.OpCode.TypeOf:
+            case OpcodeTable.OpCode.WordIndirection:
                 return 1;
             // The conditional operator's three operands are counted at the colon; Question falls
             // to the default and counts 0.
-            case OpcodeTable.OpCode.Colon:
+            case OpcodeTable.OpCode.Conditional:
                 return 3;
             default:
                 return 0;
@@ -603,8 +603,8 @@ internal static partial class OpcodeTable
             {
                 Token2 current = token;
                 Markers.TokenKind[] array = new Markers.TokenKind[2];
-                array[0] = Markers.TokenKind.Delimiter;
-                array[1] = Markers.TokenKind.Register;
+                array[0] = Markers.TokenKind.CloseParen;
+                array[1] = Markers.TokenKind.SquareClose;
                 return current.Is(array);
             }
             return true;
@@ -613,49 +613,49 @@ internal static partial class OpcodeTable
     }
 
     /// <summary>
-    /// One value per entry of mnemonics, in the same order; the other spellings are aliases.
+    /// One value per entry of mnemonics, in the same order.
     /// </summary>
     public enum OpCode
     {
         None = -1,
-        And, Ampersand = And, AND = And,
-        LogicalAnd, ANDAND = LogicalAnd,
+        And,
+        LogicalAnd,
         AndAssign,
-        Multiply, Asterisk = Multiply, ASTERISK = Multiply,
-        WordIndirection, TypeOf = WordIndirection,
+        Multiply,
+        WordIndirection,
         MultiplyAssign,
         SizeOf,
-        Xor, XOR = Xor,
+        Xor,
         XorAssign,
-        Conditional, Colon = Conditional, COLON = Conditional,
-        MemberAccess, DOT = MemberAccess, Defined = MemberAccess,
+        Conditional,
+        MemberAccess,
         Assign,
-        Equal, EQUALEQUAL = Equal,
-        Not, LogicalNot = Not, EXCLAMATION = Not,
-        NotEqual, NOTEQUAL = NotEqual,
-        Greater, GREATER = Greater,
-        GreaterOrEqual, GREATEREQUAL = GreaterOrEqual,
-        ShiftRight, GREATERGREATER = ShiftRight,
+        Equal,
+        Not,
+        NotEqual,
+        Greater,
+        GreaterOrEqual,
+        ShiftRight,
         ShiftRightAssign,
-        Less, LESS = Less,
-        LessOrEqual, LESSEQUAL = LessOrEqual,
-        ShiftLeft, LESSLESS = ShiftLeft,
+        Less,
+        LessOrEqual,
+        ShiftLeft,
         ShiftLeftAssign,
-        Minus, MINUS = Minus,
+        Minus,
         MinusAssign,
         Decrement,
-        Modulo, PERCENT = Modulo,
+        Modulo,
         ModuloAssign,
-        Plus, PLUS = Plus,
+        Plus,
         PlusAssign,
         Increment,
-        Question, QUESTION = Question,
-        Divide, SLASH = Divide,
+        Question,
+        Divide,
         DivideAssign,
-        Complement, TILDE = Complement,
-        Or, OR = Or,
+        Complement,
+        Or,
         OrAssign,
-        LogicalOr, OROR = LogicalOr
+        LogicalOr
     }
 }
 

@@ -44,8 +44,8 @@ sealed class IndexedNode : Node
         switch (operand.GetKind()) {
             case Operand.OperandKind.Byte: return binding.NeedsCopy();
             case Operand.OperandKind.Word: return binding.NeedsCopy() || binding.IsTextConversion();
-            case Operand.OperandKind.Object: return binding.IsNullable() && ReferenceEquals(binding.GetAccessInfo().GetReference(), operand.GetReference());
-            case Operand.OperandKind.ByteArray: case Operand.OperandKind.WordArray: case Operand.OperandKind.ObjectArray: return binding.IsFixedLength() && ReferenceEquals(binding.GetAccessInfo().GetReference(), operand.GetReference()) && binding.GetIndices().SequenceEqual(indices);
+            case Operand.OperandKind.Reference: return binding.IsNullable() && ReferenceEquals(binding.GetAccessInfo().GetReference(), operand.GetReference());
+            case Operand.OperandKind.ByteArray: case Operand.OperandKind.WordArray: case Operand.OperandKind.ReferenceArray: return binding.IsFixedLength() && ReferenceEquals(binding.GetAccessInfo().GetReference(), operand.GetReference()) && binding.GetIndices().SequenceEqual(indices);
             default: return false;
         }
     }
@@ -61,13 +61,13 @@ sealed class IndexedNode : Node
                 return string.Format("b≡bz(byte){0}", name);
             case Operand.OperandKind.Word:
                 return string.Format("b≡bw(byte){0}", name);
-            case Operand.OperandKind.Object:
+            case Operand.OperandKind.Reference:
                 return string.Format("b≡bv(byte){0} ≡bv EQ({1})", operand.GetReference().GetName(), name);
             case Operand.OperandKind.ByteArray:
                 return string.Format(string.Format("b≡by(byte){0} & {1}", name, hex));
             case Operand.OperandKind.WordArray:
                 return string.Format(string.Format("b≡bx(byte){0} & {1}", name, hex));
-            case Operand.OperandKind.ObjectArray:
+            case Operand.OperandKind.ReferenceArray:
                 return string.Format(string.Format("b≡bv(byte){0} ≡bv EQ&({1} ≡ {2})", operand.GetReference().GetName(), name, hex));
             default:
                 return null;
@@ -82,7 +82,7 @@ sealed class IndexedNode : Node
         switch (operand.GetKind()) {
             case Operand.OperandKind.Byte:
                 return "EQ";
-            case Operand.OperandKind.Word: case Operand.OperandKind.Object: case Operand.OperandKind.ByteArray: case Operand.OperandKind.WordArray: case Operand.OperandKind.ObjectArray:
+            case Operand.OperandKind.Word: case Operand.OperandKind.Reference: case Operand.OperandKind.ByteArray: case Operand.OperandKind.WordArray: case Operand.OperandKind.ReferenceArray:
                 return "NE";
             default:
                 return null;
@@ -229,7 +229,7 @@ sealed partial class GroupNode : Node
                 // before the plain byte and word branches, which would otherwise take them.
                 if (reader.Current().Is(KeywordTable.Keyword.Label))
                     reader.RegisterTargets(symbols, isStatic, isConst, true, this);
-                else if ((reader.Current().Is(KeywordTable.Keyword.Byte) || reader.Current().Is(KeywordTable.Keyword.Word)) && reader.PeekAhead(1).Is(Token2.TokenFlag.Identifier) && reader.PeekAhead(2).Is(Markers.TokenKind.OpenParenthesis) || reader.Current().Is(KeywordTable.Keyword.Void))
+                else if ((reader.Current().Is(KeywordTable.Keyword.Byte) || reader.Current().Is(KeywordTable.Keyword.Word)) && reader.PeekAhead(1).Is(Token2.TokenFlag.Identifier) && reader.PeekAhead(2).Is(Markers.TokenKind.OpenParen) || reader.Current().Is(KeywordTable.Keyword.Void))
                     reader.ReadTypeDecl(symbols, isStatic, isConst, this);
                 else if (reader.Current().Is(KeywordTable.Keyword.Byte))
                     reader.ReadDeclaredMembers(symbols, isStatic, isConst, true, Operand.OperandKind.Byte, Operand.OperandKind.ByteArray, this);
@@ -270,7 +270,7 @@ sealed partial class GroupNode : Node
         // A required lookup fails with NotAccessible, naming the token, when the resolved node is
         // not marked required.
         if (required && !node.IsRequired())
-            ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.NotAccessible, new string[] { token.GetValue() });
+            ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.SymbolNotAccessible, new string[] { token.GetValue() });
 
         return node;
     }

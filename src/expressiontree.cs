@@ -114,11 +114,11 @@ sealed class ExpressionTree
          else if (reader.Current().IsOperand())
          {
             Token2 name = reader.Current();
-            bool afterDot = reader.Previous() != null && reader.Previous().Is(OpcodeTable.OpCode.DOT);
+            bool afterDot = reader.Previous() != null && reader.Previous().Is(OpcodeTable.OpCode.MemberAccess);
             reader.Skip(1);
             // A bracket or paren directly after a name is consumed here as that name's blocks or
             // groups, never as an operator or a grouping paren.
-            if (reader.Current().Is(new Markers.TokenKind[] { Markers.TokenKind.OpenBracket }))
+            if (reader.Current().Is(new Markers.TokenKind[] { Markers.TokenKind.SquareOpen }))
             {
                output.Add(new ArgumentBinding(name, symbols, unit, afterDot, reader.ReadBlocks(false), null));
             }

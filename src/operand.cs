@@ -21,42 +21,42 @@ sealed partial class Operand
 
    public bool IsLiteral()
    {
-      return kind == OperandKind.Literal;
+      return kind == OperandKind.Byte;
    }
 
    public bool IsVariable()
    {
-      return kind == OperandKind.Variable;
+      return kind == OperandKind.Word;
    }
 
    public bool IsField()
    {
-      return kind == OperandKind.Field;
+      return kind == OperandKind.ByteArray;
    }
 
    public bool IsProperty()
    {
-      return kind == OperandKind.Property;
+      return kind == OperandKind.WordArray;
    }
 
    public bool IsDirectValue()
    {
-      return kind == OperandKind.Literal || kind == OperandKind.Variable;
+      return kind == OperandKind.Byte || kind == OperandKind.Word;
    }
 
    public bool IsIndexed()
    {
-      return kind == OperandKind.Indexed;
+      return kind == OperandKind.Reference;
    }
 
    public bool IsCollectionAccess()
    {
-      return kind == OperandKind.Indexed || kind == OperandKind.IndexedMember;
+      return kind == OperandKind.Reference || kind == OperandKind.ReferenceArray;
    }
 
    public bool IsMemberAccess()
    {
-      return kind == OperandKind.Field || kind == OperandKind.Property || kind == OperandKind.IndexedMember;
+      return kind == OperandKind.ByteArray || kind == OperandKind.WordArray || kind == OperandKind.ReferenceArray;
    }
 
    /// <summary>
@@ -67,14 +67,14 @@ sealed partial class Operand
    {
       switch (kind)
       {
-         case OperandKind.Literal:
-         case OperandKind.Field:
+         case OperandKind.Byte:
+         case OperandKind.ByteArray:
             return 1;
-         case OperandKind.Variable:
-         case OperandKind.Property:
+         case OperandKind.Word:
+         case OperandKind.WordArray:
             return 2;
-         case OperandKind.Indexed:
-         case OperandKind.IndexedMember:
+         case OperandKind.Reference:
+         case OperandKind.ReferenceArray:
             return ((Node)reference).GetSize();
          default:
             return 0;
@@ -91,16 +91,15 @@ sealed partial class Operand
    }
 
    /// <summary>
-   /// Byte and word are direct values; a reference is an object of a group type. The other
-   /// spellings are aliases.
+   /// Byte and word are direct values; a reference is an object of a group type.
    /// </summary>
    public enum OperandKind
    {
-      Byte, Literal = Byte,
-      Word, Variable = Word,
-      ByteArray, Field = ByteArray, String = ByteArray,
-      WordArray, Property = WordArray,
-      Reference, Indexed = Reference, Object = Reference, Label = Reference, Group = Reference,
-      ReferenceArray, IndexedMember = ReferenceArray, ObjectArray = ReferenceArray, LabelArray = ReferenceArray, GroupArray = ReferenceArray
+      Byte,
+      Word,
+      ByteArray,
+      WordArray,
+      Reference,
+      ReferenceArray
    }
 }

@@ -83,8 +83,7 @@ sealed partial class ScriptException : Exception
    }
 
    /// <summary>
-   /// One value per entry of messages, in alphabetical order of the member names; the other
-   /// spellings are aliases.
+   /// One value per entry of messages, in alphabetical order of the member names.
    /// </summary>
    public enum ErrorCode
    {
@@ -143,9 +142,9 @@ sealed partial class ScriptException : Exception
       NotInLoop,
       ParameterTypeExpected,
       ReturnValueExpected,
-      SymbolNotAccessible, NotAccessible = SymbolNotAccessible,
+      SymbolNotAccessible,
       UnableToWriteFile,
-      UnbalancedParentheses, UnbalancedParenthesis = UnbalancedParentheses,
+      UnbalancedParentheses,
       UndefinedGroup,
       UndefinedSymbol,
       UnexpectedDirective,

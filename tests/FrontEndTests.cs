@@ -20,7 +20,7 @@ public class FrontEndTests
             Token2.TokenFlag.Invalid, Token2.TokenFlag.Symbol
         }, tokens.Select(t => t.GetFlag()));
         Assert.Equal(new[] { 1, 3, 8, 10, 12, 14, 16, 18, 20, 26 }, tokens.Select(t => t.GetColumn()));
-        Assert.True(tokens[2].Is(Markers.TokenKind.OpenBrace) && tokens[6].Is(Markers.TokenKind.BracketClose) && tokens[5].Is(Markers.TokenKind.Semicolon));
+        Assert.True(tokens[2].Is(Markers.TokenKind.OpenBrace) && tokens[6].Is(Markers.TokenKind.CloseBrace) && tokens[5].Is(Markers.TokenKind.Semicolon));
         Assert.True(tokens[0].Is(KeywordTable.Keyword.Define) && tokens[3].Is(KeywordTable.Keyword.Byte));
         Assert.Equal(new[] { 9 }, Enumerable.Range(0, tokens.Length).Where(i => tokens[i].IsLineEnd()));
         Assert.All(tokens, t => Assert.Equal(4, t.GetSource().GetLine()));

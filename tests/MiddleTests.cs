@@ -137,9 +137,9 @@ public class MiddleTests
         // Expression code: the operand comes first, then the inner operator, then the outer one.
         List<Instruction> instructions = new List<Instruction>
         {
-            new Instruction(new List<Token> { Op("n") }, Instruction.NodeKind.OpUnary, Instruction.Mode.Value, Instruction.Cardinality.One),
-            new Instruction(new List<Token> { Op("c") }, Instruction.NodeKind.OpUnary, Instruction.Mode.Value, Instruction.Cardinality.One),
-            new Instruction(new List<Token> { Number("5") }, Instruction.NodeKind.Number, Instruction.Mode.Value, Instruction.Cardinality.One)
+            new Instruction(new List<Token> { Op("n") }, Instruction.NodeKind.UnaryOperator, Instruction.Mode.Value, Instruction.Cardinality.Byte),
+            new Instruction(new List<Token> { Op("c") }, Instruction.NodeKind.UnaryOperator, Instruction.Mode.Value, Instruction.Cardinality.Byte),
+            new Instruction(new List<Token> { Number("5") }, Instruction.NodeKind.Number, Instruction.Mode.Value, Instruction.Cardinality.Byte)
         };
         List<Instruction> postfix = (List<Instruction>)Call(null, "NormalizeLines", instructions);
         Assert.Equal(new[] { "5", "c", "n" }, postfix.Select(instruction => instruction.FirstOperand().GetText()));
