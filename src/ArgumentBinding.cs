@@ -6,7 +6,7 @@ using OperandKind = Operand.OperandKind;
 internal sealed partial class ArgumentBinding : SourceNode
 {
 	private ArgumentKind kind;
-	private SymbolTable2 symbols;
+	private Scope symbols;
 	private SourceUnit unit;
 	private ByteValue number;
 	private string text;
@@ -21,26 +21,26 @@ internal sealed partial class ArgumentBinding : SourceNode
 	/// The token flag picks the kind. Identifiers parse their bracketed arguments before resolving,
 	/// so extra arguments can be handed to Resolve.
 	/// </summary>
-	public ArgumentBinding(Token2 token, SymbolTable2 symbols, SourceUnit unit, bool skipped, Token2[][] leadTokens = null, Token2[][] extraTokens = null)
+	public ArgumentBinding(SourceToken token, Scope symbols, SourceUnit unit, bool skipped, SourceToken[][] leadTokens = null, SourceToken[][] extraTokens = null)
 		: base(token)
 	{
 		this.symbols = symbols;
 		this.unit = unit;
 		switch (token.GetFlag())
 		{
-			case Token2.TokenFlag.Number:
+			case SourceToken.TokenFlag.Number:
 				this.kind = ArgumentKind.Number;
 				this.number = token.ToByteValue();
 				// Literals that fit in a byte convert as Byte and all others as Word. A literal
 				// stays a constant and is never validated against indexing.
 				this.conversion = this.number.IsByteRange() ? ConversionKind.Byte : ConversionKind.Word;
 				return;
-			case Token2.TokenFlag.String:
+			case SourceToken.TokenFlag.String:
 				this.kind = ArgumentKind.Text;
 				this.text = token.GetStringValue();
 				this.conversion = ConversionKind.Text;
 				return;
-			case Token2.TokenFlag.Identifier:
+			case SourceToken.TokenFlag.Identifier:
 				// Both argument lists are parsed, so Validate sees each one that is given.
 				if (leadTokens != null)
 				{
@@ -92,7 +92,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 	/// Validate runs here as well, so the same index and argument rules hold for bindings built
 	/// from already parsed parts.
 	/// </summary>
-	public ArgumentBinding(Node node, ExpressionTree[] leadArguments, ExpressionTree[] extraArguments, ArgumentBinding baseBinding, Token2 token)
+	public ArgumentBinding(Node node, ExpressionTree[] leadArguments, ExpressionTree[] extraArguments, ArgumentBinding baseBinding, SourceToken token)
 		: base(token)
 	{
 		this.kind = ArgumentKind.Symbol;
@@ -526,12 +526,12 @@ internal sealed partial class ArgumentBinding : SourceNode
 		return ConversionKind.None;
 	}
 
-	private ExpressionTree[] ParseArguments(Token2[][] tokens, SymbolTable2 context)
+	private ExpressionTree[] ParseArguments(SourceToken[][] tokens, Scope context)
 	{
 		ArgumentConverter converter = new ArgumentConverter();
 		converter.bindingContext = context;
 		converter.owner = this;
-		return Array.ConvertAll(tokens, new Converter<Token2[], ExpressionTree>(converter.Convert));
+		return Array.ConvertAll(tokens, new Converter<SourceToken[], ExpressionTree>(converter.Convert));
 	}
 
 	private PartList BuildIndexParts(int[] lengths, int width)
@@ -622,13 +622,13 @@ internal sealed partial class ArgumentBinding : SourceNode
 	private sealed partial class ArgumentConverter
 	{
 		public ArgumentBinding owner;
-		public SymbolTable2 bindingContext;
+		public Scope bindingContext;
 
 		/// <summary>
 		/// Each argument is an expression of its own, read in the owner's unit; it need not have
 		/// an effect.
 		/// </summary>
-		public ExpressionTree Convert(Token2[] tokens)
+		public ExpressionTree Convert(SourceToken[] tokens)
 		{
 			return new ExpressionTree(tokens, this.bindingContext, this.owner.unit, false);
 		}

@@ -11,7 +11,7 @@ internal sealed class ArrayValue : Node
     private ByteValue location;
 
     public ArrayValue(
-        Token2 token, bool firstFlag, bool secondFlag, bool thirdFlag,
+        SourceToken token, bool firstFlag, bool secondFlag, bool thirdFlag,
         Operand operand, Expression initializer, Expression[] dimensions, Expression[] items, Expression text,
         ByteValue location)
         : base(token, firstFlag, secondFlag, thirdFlag)

@@ -4,18 +4,18 @@ using System.Reflection;
 [DefaultMember("Item")]
 sealed class CharStream
 {
-	private List<CharInfo2> expressionTokens = new List<CharInfo2>();
+	private List<AssemblerChar> expressionTokens = new List<AssemblerChar>();
 	public CharStream(string expr) {
 		foreach(char c in expr.ToCharArray()) {
-			expressionTokens.Add(new CharInfo2(c));
+			expressionTokens.Add(new AssemblerChar(c));
 		}
 	}
 	public int Length() {
 		return expressionTokens.Count;
 	}
-	public CharInfo2 CharAt(int idx) {
+	public AssemblerChar CharAt(int idx) {
 		// Reading past the end yields '\0' instead of throwing, so look-ahead needs no bounds
 		// check.
-		return idx >= expressionTokens.Count ? new CharInfo2('\0') : expressionTokens[idx];
+		return idx >= expressionTokens.Count ? new AssemblerChar('\0') : expressionTokens[idx];
 	}
 }

@@ -12,7 +12,7 @@ internal static class Driver
     private static ExpressionFormatter compiler = new ExpressionFormatter();
 
     // Writer of the binary output
-    private static IlAssembler         writer   = new IlAssembler();
+    private static Assembler         writer   = new Assembler();
 
     // Processes the given command-line arguments
     public static void RunArgs(string[] args)
@@ -212,7 +212,7 @@ internal static class Driver
     public static ExpressionFormatter GetCompiler() => compiler;
 
     // Exposes the writer instance
-    public static IlAssembler GetWriter() => writer;
+    public static Assembler GetWriter() => writer;
 
     // Cuts each line at its first NULL character
     private static List<string> StripNulls(List<string> lines)

@@ -29,17 +29,17 @@ sealed partial class ExpressionFormatter {
         list.AddRange(ProcessFile(path));
         // symbolTable2 is validated before the tables are emitted. The other tables are validated
         // only after the listing has been assembled, and warnings are issued last.
-        symbolTable2.ValidateAll();
+        declaredSymbols.ValidateAll();
         list.AddRange(functions.EmitListing());
         list.AddRange(importList.BuildTable());
         list.AddRange(symbolTable.Describe(importList));
-        list.AddRange(callTable.Describe(importList));
+        list.AddRange(arrays.Describe(importList));
         list.AddRange(bindingTable.BuildReport());
         list.Add(ResourceStrings.GetString(-1851401902));
         list.Add(ResourceStrings.GetString(-1851401857));
         procedureTable.ValidateAll();
         symbolTable.ValidateAll();
-        symbolTable2.WarnAll();
+        declaredSymbols.WarnAll();
         return NormalizeLines(list);
     }
 
@@ -167,13 +167,13 @@ sealed partial class ExpressionFormatter {
                         new FatalError(FatalError.ErrorCode.NameInUse, value);
                     }
 
-                    if (symbolTable2.FindByName(value.GetText()) != null) {
+                    if (declaredSymbols.FindByName(value.GetText()) != null) {
                         new FatalError(FatalError.ErrorCode.VariableRedefined, value);
                     }
 
                     // An identifier value must be a new name. It is registered as defined, the
                     // same way DeclareOrUpdateSymbol registers a new name.
-                    symbolTable2 = symbolTable2 + new OptionEntry(value.GetText(), true, false);
+                    declaredSymbols = declaredSymbols + new DeclaredSymbol(value.GetText(), true, false);
                     group.RequireEnd();
                 }
 
@@ -211,7 +211,7 @@ sealed partial class ExpressionFormatter {
                 var name = nameStream.ExpectKind(nameKinds);
                 // A macro name may not reuse a constant, function or variable name. Reusing an
                 // existing macro name is reported separately as a redefinition.
-                if (symbolTable.FindField(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || symbolTable2.FindByName(name.GetText()) != null) {
+                if (symbolTable.FindField(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.NameInUse, name);
                 }
 
@@ -288,7 +288,7 @@ sealed partial class ExpressionFormatter {
                 var nameStream = declaration;
                 Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
                 var name = nameStream.ExpectKind(nameKinds);
-                if (procedureTable.FindItem(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || symbolTable2.FindByName(name.GetText()) != null) {
+                if (procedureTable.FindItem(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.NameInUse, name);
                 }
 
@@ -328,7 +328,7 @@ sealed partial class ExpressionFormatter {
             }
         } else if (token.GetText() == ResourceStrings.GetString(-1851401850)) {
             stream.Advance(1);
-            var kind = stream.ExpectAnyText(new[] {ResourceStrings.GetString(-1851401828), ResourceStrings.GetString(-1851401847)}).GetText() == ResourceStrings.GetString(-1851401828) ? Instruction2.OperandKind.Byte : Instruction2.OperandKind.Word;
+            var kind = stream.ExpectAnyText(new[] {ResourceStrings.GetString(-1851401828), ResourceStrings.GetString(-1851401847)}).GetText() == ResourceStrings.GetString(-1851401828) ? ArrayDeclaration.ElementKind.Byte : ArrayDeclaration.ElementKind.Word;
             foreach (var declaration in stream.ReadGroup(ResourceStrings.GetString(-1851400645)).SplitGroups(ResourceStrings.GetString(-1851401553))) {
                 var nameStream = declaration;
                 Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
@@ -346,21 +346,21 @@ sealed partial class ExpressionFormatter {
                     }
 
                     declaration.RequireEnd();
-                    callTable = callTable + new Instruction2(entry, kind, Instruction2.OperandSize.Length, size);
+                    arrays = arrays + new ArrayDeclaration(entry, kind, ArrayDeclaration.ContentKind.Length, size);
                 } else {
                     declaration.RequireTokenAvailable();
-                    if (kind == Instruction2.OperandKind.Byte) {
+                    if (kind == ArrayDeclaration.ElementKind.Byte) {
                         // A byte array may be given as one string literal or as a brace list of
                         // numbers and characters.
                         if (declaration.Current().GetKind() == Token.TokenKind.String) {
-                            callTable = callTable + new Instruction2(entry, kind, Instruction2.OperandSize.Text, declaration.FoldConstants().Current().GetText());
+                            arrays = arrays + new ArrayDeclaration(entry, kind, ArrayDeclaration.ContentKind.Text, declaration.FoldConstants().Current().GetText());
                         } else {
                             var open = declaration.ExpectText(ResourceStrings.GetString(-1851401743));
                             var groups = declaration.ReadGroup(ResourceStrings.GetString(-1851401751)).SplitGroups(ResourceStrings.GetString(-1851401553));
                             const bool strict = true;
                             var opener = open;
                             Token.TokenKind[] kinds = {Token.TokenKind.Byte, Token.TokenKind.Char};
-                            callTable = callTable + new Instruction2(entry, kind, Instruction2.OperandSize.Values, TokenStream.ExtractSingleTokens(groups, strict, opener, kinds));
+                            arrays = arrays + new ArrayDeclaration(entry, kind, ArrayDeclaration.ContentKind.Values, TokenStream.ExtractSingleTokens(groups, strict, opener, kinds));
                             declaration.RequireEnd();
                         }
                     } else {
@@ -381,7 +381,7 @@ sealed partial class ExpressionFormatter {
                             }
                         }
 
-                        callTable = callTable + new Instruction2(entry, kind, Instruction2.OperandSize.Values, values);
+                        arrays = arrays + new ArrayDeclaration(entry, kind, ArrayDeclaration.ContentKind.Values, values);
                     }
                 }
             }
@@ -401,11 +401,11 @@ sealed partial class ExpressionFormatter {
 
                     // The reserved byte count is one more than the declared size. For example, a
                     // declared size of 10 reserves 11 bytes.
-                    callTable = callTable + new Instruction2(entry, Instruction2.OperandKind.Byte, Instruction2.OperandSize.Length, size + 1);
+                    arrays = arrays + new ArrayDeclaration(entry, ArrayDeclaration.ElementKind.Byte, ArrayDeclaration.ContentKind.Length, size + 1);
                     declaration.RequireEnd();
                 } else {
                     var text = declaration.FoldConstants().Current().GetText();
-                    callTable = callTable + new Instruction2(entry, Instruction2.OperandKind.Byte, Instruction2.OperandSize.Text, text);
+                    arrays = arrays + new ArrayDeclaration(entry, ArrayDeclaration.ElementKind.Byte, ArrayDeclaration.ContentKind.Text, text);
                 }
             }
         } else if (token.GetText() == ResourceStrings.GetString(-1851402659)) {
@@ -429,7 +429,7 @@ sealed partial class ExpressionFormatter {
             Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
             var nameToken = stream.ExpectKind(nameKinds);
             var name = nameToken.GetText();
-            if (procedureTable.FindItem(name) != null || symbolTable.FindField(name) != null || symbolTable2.FindByName(name) != null) {
+            if (procedureTable.FindItem(name) != null || symbolTable.FindField(name) != null || declaredSymbols.FindByName(name) != null) {
                 new FatalError(FatalError.ErrorCode.NameInUse, stream.Current());
             }
 
@@ -669,44 +669,44 @@ sealed partial class ExpressionFormatter {
     /// entered with the flags (false, true). An existing entry has its second flag set and keeps
     /// its defined state.
     /// </summary>
-    OptionEntry DeclareSymbol(Token token) {
+    DeclaredSymbol DeclareSymbol(Token token) {
         if (procedureTable.FindItem(token.GetText()) != null || symbolTable.FindField(token.GetText()) != null || functions.FindEntry(token.GetText()) != null) {
             new FatalError(FatalError.ErrorCode.NameInUse, token);
         }
 
-        var existing = symbolTable2.FindByName(token.GetText());
+        var existing = declaredSymbols.FindByName(token.GetText());
         if (existing == null) {
-            symbolTable2 = symbolTable2 + new OptionEntry(token.GetText(), false, true);
+            declaredSymbols = declaredSymbols + new DeclaredSymbol(token.GetText(), false, true);
         } else {
-            existing.SetIsOptional(true);
+            existing.SetReferenced(true);
         }
 
         // The entry is looked up again because a new one was added through the table's + operator.
-        return symbolTable2.FindByName(token.GetText());
+        return declaredSymbols.FindByName(token.GetText());
     }
 
     /// <summary>
     /// Records a definition of a name. The same name clashes apply as in DeclareSymbol. Defining a
     /// name twice is an error. A name first seen only as a reference is marked as defined.
     /// </summary>
-    OptionEntry DeclareOrUpdateSymbol(Token token) {
+    DeclaredSymbol DeclareOrUpdateSymbol(Token token) {
         if (procedureTable.FindItem(token.GetText()) != null || symbolTable.FindField(token.GetText()) != null || functions.FindEntry(token.GetText()) != null) {
             new FatalError(FatalError.ErrorCode.NameInUse, token);
         }
 
-        var existing = symbolTable2.FindByName(token.GetText());
+        var existing = declaredSymbols.FindByName(token.GetText());
         if (existing != null) {
-            if (existing.GetIsRequired()) {
+            if (existing.IsDefined()) {
                 new FatalError(FatalError.ErrorCode.VariableRedefined, token);
             }
 
-            existing.SetValue(token.GetText());
-            existing.SetIsRequired(true);
+            existing.SetName(token.GetText());
+            existing.SetDefined(true);
         } else {
-            symbolTable2 = symbolTable2 + new OptionEntry(token.GetText(), true, false);
+            declaredSymbols = declaredSymbols + new DeclaredSymbol(token.GetText(), true, false);
         }
 
-        return symbolTable2.FindByName(token.GetText());
+        return declaredSymbols.FindByName(token.GetText());
     }
 
     /// <summary>
@@ -737,9 +737,9 @@ sealed partial class ExpressionFormatter {
     NameTable fileRegistry = new NameTable();
     NamedItemCollection procedureTable = new NamedItemCollection();
     FieldCollection symbolTable = new FieldCollection();
-    InstructionList callTable = new InstructionList();
+    ArrayDeclarations arrays = new ArrayDeclarations();
     SymbolTable functions = new SymbolTable();
-    RecordList symbolTable2 = new RecordList();
+    DeclaredSymbols declaredSymbols = new DeclaredSymbols();
     HexDump bindingTable = new HexDump();
     readonly StringPool importList = new StringPool();
     List<string> pendingLines = new List<string>();

@@ -20,7 +20,7 @@ internal sealed class OpcodeExecutor : SourceNode
     /// The operator kind comes from the token. count decides how many operands Execute pops, up to
     /// three. rtl is read only by Increment and Decrement, where it picks one of two templates.
     /// </summary>
-    public OpcodeExecutor(Token2 token, int pos, int count, bool rtl, SourceUnit owner)
+    public OpcodeExecutor(SourceToken token, int pos, int count, bool rtl, SourceUnit owner)
         : base(token)
     {
         type = token.GetOpCode();

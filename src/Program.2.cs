@@ -9,7 +9,7 @@ internal sealed class PatternNode : Node
 {
     private Expression pattern;
 
-    public PatternNode(Token2 token, bool isPublic, bool isStatic, bool isConstant, Expression pattern)
+    public PatternNode(SourceToken token, bool isPublic, bool isStatic, bool isConstant, Expression pattern)
         : base(token, isPublic, isStatic, isConstant)
     {
         this.pattern = pattern;
@@ -48,14 +48,14 @@ internal sealed class PatternNode : Node
 
 internal class OperandNode
 {
-    protected Token2 token;
+    protected SourceToken token;
 
-    public OperandNode(Token2 token)
+    public OperandNode(SourceToken token)
     {
         this.token = token;
     }
 
-    public Token2 GetToken()
+    public SourceToken GetToken()
     {
         return token;
     }
@@ -80,19 +80,19 @@ internal sealed class Expression
     }
 
     private ExpressionState state;
-    private Token2[] tokens;
+    private SourceToken[] tokens;
     private Node owner;
     private ByteValue value;
     private string text;
 
-    public Expression(Token2[] tokens, SymbolTable2 symbols, Node owner)
+    public Expression(SourceToken[] tokens, Scope symbols, Node owner)
     {
         this.tokens = tokens;
         this.owner = owner;
         Evaluate(symbols);
     }
 
-    public Token2[] GetTokens()
+    public SourceToken[] GetTokens()
     {
         return tokens;
     }
@@ -132,7 +132,7 @@ internal sealed class Expression
         return string.Format(ResourceStrings.GetString(-1851417030), text);
     }
 
-    private void Evaluate(SymbolTable2 symbols)
+    private void Evaluate(Scope symbols)
     {
         var operands = new Stack<ItemNode>();
         foreach (OperandNode node in ToPostfix(symbols))
@@ -164,7 +164,7 @@ internal sealed class Expression
         ScriptException.ThrowAtSource(tokens.First(), ScriptException.ErrorCode.InvalidExpression);
     }
 
-    private OperandNode[] ToPostfix(SymbolTable2 symbols)
+    private OperandNode[] ToPostfix(Scope symbols)
     {
         var output = new List<OperandNode>();
         var operators = new Stack<OperandNode>();
@@ -188,7 +188,7 @@ internal sealed class Expression
                     ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.UnbalancedParentheses);
                 reader.Skip(1);
             }
-            else if (reader.Current().Is(Token2.TokenFlag.Operator))
+            else if (reader.Current().Is(SourceToken.TokenFlag.Operator))
             {
                 if (StackOperation.IsSupportedOpcode(reader.Current().GetOpCode()))
                 {
@@ -253,20 +253,20 @@ internal sealed class ItemNode : OperandNode
     private string text;
     private Node reference;
 
-    public ItemNode(Token2 token, SymbolTable2 symbols, bool skipped, Node owner)
+    public ItemNode(SourceToken token, Scope symbols, bool skipped, Node owner)
         : base(token)
     {
         switch (token.GetFlag())
         {
-            case Token2.TokenFlag.Number:
+            case SourceToken.TokenFlag.Number:
                 kind = ItemKind.Number;
                 value = token.ToByteValue();
                 return;
-            case Token2.TokenFlag.String:
+            case SourceToken.TokenFlag.String:
                 kind = ItemKind.Text;
                 text = token.GetStringValue();
                 return;
-            case Token2.TokenFlag.Identifier:
+            case SourceToken.TokenFlag.Identifier:
                 if (skipped)
                 {
                     kind = ItemKind.Skipped;

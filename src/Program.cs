@@ -11,10 +11,10 @@ internal sealed partial class Program
     /// Runs the whole compile in order: load files, finish the groups, check for a single entry
     /// point, build the listing, then write it or hand it to the assembler.
     /// </summary>
-    public Program(CommandLine2 args)
+    public Program(ProgramOptions args)
     {
         SourceFileRegistry registry = new SourceFileRegistry();
-        SymbolTable2 symbols = new SymbolTable2(null);
+        Scope symbols = new Scope(null);
         // Every import reuses this registry, so each file path is loaded at most once, however
         // often it is imported.
         LoadFile(new SourceFile(args.InputPath(), args.GetExcludes()), args.GetExcludes(), symbols, registry);
@@ -56,7 +56,7 @@ internal sealed partial class Program
             ListSymbols(args, symbols);
             // The same path is the listing file and the first assembler parameter.
             String extFilePath = Path.ChangeExtension(args.InputPath(), ResourceStrings.GetString(-1851416834));
-            if (args.GetOutputFormat() == CommandLine2.OutputFormat.Listing)
+            if (args.GetOutputFormat() == ProgramOptions.OutputFormat.Listing)
             {
                 try
                 {
@@ -79,7 +79,7 @@ internal sealed partial class Program
                 });
                 // Only Execute adds this extra parameter. Assemble passes just the path and the
                 // level.
-                if (args.GetOutputFormat() == CommandLine2.OutputFormat.Execute)
+                if (args.GetOutputFormat() == ProgramOptions.OutputFormat.Execute)
                     parameters.Add(ResourceStrings.GetString(-1851399649));
                 var output = CommandLine.Initialize(contents.GetLines(), parameters.ToArray());
                 // Assembler output lines that start with this prefix are not printed.
@@ -88,7 +88,7 @@ internal sealed partial class Program
         }
     }
 
-    private static void LoadFile(SourceFile file, string[] excludes, SymbolTable2 symbols, SourceFileRegistry registry)
+    private static void LoadFile(SourceFile file, string[] excludes, Scope symbols, SourceFileRegistry registry)
     {
         // Keyed by full path. The file is registered before it is parsed, so a file that imports
         // itself, directly or through others, returns here at once.
@@ -103,14 +103,14 @@ internal sealed partial class Program
             // reader's current position.
             try
             {
-                Token2 startToken = reader.Current();
+                SourceToken startToken = reader.Current();
                 if (startToken.Is(KeywordTable.Keyword.Import))
                 {
                     IncludeFile(reader, excludes, symbols, registry);
                 }
                 else
                 {
-                    Token2 definitionToken = reader.Current();
+                    SourceToken definitionToken = reader.Current();
                     if (definitionToken.Is(KeywordTable.Keyword.Define))
                         ReadGroup(reader, symbols);
                     else
@@ -121,18 +121,18 @@ internal sealed partial class Program
         }
     }
 
-    private static void IncludeFile(TokenReader reader, string[] excludes, SymbolTable2 symbols, SourceFileRegistry registry)
+    private static void IncludeFile(TokenReader reader, string[] excludes, Scope symbols, SourceFileRegistry registry)
     {
         // Skips the import keyword. The remaining span text is the path.
         reader.Skip(1);
         LoadFile(new SourceFile(reader.ReadSpanText(), excludes), excludes, symbols, registry);
     }
 
-    private static void ReadGroup(TokenReader reader, SymbolTable2 symbols)
+    private static void ReadGroup(TokenReader reader, Scope symbols)
     {
         // Skips the define keyword. The name is matched against the table.
         reader.Skip(1);
-        Token2 nameToken = reader.TakeMatching(symbols);
+        SourceToken nameToken = reader.TakeMatching(symbols);
         GroupNode parent = null;
         // Optional ": parent" clause after the name.
         if (reader.Current().Is(Markers.TokenKind.Colon))
@@ -142,7 +142,7 @@ internal sealed partial class Program
         }
         reader.ExpectKind(Markers.TokenKind.OpenBrace);
         // The body is everything up to the closing brace.
-        Token2[] body = reader.ReadUntilKind(Markers.TokenKind.CloseBrace, true, true);
+        SourceToken[] body = reader.ReadUntilKind(Markers.TokenKind.CloseBrace, true, true);
         GroupNode group = new GroupNode(nameToken, parent, body, symbols);
         // Added before Compile, so the group is already in the table while its body compiles.
         symbols.Add(group);
@@ -237,26 +237,26 @@ internal sealed partial class Program
     /// <summary>
     /// Prints one line per selected node: kind marker, name, file, line and column.
     /// </summary>
-    private static void ListSymbols(CommandLine2 args, SymbolTable2 symbols)
+    private static void ListSymbols(ProgramOptions args, Scope symbols)
     {
         Collector collector = new Collector();
         collector.items = new List<Node>();
         Array.ForEach(symbols.GetItems(), collector.Collect);
 
-        // Stays null only for Unset. CommandLine2 replaces Unset with All, so one case always
+        // Stays null only for Unset. ProgramOptions replaces Unset with All, so one case always
         // assigns.
         Node[] selected = null;
         switch (args.GetSelectionMode())
         {
-            case CommandLine2.SelectionMode.All:
+            case ProgramOptions.SelectionMode.All:
                 selected = collector.items.ToArray();
                 break;
-            case CommandLine2.SelectionMode.Indexed:
+            case ProgramOptions.SelectionMode.Indexed:
                 // Keeps only IndexedNode and ArrayValue, the same test that picks the indexed
                 // marker below.
                 selected = collector.items.Where(n => n is IndexedNode || n is ArrayValue).ToArray();
                 break;
-            case CommandLine2.SelectionMode.None:
+            case ProgramOptions.SelectionMode.None:
                 selected = new Node[0];
                 break;
         }

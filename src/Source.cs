@@ -23,7 +23,7 @@ internal sealed class Source
     /// <summary>
     /// The tokens of this line; TokenReader does the tokenizing.
     /// </summary>
-    public Token2[] GetStream()
+    public SourceToken[] GetStream()
     {
         return new TokenReader(this).Tokens();
     }

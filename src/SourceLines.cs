@@ -142,8 +142,8 @@ internal sealed class SourceLines
             else
             {
                 // Parse both the pattern and the line
-                Expression2 expected = new Expression2(pattern),
-                            actual   = new Expression2(lines[index++].Content);
+                AssemblerLine expected = new AssemblerLine(pattern),
+                            actual   = new AssemblerLine(lines[index++].Content);
 
                 // Different token counts never match
                 int count = expected.Count();

@@ -14,7 +14,7 @@ sealed partial class StackOperation : OperandNode
    private int paramCount;
    private Node compilerSymbol;
 
-   public StackOperation(Token2 nextSem, int stack, int paramCount, Node compilerSymbol)
+   public StackOperation(SourceToken nextSem, int stack, int paramCount, Node compilerSymbol)
       : base(nextSem)
    {
       this.op = nextSem.GetOpCode();

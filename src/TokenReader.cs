@@ -4,11 +4,11 @@ using System.Linq;
 
 internal sealed partial class TokenReader
 {
-	private Token2[] tokens;
-	private Token2 EOF;
+	private SourceToken[] tokens;
+	private SourceToken EOF;
 	private int index;
 
-	public TokenReader(Token2[] tokens)
+	public TokenReader(SourceToken[] tokens)
 	{
 		this.tokens = tokens;
 		this.GenerateEOF();
@@ -20,7 +20,7 @@ internal sealed partial class TokenReader
 		this.GenerateEOF();
 	}
 
-	public Token2[] Tokens()
+	public SourceToken[] Tokens()
 	{
 		return this.tokens;
 	}
@@ -30,17 +30,17 @@ internal sealed partial class TokenReader
 		return this.index == this.tokens.Length;
 	}
 
-	public Token2 Current()
+	public SourceToken Current()
 	{
 		return this.AtEnd() ? this.EOF : this.tokens[this.index];
 	}
 
-	public Token2 Previous()
+	public SourceToken Previous()
 	{
 		return this.index != 0 ? this.tokens[this.index - 1] : null;
 	}
 
-	public Token2 PeekAhead(int count)
+	public SourceToken PeekAhead(int count)
 	{
 		int newIndex = this.index + count;
 		return newIndex >= this.tokens.Length ? this.EOF : this.tokens[newIndex];
@@ -70,11 +70,11 @@ internal sealed partial class TokenReader
 		}
 	}
 
-	public Token2 TakeMatching(SymbolTable2 scope)
+	public SourceToken TakeMatching(Scope scope)
 	{
 		// TakeMatching requires an identifier. A non-null scope also rejects a name already
 		// declared there.
-		if (this.AtEnd() || this.tokens[this.index].GetFlag() != Token2.TokenFlag.Identifier)
+		if (this.AtEnd() || this.tokens[this.index].GetFlag() != SourceToken.TokenFlag.Identifier)
 			ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Arg_ExpectedIdentifier);
 
 		var token = this.tokens[this.index];
@@ -86,9 +86,9 @@ internal sealed partial class TokenReader
 		return token;
 	}
 
-	public Token2[] ReadRest()
+	public SourceToken[] ReadRest()
 	{
-		var list = new List<Token2>();
+		var list = new List<SourceToken>();
 		while (!this.AtEnd())
 			list.Add(this.tokens[this.index++]);
 
@@ -100,15 +100,15 @@ internal sealed partial class TokenReader
 
 	public string ReadIdentifier()
 	{
-		Token2[] tokensToQuery = this.ReadRest();
+		SourceToken[] tokensToQuery = this.ReadRest();
 		// Returns the raw source text from the first remaining token to the end of the code, not
 		// just that token.
 		return tokensToQuery.First().GetSource().GetCode().Substring(tokensToQuery.First().GetStart() - 1);
 	}
 
-	public Token2[] ReadUntilSeparator()
+	public SourceToken[] ReadUntilSeparator()
 	{
-		var list = new List<Token2>();
+		var list = new List<SourceToken>();
 
 		while (!this.AtEnd() && !this.tokens[this.index].IsLineEnd())
 			list.Add(this.tokens[this.index++]);
@@ -122,18 +122,18 @@ internal sealed partial class TokenReader
 
 	public string ReadSpanText()
 	{
-		Token2[] span = this.ReadUntilSeparator();
-		Token2 first = span.First();
-		Token2 last = span.Last();
+		SourceToken[] span = this.ReadUntilSeparator();
+		SourceToken first = span.First();
+		SourceToken last = span.Last();
 		// Length runs from the first token's start to the end of the last token's text. Example:
 		// first at 5, last at 9 with text "ab" gives 9 + 2 - 5 = 6 characters.
 		return first.GetSource().GetCode().Substring(first.GetStart() - 1, last.GetStart() + last.GetText().Length - first.GetStart());
 	}
 
-	public Token2[] ReadUntilKind(Markers.TokenKind kind, bool opened, bool acceptEmpty)
+	public SourceToken[] ReadUntilKind(Markers.TokenKind kind, bool opened, bool acceptEmpty)
 	{
 		Markers.TokenKind pair = Markers.GetPair(kind);
-		var list = new List<Token2>();
+		var list = new List<SourceToken>();
 		// When opened is false, the current token is taken to be the opener and skipped first.
 		if (!opened)
 			this.Skip(1);
@@ -165,9 +165,9 @@ internal sealed partial class TokenReader
 		return list.ToArray();
 	}
 
-	public Token2[][] ReadBlocks(bool expectEnd)
+	public SourceToken[][] ReadBlocks(bool expectEnd)
 	{
-		var list = new List<Token2[]>();
+		var list = new List<SourceToken[]>();
 		while (this.Current().Is(Markers.TokenKind.SquareOpen))
 			list.Add(this.ReadUntilKind(Markers.TokenKind.SquareClose, false, false));
 
@@ -181,17 +181,17 @@ internal sealed partial class TokenReader
 		return list.ToArray();
 	}
 
-	public Token2[][] ReadGroups()
+	public SourceToken[][] ReadGroups()
 	{
 		this.ExpectKind(Markers.TokenKind.OpenParen);
 		return new TokenReader(this.ReadUntilKind(Markers.TokenKind.CloseParen, true, true)).ReadNested(Markers.TokenKind.Comma, false);
 	}
 
-	public Expression[] ReadMembers(Operand.OperandKind kind, SymbolTable2 scope, Node target)
+	public Expression[] ReadMembers(Operand.OperandKind kind, Scope scope, Node target)
 	{
 		this.ExpectKind(Markers.TokenKind.OpenBrace);
 		var items = new List<Expression>();
-		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.CloseBrace, true, false)).ReadNested(Markers.TokenKind.Comma, false))
+		foreach (SourceToken[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.CloseBrace, true, false)).ReadNested(Markers.TokenKind.Comma, false))
 		{
 			var item = new Expression(part, scope, target);
 			// String-kind items must be unset; any given value is rejected.
@@ -205,7 +205,7 @@ internal sealed partial class TokenReader
 		return items.ToArray();
 	}
 
-	public Expression ReadBinding(SymbolTable2 scope, Node target)
+	public Expression ReadBinding(Scope scope, Node target)
 	{
 		var value = new Expression(this.ReadRest(), scope, target);
 		if (!value.IsLiteral())
@@ -230,10 +230,10 @@ internal sealed partial class TokenReader
 		return list.ToArray();
 	}
 
-	public Token2[][] ReadNested(Markers.TokenKind separator, bool acceptEmpty)
+	public SourceToken[][] ReadNested(Markers.TokenKind separator, bool acceptEmpty)
 	{
-		var finalTokenList = new List<Token2[]>();
-		var tokenList = new List<Token2>();
+		var finalTokenList = new List<SourceToken[]>();
+		var tokenList = new List<SourceToken>();
 		var bracketStack = new Stack<Markers.TokenKind>();
 
 		// An empty reader returns an empty array, so "()" in ReadGroups yields zero groups.
@@ -241,7 +241,7 @@ internal sealed partial class TokenReader
 		while (!stop)
 		{
 			var nToken = this.AtEnd() ? null : this.tokens[this.index];
-			if (!this.AtEnd() && nToken.Is(Token2.TokenFlag.Symbol) && nToken.Is(Markers.TokenKind.OpenParen, Markers.TokenKind.SquareOpen, Markers.TokenKind.OpenBrace))
+			if (!this.AtEnd() && nToken.Is(SourceToken.TokenFlag.Symbol) && nToken.Is(Markers.TokenKind.OpenParen, Markers.TokenKind.SquareOpen, Markers.TokenKind.OpenBrace))
 			{
 				bracketStack.Push(nToken.GetKind());
 				tokenList.Add(nToken);
@@ -251,13 +251,13 @@ internal sealed partial class TokenReader
 
 			// A closer only pops when it pairs with the innermost open bracket; any other closer
 			// is kept as an ordinary token.
-			if (!this.AtEnd() && bracketStack.Any() && nToken.Is(Token2.TokenFlag.Symbol) && nToken.GetKind() == Markers.GetPair(bracketStack.Peek()))
+			if (!this.AtEnd() && bracketStack.Any() && nToken.Is(SourceToken.TokenFlag.Symbol) && nToken.GetKind() == Markers.GetPair(bracketStack.Peek()))
 			{
 				bracketStack.Pop();
 				tokenList.Add(nToken);
 				this.index++;
 			}
-			else if (this.AtEnd() || !bracketStack.Any() && nToken.Is(Token2.TokenFlag.Symbol) && nToken.GetKind() == separator)
+			else if (this.AtEnd() || !bracketStack.Any() && nToken.Is(SourceToken.TokenFlag.Symbol) && nToken.GetKind() == separator)
 			{
 				if (!acceptEmpty && !Helpers.HasAny(tokenList))
 					ScriptException.ThrowAtSource(this.AtEnd() ? this.EOF : nToken, ScriptException.ErrorCode.Arg_ExpectedValue);
@@ -285,11 +285,11 @@ internal sealed partial class TokenReader
 
 	public void MergeDuplicates()
 	{
-		var list = new List<Token2>();
-		Token2 previous = null;
-		foreach (Token2 token in this.tokens)
+		var list = new List<SourceToken>();
+		SourceToken previous = null;
+		foreach (SourceToken token in this.tokens)
 		{
-			if (token.GetFlag() == Token2.TokenFlag.Comment)
+			if (token.GetFlag() == SourceToken.TokenFlag.Comment)
 			{
 				// Comments are dropped, but their line-end flag moves to the preceding token of
 				// the same source so line boundaries survive.
@@ -306,20 +306,20 @@ internal sealed partial class TokenReader
 		this.tokens = list.ToArray();
 	}
 
-	public void RegisterTargets(SymbolTable2 scope, bool isStatic, bool isPublic, bool isReadOnly, Node target)
+	public void RegisterTargets(Scope scope, bool isStatic, bool isPublic, bool isReadOnly, Node target)
 	{
 		this.Skip(1);
 		if (isStatic)
 			ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Declare_StaticNotAllowed);
 
-		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.Semicolon, true, false)).ReadNested(Markers.TokenKind.Comma, false))
+		foreach (SourceToken[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.Semicolon, true, false)).ReadNested(Markers.TokenKind.Comma, false))
 		{
 			// A ScriptException in one declarator is caught so the remaining declarators are still
 			// read.
 			try
 			{
 				var reader = new TokenReader(part);
-				Token2 name = reader.TakeMatching(scope);
+				SourceToken name = reader.TakeMatching(scope);
 				reader.ExpectKind(Markers.TokenKind.Assign);
 				var value = new Expression(reader.ReadRest(), scope, target);
 				scope.Add(new PatternNode(name, true, isPublic, isReadOnly, value));
@@ -330,14 +330,14 @@ internal sealed partial class TokenReader
 		}
 	}
 
-	public void ReadTypeDecl(SymbolTable2 scope, bool isStatic, bool isPublic, GroupNode group)
+	public void ReadTypeDecl(Scope scope, bool isStatic, bool isPublic, GroupNode group)
 	{
 		SourceUnit.DeclKind kind = SourceUnit.ParseCategory(this.Current().GetText());
 		this.Skip(1);
 		// The name is taken with a null scope, so no duplicate-name check is made here.
-		Token2 name = this.TakeMatching(null);
+		SourceToken name = this.TakeMatching(null);
 		SourceUnit unit;
-		Token2[][] parameters = this.ReadGroups();
+		SourceToken[][] parameters = this.ReadGroups();
 
 		if (this.Current().Is(KeywordTable.Keyword.Asm))
 		{
@@ -357,14 +357,14 @@ internal sealed partial class TokenReader
 			if (register || stack)
 				this.Skip(1);
 
-			Token2[][] groups = this.Current().Is(Markers.TokenKind.OpenParen) ? this.ReadGroups() : new Token2[0][];
+			SourceToken[][] groups = this.Current().Is(Markers.TokenKind.OpenParen) ? this.ReadGroups() : new SourceToken[0][];
 			string[] lines = this.ReadStrings();
 			unit = new SourceUnit(name, isStatic, isPublic, kind, parameters, register, stack, groups, lines, null, scope, group);
 		}
 		else
 		{
 			this.ExpectKind(Markers.TokenKind.OpenBrace);
-			Token2[] body = this.ReadUntilKind(Markers.TokenKind.CloseBrace, true, true);
+			SourceToken[] body = this.ReadUntilKind(Markers.TokenKind.CloseBrace, true, true);
 			unit = new SourceUnit(name, isStatic, isPublic, kind, parameters, false, false, null, null, body, scope, group);
 		}
 
@@ -378,15 +378,15 @@ internal sealed partial class TokenReader
 		scope.Add(unit);
 	}
 
-	public string[] ReadDeclaredMembers(SymbolTable2 scope, bool isStatic, bool isPublic, bool isReadOnly, Operand.OperandKind kind, Operand.OperandKind arrayKind, Node target)
+	public string[] ReadDeclaredMembers(Scope scope, bool isStatic, bool isPublic, bool isReadOnly, Operand.OperandKind kind, Operand.OperandKind arrayKind, Node target)
 	{
 		var writer = new IndentedWriter();
-		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.Semicolon, false, false)).ReadNested(Markers.TokenKind.Comma, false))
+		foreach (SourceToken[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.Semicolon, false, false)).ReadNested(Markers.TokenKind.Comma, false))
 		{
 			try
 			{
 				var reader = new TokenReader(part);
-				Token2 name = reader.TakeMatching(scope);
+				SourceToken name = reader.TakeMatching(scope);
 				// Static members get no offset. Others are placed after what exists so far: the
 				// group's total size, or the routine's size.
 				ByteValue offset = isStatic ? null : new ByteValue(target is GroupNode ? scope.GetTotalSize() : ((SourceUnit)target).GetSize());
@@ -474,7 +474,7 @@ internal sealed partial class TokenReader
 		return writer.GetLines();
 	}
 
-	public string[] ReadMemberUses(SymbolTable2 scope, bool isStatic, bool isPublic, bool isReadOnly, GroupNode owner, Node target)
+	public string[] ReadMemberUses(Scope scope, bool isStatic, bool isPublic, bool isReadOnly, GroupNode owner, Node target)
 	{
 		var state = new ErrorState();
 		state.Messages = new IndentedWriter();
@@ -484,12 +484,12 @@ internal sealed partial class TokenReader
 		if (group == owner)
 			ScriptException.ThrowAtSource(this.Current(), ScriptException.ErrorCode.Declare_RecursiveType);
 
-		foreach (Token2[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.Semicolon, false, false)).ReadNested(Markers.TokenKind.Comma, false))
+		foreach (SourceToken[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.Semicolon, false, false)).ReadNested(Markers.TokenKind.Comma, false))
 		{
 			try
 			{
 				var reader = new TokenReader(part);
-				Token2 name = reader.TakeMatching(scope);
+				SourceToken name = reader.TakeMatching(scope);
 				ByteValue offset = isStatic ? null : new ByteValue(target is GroupNode ? scope.GetTotalSize() : ((SourceUnit)target).GetSize());
 
 				if (reader.AtEnd())
@@ -554,18 +554,18 @@ internal sealed partial class TokenReader
 		return state.Messages.GetLines();
 	}
 
-	public Expression[] ReadBindings(SymbolTable2 scope, Node target)
+	public Expression[] ReadBindings(Scope scope, Node target)
 	{
 		var context = new ResolveContext();
 		context.Scope = scope;
 		context.Target = target;
 
-		Token2 previous = this.Previous();
-		Token2[][] blocks = this.ReadBlocks(true);
+		SourceToken previous = this.Previous();
+		SourceToken[][] blocks = this.ReadBlocks(true);
 		if (blocks == null)
 			return null;
 
-		Expression[] lengths = Array.ConvertAll(blocks, new Converter<Token2[], Expression>(context.ToExpression));
+		Expression[] lengths = Array.ConvertAll(blocks, new Converter<SourceToken[], Expression>(context.ToExpression));
 
 		// Resolved sizes below 1 are rejected, and so is any size that is a literal. Errors point
 		// at the token before the first [.
@@ -580,7 +580,7 @@ internal sealed partial class TokenReader
 
 	private void RawTokenize(Source source)
 	{
-		var list = new List<Token2>();
+		var list = new List<SourceToken>();
 		var scanner = new TextLine(source.GetCode());
 		int position = 0;
 
@@ -592,7 +592,7 @@ internal sealed partial class TokenReader
 			if (position >= scanner.GetCount())
 				break;
 
-			Token2.TokenFlag flag;
+			SourceToken.TokenFlag flag;
 			string text = string.Empty;
 			// Token starts are 1-based, which is why every Substring elsewhere subtracts 1 from
 			// GetStart().
@@ -617,11 +617,11 @@ internal sealed partial class TokenReader
 					while (position < scanner.GetCount())
 						text += (string)scanner.GetGlyph(position++);
 
-					flag = Token2.TokenFlag.Comment;
+					flag = SourceToken.TokenFlag.Comment;
 				}
 				else
 				{
-					flag = Token2.TokenFlag.Operator;
+					flag = SourceToken.TokenFlag.Operator;
 				}
 			}
 			else if (scanner.GetGlyph(position).IsLetter())
@@ -629,14 +629,14 @@ internal sealed partial class TokenReader
 				while (position < scanner.GetCount() && scanner.GetGlyph(position).IsIdentifierStart())
 					text += (string)scanner.GetGlyph(position++);
 
-				flag = KeywordTable.ContainsKeyword(text) ? Token2.TokenFlag.Keyword : Token2.TokenFlag.Identifier;
+				flag = KeywordTable.ContainsKeyword(text) ? SourceToken.TokenFlag.Keyword : SourceToken.TokenFlag.Identifier;
 			}
 			else if (scanner.GetGlyph(position).IsDigit())
 			{
 				while (position < scanner.GetCount() && scanner.GetGlyph(position).IsDigit())
 					text += (string)scanner.GetGlyph(position++);
 
-				flag = ByteValue.IsValid(text) ? Token2.TokenFlag.Number : Token2.TokenFlag.Invalid;
+				flag = ByteValue.IsValid(text) ? SourceToken.TokenFlag.Number : SourceToken.TokenFlag.Invalid;
 			}
 			else if ((char)scanner.GetGlyph(position) == '#')
 			{
@@ -645,7 +645,7 @@ internal sealed partial class TokenReader
 					text += (string)scanner.GetGlyph(position++);
 
 				// A lone # with no hex digits after it is a Symbol, not a Number.
-				flag = text.Length == 1 ? Token2.TokenFlag.Symbol : ByteValue.IsValid(text) ? Token2.TokenFlag.Number : Token2.TokenFlag.Invalid;
+				flag = text.Length == 1 ? SourceToken.TokenFlag.Symbol : ByteValue.IsValid(text) ? SourceToken.TokenFlag.Number : SourceToken.TokenFlag.Invalid;
 			}
 			else if ((char)scanner.GetGlyph(position) == '\'' || (char)scanner.GetGlyph(position) == '"')
 			{
@@ -699,25 +699,25 @@ internal sealed partial class TokenReader
 					{
 						int code = text[1];
 						text = code.ToString();
-						flag = Token2.TokenFlag.Number;
+						flag = SourceToken.TokenFlag.Number;
 					}
 					else
 					{
-						flag = Token2.TokenFlag.Invalid;
+						flag = SourceToken.TokenFlag.Invalid;
 					}
 				}
 				else
 				{
-					flag = text.EndsWith(ResourceStrings.GetString(-1851400653)) && text.Length >= 2 ? Token2.TokenFlag.String : Token2.TokenFlag.Invalid;
+					flag = text.EndsWith(ResourceStrings.GetString(-1851400653)) && text.Length >= 2 ? SourceToken.TokenFlag.String : SourceToken.TokenFlag.Invalid;
 				}
 			}
 			else
 			{
 				text = (string)scanner.GetGlyph(position++);
-				flag = Token2.TokenFlag.Symbol;
+				flag = SourceToken.TokenFlag.Symbol;
 			}
 
-			list.Add(new Token2(source, start, text, flag));
+			list.Add(new SourceToken(source, start, text, flag));
 		}
 
 		if (Helpers.HasAny(list))
@@ -734,7 +734,7 @@ internal sealed partial class TokenReader
 			var last = this.tokens.Last();
 			// EOF sits just past the last token's text, so errors at the end point after the final
 			// token.
-			this.EOF = new Token2(last.GetSource(), last.GetStart() + last.GetText().Length, string.Empty, Token2.TokenFlag.End);
+			this.EOF = new SourceToken(last.GetSource(), last.GetStart() + last.GetText().Length, string.Empty, SourceToken.TokenFlag.End);
 		}
 	}
 
@@ -776,10 +776,10 @@ internal sealed partial class TokenReader
 
 	private sealed partial class ResolveContext
 	{
-		public SymbolTable2 Scope;
+		public Scope Scope;
 		public Node Target;
 
-		public Expression ToExpression(Token2[] block)
+		public Expression ToExpression(SourceToken[] block)
 		{
 			return new Expression(block, this.Scope, this.Target);
 		}

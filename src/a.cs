@@ -319,7 +319,7 @@ internal sealed partial class ByteValue
         return result;
     }
 
-    public static int ValidateRange(int value, Token2 token)
+    public static int ValidateRange(int value, SourceToken token)
     {
         // Accepts signed and unsigned 16-bit values. If ThrowAtSource returns, an out-of-range
         // value is replaced by 0.
@@ -436,7 +436,7 @@ internal static partial class OpcodeTable
     /// 12 multiplicative, 11 additive, 10 shift, 9 relational, 8 equality, 7 &amp;, 6 ^, 5 |, 4
     /// &amp;&amp;, 3 ||, 2 ?:, 1 assignment, 0 for anything that is not an operator.
     /// </summary>
-    public static int GetOpcodeCode(OpcodeTable.OpCode opCode, Token2 previous)
+    public static int GetOpcodeCode(OpcodeTable.OpCode opCode, SourceToken previous)
     {
         OpcodeTable.OpCode code = opCode;
         switch (code)
@@ -522,7 +522,7 @@ internal static partial class OpcodeTable
     /// <summary>
     /// Returns the expected number of operands of the given operator in the given context.
     /// </summary>
-    public static int GetArgumentCount(OpcodeTable.OpCode opCode, bool binary, Token2 previous)
+    public static int GetArgumentCount(OpcodeTable.OpCode opCode, bool binary, SourceToken previous)
     {
         OpcodeTable.OpCode code = opCode;
         switch (code)
@@ -595,13 +595,13 @@ internal static partial class OpcodeTable
     /// *, ++ or -- binary or postfix. A null token means the operator starts the expression, so it
     /// is prefix.
     /// </summary>
-    public static bool IsValidTarget(Token2 token)
+    public static bool IsValidTarget(SourceToken token)
     {
         if (token != null)
         {
             if (!token.IsValue())
             {
-                Token2 current = token;
+                SourceToken current = token;
                 Markers.TokenKind[] array = new Markers.TokenKind[2];
                 array[0] = Markers.TokenKind.CloseParen;
                 array[1] = Markers.TokenKind.SquareClose;
@@ -703,14 +703,14 @@ internal sealed class ErrorReporter
     /// </summary>
     private static void Main(string[] args)
     {
-        // With no arguments, ShowUsage exits the process, so CommandLine2 is never built from an
+        // With no arguments, ShowUsage exits the process, so ProgramOptions is never built from an
         // empty array.
         if (!Helpers.HasItems<string>(args))
         {
             ErrorReporter.ShowUsage();
         }
 
-        CommandLine2 commandLine = null;
+        ProgramOptions commandLine = null;
         ErrorReporter.Pass[] array = (ErrorReporter.Pass[])Enum.GetValues(typeof(ErrorReporter.Pass));
 
         for (int i=0; i < array.Length; i++)
@@ -721,7 +721,7 @@ internal sealed class ErrorReporter
                 switch (pass)
                 {
                     case ErrorReporter.Pass.EvaluationParameters:
-                        commandLine = new CommandLine2(args);
+                        commandLine = new ProgramOptions(args);
                         break;
                     case ErrorReporter.Pass.Compilation:
                         new Program(commandLine);
@@ -922,9 +922,9 @@ internal sealed class SourceFile
     /// <summary>
     /// Tokens are concatenated in source line order.
     /// </summary>
-    public Token2[] GetItems()
+    public SourceToken[] GetItems()
     {
-        List<Token2> list = new List<Token2>();
+        List<SourceToken> list = new List<SourceToken>();
         Array.ForEach<Source>(this.sources, delegate(Source source)
         {
             list.AddRange(source.GetStream());

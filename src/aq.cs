@@ -4,7 +4,7 @@ using System.Linq;
 sealed class IndexedNode : Node
 {
     Operand operand; int[] indices; int position;
-    public IndexedNode(Token2 token, Operand operand, Expression[] indexExpressions, int position)
+    public IndexedNode(SourceToken token, Operand operand, Expression[] indexExpressions, int position)
         : base(token, false, false, false)
     {
         this.operand = operand;
@@ -105,7 +105,7 @@ sealed class IndexedNode : Node
 
 abstract partial class Node
 {
-    protected Token2 source;
+    protected SourceToken source;
     protected string name;
     protected bool isOptional;
     protected bool isRequired;
@@ -113,7 +113,7 @@ abstract partial class Node
     protected NodeState state;
     protected string key;
 
-    public Node(Token2 token, bool optional, bool required, bool hidden)
+    public Node(SourceToken token, bool optional, bool required, bool hidden)
     {
         source = token;
         name = token.GetValue();
@@ -123,7 +123,7 @@ abstract partial class Node
         key = UniqueNameGenerator.CreateUniqueName(name);
     }
 
-    public Token2 GetSource() => source;
+    public SourceToken GetSource() => source;
 
     public string GetName() => name;
 
@@ -176,21 +176,21 @@ abstract partial class Node
 
 sealed partial class GroupNode : Node
 {
-    SymbolTable2 symbols; GroupNode parent; Token2[] tokens;
+    Scope symbols; GroupNode parent; SourceToken[] tokens;
     List<SourceUnit> items = new List<SourceUnit>();
 
-    public GroupNode(Token2 token, GroupNode parent, Token2[] tokens, SymbolTable2 outerSymbols)
+    public GroupNode(SourceToken token, GroupNode parent, SourceToken[] tokens, Scope outerSymbols)
         : base(token, false, false, false)
     {
         // The new table wraps the outer one, so lookups can see enclosing declarations.
-        symbols = new SymbolTable2(outerSymbols);
+        symbols = new Scope(outerSymbols);
         this.parent = parent;
         this.tokens = tokens;
     }
 
     public SourceUnit[] GetItems() => items.ToArray();
 
-    public void AddItem(SourceUnit unit, Token2 token)
+    public void AddItem(SourceUnit unit, SourceToken token)
     {
         // Throws when any item already held is bound to this group, before the new unit is added.
         if (items.Any(IsBoundHere)) ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.DuplicateBinding, new string[0]);
@@ -229,13 +229,13 @@ sealed partial class GroupNode : Node
                 // before the plain byte and word branches, which would otherwise take them.
                 if (reader.Current().Is(KeywordTable.Keyword.Label))
                     reader.RegisterTargets(symbols, isStatic, isConst, true, this);
-                else if ((reader.Current().Is(KeywordTable.Keyword.Byte) || reader.Current().Is(KeywordTable.Keyword.Word)) && reader.PeekAhead(1).Is(Token2.TokenFlag.Identifier) && reader.PeekAhead(2).Is(Markers.TokenKind.OpenParen) || reader.Current().Is(KeywordTable.Keyword.Void))
+                else if ((reader.Current().Is(KeywordTable.Keyword.Byte) || reader.Current().Is(KeywordTable.Keyword.Word)) && reader.PeekAhead(1).Is(SourceToken.TokenFlag.Identifier) && reader.PeekAhead(2).Is(Markers.TokenKind.OpenParen) || reader.Current().Is(KeywordTable.Keyword.Void))
                     reader.ReadTypeDecl(symbols, isStatic, isConst, this);
                 else if (reader.Current().Is(KeywordTable.Keyword.Byte))
                     reader.ReadDeclaredMembers(symbols, isStatic, isConst, true, Operand.OperandKind.Byte, Operand.OperandKind.ByteArray, this);
                 else if (reader.Current().Is(KeywordTable.Keyword.Word))
                     reader.ReadDeclaredMembers(symbols, isStatic, isConst, true, Operand.OperandKind.Word, Operand.OperandKind.WordArray, this);
-                else if (reader.Current().Is(Token2.TokenFlag.Identifier))
+                else if (reader.Current().Is(SourceToken.TokenFlag.Identifier))
                     reader.ReadMemberUses(symbols, isStatic, isConst, true, this, this);
                 else ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.UnexpectedToken, new string[0]);
             } catch (ScriptException) { }
@@ -263,7 +263,7 @@ sealed partial class GroupNode : Node
         symbols.GetItems().Where(node => node is SourceUnit unit && !unit.IsReady()).ToArray().ToList().ForEach(node => ((SourceUnit)node).RenderBody());
     }
 
-    public Node CreateNode(Token2 token, bool writable, bool required, ExpressionTree[] arguments)
+    public Node CreateNode(SourceToken token, bool writable, bool required, ExpressionTree[] arguments)
     {
         Node node = symbols.Resolve(token, false, writable, arguments);
 
@@ -461,7 +461,7 @@ sealed partial class IndentedWriter
             body.Add(lines[index++].Substring(1, lines[index - 1].Length - (lines[index - 1].EndsWith("\"") ? 2 : 1) - 1));
         }
 
-        block.AddRange(ColumnAligner2.AlignColumns(body.ToArray()));
+        block.AddRange(AsmBlockAligner.AlignColumns(body.ToArray()));
 
         // This closer does not change the depth kept by GetIndentedLines.
         block.Add(lines[index++]);

@@ -6,17 +6,17 @@ using System.Linq;
 /// </summary>
 sealed class ExpressionTree
 {
-   private Token2[] sources;
+   private SourceToken[] sources;
    private bool hasEffect;
    private SourceUnit unit;
    private ArgumentBinding root;
 
-   public ExpressionTree(Token2[] sources, SymbolTable2 symbols, SourceUnit unit, bool requireEffect)
+   public ExpressionTree(SourceToken[] sources, Scope symbols, SourceUnit unit, bool requireEffect)
    {
       this.sources = sources;
       this.unit = unit;
       // When this check fails, no symbols are resolved and GetRoot returns null.
-      if (Helpers.HasItems<Token2>(sources))
+      if (Helpers.HasItems<SourceToken>(sources))
       {
          build(symbols, requireEffect);
          return;
@@ -24,7 +24,7 @@ sealed class ExpressionTree
       root = null;
    }
 
-   private void build(SymbolTable2 symbols, bool requireEffect)
+   private void build(Scope symbols, bool requireEffect)
    {
       Stack<ArgumentBinding> operands = new Stack<ArgumentBinding>();
       // hasEffect is passed by ref, so any executed operator can set it.
@@ -59,12 +59,12 @@ sealed class ExpressionTree
       return root;
    }
 
-   public Token2[] GetSources()
+   public SourceToken[] GetSources()
    {
       return sources;
    }
 
-   private SourceNode[] toPostfix(SymbolTable2 symbols)
+   private SourceNode[] toPostfix(Scope symbols)
    {
       List<SourceNode> output = new List<SourceNode>();
       Stack<SourceNode> operators = new Stack<SourceNode>();
@@ -95,7 +95,7 @@ sealed class ExpressionTree
             }
             reader.Skip(1);
          }
-         else if (reader.Current().Is(Token2.TokenFlag.Operator))
+         else if (reader.Current().Is(SourceToken.TokenFlag.Operator))
          {
             OpcodeExecutor executor = new OpcodeExecutor(reader.Current(),
                OpcodeTable.GetOpcodeCode(reader.Current().GetOpCode(), reader.Previous()),
@@ -113,7 +113,7 @@ sealed class ExpressionTree
          }
          else if (reader.Current().IsOperand())
          {
-            Token2 name = reader.Current();
+            SourceToken name = reader.Current();
             bool afterDot = reader.Previous() != null && reader.Previous().Is(OpcodeTable.OpCode.MemberAccess);
             reader.Skip(1);
             // A bracket or paren directly after a name is consumed here as that name's blocks or

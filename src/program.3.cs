@@ -5,7 +5,7 @@ using Keyword = KeywordTable.Keyword;
 using ErrorCode = ScriptException.ErrorCode;
 using OperandKind = Operand.OperandKind;
 using TokenKind = Markers.TokenKind;
-using TokenFlag = Token2.TokenFlag;
+using TokenFlag = SourceToken.TokenFlag;
 using FrameKind = Diagnostic.FrameKind;
 using DimensionFlag = ByteValue.DimensionFlag;
 
@@ -17,17 +17,17 @@ internal sealed partial class SourceUnit : Node
     private string[] inlineLines;
     private bool isPrimary;
     private bool isEnabled;
-    private Token2[][] dependencyTokens;
+    private SourceToken[][] dependencyTokens;
     private GroupNode binder;
-    private Token2[][] parameterTokens;
-    private Token2[] bodyTokens;
-    private SymbolTable2 symbols;
+    private SourceToken[][] parameterTokens;
+    private SourceToken[] bodyTokens;
+    private Scope symbols;
     private IndexedNode[] parameters;
     private SourceUnit[] dependencies;
     /// <summary>
     /// One table per rendered block, including nested ones.
     /// </summary>
-    private List<SymbolTable2> localTables = new List<SymbolTable2>();
+    private List<Scope> localTables = new List<Scope>();
     /// <summary>
     /// Filled by RenderBody and written out by GetTrailingLines.
     /// </summary>
@@ -42,9 +42,9 @@ internal sealed partial class SourceUnit : Node
     /// references have collected. RenderBody comes next, then GetDeclarationLines and
     /// GetTrailingLines, since each reads what the earlier step sets.
     /// </summary>
-    public SourceUnit(Token2 source, bool optional, bool required, DeclKind category, Token2[][] parameterTokens,
-        bool isPrimary, bool isEnabled, Token2[][] dependencyTokens, string[] inlineLines, Token2[] bodyTokens,
-        SymbolTable2 symbols, GroupNode binder)
+    public SourceUnit(SourceToken source, bool optional, bool required, DeclKind category, SourceToken[][] parameterTokens,
+        bool isPrimary, bool isEnabled, SourceToken[][] dependencyTokens, string[] inlineLines, SourceToken[] bodyTokens,
+        Scope symbols, GroupNode binder)
         : base(source, optional, required, true)
     {
         // Units built with inline lines are ready and emit those lines as their body. All others
@@ -65,21 +65,21 @@ internal sealed partial class SourceUnit : Node
 
     public void BindStatements()
     {
-        SymbolTable2 table = new SymbolTable2(symbols);
+        Scope table = new Scope(symbols);
         // A unit that is not optional gets an implicit first parameter, bound to the binder group
         // at offset 0. Its name is the one WithoutSelf filters out, so signature and argument
         // matching never see it.
         if (!isOptional)
-            table.Add(new IndexedNode(new Token2(null, 0, ResourceStrings.GetString(-1851399919), TokenFlag.Identifier), new Operand(OperandKind.Reference, binder), null, 0));
+            table.Add(new IndexedNode(new SourceToken(null, 0, ResourceStrings.GetString(-1851399919), TokenFlag.Identifier), new Operand(OperandKind.Reference, binder), null, 0));
 
-        foreach (Token2[] tokens in parameterTokens)
+        foreach (SourceToken[] tokens in parameterTokens)
         {
             // A ScriptException ends only the current parameter, which is left out of the table;
             // the next one is still bound.
             try
             {
                 TokenReader reader = new TokenReader(tokens);
-                Token2 typeToken = reader.Current();
+                SourceToken typeToken = reader.Current();
                 // A parameter type is byte, word, or an identifier resolved to a group. That group
                 // gets this unit added as a child below.
                 if (!typeToken.Is(new[] { Keyword.Byte }) && !typeToken.Is(new[] { Keyword.Word }) && !typeToken.Is(TokenFlag.Identifier))
@@ -87,7 +87,7 @@ internal sealed partial class SourceUnit : Node
 
                 GroupNode group = typeToken.Is(TokenFlag.Identifier) ? symbols.ResolveHandle(typeToken) : null;
                 reader.Skip(1);
-                Token2 nameToken = reader.TakeMatching(symbols);
+                SourceToken nameToken = reader.TakeMatching(symbols);
                 if (table.FindEntry(nameToken.GetIdentifier(), (IndexedNode[])null) != null)
                     ScriptException.ThrowAtSource(nameToken, ErrorCode.DuplicateParameter, new[] { nameToken.GetIdentifier() });
 
@@ -124,7 +124,7 @@ internal sealed partial class SourceUnit : Node
     public void CollectDependencies()
     {
         List<SourceUnit> found = new List<SourceUnit>();
-        foreach (Token2[] tokens in dependencyTokens)
+        foreach (SourceToken[] tokens in dependencyTokens)
         {
             try
             {
@@ -273,11 +273,11 @@ internal sealed partial class SourceUnit : Node
 
     // code generation:
 
-    private string[] WriteBlock(Token2[] tokens, SymbolTable2 outer, IndexedNode[] locals)
+    private string[] WriteBlock(SourceToken[] tokens, Scope outer, IndexedNode[] locals)
     {
         IndentedWriter writer = new IndentedWriter();
         TokenReader reader = new TokenReader(tokens);
-        SymbolTable2 table = new SymbolTable2(outer);
+        Scope table = new Scope(outer);
         table.AddRange(locals);
         // Every block table is kept so GetSize, GetDeclarationLines and GetChildren see the locals
         // of all nested blocks.
@@ -321,7 +321,7 @@ internal sealed partial class SourceUnit : Node
         return writer.GetLines();
     }
 
-    private string[] WriteStatement(TokenReader reader, SymbolTable2 table)
+    private string[] WriteStatement(TokenReader reader, Scope table)
     {
         IndentedWriter writer = new IndentedWriter();
         if (reader.Current().Is(new[] { Keyword.Asm }))
@@ -362,7 +362,7 @@ internal sealed partial class SourceUnit : Node
         return writer.GetLines();
     }
 
-    private string[] WriteIf(TokenReader reader, SymbolTable2 table)
+    private string[] WriteIf(TokenReader reader, Scope table)
     {
         IndentedWriter writer = new IndentedWriter();
         writer.AppendLines(new[] { FormatSourceComment(reader.Current()) });
@@ -388,7 +388,7 @@ internal sealed partial class SourceUnit : Node
         return writer.GetLines();
     }
 
-    private string[] WriteSwitch(TokenReader reader, SymbolTable2 table)
+    private string[] WriteSwitch(TokenReader reader, Scope table)
     {
         IndentedWriter writer = new IndentedWriter();
         writer.AppendLines(new[] { FormatSourceComment(reader.Current()) });
@@ -486,7 +486,7 @@ internal sealed partial class SourceUnit : Node
         return writer.GetLines();
     }
 
-    private string[] WriteWhile(TokenReader reader, SymbolTable2 table)
+    private string[] WriteWhile(TokenReader reader, Scope table)
     {
         IndentedWriter writer = new IndentedWriter();
         writer.AppendLines(new[] { FormatSourceComment(reader.Current()) });
@@ -514,7 +514,7 @@ internal sealed partial class SourceUnit : Node
         return writer.GetLines();
     }
 
-    private string[] WriteDoLoop(TokenReader reader, SymbolTable2 table)
+    private string[] WriteDoLoop(TokenReader reader, Scope table)
     {
         IndentedWriter writer = new IndentedWriter();
         writer.AppendLines(new[] { FormatSourceComment(reader.Current()) });
@@ -547,7 +547,7 @@ internal sealed partial class SourceUnit : Node
         return writer.GetLines();
     }
 
-    private string[] WriteUntil(TokenReader reader, SymbolTable2 table)
+    private string[] WriteUntil(TokenReader reader, Scope table)
     {
         IndentedWriter writer = new IndentedWriter();
         writer.AppendLines(new[] { FormatSourceComment(reader.Current()) });
@@ -570,9 +570,9 @@ internal sealed partial class SourceUnit : Node
         return writer.GetLines();
     }
 
-    private string[] WriteFor(TokenReader reader, SymbolTable2 table)
+    private string[] WriteFor(TokenReader reader, Scope table)
     {
-        Token2 forToken = reader.Current();
+        SourceToken forToken = reader.Current();
         IndentedWriter writer = new IndentedWriter();
         writer.AppendLines(new[] { FormatSourceComment(forToken) });
         string startLabel = UniqueNameGenerator.CreateUniqueName(ResourceStrings.GetString(-1851422232));
@@ -580,16 +580,16 @@ internal sealed partial class SourceUnit : Node
         loopFrames.Push(new Diagnostic(FrameKind.For, startLabel, endLabel));
         reader.Skip(1);
         reader.ExpectKind(TokenKind.OpenParen);
-        Token2[][] parts = new TokenReader(reader.ReadUntilKind(TokenKind.CloseParen, true, true)).ReadNested(TokenKind.Semicolon, true);
+        SourceToken[][] parts = new TokenReader(reader.ReadUntilKind(TokenKind.CloseParen, true, true)).ReadNested(TokenKind.Semicolon, true);
         // The header must split into exactly three semicolon parts. Initializers and steps may
         // each hold several comma-separated expressions, and an empty condition becomes empty text
         // in the loop line.
         if (parts.Length != 3)
             ScriptException.ThrowAtSource(forToken, ErrorCode.InvalidForStatement, new string[0]);
 
-        ExpressionTree[] initializers = Array.ConvertAll<Token2[], ExpressionTree>(new TokenReader(parts[0]).ReadNested(TokenKind.Comma, false), part => new ExpressionTree(part, table, this, true));
+        ExpressionTree[] initializers = Array.ConvertAll<SourceToken[], ExpressionTree>(new TokenReader(parts[0]).ReadNested(TokenKind.Comma, false), part => new ExpressionTree(part, table, this, true));
         ExpressionTree condition = new ExpressionTree(parts[1], table, this, false);
-        ExpressionTree[] steps = Array.ConvertAll<Token2[], ExpressionTree>(new TokenReader(parts[2]).ReadNested(TokenKind.Comma, false), part => new ExpressionTree(part, table, this, true));
+        ExpressionTree[] steps = Array.ConvertAll<SourceToken[], ExpressionTree>(new TokenReader(parts[2]).ReadNested(TokenKind.Comma, false), part => new ExpressionTree(part, table, this, true));
         string[] loopBody = WriteBody(reader, table);
         loopFrames.Pop();
 
@@ -643,7 +643,7 @@ internal sealed partial class SourceUnit : Node
         return writer.GetLines();
     }
 
-    private string[] WriteReturn(TokenReader reader, SymbolTable2 table)
+    private string[] WriteReturn(TokenReader reader, Scope table)
     {
         IndentedWriter writer = new IndentedWriter();
         writer.AppendLines(new[] { FormatSourceComment(reader.Current()) });
@@ -679,14 +679,14 @@ internal sealed partial class SourceUnit : Node
         return writer.GetLines();
     }
 
-    private string[] WriteExpression(TokenReader reader, SymbolTable2 table)
+    private string[] WriteExpression(TokenReader reader, Scope table)
     {
         IndentedWriter writer = new IndentedWriter();
-        Token2[] tokens = reader.ReadUntilKind(TokenKind.Semicolon, true, true);
+        SourceToken[] tokens = reader.ReadUntilKind(TokenKind.Semicolon, true, true);
         // A bare semicolon produces no output.
         if (Helpers.HasItems(tokens))
         {
-            string sourceText = string.Join(ResourceStrings.GetString(-1851423115), Array.ConvertAll<Token2, string>(tokens, token => token.GetText()));
+            string sourceText = string.Join(ResourceStrings.GetString(-1851423115), Array.ConvertAll<SourceToken, string>(tokens, token => token.GetText()));
             // Both source texts map to the same replacement before the statement is echoed above
             // its code.
             Pair<string, string>[] replacements = new Pair<string, string>[] {
@@ -704,14 +704,14 @@ internal sealed partial class SourceUnit : Node
     /// This skips the keyword, requires an opening parenthesis, and reads the condition up to the
     /// matching close.
     /// </summary>
-    private ExpressionTree ReadCondition(TokenReader reader, SymbolTable2 table)
+    private ExpressionTree ReadCondition(TokenReader reader, Scope table)
     {
         reader.Skip(1);
         reader.ExpectKind(TokenKind.OpenParen);
         return new ExpressionTree(reader.ReadUntilKind(TokenKind.CloseParen, true, false), table, this, false);
     }
 
-    private string[] WriteBody(TokenReader reader, SymbolTable2 table)
+    private string[] WriteBody(TokenReader reader, Scope table)
     {
         IndentedWriter writer = new IndentedWriter();
         // A braced body gets its own scope table; a single statement shares the enclosing one.
@@ -732,7 +732,7 @@ internal sealed partial class SourceUnit : Node
     /// <summary>
     /// The line carries the token's text, file path, line and column.
     /// </summary>
-    private static string FormatSourceComment(Token2 token)
+    private static string FormatSourceComment(SourceToken token)
     {
         return IndentedWriter.FormatLine(ResourceStrings.GetString(-1851423018), new object[] {
             token.GetText(),

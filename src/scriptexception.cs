@@ -51,7 +51,7 @@ sealed partial class ScriptException : Exception
       Throw(string.Format(ResourceStrings.GetString(-1851420678), string.Format(GetMessage(code), args)));
    }
 
-   public static void ThrowAtSource(Token2 source, ErrorCode code, params string[] args)
+   public static void ThrowAtSource(SourceToken source, ErrorCode code, params string[] args)
    {
       // The format receives the filled message first, then three values taken from the token.
       string format = ResourceStrings.GetString(-1851420681);

@@ -1,13 +1,13 @@
 class SourceNode
 {
-   protected Token2 source;
+   protected SourceToken source;
 
-   public SourceNode(Token2 source)
+   public SourceNode(SourceToken source)
    {
       this.source = source;
    }
 
-   public Token2 GetSource()
+   public SourceToken GetSource()
    {
       return source;
    }

@@ -10,14 +10,14 @@ public class FrontEndTests
     [Fact]
     public void Tokenizer_GivesFlagsKindsAndColumns()
     {
-        Token2[] tokens = new TokenReader(new Source(null, "l base { c x1; } 7 70000 #", 4)).Tokens();
+        SourceToken[] tokens = new TokenReader(new Source(null, "l base { c x1; } 7 70000 #", 4)).Tokens();
 
         Assert.Equal(new[] { "l", "base", "{", "c", "x1", ";", "}", "7", "70000", "#" }, tokens.Select(t => t.GetText()));
         Assert.Equal(new[]
         {
-            Token2.TokenFlag.Keyword, Token2.TokenFlag.Identifier, Token2.TokenFlag.Symbol, Token2.TokenFlag.Keyword,
-            Token2.TokenFlag.Identifier, Token2.TokenFlag.Symbol, Token2.TokenFlag.Symbol, Token2.TokenFlag.Number,
-            Token2.TokenFlag.Invalid, Token2.TokenFlag.Symbol
+            SourceToken.TokenFlag.Keyword, SourceToken.TokenFlag.Identifier, SourceToken.TokenFlag.Symbol, SourceToken.TokenFlag.Keyword,
+            SourceToken.TokenFlag.Identifier, SourceToken.TokenFlag.Symbol, SourceToken.TokenFlag.Symbol, SourceToken.TokenFlag.Number,
+            SourceToken.TokenFlag.Invalid, SourceToken.TokenFlag.Symbol
         }, tokens.Select(t => t.GetFlag()));
         Assert.Equal(new[] { 1, 3, 8, 10, 12, 14, 16, 18, 20, 26 }, tokens.Select(t => t.GetColumn()));
         Assert.True(tokens[2].Is(Markers.TokenKind.OpenBrace) && tokens[6].Is(Markers.TokenKind.CloseBrace) && tokens[5].Is(Markers.TokenKind.Semicolon));
@@ -30,7 +30,7 @@ public class FrontEndTests
     public void Groups_TakeTheirParentsMembers()
     {
         string path = Run.Source("groups.txt", "l base { c x; sp y; }\nl derived : base { c z; }\nl other { }\n");
-        SymbolTable2 symbols = new SymbolTable2(null);
+        Scope symbols = new Scope(null);
 
         typeof(Program).GetMethod("LoadFile", BindingFlags.NonPublic | BindingFlags.Static)
             .Invoke(null, new object[] { new SourceFile(path, new string[0]), new string[0], symbols, new SourceFileRegistry() });
@@ -48,7 +48,7 @@ public class FrontEndTests
         // process, so the reports are cleared around each error.
         List<ScriptException> errors = (List<ScriptException>)typeof(ErrorReporter).GetField("errors", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         SourceFile file = new SourceFile(Run.Source("plus.txt", string.Empty), new string[0]);
-        Token2 plus = new Token2(new Source(file, string.Empty, 1), 1, ResourceStrings.GetString(-1851400503), Token2.TokenFlag.Operator);
+        SourceToken plus = new SourceToken(new Source(file, string.Empty, 1), 1, ResourceStrings.GetString(-1851400503), SourceToken.TokenFlag.Operator);
         bool changed = false;
 
         errors.Clear();

@@ -104,20 +104,20 @@ public class MiddleTests
     }
 
     [Fact]
-    public void Expression2_ReadsNumbersWithinTheAssemblerRanges()
+    public void AssemblerLine_ReadsNumbersWithinTheAssemblerRanges()
     {
-        Assert.Equal(5, new Expression2("%101").ToWord(false));
-        Assert.Equal(new List<byte> { 0x34, 0x12 }, new Expression2("4660").ToWordBytes(false));
-        Assert.True(new Expression2("255").IsByteValue());
-        Assert.False(new Expression2("256").IsByteValue());
-        Assert.True(new Expression2("65535").IsWordValue());
-        Assert.False(new Expression2("65536").IsWordValue());
+        Assert.Equal(5, new AssemblerLine("%101").ToWord(false));
+        Assert.Equal(new List<byte> { 0x34, 0x12 }, new AssemblerLine("4660").ToWordBytes(false));
+        Assert.True(new AssemblerLine("255").IsByteValue());
+        Assert.False(new AssemblerLine("256").IsByteValue());
+        Assert.True(new AssemblerLine("65535").IsWordValue());
+        Assert.False(new AssemblerLine("65536").IsWordValue());
     }
 
     [Fact]
     public void Assemble_WithoutBytes_ReturnsAnEmptyRangeAndKeepsTheLocation()
     {
-        IlAssembler assembler = new IlAssembler();
+        Assembler assembler = new Assembler();
 
         List<byte> bytes = assembler.Assemble(new List<string> { string.Empty, "   \0" + "0000000001" + "0000000002" + "3" });
 
@@ -179,13 +179,13 @@ public class MiddleTests
     }
 
     [Fact]
-    public void Expression2_SignAfterAClosingBracket_IsBinary()
+    public void AssemblerLine_SignAfterAClosingBracket_IsBinary()
     {
         // With a line position, an assembler error fails on the lookup of the file instead of
         // ending the process, as no source is loaded in this process.
         Driver.GetWriter().Assemble(new List<string> { "   \0" + "0000000001" + "0000000002" + "3" });
         List<string> tokens = new List<string> { S(-1851400661), "1", S(-1851400669), S(-1851400511), "1" };
 
-        Assert.Equal(0, typeof(Expression2).GetMethod("ParsePostFormat", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { tokens, false }));
+        Assert.Equal(0, typeof(AssemblerLine).GetMethod("ParsePostFormat", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { tokens, false }));
     }
 }

@@ -2,16 +2,16 @@ using System.Collections.Generic;
 using System.Reflection;
 
 [DefaultMember("Item")]
-sealed class SymbolTable3
+sealed class AssemblerSymbols
 {
 	private List<Symbol> parameters = new List<Symbol>();
-	public SymbolTable3() {
+	public AssemblerSymbols() {
 	}
 	/// <summary>
 	/// Copies lhs and appends rhs. lhs is left unchanged, and the same symbol may appear twice.
 	/// </summary>
-	public static SymbolTable3 operator +(SymbolTable3 lhs, Symbol rhs) {
-		SymbolTable3 list = new SymbolTable3();
+	public static AssemblerSymbols operator +(AssemblerSymbols lhs, Symbol rhs) {
+		AssemblerSymbols list = new AssemblerSymbols();
 		list.parameters.AddRange(lhs.parameters);
 		list.parameters.Add(rhs);
 		return list;

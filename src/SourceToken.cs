@@ -3,7 +3,7 @@ using System.Linq;
 /// <summary>
 /// One token of a source line: its text, its kind flag and its 1-based start in the line's code.
 /// </summary>
-internal sealed class Token2
+internal sealed class SourceToken
 {
     public enum TokenFlag
     {
@@ -24,7 +24,7 @@ internal sealed class Token2
     private TokenFlag flag;
     private bool lineEnd;
 
-    public Token2(Source source, int start, string text, TokenFlag flag)
+    public SourceToken(Source source, int start, string text, TokenFlag flag)
     {
         this.source = source;
         this.start = start;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-internal static partial class ColumnAligner2
+internal static partial class AsmBlockAligner
 {
     public static string[] AlignColumns(string[] arg)
     {

@@ -6,7 +6,7 @@ using System.Linq;
 /// Arguments that start with the option prefix are options. Any other argument is the input path.
 /// Each option may appear at most once.
 /// </summary>
-internal sealed class CommandLine2
+internal sealed class ProgramOptions
 {
     public enum SelectionMode
     {
@@ -34,7 +34,7 @@ internal sealed class CommandLine2
     /// A bad argument is swallowed so the rest are still parsed. A missing input path is thrown
     /// outside that guard.
     /// </summary>
-    public CommandLine2(string[] args)
+    public ProgramOptions(string[] args)
     {
         foreach (string arg in args)
         {
@@ -69,7 +69,7 @@ internal sealed class CommandLine2
                 if (level != null)
                     ScriptException.ThrowCode(ScriptException.ErrorCode.DuplicateOption, arg);
                 // Required form is name = number, with nothing after the number.
-                if (!reader.PeekAhead(1).Is(Markers.TokenKind.Assign) || !reader.PeekAhead(2).Is(Token2.TokenFlag.Number))
+                if (!reader.PeekAhead(1).Is(Markers.TokenKind.Assign) || !reader.PeekAhead(2).Is(SourceToken.TokenFlag.Number))
                     ScriptException.ThrowCode(ScriptException.ErrorCode.InvalidOption, arg);
                 reader.Skip(2);
                 level = reader.Current().ToByteValue();
@@ -88,7 +88,7 @@ internal sealed class CommandLine2
                 formats.Add(ResourceStrings.GetString(-1851418146), OutputFormat.Assemble);
                 if (outputFormat != OutputFormat.Unset)
                     ScriptException.ThrowCode(ScriptException.ErrorCode.DuplicateOption, arg);
-                if (!reader.PeekAhead(1).Is(Markers.TokenKind.Assign) || !reader.PeekAhead(2).Is(Token2.TokenFlag.Identifier))
+                if (!reader.PeekAhead(1).Is(Markers.TokenKind.Assign) || !reader.PeekAhead(2).Is(SourceToken.TokenFlag.Identifier))
                     ScriptException.ThrowCode(ScriptException.ErrorCode.InvalidOption, arg);
                 reader.Skip(2);
                 // The value is upper-cased before lookup, so it matches only keys stored
@@ -111,7 +111,7 @@ internal sealed class CommandLine2
                 modes.Add(ResourceStrings.GetString(-1851418115), SelectionMode.None);
                 if (selectionMode != SelectionMode.Unset)
                     ScriptException.ThrowCode(ScriptException.ErrorCode.DuplicateOption, arg);
-                if (!reader.PeekAhead(1).Is(Markers.TokenKind.Assign) || !reader.PeekAhead(2).Is(Token2.TokenFlag.Identifier))
+                if (!reader.PeekAhead(1).Is(Markers.TokenKind.Assign) || !reader.PeekAhead(2).Is(SourceToken.TokenFlag.Identifier))
                     ScriptException.ThrowCode(ScriptException.ErrorCode.InvalidOption, arg);
                 reader.Skip(2);
                 if (!modes.TryGetValue(reader.Current().GetText().ToUpperInvariant(), out selectionMode))

@@ -6,16 +6,16 @@ using System.Collections.Generic;
 /// output bytes come from the second pass. Every line must therefore emit the same number of bytes
 /// on both passes, or each label after it would point at the wrong address.
 /// </summary>
-internal sealed class IlAssembler
+internal sealed class Assembler
 {
-    private SymbolTable3 symbols = new SymbolTable3 ();
+    private AssemblerSymbols symbols = new AssemblerSymbols ();
     private int offset;
     private string sourceLocation;
     private int minOffset;
     private int maxOffset;
     private List<byte> memory;
 
-    public IlAssembler ()
+    public Assembler ()
         : base ()
     {
     }
@@ -86,7 +86,7 @@ internal sealed class IlAssembler
     /// <summary>
     /// Holds labels and constants defined on the first pass; the final pass only reads them.
     /// </summary>
-    public SymbolTable3 GetSymbols ()
+    public AssemblerSymbols GetSymbols ()
     {
         return symbols;
     }
@@ -120,8 +120,8 @@ internal sealed class IlAssembler
             sourceLocation = text.Substring (index + 1);
             text = text.Remove (index);
         }
-        Expression2 tokens = new Expression2 (text).Normalized ();
-        Expression2 label = null;
+        AssemblerLine tokens = new AssemblerLine (text).Normalized ();
+        AssemblerLine label = null;
         // When the label separator token is present, the tokens before it form the label and the
         // tokens after it form the instruction. Slice takes an inclusive end index here, as
         // Slice(0, 0) for the single mnemonic token below shows.
@@ -154,9 +154,9 @@ internal sealed class IlAssembler
         {
             // The first token is the mnemonic. The remaining tokens are split into operands on the
             // separator token.
-            Expression2 mnemonicExpression = tokens.Slice (0, 0);
+            AssemblerLine mnemonicExpression = tokens.Slice (0, 0);
             tokens = tokens.TokensFrom (1);
-            List<Expression2> operands = new List<Expression2> ();
+            List<AssemblerLine> operands = new List<AssemblerLine> ();
             while (tokens.Count () > 0)
             {
                 index = tokens.IndexOfToken (ResourceStrings.GetString (-1851401553));
@@ -165,7 +165,7 @@ internal sealed class IlAssembler
                     operands.Add (tokens);
                     // The last operand has no separator after it. Replacing tokens with an empty
                     // expression ends the loop.
-                    tokens = new Expression2 (string.Empty);
+                    tokens = new AssemblerLine (string.Empty);
                 }
                 else
                 {
@@ -175,8 +175,8 @@ internal sealed class IlAssembler
             }
             string mnemonic = mnemonicExpression.TokenAt (0);
             Int32 operandCount = operands.Count;
-            Expression2 first = operandCount > 0 ? operands [0] : null;
-            Expression2 second = operandCount > 1 ? operands [1] : null;
+            AssemblerLine first = operandCount > 0 ? operands [0] : null;
+            AssemblerLine second = operandCount > 1 ? operands [1] : null;
             // The first branch whose mnemonic, operand count and operand shapes all match decides
             // the encoding. A line that matches none is reported as unknown. When two branches
             // accept the same operands, the one listed earlier wins, so a new form must go above
@@ -201,7 +201,7 @@ internal sealed class IlAssembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400216) && operandCount > 0)
             {
-                foreach (Expression2 item in operands)
+                foreach (AssemblerLine item in operands)
                 {
                     // Every operand must be a byte value, and each emits exactly one byte.
                     if (!item.IsByteValue ())
@@ -213,7 +213,7 @@ internal sealed class IlAssembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400219) && operandCount > 0)
             {
-                foreach (Expression2 item in operands)
+                foreach (AssemblerLine item in operands)
                 {
                     // Every operand must be a word value, and each emits two bytes in the order
                     // ToWordBytes returns them.

@@ -1,17 +1,17 @@
 using System.Collections.Generic;
 
-sealed class InstructionList
+sealed class ArrayDeclarations
 {
-	private List<Instruction2> functions = new List<Instruction2>();
-	public InstructionList() {
+	private List<ArrayDeclaration> arrays = new List<ArrayDeclaration>();
+	public ArrayDeclarations() {
 	}
 	/// <summary>
 	/// Builds a new list from lhs plus rhs, so lhs is never changed and sums can be chained.
 	/// </summary>
-	public static InstructionList operator +(InstructionList lhs, Instruction2 rhs) {
-		InstructionList lib = new InstructionList();
-		lib.functions.AddRange(lhs.functions);
-		lib.functions.Add(rhs);
+	public static ArrayDeclarations operator +(ArrayDeclarations lhs, ArrayDeclaration rhs) {
+		ArrayDeclarations lib = new ArrayDeclarations();
+		lib.arrays.AddRange(lhs.arrays);
+		lib.arrays.Add(rhs);
 		return lib;
 	}
 	/// <summary>
@@ -19,7 +19,7 @@ sealed class InstructionList
 	/// </summary>
 	public List<string> Describe(StringPool pool) {
 		List<string> lines = new List<string>();
-		foreach(Instruction2 function in functions) {
+		foreach(ArrayDeclaration function in arrays) {
 			lines.AddRange(function.Describe(pool));
 		}
 		return lines;

@@ -1,10 +1,10 @@
-sealed partial class CharInfo2
+sealed partial class AssemblerChar
 {
 	/// <summary>
 	/// Holds one source character for the tokenizer and the digit checks.
 	/// </summary>
 	private char c;
-	public CharInfo2(char c) {
+	public AssemblerChar(char c) {
 		this.c = c;
 	}
 	public bool IsBlank() {

@@ -1,15 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
 
-sealed partial class SymbolTable2
+sealed partial class Scope
 {
    /// <summary>
    /// One scope: entries are kept in insertion order, plus an optional enclosing scope that is
    /// searched after this one.
    /// </summary>
-   private SymbolTable2 parent;
+   private Scope parent;
    private List<Node> symbols = new List<Node>();
-   public SymbolTable2(SymbolTable2 parent)
+   public Scope(Scope parent)
    {
       this.parent = parent;
    }
@@ -70,7 +70,7 @@ sealed partial class SymbolTable2
       return null;
    }
 
-   public GroupNode ResolveHandle(Token2 source)
+   public GroupNode ResolveHandle(SourceToken source)
    {
       SourceHolder holder = new SourceHolder();
       holder.Source = source;
@@ -90,7 +90,7 @@ sealed partial class SymbolTable2
       return (GroupNode)symbol;
    }
 
-   public Node Resolve(Token2 source, bool searchParent, bool checkHidden, ExpressionTree[] definitions)
+   public Node Resolve(SourceToken source, bool searchParent, bool checkHidden, ExpressionTree[] definitions)
    {
       Node value = null;
       foreach (Node s in symbols)
@@ -136,7 +136,7 @@ sealed partial class SymbolTable2
 
    private sealed partial class SourceHolder
    {
-      public Token2 Source;
+      public SourceToken Source;
 
       public bool Matches(Node s)
       {

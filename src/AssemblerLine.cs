@@ -7,20 +7,20 @@ using System.Text;
 /// Holds the tokens of one source line; the Is* and Get* members test and encode operand shapes.
 /// </summary>
 [DefaultMember("Item")]
-sealed class Expression2
+sealed class AssemblerLine
 {
 	private List<string> tokens = new List<string>();
-	private Expression2() {
+	private AssemblerLine() {
 	}
-	public Expression2(string line) {
+	public AssemblerLine(string line) {
 		Parse(line);
 	}
 	/// <summary>
 	/// Drops tokens that start with the first prefix. Tokens that start with the second prefix keep
 	/// their case, and all other tokens are lowercased.
 	/// </summary>
-	public Expression2 Normalized() {
-		Expression2 ret = new Expression2();
+	public AssemblerLine Normalized() {
+		AssemblerLine ret = new AssemblerLine();
 		foreach(string strToken in tokens)
 			if(!strToken.StartsWith(ResourceStrings.GetString(-1851400645)))
 				ret.tokens.Add(strToken.StartsWith(ResourceStrings.GetString(-1851400653)) ? strToken : strToken.ToLower());
@@ -40,15 +40,15 @@ sealed class Expression2
 	/// With 3 tokens, TokensFrom(1) holds tokens 1 and 2. When start equals Count, the result is
 	/// empty.
 	/// </summary>
-	public Expression2 TokensFrom(int start) {
+	public AssemblerLine TokensFrom(int start) {
 		return Slice(start, tokens.Count - 1);
 	}
 	/// <summary>
 	/// Both ends are inclusive. If start &gt; end the result is empty; an index outside the list
 	/// throws.
 	/// </summary>
-	public Expression2 Slice(int start, int end) {
-		Expression2 ret = new Expression2();
+	public AssemblerLine Slice(int start, int end) {
+		AssemblerLine ret = new AssemblerLine();
 		for(int i = start; i <= end; ++i) {
 			ret.tokens.Add(tokens[i]);
 		}
@@ -347,8 +347,8 @@ sealed class Expression2
 	public string TokenAt(int idx) {
 		return idx < tokens.Count ? tokens[idx] : string.Empty;
 	}
-	public static Expression2 operator +(Expression2 lhs, string rhs) {
-		Expression2 ret = new Expression2();
+	public static AssemblerLine operator +(AssemblerLine lhs, string rhs) {
+		AssemblerLine ret = new AssemblerLine();
 		ret.tokens = new List<string>(lhs.tokens);
 		ret.tokens.Add(rhs);
 		return ret;
@@ -439,7 +439,7 @@ sealed class Expression2
 	/// never produces one.
 	/// </summary>
 	private static bool IsCBit(string expr) {
-		if(new CharInfo2(expr[0]).IsAlpha()) {
+		if(new AssemblerChar(expr[0]).IsAlpha()) {
 			string[] cbits = new string[]{
 				ResourceStrings.GetString(-1851400363), ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523),
 				ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400539), ResourceStrings.GetString(-1851400355), ResourceStrings.GetString(-1851400371),
@@ -482,7 +482,7 @@ sealed class Expression2
 				return false;
 			}
 			foreach(char c in expr.Substring(1).ToCharArray()) {
-				if(!new CharInfo2(c).IsBinary()) {
+				if(!new AssemblerChar(c).IsBinary()) {
 					return false;
 				}
 			}
@@ -492,7 +492,7 @@ sealed class Expression2
 				return false;
 			}
 			foreach(char c in expr.Substring(1).ToCharArray()) {
-				if(!new CharInfo2(c).IsHex()) {
+				if(!new AssemblerChar(c).IsHex()) {
 					return false;
 				}
 			}
