@@ -2,31 +2,31 @@ using System.Collections.Generic;
 
 sealed class TextLine
 {
-    List<CharInfo> m_tokens;
+    List<CharInfo> m_chars;
 
     /// <summary>
     /// Holds one CharInfo per character, in string order.
     /// </summary>
-    public TextLine(string asmline)
+    public TextLine(string line)
     {
         char[] charlist;
 
-        charlist = asmline.ToCharArray();
-        m_tokens = new List<CharInfo>();
+        charlist = line.ToCharArray();
+        m_chars = new List<CharInfo>();
         foreach (char ch in charlist)
         {
-            m_tokens.Add(new CharInfo(ch));
+            m_chars.Add(new CharInfo(ch));
         }
     }
     public int GetCount()
     {
-        return m_tokens.Count;
+        return m_chars.Count;
     }
     /// <summary>
     /// The index must be below GetCount().
     /// </summary>
     public CharInfo GetGlyph(int index)
     {
-        return m_tokens[index];
+        return m_chars[index];
     }
 }

@@ -2,36 +2,36 @@ using System;
 
 sealed partial class Token
 {
-    string m_string;
+    string m_text;
     int m_file;
     int m_line;
     int m_index;
-    TokenKind m_type;
+    TokenKind m_kind;
 
     public Token(string string_val)
     {
-        m_string = string_val;
-        m_type = TokenKind.Marker;
+        m_text = string_val;
+        m_kind = TokenKind.Marker;
     }
 
     public Token(string string_val, TokenKind type)
     {
-        m_string = string_val;
-        m_type = type;
+        m_text = string_val;
+        m_kind = type;
     }
 
     public Token(string string_val, int token_file, int line_num, int token_ind, TokenKind type)
     {
-        m_string = string_val;
+        m_text = string_val;
         m_file = token_file;
         m_line = line_num;
         m_index = token_ind;
-        m_type = type;
+        m_kind = type;
     }
 
     public string GetText()
     {
-        return m_string;
+        return m_text;
     }
 
     public int GetLine()
@@ -51,7 +51,7 @@ sealed partial class Token
 
     public TokenKind GetKind()
     {
-        return m_type;
+        return m_kind;
     }
 
     /// <summary>
@@ -62,24 +62,24 @@ sealed partial class Token
     {
         string num_set;
         string num_string;
-        int base_num = 1;
-        if (m_string.StartsWith("$") || m_string.StartsWith("#"))
+        int sign = 1;
+        if (m_text.StartsWith("$") || m_text.StartsWith("#"))
         {
             num_set = "0123456789ABCDEF";
 
-            num_string = m_string.Substring(1).ToUpper();
+            num_string = m_text.Substring(1).ToUpper();
         }
         else
         {
             num_set = "0123456789";
-            if (m_string.StartsWith("-"))
+            if (m_text.StartsWith("-"))
             {
-                base_num = -1;
-                num_string = m_string.Substring(1);
+                sign = -1;
+                num_string = m_text.Substring(1);
             }
             else
             {
-                num_string = m_string;
+                num_string = m_text;
             }
 
         }
@@ -102,14 +102,14 @@ sealed partial class Token
             result += (num_digit_val * exponent);
             exponent /= num_set.Length;
         }
-        return result* base_num;
+        return result* sign;
     }
     /// <summary>
     /// Quotes are stripped first, and anything but exactly one remaining character gives -1.
     /// </summary>
     public int ToCharCode()
     {
-        string s = TextFormat.StripQuotes(m_string);
+        string s = TextFormat.StripQuotes(m_text);
         if (s.Length != 1)
         {
             return -1;
@@ -122,7 +122,7 @@ sealed partial class Token
     /// </summary>
     public Token Advance()
     {
-        return new Token(null, m_file, m_line, m_index + m_string.Length, TokenKind.Symbol);
+        return new Token(null, m_file, m_line, m_index + m_text.Length, TokenKind.Symbol);
     }
     public string Describe()
     {

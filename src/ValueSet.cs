@@ -7,12 +7,12 @@ using System.Collections.Generic;
 /// </summary>
 internal sealed class ValueSet<T0> {
     private List<T0> m_lisValues = new List<T0>();
-    public ValueSet(params T0[] oPossible) {
-        m_lisValues.AddRange(oPossible);
+    public ValueSet(params T0[] oValues) {
+        m_lisValues.AddRange(oValues);
     }
-    public bool Contains(T0 oPossible) {
-        foreach (T0 T in m_lisValues) {
-            if (T.Equals(oPossible)) {
+    public bool Contains(T0 oValue) {
+        foreach (T0 oItem in m_lisValues) {
+            if (oItem.Equals(oValue)) {
                 return (true);
             }
         }
