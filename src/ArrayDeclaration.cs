@@ -45,18 +45,18 @@ sealed partial class ArrayDeclaration
 		}
 		else {
 			// Strings stand for the label of their pooled text and identifiers for their label.
-			List<string> values = new List<string>();
-			foreach(Token arg in this.values) {
-				if(arg.GetKind() == Token.TokenKind.Char)
-					values.Add(arg.ToCharCode().ToString());
-				else if(arg.GetKind() == Token.TokenKind.String)
-					values.Add(ResourceStrings.GetString(-1851400595) + pool.Intern(arg.GetText()));
-				else if(arg.GetKind() == Token.TokenKind.Identifier)
-					values.Add('_' + arg.GetText());
+			List<string> rendered = new List<string>();
+			foreach(Token token in this.values) {
+				if(token.GetKind() == Token.TokenKind.Char)
+					rendered.Add(token.ToCharCode().ToString());
+				else if(token.GetKind() == Token.TokenKind.String)
+					rendered.Add(ResourceStrings.GetString(-1851400595) + pool.Intern(token.GetText()));
+				else if(token.GetKind() == Token.TokenKind.Identifier)
+					rendered.Add('_' + token.GetText());
 				else
-					values.Add(arg.ToNumber().ToString());
+					rendered.Add(token.ToNumber().ToString());
 			}
-			lines.Add(' ' + ResourceStrings.GetString(elementKind == ArrayDeclaration.ElementKind.Byte ? -1851400216 : -1851400219) + ' ' + string.Join(ResourceStrings.GetString(-1851400604), values));
+			lines.Add(' ' + ResourceStrings.GetString(elementKind == ArrayDeclaration.ElementKind.Byte ? -1851400216 : -1851400219) + ' ' + string.Join(ResourceStrings.GetString(-1851400604), rendered));
 		}
 		return lines;
 	}

@@ -1,24 +1,24 @@
 sealed class Binding
 {
-    private string _name;
+    private string _path;
     private string _operand;
-    private BindingKind _type;
+    private BindingKind _kind;
 
-    public Binding(string name, Token data)
+    public Binding(string path, Token data)
     {
-        _name = name;
+        _path = path;
 
         if (data.GetKind() == Token.TokenKind.Identifier)
         {
             _operand = data.GetText();
-            _type = BindingKind.LABEL;
+            _kind = BindingKind.LABEL;
         }
         else
         {
             // Any non-identifier token is read as a number and stored as '#' plus at least four
             // uppercase hex digits, e.g. 255 becomes #00FF.
             _operand = "#" + data.ToNumber().ToString("X4");
-            _type = BindingKind.ADDRESS;
+            _kind = BindingKind.ADDRESS;
         }
     }
 
@@ -29,7 +29,7 @@ sealed class Binding
 
     public string Key()
     {
-        return _name;
+        return _path;
     }
 
     public string Value()
@@ -39,6 +39,6 @@ sealed class Binding
 
     public BindingKind Kind()
     {
-        return _type;
+        return _kind;
     }
 }

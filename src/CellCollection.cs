@@ -4,12 +4,12 @@ sealed class CellCollection
 {
     private List<TokenInfo> _contents = new List<TokenInfo>();
 
-    public TokenInfo FindCell(int l, int r)
+    public TokenInfo FindLine(int file, int line)
     {
-        foreach (TokenInfo e in _contents)
-            if ((e.GetStart() == l) && (e.GetEnd() == r))
+        foreach (TokenInfo entry in _contents)
+            if ((entry.GetFile() == file) && (entry.GetLine() == line))
             {
-                return e;
+                return entry;
             }
 
         return null;
@@ -21,11 +21,11 @@ sealed class CellCollection
     /// </summary>
     public static CellCollection operator+(CellCollection lhs, TokenInfo rhs)
     {
-        CellCollection o = new CellCollection();
+        CellCollection result = new CellCollection();
 
-        o._contents.AddRange(lhs._contents);
-        o._contents.Add(rhs);
+        result._contents.AddRange(lhs._contents);
+        result._contents.Add(rhs);
 
-        return o;
+        return result;
     }
 }

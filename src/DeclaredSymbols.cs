@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Text;
 
-[DefaultMember("Item")]
 sealed class DeclaredSymbols
 {
 	private List<DeclaredSymbol> entries = new List<DeclaredSymbol>();
@@ -44,9 +42,9 @@ sealed class DeclaredSymbols
 	/// Returns a new list and leaves lhs unchanged. A repeated entry is appended again, not merged.
 	/// </summary>
 	public static DeclaredSymbols operator +(DeclaredSymbols lhs, DeclaredSymbol rhs) {
-		DeclaredSymbols lib = new DeclaredSymbols();
-		lib.entries.AddRange(lhs.entries);
-		lib.entries.Add(rhs);
-		return lib;
+		DeclaredSymbols result = new DeclaredSymbols();
+		result.entries.AddRange(lhs.entries);
+		result.entries.Add(rhs);
+		return result;
 	}
 }

@@ -2,38 +2,38 @@ using System.Collections.Generic;
 
 sealed partial class Definition
 {
-    string m_string;
-    Symbol m_vartype;
-    List<Symbol> m_paramvars;
-    List<string> m_paramnames;
-    bool m_isASMpair;
-    bool m_isPointer;
-    List<Token> m_defaultvalue;
-    bool m_anonymous;
+    string m_name;
+    Symbol m_returnWidth;
+    List<Symbol> m_parameterWidths;
+    List<string> m_body;
+    bool m_limitedParameters;
+    bool m_singleParameter;
+    List<Token> m_uses;
+    bool m_visited;
     /// <summary>
     /// The visited flag always starts false, and the lists are stored as given, not copied.
     /// </summary>
-    public Definition(string string_val, Symbol var, List<Symbol> paramvars, List<string> paramnames, bool ASMpair, bool isPointer, List<Token> defaultvalue)
+    public Definition(string name, Symbol returnWidth, List<Symbol> parameterWidths, List<string> body, bool limitedParameters, bool singleParameter, List<Token> uses)
     {
-        m_string = string_val;
+        m_name = name;
 
-        m_vartype = var;
-        m_paramvars = paramvars;
-        m_paramnames = paramnames;
-        m_isASMpair = ASMpair;
-        m_isPointer = isPointer;
-        m_defaultvalue = defaultvalue;
-        m_anonymous = false;
+        m_returnWidth = returnWidth;
+        m_parameterWidths = parameterWidths;
+        m_body = body;
+        m_limitedParameters = limitedParameters;
+        m_singleParameter = singleParameter;
+        m_uses = uses;
+        m_visited = false;
     }
 
     public string GetTitle()
     {
-        return m_string;
+        return m_name;
     }
 
     public Symbol GetRoot()
     {
-        return m_vartype;
+        return m_returnWidth;
     }
 
     /// <summary>
@@ -43,31 +43,31 @@ sealed partial class Definition
     public List<Symbol> CopyItems()
     {
         List<Symbol> result = new List<Symbol>();
-        result.AddRange(m_paramvars);
+        result.AddRange(m_parameterWidths);
         return result;
     }
 
     public List<string> CopyTags()
     {
         List<string> result = new List<string>();
-        result.AddRange(m_paramnames);
+        result.AddRange(m_body);
         return result;
     }
 
     public bool IsRequiredFlag()
     {
-        return m_isPointer;
+        return m_singleParameter;
     }
 
     public bool IsOptionalFlag()
     {
-        return m_isASMpair;
+        return m_limitedParameters;
     }
 
-    public List<Token> CopyTokens()
+    public List<Token> CopyUses()
     {
         List<Token> result = new List<Token>();
-        result.AddRange(m_defaultvalue);
+        result.AddRange(m_uses);
         return result;
     }
 
@@ -76,12 +76,12 @@ sealed partial class Definition
     /// </summary>
     public bool IsVisited()
     {
-        return m_anonymous;
+        return m_visited;
     }
 
     public void SetVisited(bool newval)
     {
-        m_anonymous = newval;
+        m_visited = newval;
     }
     /// <summary>
     /// Widths of a result or parameter; the values line up with Instruction.Cardinality.

@@ -48,7 +48,7 @@ internal sealed partial class FatalError
         };
 
         // GetLine() serves here as the file index and GetOffset() as the line number, matching the
-        // file and line arguments of FindCell.
+        // file and line arguments of FindLine.
         Abort(ResourceStrings.GetString(-1851396169) +
             messages[(int)code] +
             ResourceStrings.GetString(-1851397484) +
@@ -57,7 +57,7 @@ internal sealed partial class FatalError
             token.GetOffset() +
             ResourceStrings.GetString(-1851397449) +
             token.GetColumn() + '\n' +
-            Driver.GetCompiler().GetLineTable().FindCell(token.GetLine(), token.GetOffset()).GetText());
+            Driver.GetCompiler().GetLineTable().FindLine(token.GetLine(), token.GetOffset()).GetText());
     }
 
     // Reports the given diagnostic, optionally at an encoded source position
@@ -100,7 +100,7 @@ internal sealed partial class FatalError
             line +
             ResourceStrings.GetString(-1851397449) +
             column + '\n' +
-            Driver.GetCompiler().GetLineTable().FindCell(file, line).GetText());
+            Driver.GetCompiler().GetLineTable().FindLine(file, line).GetText());
     }
 
     // Shows input message and exits the application

@@ -43,7 +43,7 @@ sealed class FieldCollection
             string value;
 
             foreach (SymbolEntry entry in entries) {
-                if (entry.GetKind() == 0) {
+                if (entry.GetKind() == SymbolEntry.SymbolKind.Byte) {
                     value = "ebJ.bytevars!";
 
                     if (entry.GetToken().GetKind() == Token.TokenKind.Byte)

@@ -50,9 +50,9 @@ internal sealed class HexDump
 
                 lines.Add(ResourceStrings.GetString(-1851396203) + binding.Key());
 
-                // Kind 0 bindings are rendered as a label built from the value; every other kind
+                // LABEL bindings are rendered as a label built from the value; every other kind
                 // gets a prefixed value line.
-                lines.Add(binding.Kind() == 0 ? '_' + binding.Value() + ':' : ResourceStrings.GetString(-1851396166) + binding.Value());
+                lines.Add(binding.Kind() == Binding.BindingKind.LABEL ? '_' + binding.Value() + ':' : ResourceStrings.GetString(-1851396166) + binding.Value());
 
                 foreach (string chunk in chunks)
                 {
@@ -80,13 +80,13 @@ internal sealed class HexDump
     // Used in sorting bindings in ascending order
     private int CompareBindings(Binding first, Binding second)
     {
-        // Orders by kind first, then by value for non-zero kinds and by key for kind 0.
+        // Orders by kind first, then by value for ADDRESS bindings and by key for LABEL bindings.
         if (first.Kind() != second.Kind())
         {
             return first.Kind().CompareTo(second.Kind());
         }
 
-        if (first.Kind() != 0)
+        if (first.Kind() != Binding.BindingKind.LABEL)
         {
             return first.Value().CompareTo(second.Value());
         }

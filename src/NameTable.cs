@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.Reflection;
 
 // Ordered collection of names with case-insensitive look-up.
-[DefaultMember("Item")]
 internal sealed class NameTable
 {
     // Stored names

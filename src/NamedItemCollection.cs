@@ -9,12 +9,12 @@ sealed class NamedItemCollection
     {
         // Both sides are upper-cased, so lookup ignores case and the first entry added wins among
         // matches.
-        string name_ = name.ToUpper();
+        string wanted = name.ToUpper();
 
-        foreach (PendingCall e in _contents)
-            if (e.GetName().ToUpper() == name_)
+        foreach (PendingCall entry in _contents)
+            if (entry.GetName().ToUpper() == wanted)
             {
-                return e;
+                return entry;
             }
 
         return null;
@@ -32,11 +32,11 @@ sealed class NamedItemCollection
 
     public static NamedItemCollection operator+(NamedItemCollection lhs, PendingCall rhs)
     {
-        NamedItemCollection o = new NamedItemCollection();
+        NamedItemCollection result = new NamedItemCollection();
 
-        o._contents.AddRange(lhs._contents);
-        o._contents.Add(rhs);
+        result._contents.AddRange(lhs._contents);
+        result._contents.Add(rhs);
 
-        return o;
+        return result;
     }
 }

@@ -16,10 +16,10 @@ internal sealed partial class SymbolEntry {
     private SymbolKind m_eKind;
     private Token m_oToken;
     private bool m_bIsUsed;
-    public SymbolEntry(string strName, SymbolKind eType, Token oArg) {
+    public SymbolEntry(string strName, SymbolKind eKind, Token oToken) {
         m_strName = strName;
-        m_eKind = eType;
-        m_oToken = oArg;
+        m_eKind = eKind;
+        m_oToken = oToken;
         m_bIsUsed = false;
     }
     public string GetName() {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.Reflection;
 
 // Collection of definitions; marks the definitions that are referenced and renders them.
-[DefaultMember("Item")]
 internal sealed class SymbolTable
 {
     // All definitions
@@ -39,7 +37,7 @@ internal sealed class SymbolTable
         {
             if (definition.IsVisited())
             {
-                foreach (Token token in definition.CopyTokens())
+                foreach (Token token in definition.CopyUses())
                 {
                     target = FindEntry(token.GetText());
 

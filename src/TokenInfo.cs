@@ -3,21 +3,21 @@
 /// </summary>
 sealed class TokenInfo
 {
-	private string str;
-	private int single;
-	private int end;
-	public TokenInfo(string str, int single, int end) {
-      this.str = str;
-      this.single = single;
-      this.end = end;
+	private string text;
+	private int file;
+	private int line;
+	public TokenInfo(string text, int file, int line) {
+      this.text = text;
+      this.file = file;
+      this.line = line;
     }
 	public string GetText() {
-		return this.str;
+		return this.text;
 	}
-	public int GetStart() {
-		return this.single;
+	public int GetFile() {
+		return this.file;
 	}
-	public int GetEnd() {
-		return this.end;
+	public int GetLine() {
+		return this.line;
 	}
 }
