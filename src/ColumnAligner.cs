@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 
 // Aligns labels, instructions and trailing comments of assembly lines into columns.
 internal static partial class ColumnAligner
@@ -106,7 +105,6 @@ internal static partial class ColumnAligner
     }
 
     // Tokens of one assembly line
-    [DefaultMember("Item")]
     private sealed partial class TokenLine
     {
         private List<Token> tokens = new List<Token>();

@@ -2,35 +2,35 @@ using System.Collections.Generic;
 
 public static class CommandLine
 {
-    static string[] m_asmargs;
-    static bool m_verbose = false;
-    static List<string> m_lines = new List<string>();
+    static string[] m_sourceLines;
+    static bool m_initialized = false;
+    static List<string> m_pending = new List<string>();
     public static bool IsInitialized()
     {
-        return m_verbose;
+        return m_initialized;
     }
     public static string[] GetArguments()
     {
-        return m_asmargs;
+        return m_sourceLines;
     }
     public static string[] GetPending()
     {
-        return m_lines.ToArray();
+        return m_pending.ToArray();
     }
     public static void AddPending(string line)
     {
-        m_lines.Add(line);
+        m_pending.Add(line);
     }
     /// <summary>
-    /// The flag and arguments are set before the driver runs, so code it calls sees them. Collected
-    /// lines are never cleared.
+    /// The flag and source lines are set before the driver runs, so code it calls sees them.
+    /// Collected lines are never cleared.
     /// </summary>
-    public static string[] Initialize(string[] asmargs, string[] lines)
+    public static string[] Initialize(string[] sourceLines, string[] args)
     {
-        m_verbose = true;
-        m_asmargs = asmargs;
-        Driver.RunArgs(lines);
-        return m_lines.ToArray();
+        m_initialized = true;
+        m_sourceLines = sourceLines;
+        Driver.RunArgs(args);
+        return m_pending.ToArray();
 
     }
 }
