@@ -10,256 +10,256 @@ sealed partial class StackOperation : OperandNode
    /// operands are the kinds used here; any other kind raises InvalidOperand.
    /// </summary>
    private OpcodeTable.OpCode op;
-   private int stack;
+   private int position;
    private int paramCount;
-   private Node compilerSymbol;
+   private Node owner;
 
-   public StackOperation(SourceToken nextSem, int stack, int paramCount, Node compilerSymbol)
-      : base(nextSem)
+   public StackOperation(SourceToken token, int position, int paramCount, Node owner)
+      : base(token)
    {
-      this.op = nextSem.GetOpCode();
-      this.stack = stack;
+      this.op = token.GetOpCode();
+      this.position = position;
       this.paramCount = paramCount;
-      this.compilerSymbol = compilerSymbol;
+      this.owner = owner;
    }
 
    public int GetPosition()
    {
-      return stack;
+      return position;
    }
 
    public static bool IsSupportedOpcode(OpcodeTable.OpCode op)
    {
       // Besides binary operators, the list holds the unary and ternary ones: EXCLAMATION, TILDE,
       // QUESTION and COLON.
-      OpcodeTable.OpCode[] binops = new OpcodeTable.OpCode[] { OpcodeTable.OpCode.And, OpcodeTable.OpCode.LogicalAnd, OpcodeTable.OpCode.Multiply, OpcodeTable.OpCode.Xor, OpcodeTable.OpCode.Conditional, OpcodeTable.OpCode.MemberAccess, 
+      OpcodeTable.OpCode[] operators = new OpcodeTable.OpCode[] { OpcodeTable.OpCode.And, OpcodeTable.OpCode.LogicalAnd, OpcodeTable.OpCode.Multiply, OpcodeTable.OpCode.Xor, OpcodeTable.OpCode.Conditional, OpcodeTable.OpCode.MemberAccess, 
       OpcodeTable.OpCode.Equal, OpcodeTable.OpCode.Not, OpcodeTable.OpCode.NotEqual, OpcodeTable.OpCode.Greater, OpcodeTable.OpCode.GreaterOrEqual, OpcodeTable.OpCode.ShiftRight, 
       OpcodeTable.OpCode.Less, OpcodeTable.OpCode.LessOrEqual, OpcodeTable.OpCode.ShiftLeft, OpcodeTable.OpCode.Minus, OpcodeTable.OpCode.Modulo, OpcodeTable.OpCode.Plus, 
       OpcodeTable.OpCode.Question, OpcodeTable.OpCode.Divide, OpcodeTable.OpCode.Complement, OpcodeTable.OpCode.Or, OpcodeTable.OpCode.LogicalOr};
       OpcodeHolder holder = new OpcodeHolder();
       holder.Opcode = op;
-      return binops.Any(holder.Matches);
+      return operators.Any(holder.Matches);
    }
 
-   public void Execute(Stack<ItemNode> instructions)
+   public void Execute(Stack<ItemNode> values)
    {
-      ItemNode param1, param2, param3;
+      ItemNode left, right, elseBranch;
       // This is checked before any pop, so a short stack gives a MissingOperand compile error at
       // the operator instead of an InvalidOperationException from Stack.Pop. ThrowAtSource never
       // returns.
-      if (instructions.Count < this.paramCount)
+      if (values.Count < this.paramCount)
       {
          ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.MissingOperand, new string[] { this.token.GetText() });
       }
       // Operands were pushed left to right, so they come off in reverse. For c ? a : b the stack
-      // holds c, a, b, and b is popped first into param3. Slots beyond paramCount stay null.
-      param3 = this.paramCount == 3 ? instructions.Pop() : null;
-      param2 = this.paramCount >= 2 ? instructions.Pop() : null;
-      param1 = this.paramCount >= 1 ? instructions.Pop() : null;
+      // holds c, a, b, and b is popped first into elseBranch. Slots beyond paramCount stay null.
+      elseBranch = this.paramCount == 3 ? values.Pop() : null;
+      right = this.paramCount >= 2 ? values.Pop() : null;
+      left = this.paramCount >= 1 ? values.Pop() : null;
 
       switch(op)
       {
          case OpcodeTable.OpCode.And:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-            instructions.Push(new ItemNode(param1.GetFormatter().GetValue() & param2.GetFormatter().GetValue()));
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            values.Push(new ItemNode(left.GetFormatter().GetValue() & right.GetFormatter().GetValue()));
             break;
          case OpcodeTable.OpCode.LogicalAnd:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
             // Both operands are already constants, so nothing short-circuits. Any non-zero value
             // counts as true and the result is 0 or 1, e.g. 5 && 3 gives 1.
-            instructions.Push(new ItemNode(param1.GetFormatter().GetValue() == 0 || param2.GetFormatter().GetValue() == 0 ? 0 : 1));
+            values.Push(new ItemNode(left.GetFormatter().GetValue() == 0 || right.GetFormatter().GetValue() == 0 ? 0 : 1));
             break;
          case OpcodeTable.OpCode.Multiply:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-            instructions.Push(new ItemNode(ByteValue.ValidateRange(param1.GetFormatter().GetValue() * param2.GetFormatter().GetValue(), this.token)));
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() * right.GetFormatter().GetValue(), this.token)));
             break;
          case OpcodeTable.OpCode.Xor:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-            instructions.Push(new ItemNode(param1.GetFormatter().GetValue() ^ param2.GetFormatter().GetValue()));
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            values.Push(new ItemNode(left.GetFormatter().GetValue() ^ right.GetFormatter().GetValue()));
             break;
          case OpcodeTable.OpCode.Conditional:
             // && binds tighter than ||, so the branches pass when both are numeric or when either
             // one is text. The condition itself must be numeric.
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() && param3.IsFormatted() || param2.IsText() || param3.IsText() });
-            // A zero condition selects param3, the branch after the colon, and the chosen node is
-            // pushed unchanged: 0 ? 4 : 9 gives 9.
-            instructions.Push(param1.GetFormatter().GetValue() == 0 ? param3 : param2);
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() && elseBranch.IsFormatted() || right.IsText() || elseBranch.IsText() });
+            // A zero condition selects elseBranch, the branch after the colon, and the chosen node
+            // is pushed unchanged: 0 ? 4 : 9 gives 9.
+            values.Push(left.GetFormatter().GetValue() == 0 ? elseBranch : right);
             break;
          case OpcodeTable.OpCode.MemberAccess:
-            this.checkOperands(new bool[] { param1.IsBlockContent(), param2.IsSkipped() });
-            GroupNode group = (GroupNode)param1.GetContent();
-            // The third argument is true when the group is not the compiler symbol's own group.
-            // That group is the symbol itself if it is a GroupNode, otherwise its binder; any
+            this.checkOperands(new bool[] { left.IsBlockContent(), right.IsSkipped() });
+            GroupNode group = (GroupNode)left.GetContent();
+            // The third argument is true when the group is not the owner's own group.
+            // That group is the owner itself if it is a GroupNode, otherwise its binder; any
             // other type fails the SourceUnit cast.
-            Node sym = group.CreateNode(param2.GetToken(), false, !ReferenceEquals(group, compilerSymbol is GroupNode ? (object)compilerSymbol : ((SourceUnit)compilerSymbol).GetBinder()), null);
+            Node sym = group.CreateNode(right.GetToken(), false, !ReferenceEquals(group, owner is GroupNode ? owner : ((SourceUnit)owner).GetBinder()), null);
             // Member access must yield a PatternNode; anything else raises InvalidOperand.
             this.checkOperands(new bool[] { sym is PatternNode });
-            instructions.Push(new ItemNode(sym));
-            sym.AddChild(compilerSymbol);
+            values.Push(new ItemNode(sym));
+            sym.AddChild(owner);
             break;
          case OpcodeTable.OpCode.Equal:
             // The left operand's kind picks numeric or text comparison. The right operand must be
             // the same kind, or InvalidOperand is raised. Text equality with == is ordinal.
-            if (param1.IsFormatted())
+            if (left.IsFormatted())
             {
-               checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-               instructions.Push(new ItemNode(param1.GetFormatter().GetValue() == param2.GetFormatter().GetValue() ? 1 : 0));
+               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+               values.Push(new ItemNode(left.GetFormatter().GetValue() == right.GetFormatter().GetValue() ? 1 : 0));
             }
             else
             {
-               checkOperands(new bool[] { param1.IsText(), param2.IsText() });
-               instructions.Push(new ItemNode(param1.GetText() == param2.GetText() ? 1 : 0));
+               checkOperands(new bool[] { left.IsText(), right.IsText() });
+               values.Push(new ItemNode(left.GetText() == right.GetText() ? 1 : 0));
             }
             break;
          case OpcodeTable.OpCode.Not:
-            this.checkOperands(new bool[] { param1.IsFormatted() });
-            instructions.Push(new ItemNode(param1.GetFormatter().GetValue() != 0 ? 0 : 1));
+            this.checkOperands(new bool[] { left.IsFormatted() });
+            values.Push(new ItemNode(left.GetFormatter().GetValue() != 0 ? 0 : 1));
             break;
          case OpcodeTable.OpCode.NotEqual:
-            if (param1.IsFormatted())
+            if (left.IsFormatted())
             {
-               checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-               instructions.Push(new ItemNode(param1.GetFormatter().GetValue() == param2.GetFormatter().GetValue() ? 0 : 1));
+               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+               values.Push(new ItemNode(left.GetFormatter().GetValue() == right.GetFormatter().GetValue() ? 0 : 1));
             }
             else
             {
-               checkOperands(new bool[] { param1.IsText(), param2.IsText() });
-               instructions.Push(new ItemNode(param1.GetText() != param2.GetText() ? 1 : 0));
+               checkOperands(new bool[] { left.IsText(), right.IsText() });
+               values.Push(new ItemNode(left.GetText() != right.GetText() ? 1 : 0));
             }
             break;
          case OpcodeTable.OpCode.Greater:
-            if (param1.IsFormatted())
+            if (left.IsFormatted())
             {
-               checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-               instructions.Push(new ItemNode(param1.GetFormatter().GetValue() > param2.GetFormatter().GetValue() ? 1 : 0));
+               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+               values.Push(new ItemNode(left.GetFormatter().GetValue() > right.GetFormatter().GetValue() ? 1 : 0));
             }
             else
             {
-               checkOperands(new bool[] { param1.IsText(), param2.IsText() });
+               checkOperands(new bool[] { left.IsText(), right.IsText() });
                // String.CompareTo is culture-sensitive, so text ordering follows the current
                // culture.
-               instructions.Push(new ItemNode(param1.GetText().CompareTo(param2.GetText()) > 0 ? 1 : 0));
+               values.Push(new ItemNode(left.GetText().CompareTo(right.GetText()) > 0 ? 1 : 0));
             }
             break;
          case OpcodeTable.OpCode.GreaterOrEqual:
-            if (param1.IsFormatted())
+            if (left.IsFormatted())
             {
-               checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
+               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
                // This is written as "not less than", so equal values give 1.
-               instructions.Push(new ItemNode(param1.GetFormatter().GetValue() < param2.GetFormatter().GetValue() ? 0 : 1));
+               values.Push(new ItemNode(left.GetFormatter().GetValue() < right.GetFormatter().GetValue() ? 0 : 1));
             }
             else
             {
-               checkOperands(new bool[] { param1.IsText(), param2.IsText() });
-               instructions.Push(new ItemNode(param1.GetText().CompareTo(param2.GetText()) < 0 ? 0 : 1));
+               checkOperands(new bool[] { left.IsText(), right.IsText() });
+               values.Push(new ItemNode(left.GetText().CompareTo(right.GetText()) < 0 ? 0 : 1));
             }
             break;
          case OpcodeTable.OpCode.ShiftRight:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
             // Shift results go through ValidateRange with the operator token, like +, - and *.
-            instructions.Push(new ItemNode(ByteValue.ValidateRange(param1.GetFormatter().GetValue() >> param2.GetFormatter().GetValue(), this.token)));
+            values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() >> right.GetFormatter().GetValue(), this.token)));
             break;
          case OpcodeTable.OpCode.Less:
-            if (param1.IsFormatted())
+            if (left.IsFormatted())
             {
-               checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-               instructions.Push(new ItemNode(param1.GetFormatter().GetValue() < param2.GetFormatter().GetValue() ? 1 : 0));
+               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+               values.Push(new ItemNode(left.GetFormatter().GetValue() < right.GetFormatter().GetValue() ? 1 : 0));
             }
             else
             {
-               checkOperands(new bool[] { param1.IsText(), param2.IsText() });
-               instructions.Push(new ItemNode(param1.GetText().CompareTo(param2.GetText()) < 0 ? 1 : 0));
+               checkOperands(new bool[] { left.IsText(), right.IsText() });
+               values.Push(new ItemNode(left.GetText().CompareTo(right.GetText()) < 0 ? 1 : 0));
             }
             break;
          case OpcodeTable.OpCode.LessOrEqual:
-            if (param1.IsFormatted())
+            if (left.IsFormatted())
             {
-               checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-               instructions.Push(new ItemNode(param1.GetFormatter().GetValue() > param2.GetFormatter().GetValue() ? 0 : 1));
+               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+               values.Push(new ItemNode(left.GetFormatter().GetValue() > right.GetFormatter().GetValue() ? 0 : 1));
             }
             else
             {
-               checkOperands(new bool[] { param1.IsText(), param2.IsText() });
-               instructions.Push(new ItemNode(param1.GetText().CompareTo(param2.GetText()) > 0 ? 0 : 1));
+               checkOperands(new bool[] { left.IsText(), right.IsText() });
+               values.Push(new ItemNode(left.GetText().CompareTo(right.GetText()) > 0 ? 0 : 1));
             }
             break;
          case OpcodeTable.OpCode.ShiftLeft:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-            instructions.Push(new ItemNode(ByteValue.ValidateRange(param1.GetFormatter().GetValue() << param2.GetFormatter().GetValue(), this.token)));
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() << right.GetFormatter().GetValue(), this.token)));
             break;
          case OpcodeTable.OpCode.Minus:
-            bool[] minusConstRequired = new bool[] { param1.IsFormatted() };
-            // With one operand this is negation and param2 is null. That is why param2 is checked
+            bool[] minusConstRequired = new bool[] { left.IsFormatted() };
+            // With one operand this is negation and right is null. That is why right is checked
             // separately, and only in the binary branch; putting it in this array would
             // dereference null.
             this.checkOperands(minusConstRequired);
             if (this.paramCount == 1)
             {
-               instructions.Push(new ItemNode(ByteValue.ValidateRange(-param1.GetFormatter().GetValue(), this.token)));
+               values.Push(new ItemNode(ByteValue.ValidateRange(-left.GetFormatter().GetValue(), this.token)));
             }
             else
             {
-               minusConstRequired = new bool[] { param2.IsFormatted() };
+               minusConstRequired = new bool[] { right.IsFormatted() };
                this.checkOperands(minusConstRequired);
-               instructions.Push(new ItemNode(ByteValue.ValidateRange(param1.GetFormatter().GetValue() - param2.GetFormatter().GetValue(), this.token)));
+               values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() - right.GetFormatter().GetValue(), this.token)));
             }
             break;
          case OpcodeTable.OpCode.Modulo:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
             // Zero is checked first, so a zero divisor becomes a DivisionByZero compile error
             // instead of a DivideByZeroException. Integer % keeps the dividend's sign: -7 % 2
             // gives -1.
-            if (param2.GetFormatter().GetValue() == 0)
+            if (right.GetFormatter().GetValue() == 0)
             {
                ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.DivisionByZero, new string[0]);
             }
-            instructions.Push(new ItemNode(param1.GetFormatter().GetValue() % param2.GetFormatter().GetValue()));
+            values.Push(new ItemNode(left.GetFormatter().GetValue() % right.GetFormatter().GetValue()));
             break;
          case OpcodeTable.OpCode.Plus:
             // A numeric left operand means unary plus or numeric addition. Otherwise both operands
             // must be text and are concatenated; unary plus on text is an invalid operand.
-            if (param1.IsFormatted())
+            if (left.IsFormatted())
             {
-               checkOperands(new bool[] { param1.IsFormatted() });
+               checkOperands(new bool[] { left.IsFormatted() });
                if (this.paramCount == 1)
                {
-                  instructions.Push(new ItemNode(param1.GetFormatter().GetValue()));
+                  values.Push(new ItemNode(left.GetFormatter().GetValue()));
                }
                else
                {
-                  checkOperands(new bool[] { param2.IsFormatted() });
-                  instructions.Push(new ItemNode(ByteValue.ValidateRange(param1.GetFormatter().GetValue() + param2.GetFormatter().GetValue(), this.token)));
+                  checkOperands(new bool[] { right.IsFormatted() });
+                  values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() + right.GetFormatter().GetValue(), this.token)));
                }
             }
             else
             {
-               checkOperands(new bool[] { param1.IsText(), this.paramCount == 2 && param2.IsText() });
-               instructions.Push(new ItemNode(param1.GetText() + param2.GetText()));
+               checkOperands(new bool[] { left.IsText(), this.paramCount == 2 && right.IsText() });
+               values.Push(new ItemNode(left.GetText() + right.GetText()));
             }
             break;
          case OpcodeTable.OpCode.Divide:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
             // This is the same zero check as for %. Integer division truncates toward zero, so -7
             // / 2 gives -3.
-            if (param2.GetFormatter().GetValue() == 0)
+            if (right.GetFormatter().GetValue() == 0)
             {
                ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.DivisionByZero, new string[0]);
             }
-            instructions.Push(new ItemNode(param1.GetFormatter().GetValue() / param2.GetFormatter().GetValue()));
+            values.Push(new ItemNode(left.GetFormatter().GetValue() / right.GetFormatter().GetValue()));
             break;
          case OpcodeTable.OpCode.Complement:
-            this.checkOperands(new bool[] { param1.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsFormatted() });
             // The complement of a non-negative value is negative, e.g. ~5 gives -6, so the result
             // is range-checked.
-            instructions.Push(new ItemNode(ByteValue.ValidateRange(~param1.GetFormatter().GetValue(), this.token)));
+            values.Push(new ItemNode(ByteValue.ValidateRange(~left.GetFormatter().GetValue(), this.token)));
             break;
          case OpcodeTable.OpCode.Or:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-            instructions.Push(new ItemNode(param1.GetFormatter().GetValue() | param2.GetFormatter().GetValue()));
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            values.Push(new ItemNode(left.GetFormatter().GetValue() | right.GetFormatter().GetValue()));
             break;
          case OpcodeTable.OpCode.LogicalOr:
-            this.checkOperands(new bool[] { param1.IsFormatted(), param2.IsFormatted() });
-            instructions.Push(new ItemNode(param1.GetFormatter().GetValue() == 0 && param2.GetFormatter().GetValue() == 0 ? 0 : 1));
+            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            values.Push(new ItemNode(left.GetFormatter().GetValue() == 0 && right.GetFormatter().GetValue() == 0 ? 0 : 1));
             break;
             
          default:
@@ -267,11 +267,11 @@ sealed partial class StackOperation : OperandNode
       }
    }
 
-   private void checkOperands(bool[] constRequired)
+   private void checkOperands(bool[] flags)
    {
       // The caller evaluates every flag before this runs, so an entry must not touch an operand
       // that may be null. Any false flag raises InvalidOperand naming the operator.
-      if (constRequired.Any(delegate(bool c) { return c == false; }))
+      if (flags.Any(delegate(bool c) { return c == false; }))
          ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.InvalidOperand, new string[] { this.token.GetText() });
    }
 
