@@ -13,20 +13,20 @@ internal sealed class OpcodeExecutor : SourceNode
     private OpcodeTable.OpCode type;
     private int position;
     private int num_args;
-    private bool right_to_left;
+    private bool is_postfix;
     private SourceUnit unit;
 
     /// <summary>
     /// The operator kind comes from the token. count decides how many operands Execute pops, up to
-    /// three. rtl is read only by Increment and Decrement, where it picks one of two templates.
+    /// three. postfix is read only by Increment and Decrement, where it picks one of two templates.
     /// </summary>
-    public OpcodeExecutor(SourceToken token, int pos, int count, bool rtl, SourceUnit owner)
+    public OpcodeExecutor(SourceToken token, int pos, int count, bool postfix, SourceUnit owner)
         : base(token)
     {
         type = token.GetOpCode();
         position = pos;
         num_args = count;
-        right_to_left = rtl;
+        is_postfix = postfix;
         unit = owner;
     }
 
@@ -504,7 +504,7 @@ internal sealed class OpcodeExecutor : SourceNode
             case OpcodeTable.OpCode.Decrement:
                 CheckArgTypes(new bool[] { first_operand.IsAlwaysValid() });
                 stack.Push(new ArgumentBinding(
-                    String.Format(right_to_left ? ResourceStrings.GetString(-1851422064) : ResourceStrings.GetString(-1851421978),
+                    String.Format(is_postfix ? ResourceStrings.GetString(-1851422064) : ResourceStrings.GetString(-1851421978),
                         first_operand.ToCodeText()),
                     first_operand.GetConversion()));
                 break;
@@ -590,7 +590,7 @@ internal sealed class OpcodeExecutor : SourceNode
             case OpcodeTable.OpCode.Increment:
                 CheckArgTypes(new bool[] { first_operand.IsAlwaysValid() });
                 stack.Push(new ArgumentBinding(
-                    String.Format(right_to_left ? ResourceStrings.GetString(-1851421846) : ResourceStrings.GetString(-1851421832),
+                    String.Format(is_postfix ? ResourceStrings.GetString(-1851421846) : ResourceStrings.GetString(-1851421832),
                         first_operand.ToCodeText()),
                     first_operand.GetConversion()));
                 break;
