@@ -63,7 +63,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 				this.conversion = DetermineConversion();
 				// The unit is attached as a child before Validate runs, so the link exists even
 				// when Validate throws.
-				this.node.AddChild((Node)unit);
+				this.node.AddChild(unit);
 				Validate();
 				return;
 		}
@@ -133,17 +133,17 @@ internal sealed partial class ArgumentBinding : SourceNode
 	/// </summary>
 	public int GetCount()
 	{
-		int[] indices = GetIndices();
+		int[] lengths = GetIndices();
 		int width = GetAccessInfo().GetWidth();
 		int count;
 		if (this.leadArguments != null)
 		{
 			count = 1;
 		}
-		else if (indices != null)
+		else if (lengths != null)
 		{
-			// Aggregate has no seed, so it throws if the index array is empty.
-			count = indices.Aggregate((a, b) => a * b);
+			// Aggregate has no seed, so it throws if lengths is empty.
+			count = lengths.Aggregate((a, b) => a * b);
 		}
 		else
 		{
@@ -361,7 +361,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 					return WithIndexParts(operandKind, array.GetLengths(), array.GetOwner().GetWidth(), PartList.FromOffset(frame), PartList.FromInt(position));
 				}
 				// The offset is negative, e.g. location 3 with size 2 gives -5.
-				int stackOffset = -array.GetLocation().GetValue() - ((Node)array).GetSize();
+				int stackOffset = -array.GetLocation().GetValue() - array.GetSize();
 				return WithIndexParts(operandKind, array.GetLengths(), array.GetOwner().GetWidth(), PartList.FromIndex(stackOffset));
 			}
 			int location = array.GetLocation().GetValue();

@@ -75,7 +75,7 @@ sealed partial class Operand
             return 2;
          case OperandKind.Reference:
          case OperandKind.ReferenceArray:
-            return ((Node)reference).GetSize();
+            return reference.GetSize();
          default:
             return 0;
       }
