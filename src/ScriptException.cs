@@ -54,15 +54,13 @@ sealed partial class ScriptException : Exception
    public static void ThrowAtSource(SourceToken source, ErrorCode code, params string[] args)
    {
       // The format receives the filled message first, then three values taken from the token.
-      string format = ResourceStrings.GetString(-1851420681);
-      object[] values = new object[]
+      Throw(string.Format(ResourceStrings.GetString(-1851420681), new object[]
       {
          string.Format(GetMessage(code), args),
          source.GetSource().GetFile().GetPath(),
          source.GetSource().GetLine(),
          source.GetColumn()
-      };
-      Throw(string.Format(format, values));
+      }));
    }
 
    /// <summary>

@@ -88,7 +88,7 @@ internal sealed partial class SourceUnit : Node
                 GroupNode group = typeToken.Is(TokenFlag.Identifier) ? symbols.ResolveHandle(typeToken) : null;
                 reader.Skip(1);
                 SourceToken nameToken = reader.TakeMatching(symbols);
-                if (table.FindEntry(nameToken.GetIdentifier(), (IndexedNode[])null) != null)
+                if (table.FindEntry(nameToken.GetIdentifier(), null) != null)
                     ScriptException.ThrowAtSource(nameToken, ErrorCode.DuplicateParameter, new[] { nameToken.GetIdentifier() });
 
                 Expression[] bindings = reader.ReadBindings(symbols, this);
