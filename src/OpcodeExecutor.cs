@@ -11,7 +11,7 @@ using System.Text;
 internal sealed class OpcodeExecutor : SourceNode
 {
     private OpcodeTable.OpCode type;
-    private int position;
+    private int precedence;
     private int num_args;
     private bool is_postfix;
     private SourceUnit unit;
@@ -20,11 +20,11 @@ internal sealed class OpcodeExecutor : SourceNode
     /// The operator kind comes from the token. count decides how many operands Execute pops, up to
     /// three. postfix is read only by Increment and Decrement, where it picks one of two templates.
     /// </summary>
-    public OpcodeExecutor(SourceToken token, int pos, int count, bool postfix, SourceUnit owner)
+    public OpcodeExecutor(SourceToken token, int level, int count, bool postfix, SourceUnit owner)
         : base(token)
     {
         type = token.GetOpCode();
-        position = pos;
+        precedence = level;
         num_args = count;
         is_postfix = postfix;
         unit = owner;
@@ -51,7 +51,7 @@ internal sealed class OpcodeExecutor : SourceNode
 
     public int GetPosition()
     {
-        return position;
+        return precedence;
     }
 
     /// <summary>

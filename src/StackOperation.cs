@@ -10,22 +10,22 @@ sealed partial class StackOperation : OperandNode
    /// operands are the kinds used here; any other kind raises InvalidOperand.
    /// </summary>
    private OpcodeTable.OpCode op;
-   private int position;
+   private int precedence;
    private int paramCount;
    private Node owner;
 
-   public StackOperation(SourceToken token, int position, int paramCount, Node owner)
+   public StackOperation(SourceToken token, int precedence, int paramCount, Node owner)
       : base(token)
    {
       this.op = token.GetOpCode();
-      this.position = position;
+      this.precedence = precedence;
       this.paramCount = paramCount;
       this.owner = owner;
    }
 
    public int GetPosition()
    {
-      return position;
+      return precedence;
    }
 
    public static bool IsSupportedOpcode(OpcodeTable.OpCode op)
