@@ -1,12 +1,5 @@
 using System;
 
-using INT = System.Int32;
-using UINT = System.UInt32;
-using BYTE = System.Byte;
-using LPSTR = System.String;
-using LPCSTR = System.String;
-using TCHAR = System.Char;
-
 internal sealed partial class SymbolEntry {
     /// <summary>
     /// The name, kind and token are fixed at construction. Only the used flag changes, and it

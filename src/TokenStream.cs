@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using INT = System.Int32;
-using LPCSTR = System.String;
-using TCHAR = System.Char;
-
 /// <summary>
 /// Holds a token list and a read position. Readers consume from m_iPosition forward, and tokens
 /// before the position stay in the list rather than being removed. The position equals Count when
 /// everything has been read.
 /// </summary>
 internal sealed class TokenStream {
-    private INT m_iPosition;
+    private int m_iPosition;
     private List<Token> m_lisTokens = new List<Token>();
 
     public TokenStream() {
@@ -44,17 +40,17 @@ internal sealed class TokenStream {
                 int iCharPos = iCharIndex + 1;
                 if (oLine.GetGlyph(iCharIndex).IsOperatorChar()) {
                     string[] strOperators = { ResourceStrings.GetString(-1851402829), ResourceStrings.GetString(-1851402838), ResourceStrings.GetString(-1851401593), ResourceStrings.GetString(-1851400511), ResourceStrings.GetString(-1851401569), ResourceStrings.GetString(-1851402847), ResourceStrings.GetString(-1851401585), ResourceStrings.GetString(-1851403688), ResourceStrings.GetString(-1851401497), ResourceStrings.GetString(-1851404567), ResourceStrings.GetString(-1851400503), ResourceStrings.GetString(-1851404575), ResourceStrings.GetString(-1851404648), ResourceStrings.GetString(-1851404649), ResourceStrings.GetString(-1851404657), ResourceStrings.GetString(-1851404666), ResourceStrings.GetString(-1851404610), ResourceStrings.GetString(-1851404619), ResourceStrings.GetString(-1851404628), ResourceStrings.GetString(-1851401585), ResourceStrings.GetString(-1851404453), ResourceStrings.GetString(-1851404461), ResourceStrings.GetString(-1851404469), ResourceStrings.GetString(-1851404478), ResourceStrings.GetString(-1851401771), ResourceStrings.GetString(-1851404423), ResourceStrings.GetString(-1851404432), ResourceStrings.GetString(-1851404433), ResourceStrings.GetString(-1851404442), ResourceStrings.GetString(-1851404515), ResourceStrings.GetString(-1851404524), ResourceStrings.GetString(-1851404542), ResourceStrings.GetString(-1851404488), ResourceStrings.GetString(-1851404489), ResourceStrings.GetString(-1851404498), ResourceStrings.GetString(-1851401577), ResourceStrings.GetString(-1851401545), ResourceStrings.GetString(-1851400139) };
-                    ValueSet<LPCSTR> oOperators = new ValueSet<LPCSTR>(strOperators);
+                    ValueSet<string> oOperators = new ValueSet<string>(strOperators);
                     // Operators are read greedily. The text grows only while the longer text is
                     // still in the list, so the longest listed operator wins over its prefix.
                     while (iCharIndex < oLine.GetCount() && oLine.GetGlyph(iCharIndex).IsOperatorChar() && oOperators.Contains(strToken + (string) oLine.GetGlyph(iCharIndex))) {
-                        strToken += (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                        strToken += (string) oLine.GetGlyph(iCharIndex++);
                     }
                     // A match on exactly the last entry of the list takes everything to the end of
                     // the line as one Comment token, so no further tokens come from this line.
                     if (strToken == ResourceStrings.GetString(-1851400139)) {
                         while (iCharIndex < oLine.GetCount()) {
-                            strToken += (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                            strToken += (string) oLine.GetGlyph(iCharIndex++);
                         }
                         eToken = Token.TokenKind.Comment;
                     } else {
@@ -62,10 +58,10 @@ internal sealed class TokenStream {
                     }
                 } else if (oLine.GetGlyph(iCharIndex).IsLetter()) {
                     while (iCharIndex < oLine.GetCount() && oLine.GetGlyph(iCharIndex).IsIdentifierStart()) {
-                        strToken += (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                        strToken += (string) oLine.GetGlyph(iCharIndex++);
                     }
                     string[] strKeywords = { ResourceStrings.GetString(-1851401850), ResourceStrings.GetString(-1851401779), ResourceStrings.GetString(-1851401828), ResourceStrings.GetString(-1851401759), ResourceStrings.GetString(-1851401948), ResourceStrings.GetString(-1851402451), ResourceStrings.GetString(-1851402744), ResourceStrings.GetString(-1851402351), ResourceStrings.GetString(-1851402659), ResourceStrings.GetString(-1851402961), ResourceStrings.GetString(-1851402958), ResourceStrings.GetString(-1851401942), ResourceStrings.GetString(-1851402674), ResourceStrings.GetString(-1851402650), ResourceStrings.GetString(-1851402631), ResourceStrings.GetString(-1851403205), ResourceStrings.GetString(-1851402798), ResourceStrings.GetString(-1851401822), ResourceStrings.GetString(-1851402646), ResourceStrings.GetString(-1851402585), ResourceStrings.GetString(-1851401847) };
-                    ValueSet<LPCSTR> oKeywords = new ValueSet<LPCSTR>(strKeywords);
+                    ValueSet<string> oKeywords = new ValueSet<string>(strKeywords);
                     // Keywords are matched without regard to case and stored lowercased, so later
                     // exact-text comparisons work. Identifiers keep their original case.
                     if (oKeywords.Contains(strToken.ToLower())) {
@@ -79,69 +75,69 @@ internal sealed class TokenStream {
                     // For example, 255 is Byte, 256 is Word, and 70000 is reported as
                     // ValueOutOfRange.
                     while (iCharIndex < oLine.GetCount() && oLine.GetGlyph(iCharIndex).IsDigit()) {
-                        strToken += (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                        strToken += (string) oLine.GetGlyph(iCharIndex++);
                     }
                     // This temporary token exists only to call ToNumber and to give the range
                     // error a position.
                     Token oNumber = new Token(strToken, iFileIndex, iLineIndex, iCharPos, Token.TokenKind.Word);
-                    INT iValue = oNumber.ToNumber();
+                    int iValue = oNumber.ToNumber();
                     if (iValue < 0 || iValue > 65535) {
                         new FatalError(FatalError.ErrorCode.ValueOutOfRange, oNumber);
                     }
                     eToken = iValue > 255 ? Token.TokenKind.Word : Token.TokenKind.Byte;
-                } else if ((TCHAR) oLine.GetGlyph(iCharIndex) == '#') {
+                } else if ((char) oLine.GetGlyph(iCharIndex) == '#') {
                     // The '#' stays in the token text, and the same range and Byte/Word split
                     // apply as for decimal literals.
-                    strToken += (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                    strToken += (string) oLine.GetGlyph(iCharIndex++);
                     while (iCharIndex < oLine.GetCount() && oLine.GetGlyph(iCharIndex).IsHexDigit()) {
-                        strToken += (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                        strToken += (string) oLine.GetGlyph(iCharIndex++);
                     }
                     Token oHexNumber = new Token(strToken, iFileIndex, iLineIndex, iCharPos, Token.TokenKind.HexNumber);
-                    INT iHexValue = oHexNumber.ToNumber();
+                    int iHexValue = oHexNumber.ToNumber();
                     if (iHexValue < 0 || iHexValue > 65535) {
                         new FatalError(FatalError.ErrorCode.ValueOutOfRange, oHexNumber);
                     }
                     eToken = iHexValue > 255 ? Token.TokenKind.Word : Token.TokenKind.Byte;
-                } else if ((TCHAR) oLine.GetGlyph(iCharIndex) == '\'' || (TCHAR) oLine.GetGlyph(iCharIndex) == '"') {
-                    TCHAR chEnclose = (TCHAR) oLine.GetGlyph(iCharIndex);
-                    strToken += (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                } else if ((char) oLine.GetGlyph(iCharIndex) == '\'' || (char) oLine.GetGlyph(iCharIndex) == '"') {
+                    char chEnclose = (char) oLine.GetGlyph(iCharIndex);
+                    strToken += (string) oLine.GetGlyph(iCharIndex++);
                     bool bEscapeChar = false;
                     // A quote right after a backslash does not end the literal, because
                     // bEscapeChar keeps the loop going.
-                    while (iCharIndex < oLine.GetCount() && ((TCHAR) oLine.GetGlyph(iCharIndex) != chEnclose || bEscapeChar)) {
+                    while (iCharIndex < oLine.GetCount() && ((char) oLine.GetGlyph(iCharIndex) != chEnclose || bEscapeChar)) {
                         if (bEscapeChar) {
-                            if ((TCHAR) oLine.GetGlyph(iCharIndex) == 'x') {
+                            if ((char) oLine.GetGlyph(iCharIndex) == 'x') {
                                 iCharIndex += 1;
                                 string strHexChar = string.Empty;
                                 // At most two hex digits are taken, so in \x414 only 41 forms a
                                 // code and 4 stays a plain character. A \x with no hex digit after
                                 // it stores a plain 'x'.
-                                while (iCharIndex < oLine.GetCount() && new CharInfo((TCHAR) oLine.GetGlyph(iCharIndex)).IsHexDigit() && strHexChar.Length < 2) {
-                                    strHexChar += (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                                while (iCharIndex < oLine.GetCount() && new CharInfo((char) oLine.GetGlyph(iCharIndex)).IsHexDigit() && strHexChar.Length < 2) {
+                                    strHexChar += (string) oLine.GetGlyph(iCharIndex++);
                                 }
                                 if (strHexChar.Length == 0) {
                                     strToken += 'x';
                                 } else {
-                                    strToken += (TCHAR) new Token("#" + strHexChar).ToNumber();
+                                    strToken += (char) new Token("#" + strHexChar).ToNumber();
                                 }
                             } else {
                                 // Any other escaped character is mapped by position: the character
                                 // at index k of the first resource string becomes the character at
                                 // index k of the second. A character not found is stored as it is.
-                                INT iEscapeIndex = ResourceStrings.GetString(-1851400148).IndexOf((TCHAR) oLine.GetGlyph(iCharIndex));
+                                int iEscapeIndex = ResourceStrings.GetString(-1851400148).IndexOf((char) oLine.GetGlyph(iCharIndex));
                                 if (iEscapeIndex != -1) {
                                     strToken += ResourceStrings.GetString(-1851399972)[iEscapeIndex];
                                 } else {
-                                    strToken += (LPCSTR) oLine.GetGlyph(iCharIndex);
+                                    strToken += (string) oLine.GetGlyph(iCharIndex);
                                 }
                                 iCharIndex += 1;
                             }
                             bEscapeChar = false;
                         } else {
-                            if ((TCHAR) oLine.GetGlyph(iCharIndex) == '\\') {
+                            if ((char) oLine.GetGlyph(iCharIndex) == '\\') {
                                 bEscapeChar = true;
                             } else {
-                                strToken += (LPCSTR) oLine.GetGlyph(iCharIndex);
+                                strToken += (string) oLine.GetGlyph(iCharIndex);
                             }
                             iCharIndex += 1;
                         }
@@ -149,7 +145,7 @@ internal sealed class TokenStream {
                     // The closing quote is appended only if it was found before the end of the
                     // line. Otherwise the checks below report the literal.
                     if (iCharIndex < oLine.GetCount()) {
-                        strToken += (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                        strToken += (string) oLine.GetGlyph(iCharIndex++);
                     }
                     eToken = chEnclose == '\'' ? Token.TokenKind.Char : Token.TokenKind.String;
                     if (chEnclose == '\'') {
@@ -170,7 +166,7 @@ internal sealed class TokenStream {
                     }
                 } else {
                     // Any other character becomes a one-character Symbol token.
-                    strToken = (LPCSTR) oLine.GetGlyph(iCharIndex++);
+                    strToken = (string) oLine.GetGlyph(iCharIndex++);
                     eToken = Token.TokenKind.Symbol;
                 }
                 m_lisTokens.Add(new Token(strToken, iFileIndex, iLineIndex, iCharPos, eToken));
@@ -178,7 +174,7 @@ internal sealed class TokenStream {
         }
     }//--/Constructor------------------------------------------------/
     //--Public.Next---------------------------------------------------/
-    public Token Advance(INT iCount) {
+    public Token Advance(int iCount) {
         Token oToken = m_lisTokens[m_iPosition];
         m_iPosition += iCount;
         return oToken;
@@ -272,7 +268,7 @@ internal sealed class TokenStream {
     }//--/Public.ListFromList--------------------------------------------/
     //--Public.GetBracketed--------------------------------------------/
     public TokenStream ReadGroup(string strClose) {
-        LPCSTR strOpen;
+        string strOpen;
         if (strClose == ResourceStrings.GetString(-1851400669)) {
             strOpen = ResourceStrings.GetString(-1851400661);
         } else if (strClose == ResourceStrings.GetString(-1851401751)) {
@@ -281,7 +277,7 @@ internal sealed class TokenStream {
             strOpen = string.Empty;
         }
         TokenStream oResult = new TokenStream();
-        INT iDepth = 0;
+        int iDepth = 0;
         while (m_iPosition < m_lisTokens.Count && (m_lisTokens[m_iPosition].GetText() != strClose || iDepth > 0)) {
             if (m_lisTokens[m_iPosition].GetText() == strOpen) {
                 iDepth += 1;
@@ -304,7 +300,7 @@ internal sealed class TokenStream {
         TokenStream oGroup = new TokenStream();
         Stack<Token> oOpeners = new Stack<Token>();
         while (m_iPosition < m_lisTokens.Count) {
-            LPCSTR strText = m_lisTokens[m_iPosition].GetText();
+            string strText = m_lisTokens[m_iPosition].GetText();
             if (strText == ResourceStrings.GetString(-1851400661) || strText == ResourceStrings.GetString(-1851401743)) {
                 oOpeners.Push(m_lisTokens[m_iPosition]);
             }
@@ -335,8 +331,8 @@ internal sealed class TokenStream {
         return oResult;
     }//--/Public.SplitByToken-------------------------------------------/
     //--Public.String-------------------------------------------------/
-    public LPCSTR ReadRemainingText(string strClose) {
-        LPCSTR strOpen;
+    public string ReadRemainingText(string strClose) {
+        string strOpen;
         if (strClose == ResourceStrings.GetString(-1851400669)) {
             strOpen = ResourceStrings.GetString(-1851400661);
         } else {
@@ -344,9 +340,9 @@ internal sealed class TokenStream {
         }
         // The depth starts at -1 for this closer so that the opener expected at the current
         // position brings it to 0. From O x O y C C z, the result is O x O y C C.
-        INT iDepth = strClose == ResourceStrings.GetString(-1851400669) ? -1 : 0;
-        LPCSTR strResult = null;
-        INT iIndex = this.m_iPosition;
+        int iDepth = strClose == ResourceStrings.GetString(-1851400669) ? -1 : 0;
+        string strResult = null;
+        int iIndex = this.m_iPosition;
         for (; iIndex < m_lisTokens.Count && (m_lisTokens[iIndex].GetText() != strClose || iDepth > 0); iIndex++) {
             if (m_lisTokens[iIndex].GetText() == strOpen) {
                 iDepth += 1;
@@ -383,11 +379,11 @@ internal sealed class TokenStream {
     //--Public.Substitute---------------------------------------------/
     public void ExpandMacros(PendingCall oMacro) {
         List<Token> oNewTokens = new List<Token>();
-        INT iStart = m_iPosition;
+        int iStart = m_iPosition;
         for (int i = 0; i < m_iPosition; i++) {
             oNewTokens.Add(m_lisTokens[i]);
         }
-        LPCSTR strName = oMacro.GetName().ToLower();
+        string strName = oMacro.GetName().ToLower();
         while (m_iPosition < m_lisTokens.Count) {
             Token oToken = m_lisTokens[m_iPosition++];
             if (oToken.GetText().ToLower() == strName) {
@@ -404,13 +400,13 @@ internal sealed class TokenStream {
                         new FatalError(FatalError.ErrorCode.WrongArgumentCount, oToken);
                     }
                 }
-                foreach (LPCSTR strEntry in oMacro.GetArguments()) {
+                foreach (string strEntry in oMacro.GetArguments()) {
                     // A body entry with the prefix and more characters is an argument reference.
                     // Its suffix is a zero-based index, so a suffix of 0 inserts the first
                     // argument's tokens.
                     if (strEntry.StartsWith(ResourceStrings.GetString(-1851401537)) && strEntry.Length > 1) {
-                        INT iArgIndex = Int32.Parse(strEntry.Substring(1));
-                        for (INT iToken = 0; iToken < oActualArgs[iArgIndex].Count(); iToken++) {
+                        int iArgIndex = Int32.Parse(strEntry.Substring(1));
+                        for (int iToken = 0; iToken < oActualArgs[iArgIndex].Count(); iToken++) {
                             // Inserted tokens take the call token's location, so errors in
                             // expanded text point at the call.
                             oNewTokens.Add(new Token(oActualArgs[iArgIndex].TokenAt(iToken).GetText(), oToken.GetLine(), oToken.GetOffset(), oToken.GetColumn(), oActualArgs[iArgIndex].TokenAt(iToken).GetKind()));
@@ -436,8 +432,8 @@ internal sealed class TokenStream {
         Token oToken = m_lisTokens[m_iPosition];
         Token oFolded = null;
         string[] strOperators = { ResourceStrings.GetString(-1851401593), ResourceStrings.GetString(-1851400511), ResourceStrings.GetString(-1851403688), ResourceStrings.GetString(-1851401569), ResourceStrings.GetString(-1851401497), ResourceStrings.GetString(-1851404567), ResourceStrings.GetString(-1851400503), ResourceStrings.GetString(-1851404575), ResourceStrings.GetString(-1851404648), ResourceStrings.GetString(-1851404649), ResourceStrings.GetString(-1851404657), ResourceStrings.GetString(-1851404666), ResourceStrings.GetString(-1851404610), ResourceStrings.GetString(-1851404619), ResourceStrings.GetString(-1851404628), ResourceStrings.GetString(-1851401585), ResourceStrings.GetString(-1851404453), ResourceStrings.GetString(-1851404461), ResourceStrings.GetString(-1851404469), ResourceStrings.GetString(-1851404478), ResourceStrings.GetString(-1851401577), ResourceStrings.GetString(-1851401545), ResourceStrings.GetString(-1851400661), ResourceStrings.GetString(-1851400669) };
-        if (new ValueSet<Token.TokenKind>(Token.TokenKind.Byte, Token.TokenKind.Word, Token.TokenKind.Char).Contains(oToken.GetKind()) || new ValueSet<LPCSTR>(strOperators).Contains(oToken.GetText())) {
-            INT iResult = CalculateExpression(ConvertToPostfix());
+        if (new ValueSet<Token.TokenKind>(Token.TokenKind.Byte, Token.TokenKind.Word, Token.TokenKind.Char).Contains(oToken.GetKind()) || new ValueSet<string>(strOperators).Contains(oToken.GetText())) {
+            int iResult = CalculateExpression(ConvertToPostfix());
             // The range -32768 to 65535 admits both signed and unsigned 16-bit values. The result
             // is Byte from -128 to 255 and Word otherwise. For example, 200 plus 100 gives 300 and
             // becomes Word, while 0 minus 1 gives -1 and becomes Byte.
@@ -452,12 +448,12 @@ internal sealed class TokenStream {
                 iResult >= -128 && iResult <= 255 ? Token.TokenKind.Byte : Token.TokenKind.Word
             );
         } else if (oToken.GetKind() == Token.TokenKind.String) {
-            LPCSTR strText = TextFormat.StripQuotes(oToken.GetText());
+            string strText = TextFormat.StripQuotes(oToken.GetText());
             bool bExpectString = false;
             // After the first string, tokens must alternate between the join text and a String.
             // Any other token is reported. The contents lose their quotes and are wrapped in one
             // new pair.
-            for (INT i = m_iPosition + 1; i < m_lisTokens.Count; i++) {
+            for (int i = m_iPosition + 1; i < m_lisTokens.Count; i++) {
                 if (bExpectString && m_lisTokens[i].GetKind() == Token.TokenKind.String) {
                     strText += TextFormat.StripQuotes(m_lisTokens[i].GetText());
                 } else if (bExpectString || m_lisTokens[i].GetText() != ResourceStrings.GetString(-1851400503)) {
@@ -481,9 +477,9 @@ internal sealed class TokenStream {
         return this;
     }//--/Public.SimplifyExpression-------------------------------------/
     //--Private static.CalculateExpression----------------------------/
-    static private INT CalculateExpression(List<Token> oPostfixList) {
-        Stack<INT> oStack = new Stack<INT>();
-        INT iParen = 0;
+    static private int CalculateExpression(List<Token> oPostfixList) {
+        Stack<int> oStack = new Stack<int>();
+        int iParen = 0;
         foreach (Token oToken in oPostfixList) {
             if (new ValueSet<string>(ResourceStrings.GetString(-1851401593), ResourceStrings.GetString(-1851399996), ResourceStrings.GetString(-1851403688)).Contains(oToken.GetText())) {
                 if (oStack.Count < 1) {
@@ -506,11 +502,11 @@ internal sealed class TokenStream {
                 if (oStack.Count < 2) {
                     new FatalError(FatalError.ErrorCode.MissingOperand, oToken);
                 }
-                INT iRight = oStack.Pop();
+                int iRight = oStack.Pop();
                 if ((oToken.GetText() == ResourceStrings.GetString(-1851401497) || oToken.GetText() == ResourceStrings.GetString(-1851404567)) && iRight == 0) {
                     new FatalError(FatalError.ErrorCode.DivisionByZero, oToken);
                 }
-                INT iLeft = oStack.Pop();
+                int iLeft = oStack.Pop();
                 if (oToken.GetText() == ResourceStrings.GetString(-1851401569)) {
                     oStack.Push(iLeft * iRight);
                 } else if (oToken.GetText() == ResourceStrings.GetString(-1851401497)) {
@@ -589,9 +585,9 @@ internal sealed class TokenStream {
                     if (oStack.Count < 3) {
                         new FatalError(FatalError.ErrorCode.IncompleteConditional, oToken);
                     }
-                    INT iElse = oStack.Pop();
-                    INT iThen = oStack.Pop();
-                    INT iCondition = oStack.Pop();
+                    int iElse = oStack.Pop();
+                    int iThen = oStack.Pop();
+                    int iCondition = oStack.Pop();
                     oStack.Push(iCondition == 0 ? iElse : iThen);
                 }
             } else {
@@ -611,7 +607,7 @@ internal sealed class TokenStream {
     private List<Token> ConvertToPostfix() {
         List<Token> oOut = new List<Token>();
         Stack<Token> oOps = new Stack<Token>();
-        for (INT i = m_iPosition; i < m_lisTokens.Count; i++) {
+        for (int i = m_iPosition; i < m_lisTokens.Count; i++) {
             Token oToken = m_lisTokens[i];
             // A minus becomes the unary form when it is first in the list, or follows an
             // Operator-kind token or an opener. The previous token is looked up in the whole list,
@@ -656,7 +652,7 @@ internal sealed class TokenStream {
         return (oOut);
     }//--/private.ConvertToPostfix--------------------------------------/
     //--private.OpPrecedence------------------------------------------/
-    static private INT OpPrecedence(Token oToken) {
+    static private int OpPrecedence(Token oToken) {
         string strText = oToken.GetText();
         if (new ValueSet<string>(ResourceStrings.GetString(-1851401593), ResourceStrings.GetString(-1851399996), ResourceStrings.GetString(-1851403688)).Contains(strText)) {
             return 12;
@@ -685,7 +681,7 @@ internal sealed class TokenStream {
         }
     }//--/private.OpPrecedence------------------------------------------/
     //--Public.Count--------------------------------------------------/
-    public INT Count() {
+    public int Count() {
         return m_lisTokens.Count;
     }//--/Public.Count-------------------------------------------------/
 
@@ -713,7 +709,7 @@ internal sealed class TokenStream {
         return m_lisTokens[m_iPosition + 1];
     }//--/Public.PeekNext-----------------------------------------------/
     //--Public.At-----------------------------------------------------/
-    public Token TokenAt(INT iIndex) {
+    public Token TokenAt(int iIndex) {
         // Uses an absolute index and ignores the read position.
         return m_lisTokens[iIndex];
     }//--/Public.At----------------------------------------------------/
