@@ -31,8 +31,7 @@ internal sealed class Assembler
         // The first pass only defines labels and fixes instruction sizes; the second emits the
         // real values. The order matters: false must come first so that labels exist before the
         // final encoding.
-        bool[] passes = new bool[] { false, true };
-        foreach (Boolean finalPass in new ValueSet<bool> (passes).ToList ())
+        foreach (Boolean finalPass in new ValueSet<bool> (new bool[] { false, true }).ToList ())
         {
             // Each pass starts from address 0 and an empty range. Without this reset, addresses
             // and bounds from the first pass would carry into the second.

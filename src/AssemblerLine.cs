@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Text;
 
 /// <summary>
 /// Holds the tokens of one source line; the Is* and Get* members test and encode operand shapes.
 /// </summary>
-[DefaultMember("Item")]
 sealed class AssemblerLine
 {
 	private List<string> tokens = new List<string>();
@@ -94,8 +92,7 @@ sealed class AssemblerLine
 	/// </summary>
 	public bool IsBracketedIndex() {
 		if(tokens.Count == 3 && tokens[0] == ResourceStrings.GetString(-1851400661) && tokens[2] == ResourceStrings.GetString(-1851400669)) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494)};
-			return new ValueSet<string>(tmp).Contains(tokens[1]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494)}).Contains(tokens[1]);
 		}
 		return false;
 	}
@@ -105,8 +102,7 @@ sealed class AssemblerLine
 	/// </summary>
 	public bool IsBracketedDisplacement() {
 		if(tokens.Count == 5 && tokens[0] == ResourceStrings.GetString(-1851400661) && tokens[4] == ResourceStrings.GetString(-1851400669)) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494)};
-			if(new ValueSet<string>(tmp).Contains(tokens[1])) {
+			if(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494)}).Contains(tokens[1])) {
 				string[] signs = new string[]{ResourceStrings.GetString(-1851400503), ResourceStrings.GetString(-1851400511)};
 				if(new ValueSet<string>(signs).Contains(tokens[2])) {
 					return CheckBounds(ParsePostFormat(this.Slice(2, tokens.Count - 2).ToList(), false), -128, 127);
@@ -121,8 +117,7 @@ sealed class AssemblerLine
 	/// </summary>
 	public bool IsReg8() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400545), ResourceStrings.GetString(-1851400554), ResourceStrings.GetString(-1851400563), ResourceStrings.GetString(-1851400571)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400545), ResourceStrings.GetString(-1851400554), ResourceStrings.GetString(-1851400563), ResourceStrings.GetString(-1851400571)}).Contains(tokens[0]);
 		}
 		return false;
 	}
@@ -132,8 +127,7 @@ sealed class AssemblerLine
 	/// </summary>
 	public bool IsReg4() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473)}).Contains(tokens[0]);
 		}
 		return false;
 	}
@@ -162,22 +156,19 @@ sealed class AssemblerLine
 	/// </summary>
 	public bool IsRegister16A() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400539), ResourceStrings.GetString(-1851400355), ResourceStrings.GetString(-1851400363)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400539), ResourceStrings.GetString(-1851400355), ResourceStrings.GetString(-1851400363)}).Contains(tokens[0]);
 		}
 		return false;
 	}
 	public bool IsRegister16B() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400371), ResourceStrings.GetString(-1851400325), ResourceStrings.GetString(-1851400363)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400371), ResourceStrings.GetString(-1851400325), ResourceStrings.GetString(-1851400363)}).Contains(tokens[0]);
 		}
 		return false;
 	}
 	public bool IsRegister16C() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400335), ResourceStrings.GetString(-1851400337), ResourceStrings.GetString(-1851400363)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400335), ResourceStrings.GetString(-1851400337), ResourceStrings.GetString(-1851400363)}).Contains(tokens[0]);
 		}
 		return false;
 	}
@@ -186,22 +177,19 @@ sealed class AssemblerLine
 	/// </summary>
 	public bool IsPtrSizeKeyword() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494)}).Contains(tokens[0]);
 		}
 		return false;
 	}
 	public bool IsConditionCodeA() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400446)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400446)}).Contains(tokens[0]);
 		}
 		return false;
 	}
 	public bool IsConditionCodeB() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400391)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400391)}).Contains(tokens[0]);
 		}
 		return false;
 	}
@@ -211,15 +199,13 @@ sealed class AssemblerLine
 	/// </summary>
 	public bool IsConditionCodeC() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400391)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400391)}).Contains(tokens[0]);
 		}
 		return false;
 	}
 	public bool IsConditionCodeD() {
 		if(tokens.Count == 1) {
-			string[] tmp = new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400494), ResourceStrings.GetString(-1851400391)};
-			return new ValueSet<string>(tmp).Contains(tokens[0]);
+			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400494), ResourceStrings.GetString(-1851400391)}).Contains(tokens[0]);
 		}
 		return false;
 	}
@@ -244,37 +230,30 @@ sealed class AssemblerLine
 	/// Check IsReg8 first. A token that is not in the list gives index -1, which encodes as 111.
 	/// </summary>
 	public string GetRegister8Bits() {
-		string[] tmp = new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400545), ResourceStrings.GetString(-1851400554), ResourceStrings.GetString(-1851400563), ResourceStrings.GetString(-1851400571)};
-		return GetBits(new ValueSet<string>(tmp).ToList().IndexOf(tokens[0]), 3);
+		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400545), ResourceStrings.GetString(-1851400554), ResourceStrings.GetString(-1851400563), ResourceStrings.GetString(-1851400571)}).ToList().IndexOf(tokens[0]), 3);
 	}
 	public string GetSegmentBits() {
-		string[] tmp = new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473)};
-		return GetBits(new ValueSet<string>(tmp).ToList().IndexOf(tokens[0]), 2);
+		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473)}).ToList().IndexOf(tokens[0]), 2);
 	}
 	/// <summary>
 	/// Slot 6 holds an empty placeholder that no token from Parse can match. This puts the last
 	/// name at 7, encoded 111, while the first name encodes 000.
 	/// </summary>
 	public string GetRegister16Bits() {
-		string[] tmp = new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400539), ResourceStrings.GetString(-1851400355), string.Empty, ResourceStrings.GetString(-1851400363)};
-		return GetBits(new ValueSet<string>(tmp).ToList().IndexOf(tokens[0]), 3);
+		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400539), ResourceStrings.GetString(-1851400355), string.Empty, ResourceStrings.GetString(-1851400363)}).ToList().IndexOf(tokens[0]), 3);
 	}
 	public string GetRegister16BBits() {
-		string[] tmp = new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400371), ResourceStrings.GetString(-1851400325), string.Empty, ResourceStrings.GetString(-1851400363)};
-		return GetBits(new ValueSet<string>(tmp).ToList().IndexOf(tokens[0]), 3);
+		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400371), ResourceStrings.GetString(-1851400325), string.Empty, ResourceStrings.GetString(-1851400363)}).ToList().IndexOf(tokens[0]), 3);
 	}
 	public string GetRegister16CBits() {
-		string[] tmp = new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400335), ResourceStrings.GetString(-1851400337), string.Empty, ResourceStrings.GetString(-1851400363)};
-		return GetBits(new ValueSet<string>(tmp).ToList().IndexOf(tokens[0]), 3);
+		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400335), ResourceStrings.GetString(-1851400337), string.Empty, ResourceStrings.GetString(-1851400363)}).ToList().IndexOf(tokens[0]), 3);
 	}
 	/// <summary>
 	/// Name i maps to base i. Repeated base ids mean several names share one base.
 	/// </summary>
 	public string GetMemoryBase() {
-		string[] bases = new string[]{ResourceStrings.GetString(-1851400400), ResourceStrings.GetString(-1851400401), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400227), ResourceStrings.GetString(-1851400227)};
-		List<string> baseList = new ValueSet<string>(bases).ToList();
-		string[] tmp = new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494), ResourceStrings.GetString(-1851400446), ResourceStrings.GetString(-1851400391)};
-		return baseList[new ValueSet<string>(tmp).ToList().IndexOf(tokens[0])];
+		List<string> baseList = new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400400), ResourceStrings.GetString(-1851400401), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400227), ResourceStrings.GetString(-1851400227)}).ToList();
+		return baseList[new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494), ResourceStrings.GetString(-1851400446), ResourceStrings.GetString(-1851400391)}).ToList().IndexOf(tokens[0])];
 	}
 	/// <summary>
 	/// Keeps the low three bits of the literal: %101 and 13 both give 101.
@@ -286,8 +265,7 @@ sealed class AssemblerLine
 	/// The value must be 0..2, as checked by IsValue0To2, to index the three-entry list.
 	/// </summary>
 	public string GetModBits() {
-		string[] tmp = new string[]{ResourceStrings.GetString(-1851400400), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400227)};
-		return new ValueSet<string>(tmp).ToList()[GetMisc16b(tokens[0])];
+		return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400400), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400227)}).ToList()[GetMisc16b(tokens[0])];
 	}
 	/// <summary>
 	/// Pairs with IsMultipleOfEight: 56 becomes 7, encoded 111, and 24 becomes 3, encoded 011.
@@ -316,8 +294,7 @@ sealed class AssemblerLine
 		int val = ParsePostFormat(tokens, report);
 		if(val < 0)
 			val = 65536 + val;
-		byte[] ret = {(byte)(val & 0xFF), (byte)((val & 0xFF00) >> 8)};
-		return new ValueSet<byte>(ret).ToList();
+		return new ValueSet<byte>(new byte[]{(byte)(val & 0xFF), (byte)((val & 0xFF00) >> 8)}).ToList();
 	}
 	/// <summary>
 	/// Evaluates the tokens between the outer brackets, wrapping negatives like ToByte.
@@ -330,8 +307,7 @@ sealed class AssemblerLine
 		int val = ParsePostFormat(this.Slice(1, tokens.Count - 2).ToList(), report);
 		if(val < 0)
 			val = 65536 + val;
-		byte[] ret = {(byte)(val & 0xFF), (byte)((val & 0xFF00) >> 8)};
-		return new ValueSet<byte>(ret).ToList();
+		return new ValueSet<byte>(new byte[]{(byte)(val & 0xFF), (byte)((val & 0xFF00) >> 8)}).ToList();
 	}
 	/// <summary>
 	/// Skips the bracket and the name. The unchecked cast keeps the low eight bits, so -5 gives

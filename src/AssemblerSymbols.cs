@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Reflection;
 
-[DefaultMember("Item")]
 sealed class AssemblerSymbols
 {
 	private List<Symbol> parameters = new List<Symbol>();

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Reflection;
 
-[DefaultMember("Item")]
 sealed class CharStream
 {
 	private List<AssemblerChar> expressionTokens = new List<AssemblerChar>();
