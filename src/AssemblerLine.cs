@@ -336,64 +336,64 @@ sealed class AssemblerLine
 	/// character is a token by itself. "12ab" splits into 12 and ab.
 	/// </summary>
 	private void Parse(string line) {
-		CharStream math = new CharStream(line);
+		CharStream chars = new CharStream(line);
 		int idx = 0;
-		while(idx < math.Length()) {
-			while(idx < math.Length() && math.CharAt(idx).IsBlank()) {
+		while(idx < chars.Length()) {
+			while(idx < chars.Length() && chars.CharAt(idx).IsBlank()) {
 				++idx;
 			}
-			if(idx < math.Length()) {
+			if(idx < chars.Length()) {
 				string token = string.Empty;
-				if(math.CharAt(idx).GetChar() == ';') {
-					while(idx < math.Length()) {
-						token += math.CharAt(idx++).GetChar();
+				if(chars.CharAt(idx).GetChar() == ';') {
+					while(idx < chars.Length()) {
+						token += chars.CharAt(idx++).GetChar();
 					}
 				}
-				else if(math.CharAt(idx).IsAlpha()) {
-					token = math.CharAt(idx++).GetCharAsString();
-					while(idx < math.Length() && math.CharAt(idx).IsAlphaNumeric()) {
-						token += math.CharAt(idx).GetChar();
+				else if(chars.CharAt(idx).IsAlpha()) {
+					token = chars.CharAt(idx++).GetCharAsString();
+					while(idx < chars.Length() && chars.CharAt(idx).IsAlphaNumeric()) {
+						token += chars.CharAt(idx).GetChar();
 						++idx;
 					}
 				}
-				else if(math.CharAt(idx).IsNumeric()) {
-					token = math.CharAt(idx++).GetCharAsString();
-					while(idx < math.Length() && math.CharAt(idx).IsNumeric()) {
-						token += math.CharAt(idx).GetChar();
+				else if(chars.CharAt(idx).IsNumeric()) {
+					token = chars.CharAt(idx++).GetCharAsString();
+					while(idx < chars.Length() && chars.CharAt(idx).IsNumeric()) {
+						token += chars.CharAt(idx).GetChar();
 						++idx;
 					}
 				}
-				else if(math.CharAt(idx).GetChar() == '#') {
-					token = math.CharAt(idx++).GetCharAsString();
-					while(idx < math.Length() && math.CharAt(idx).IsHex()) {
-						token += math.CharAt(idx).GetChar();
+				else if(chars.CharAt(idx).GetChar() == '#') {
+					token = chars.CharAt(idx++).GetCharAsString();
+					while(idx < chars.Length() && chars.CharAt(idx).IsHex()) {
+						token += chars.CharAt(idx).GetChar();
 						++idx;
 					}
 				}
-				else if(math.CharAt(idx).GetChar() == '%') {
-					token = math.CharAt(idx++).GetCharAsString();
-					while(idx < math.Length() && math.CharAt(idx).IsBinary()) {
-						token += math.CharAt(idx).GetChar();
+				else if(chars.CharAt(idx).GetChar() == '%') {
+					token = chars.CharAt(idx++).GetCharAsString();
+					while(idx < chars.Length() && chars.CharAt(idx).IsBinary()) {
+						token += chars.CharAt(idx).GetChar();
 						++idx;
 					}
 				}
-				else if(math.CharAt(idx).GetChar() == '\"') {
-					token = math.CharAt(idx++).GetChar().ToString();
-					while(idx < math.Length() && math.CharAt(idx).GetChar() != '\"') {
-						token += math.CharAt(idx).GetChar();
+				else if(chars.CharAt(idx).GetChar() == '\"') {
+					token = chars.CharAt(idx++).GetChar().ToString();
+					while(idx < chars.Length() && chars.CharAt(idx).GetChar() != '\"') {
+						token += chars.CharAt(idx).GetChar();
 						++idx;
 					}
 					// At end of line CharAt yields '\0', so an unterminated string takes the else
 					// branch and gets its closing quote appended.
-					if(math.CharAt(idx).GetChar() == '\"') {
-						token += math.CharAt(idx++).GetChar();
+					if(chars.CharAt(idx).GetChar() == '\"') {
+						token += chars.CharAt(idx++).GetChar();
 					}
 					else {
 						token += '\"';
 					}
 				}
 				else {
-					token = math.CharAt(idx++).GetCharAsString();
+					token = chars.CharAt(idx++).GetCharAsString();
 				}
 				tokens.Add(token);
 			}
@@ -414,9 +414,9 @@ sealed class AssemblerLine
 	/// Compares the lowercased token with the reserved list. An empty string throws, but Parse
 	/// never produces one.
 	/// </summary>
-	private static bool IsCBit(string expr) {
-		if(new AssemblerChar(expr[0]).IsAlpha()) {
-			string[] cbits = new string[]{
+	private static bool IsCBit(string token) {
+		if(new AssemblerChar(token[0]).IsAlpha()) {
+			string[] reservedWords = new string[]{
 				ResourceStrings.GetString(-1851400363), ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523),
 				ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400539), ResourceStrings.GetString(-1851400355), ResourceStrings.GetString(-1851400371),
 				ResourceStrings.GetString(-1851400325), ResourceStrings.GetString(-1851400335), ResourceStrings.GetString(-1851400337), ResourceStrings.GetString(-1851400446),
@@ -443,7 +443,7 @@ sealed class AssemblerLine
 				ResourceStrings.GetString(-1851401614), ResourceStrings.GetString(-1851401624), ResourceStrings.GetString(-1851401626), ResourceStrings.GetString(-1851401700),
 				ResourceStrings.GetString(-1851401718), ResourceStrings.GetString(-1851401728), ResourceStrings.GetString(-1851401666), ResourceStrings.GetString(-1851401676),
 				ResourceStrings.GetString(-1851401694)};
-			return !new ValueSet<string>(cbits).Contains(expr.ToLower());
+			return !new ValueSet<string>(reservedWords).Contains(token.ToLower());
 		}
 		return false;
 	}
@@ -451,29 +451,29 @@ sealed class AssemblerLine
 	/// A prefix alone, such as "#" or "%", is rejected. Other tokens use int.TryParse, which also
 	/// accepts a leading sign.
 	/// </summary>
-	private static bool IsSingle(string expr) {
+	private static bool IsSingle(string token) {
 		int val;
-		if(expr[0] == '%') {
-			if(expr.Length < 2) {
+		if(token[0] == '%') {
+			if(token.Length < 2) {
 				return false;
 			}
-			foreach(char c in expr.Substring(1).ToCharArray()) {
+			foreach(char c in token.Substring(1).ToCharArray()) {
 				if(!new AssemblerChar(c).IsBinary()) {
 					return false;
 				}
 			}
 		}
-		else if(expr[0] == '#') {
-			if(expr.Length < 2) {
+		else if(token[0] == '#') {
+			if(token.Length < 2) {
 				return false;
 			}
-			foreach(char c in expr.Substring(1).ToCharArray()) {
+			foreach(char c in token.Substring(1).ToCharArray()) {
 				if(!new AssemblerChar(c).IsHex()) {
 					return false;
 				}
 			}
 		}
-		else if(!int.TryParse(expr, out val)) {
+		else if(!int.TryParse(token, out val)) {
 			return false;
 		}
 		return true;
@@ -487,20 +487,20 @@ sealed class AssemblerLine
 		int val;
 		if(token[0] == '%') {
 			val = 0;
-			int psn = 1 << (token.Length-2);
+			int weight = 1 << (token.Length-2);
 			foreach(char c in token.Substring(1).ToCharArray()) {
 				if(c == '1') {
-					val += psn;
+					val += weight;
 				}
-				psn >>= 1;
+				weight >>= 1;
 			}
 		}
 		else if(token[0] == '#') {
 			val = 0;
-			int psn = 1 << ((token.Length-2)*4);
+			int weight = 1 << ((token.Length-2)*4);
 			foreach(char c in token.Substring(1).ToLower().ToCharArray()) {
-				val += ResourceStrings.GetString(-1851401512).IndexOf(c) * psn;
-				psn >>= 4;
+				val += ResourceStrings.GetString(-1851401512).IndexOf(c) * weight;
+				weight >>= 4;
 			}
 		}
 		else {
@@ -585,45 +585,45 @@ sealed class AssemblerLine
 				if((token == ResourceStrings.GetString(-1851401487) || token == ResourceStrings.GetString(-1851401496)) && opStack.Count < 1 || token != ResourceStrings.GetString(-1851401487) && token != ResourceStrings.GetString(-1851401496) && opStack.Count < 2) {
 					new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetSourceLocation());
 				}
-				// Unary operators pop one operand and leave two at 0. Binary operators pop the
-				// right operand first, so 7-2 gives one 7 and two 2.
-				int two = (token == ResourceStrings.GetString(-1851401487) || token == ResourceStrings.GetString(-1851401496)) ? 0 : int.Parse(opStack.Pop());
-				if((token == ResourceStrings.GetString(-1851401497) || token == ResourceStrings.GetString(-1851401577)) && two == 0) {
+				// Unary operators pop one operand into left and leave right at 0. Binary operators
+				// pop the right operand first, so 7-2 gives left 7 and right 2.
+				int right = (token == ResourceStrings.GetString(-1851401487) || token == ResourceStrings.GetString(-1851401496)) ? 0 : int.Parse(opStack.Pop());
+				if((token == ResourceStrings.GetString(-1851401497) || token == ResourceStrings.GetString(-1851401577)) && right == 0) {
 					new FatalError(FatalError.DiagnosticCode.DivisionByZero, Driver.GetWriter().GetSourceLocation());
 				}
-				int one = int.Parse(opStack.Pop());
+				int left = int.Parse(opStack.Pop());
 				int ret = 0;
 				if(token == ResourceStrings.GetString(-1851401487)) {
-					ret = one;
+					ret = left;
 				}
 				else if(token == ResourceStrings.GetString(-1851401496)) {
-					ret = -one;
+					ret = -left;
 				}
 				else if(token == ResourceStrings.GetString(-1851401569)) {
-					ret = one * two;
+					ret = left * right;
 				}
 				else if(token == ResourceStrings.GetString(-1851401497)) {
 					// Integer division truncates toward zero, and % takes the sign of the
 					// dividend: -7/2 is -3 and -7%2 is -1.
-					ret = one / two;
+					ret = left / right;
 				}
 				else if(token == ResourceStrings.GetString(-1851401577)) {
-					ret = one % two;
+					ret = left % right;
 				}
 				else if(token == ResourceStrings.GetString(-1851400503)) {
-					ret = one + two;
+					ret = left + right;
 				}
 				else if(token == ResourceStrings.GetString(-1851400511)) {
-					ret = one - two;
+					ret = left - right;
 				}
 				else if(token == ResourceStrings.GetString(-1851401585)) {
-					ret = one & two;
+					ret = left & right;
 				}
 				else if(token == ResourceStrings.GetString(-1851401593)) {
-					ret = one ^ two;
+					ret = left ^ right;
 				}
 				else if(token == ResourceStrings.GetString(-1851401537)) {
-					ret = one | two;
+					ret = left | right;
 				}
 				
 				// Each intermediate result must stay within -32768..65535, not just the final one.

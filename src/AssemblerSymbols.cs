@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 sealed class AssemblerSymbols
 {
-	private List<Symbol> parameters = new List<Symbol>();
+	private List<Symbol> symbols = new List<Symbol>();
 	public AssemblerSymbols() {
 	}
 	/// <summary>
@@ -10,8 +10,8 @@ sealed class AssemblerSymbols
 	/// </summary>
 	public static AssemblerSymbols operator +(AssemblerSymbols lhs, Symbol rhs) {
 		AssemblerSymbols list = new AssemblerSymbols();
-		list.parameters.AddRange(lhs.parameters);
-		list.parameters.Add(rhs);
+		list.symbols.AddRange(lhs.symbols);
+		list.symbols.Add(rhs);
 		return list;
 	}
 	/// <summary>
@@ -19,7 +19,7 @@ sealed class AssemblerSymbols
 	/// has already lowercased them.
 	/// </summary>
 	public Symbol Find(string name) {
-		foreach(Symbol symbol in parameters) {
+		foreach(Symbol symbol in symbols) {
 			if(symbol.GetName() == name) {
 				return symbol;
 			}
@@ -30,6 +30,6 @@ sealed class AssemblerSymbols
 	/// Replaces the first symbol with the given name in place.
 	/// </summary>
 	public void Set(string name, Symbol symbol) {
-		parameters[parameters.IndexOf(Find(name))] = symbol;
+		symbols[symbols.IndexOf(Find(name))] = symbol;
 	}
 }

@@ -1,18 +1,18 @@
 sealed partial class Symbol
 {
-	private string strValue;
-	private int iValue;
+	private string name;
+	private int value;
 	/// <summary>
-	/// The name is kept in strValue, next to its integer value.
+	/// Pairs a name with its integer value.
 	/// </summary>
-	public Symbol(string name, int iValue) {
-      this.strValue = name;
-      this.iValue = iValue;
+	public Symbol(string name, int value) {
+      this.name = name;
+      this.value = value;
     }
 	public string GetName() {
-		return this.strValue;
+		return this.name;
 	}
 	public int GetValue() {
-		return this.iValue;
+		return this.value;
 	}
 }
