@@ -268,42 +268,42 @@ internal sealed class Assembler
             {
                 // Indexed forms emit the prefix byte first, then the opcode, then the displacement
                 // byte. Any immediate operand comes after the displacement.
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851401402) + second.GetRegister16Bits ()));
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsByteValue ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0x36);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (second.ToByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsWordOperand () && second.Join () == ResourceStrings.GetString (-1851400363))
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedWord () && second.Join () == ResourceStrings.GetString (-1851400363))
             {
                 code.Add (0x32);
-                // The 16-bit address follows the opcode in the order GetDisplacementBytes returns
+                // The 16-bit address follows the opcode in the order GetBracketedWordBytes returns
                 // it.
-                code.AddRange (first.GetDisplacementBytes (finalPass));
+                code.AddRange (first.GetBracketedWordBytes (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsWordOperand () && second.Join () == ResourceStrings.GetString (-1851400437))
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedWord () && second.Join () == ResourceStrings.GetString (-1851400437))
             {
                 code.Add (0x22);
-                code.AddRange (first.GetDisplacementBytes (finalPass));
+                code.AddRange (first.GetBracketedWordBytes (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsWordOperand () && second.IsConditionCodeB ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedWord () && second.IsConditionCodeB ())
             {
                 code.Add (0xED);
                 // The same prefix byte followed by a bit-built opcode serves every register this
                 // operand test accepts. Only the register field changes between them.
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + second.GetMemoryBase () + ResourceStrings.GetString (-1851401358)));
-                code.AddRange (first.GetDisplacementBytes (finalPass));
+                code.AddRange (first.GetBracketedWordBytes (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsWordOperand () && second.IsPtrSizeKeyword ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedWord () && second.IsIndexName ())
             {
-                code.Add (second.GetFirstFloatOpcode ());
+                code.Add (second.GetIndexPrefix ());
                 code.Add (0x22);
-                code.AddRange (first.GetDisplacementBytes (finalPass));
+                code.AddRange (first.GetBracketedWordBytes (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.Join () == ResourceStrings.GetString (-1851401561))
             {
@@ -313,10 +313,10 @@ internal sealed class Assembler
             {
                 code.Add (0x1A);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsWordOperand ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsBracketedWord ())
             {
                 code.Add (0x3A);
-                code.AddRange (second.GetDisplacementBytes (finalPass));
+                code.AddRange (second.GetBracketedWordBytes (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.Join () == ResourceStrings.GetString (-1851400236))
             {
@@ -328,10 +328,10 @@ internal sealed class Assembler
                 code.Add (0xED);
                 code.Add (0x5F);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400437) && second.IsWordOperand ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400437) && second.IsBracketedWord ())
             {
                 code.Add (0x2A);
-                code.AddRange (second.GetDisplacementBytes (finalPass));
+                code.AddRange (second.GetBracketedWordBytes (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400236) && second.Join () == ResourceStrings.GetString (-1851400363))
             {
@@ -347,9 +347,9 @@ internal sealed class Assembler
             {
                 code.Add (0xF9);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400391) && second.IsPtrSizeKeyword ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400391) && second.IsIndexName ())
             {
-                code.Add (second.GetFirstFloatOpcode ());
+                code.Add (second.GetIndexPrefix ());
                 code.Add (0xF9);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16A () && second.Join () == ResourceStrings.GetString (-1851401399))
@@ -358,9 +358,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16A () && second.IsBracketedDisplacement ())
             {
-                code.Add (second.GetSecondFloatOpcode ());
+                code.Add (second.GetBracketedIndexPrefix ());
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister16Bits () + ResourceStrings.GetString (-1851401361)));
-                code.Add (second.GetImmediateByte (finalPass));
+                code.Add (second.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16A () && second.IsRegister16A ())
             {
@@ -398,28 +398,28 @@ internal sealed class Assembler
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16CBits () + ResourceStrings.GetString (-1851401361)));
                 code.Add (second.ToByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsConditionCodeB () && second.IsWordOperand ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsConditionCodeB () && second.IsBracketedWord ())
             {
                 code.Add (0xED);
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401371)));
-                code.AddRange (second.GetDisplacementBytes (finalPass));
+                code.AddRange (second.GetBracketedWordBytes (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsConditionCodeB () && second.IsWordValue ())
             {
                 // The memory-operand form is tested just above. Only operands that are not
-                // IsWordOperand reach this immediate-word form.
+                // IsBracketedWord reach this immediate-word form.
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401454)));
                 code.AddRange (second.ToWordBytes (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsPtrSizeKeyword () && second.IsWordOperand ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsIndexName () && second.IsBracketedWord ())
             {
-                code.Add (first.GetFirstFloatOpcode ());
+                code.Add (first.GetIndexPrefix ());
                 code.Add (0x2A);
-                code.AddRange (second.GetDisplacementBytes (finalPass));
+                code.AddRange (second.GetBracketedWordBytes (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsPtrSizeKeyword () && second.IsWordValue ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsIndexName () && second.IsWordValue ())
             {
-                code.Add (first.GetFirstFloatOpcode ());
+                code.Add (first.GetIndexPrefix ());
                 code.Add (0x21);
                 code.AddRange (second.ToWordBytes (finalPass));
             }
@@ -427,27 +427,27 @@ internal sealed class Assembler
             {
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401457)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400757) && operandCount == 1 && first.IsPtrSizeKeyword ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400757) && operandCount == 1 && first.IsIndexName ())
             {
-                code.Add (first.GetFirstFloatOpcode ());
+                code.Add (first.GetIndexPrefix ());
                 code.Add (0xE5);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400739) && operandCount == 1 && first.IsConditionCodeA ())
             {
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401454)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400739) && operandCount == 1 && first.IsPtrSizeKeyword ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400739) && operandCount == 1 && first.IsIndexName ())
             {
-                code.Add (first.GetFirstFloatOpcode ());
+                code.Add (first.GetIndexPrefix ());
                 code.Add (0xE1);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401007) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851401468) && second.Join () == ResourceStrings.GetString (-1851400437))
             {
                 code.Add (0xE3);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401007) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851401468) && second.IsPtrSizeKeyword ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401007) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851401468) && second.IsIndexName ())
             {
-                code.Add (second.GetFirstFloatOpcode ());
+                code.Add (second.GetIndexPrefix ());
                 code.Add (0xE3);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401007) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400446) && second.Join () == ResourceStrings.GetString (-1851401423))
@@ -508,9 +508,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsBracketedDisplacement ())
             {
-                code.Add (second.GetSecondFloatOpcode ());
+                code.Add (second.GetBracketedIndexPrefix ());
                 code.Add (0x86);
-                code.Add (second.GetImmediateByte (finalPass));
+                code.Add (second.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16A ())
             {
@@ -535,12 +535,12 @@ internal sealed class Assembler
             {
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + second.GetMemoryBase () + ResourceStrings.GetString (-1851401253)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.IsPtrSizeKeyword () && (second.IsConditionCodeC () && first.Join () == ResourceStrings.GetString (-1851400485) || second.IsConditionCodeD () && first.Join () == ResourceStrings.GetString (-1851400494)))
+            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.IsIndexName () && (second.IsConditionCodeC () && first.Join () == ResourceStrings.GetString (-1851400485) || second.IsConditionCodeD () && first.Join () == ResourceStrings.GetString (-1851400494)))
             {
                 // The prefix keyword and the register must agree: IsConditionCodeC pairs with one
                 // keyword and IsConditionCodeD with the other. Any other pairing falls through to
                 // later branches.
-                code.Add (first.GetFirstFloatOpcode ());
+                code.Add (first.GetIndexPrefix ());
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + second.GetMemoryBase () + ResourceStrings.GetString (-1851401253)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.Join () == ResourceStrings.GetString (-1851401399))
@@ -549,9 +549,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsBracketedDisplacement ())
             {
-                code.Add (second.GetSecondFloatOpcode ());
+                code.Add (second.GetBracketedIndexPrefix ());
                 code.Add (0x8E);
-                code.Add (second.GetImmediateByte (finalPass));
+                code.Add (second.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16A ())
             {
@@ -583,9 +583,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0x96);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.IsRegister16A ())
             {
@@ -612,9 +612,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsBracketedDisplacement ())
             {
-                code.Add (second.GetSecondFloatOpcode ());
+                code.Add (second.GetBracketedIndexPrefix ());
                 code.Add (0x9E);
-                code.Add (second.GetImmediateByte (finalPass));
+                code.Add (second.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16A ())
             {
@@ -646,9 +646,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xA6);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.IsRegister16A ())
             {
@@ -675,9 +675,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400932) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xB6);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400932) && operandCount == 1 && first.IsRegister16A ())
             {
@@ -704,9 +704,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401694) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xAE);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401694) && operandCount == 1 && first.IsRegister16A ())
             {
@@ -733,9 +733,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401145) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xBE);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401145) && operandCount == 1 && first.IsRegister16A ())
             {
@@ -762,9 +762,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0x34);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsRegister16A ())
             {
@@ -784,9 +784,9 @@ internal sealed class Assembler
             {
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401358)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsPtrSizeKeyword ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsIndexName ())
             {
-                code.Add (first.GetFirstFloatOpcode ());
+                code.Add (first.GetIndexPrefix ());
                 code.Add (0x23);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
@@ -795,9 +795,9 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0x35);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsRegister16A ())
             {
@@ -817,9 +817,9 @@ internal sealed class Assembler
             {
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401371)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsPtrSizeKeyword ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsIndexName ())
             {
-                code.Add (first.GetFirstFloatOpcode ());
+                code.Add (first.GetIndexPrefix ());
                 code.Add (0x2B);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401214) && operandCount == 0)
@@ -862,7 +862,7 @@ internal sealed class Assembler
             else if (mnemonic == ResourceStrings.GetString (-1851400973) && operandCount == 1 && first.IsValue0To2 ())
             {
                 code.Add (0xED);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402158) + first.GetModBits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402158) + first.GetValue0To2Bits () + ResourceStrings.GetString (-1851401361)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400775) && operandCount == 0)
             {
@@ -890,16 +890,16 @@ internal sealed class Assembler
                 // In this group the displacement byte comes before the final opcode byte. This is
                 // the reverse of the other indexed forms, where the opcode precedes the
                 // displacement.
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x06);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400829) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 // The two-operand variant keeps the prefix, opcode and displacement layout. It
                 // replaces the fixed last byte with one that carries the register field.
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851402168) + second.GetRegister16Bits ()));
@@ -916,16 +916,16 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400802) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x16);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400802) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851402172) + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400802) && operandCount == 1 && first.IsRegister16A ())
@@ -940,16 +940,16 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401647) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x0E);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401647) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851402128) + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401647) && operandCount == 1 && first.IsRegister16A ())
@@ -964,16 +964,16 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400788) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x1E);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400788) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851402132) + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400788) && operandCount == 1 && first.IsRegister16A ())
@@ -988,16 +988,16 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401718) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x26);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401718) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851402216) + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401718) && operandCount == 1 && first.IsRegister16A ())
@@ -1012,16 +1012,16 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851402220) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x36);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851402220) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851402238) + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851402220) && operandCount == 1 && first.IsRegister16A ())
@@ -1036,16 +1036,16 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401728) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x2E);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401728) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851402178) + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401728) && operandCount == 1 && first.IsRegister16A ())
@@ -1060,16 +1060,16 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401666) && operandCount == 1 && first.IsBracketedDisplacement ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x3E);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401666) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
             {
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (first.GetImmediateByte (finalPass));
+                code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851402198) + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401666) && operandCount == 1 && first.IsRegister16A ())
@@ -1090,53 +1090,53 @@ internal sealed class Assembler
             else if (mnemonic == ResourceStrings.GetString (-1851400282) && operandCount == 2 && first.IsValue3Bit () && second.Join () == ResourceStrings.GetString (-1851401399))
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRmBits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetValue3Bits () + ResourceStrings.GetString (-1851401361)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400282) && operandCount == 2 && first.IsValue3Bit () && second.IsBracketedDisplacement ())
             {
-                code.Add (second.GetSecondFloatOpcode ());
+                code.Add (second.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (second.GetImmediateByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRmBits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (second.GetDisplacementByte (finalPass));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetValue3Bits () + ResourceStrings.GetString (-1851401361)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400282) && operandCount == 2 && first.IsValue3Bit () && second.IsRegister16A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRmBits () + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetValue3Bits () + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401700) && operandCount == 2 && first.IsValue3Bit () && second.Join () == ResourceStrings.GetString (-1851401399))
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetRmBits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetValue3Bits () + ResourceStrings.GetString (-1851401361)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401700) && operandCount == 2 && first.IsValue3Bit () && second.IsBracketedDisplacement ())
             {
-                code.Add (second.GetSecondFloatOpcode ());
+                code.Add (second.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (second.GetImmediateByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetRmBits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (second.GetDisplacementByte (finalPass));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetValue3Bits () + ResourceStrings.GetString (-1851401361)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401700) && operandCount == 2 && first.IsValue3Bit () && second.IsRegister16A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetRmBits () + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetValue3Bits () + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400768) && operandCount == 2 && first.IsValue3Bit () && second.Join () == ResourceStrings.GetString (-1851401399))
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400410) + first.GetRmBits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400410) + first.GetValue3Bits () + ResourceStrings.GetString (-1851401361)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400768) && operandCount == 2 && first.IsValue3Bit () && second.IsBracketedDisplacement ())
             {
-                code.Add (second.GetSecondFloatOpcode ());
+                code.Add (second.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
-                code.Add (second.GetImmediateByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400410) + first.GetRmBits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (second.GetDisplacementByte (finalPass));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400410) + first.GetValue3Bits () + ResourceStrings.GetString (-1851401361)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400768) && operandCount == 2 && first.IsValue3Bit () && second.IsRegister16A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400410) + first.GetRmBits () + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400410) + first.GetValue3Bits () + second.GetRegister16Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401035) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -1146,7 +1146,7 @@ internal sealed class Assembler
             {
                 // The operand supplies only the prefix byte. No displacement byte follows in this
                 // form.
-                code.Add (first.GetSecondFloatOpcode ());
+                code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xE9);
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401035) && operandCount == 2 && first.IsReg8 () && second.IsWordValue ())
@@ -1227,12 +1227,12 @@ internal sealed class Assembler
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401614) && operandCount == 1 && first.IsMultipleOfEight ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetIndexBits () + ResourceStrings.GetString (-1851402038)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetMultipleOfEightBits () + ResourceStrings.GetString (-1851402038)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400982) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsByteOperand ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400982) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsBracketedByte ())
             {
                 code.Add (0xDB);
-                code.Add (second.GetByteDisplacement (finalPass));
+                code.Add (second.GetBracketedByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400982) && operandCount == 2 && first.IsRegister16A () && second.Join () == ResourceStrings.GetString (-1851402048))
             {
@@ -1259,10 +1259,10 @@ internal sealed class Assembler
                 code.Add (0xED);
                 code.Add (0xBA);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400899) && operandCount == 2 && first.IsByteOperand () && second.Join () == ResourceStrings.GetString (-1851400363))
+            else if (mnemonic == ResourceStrings.GetString (-1851400899) && operandCount == 2 && first.IsBracketedByte () && second.Join () == ResourceStrings.GetString (-1851400363))
             {
                 code.Add (0xD3);
-                code.Add (first.GetByteDisplacement (finalPass));
+                code.Add (first.GetBracketedByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400899) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851402048) && second.IsRegister16A ())
             {

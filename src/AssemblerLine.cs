@@ -72,19 +72,19 @@ sealed class AssemblerLine
 	/// True for exactly one token that starts with a letter and is not a reserved word.
 	/// </summary>
 	public bool IsSingleName() {
-		return tokens.Count == 1 && IsCBit(tokens[0]);
+		return tokens.Count == 1 && IsSymbolName(tokens[0]);
 	}
 	/// <summary>
 	/// Throws on an empty expression. With report false, an unknown token evaluates to int.MaxValue
 	/// and fails the range check, so no error is raised.
 	/// </summary>
-	public bool IsByteOperand() {
+	public bool IsBracketedByte() {
 		return tokens[0] == ResourceStrings.GetString(-1851400661) && tokens[tokens.Count - 1] == ResourceStrings.GetString(-1851400669) && CheckBounds(ParsePostFormat(this.Slice(1, tokens.Count - 2).ToList(), false), -128, 255);
 	}
 	/// <summary>
-	/// Every value that passes IsByteOperand also passes here.
+	/// Every value that passes IsBracketedByte also passes here.
 	/// </summary>
-	public bool IsWordOperand() {
+	public bool IsBracketedWord() {
 		return tokens[0] == ResourceStrings.GetString(-1851400661) && tokens[tokens.Count - 1] == ResourceStrings.GetString(-1851400669) && CheckBounds(ParsePostFormat(this.Slice(1, tokens.Count - 2).ToList(), false), -32768, 65535);
 	}
 	/// <summary>
@@ -141,7 +141,7 @@ sealed class AssemblerLine
 		return CheckBounds(ParsePostFormat(tokens, false), 0, 2);
 	}
 	/// <summary>
-	/// Accepts only 0, 8, 16, ... 56, which GetIndexBits divides by 8.
+	/// Accepts only 0, 8, 16, ... 56, which GetMultipleOfEightBits divides by 8.
 	/// </summary>
 	public bool IsMultipleOfEight() {
 		int val = ParsePostFormat(tokens, false);
@@ -175,7 +175,7 @@ sealed class AssemblerLine
 	/// <summary>
 	/// Same pair of names as in the bracketed index forms.
 	/// </summary>
-	public bool IsPtrSizeKeyword() {
+	public bool IsIndexName() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494)}).Contains(tokens[0]);
 		}
@@ -195,7 +195,7 @@ sealed class AssemblerLine
 	}
 	/// <summary>
 	/// The C and D sets each contain one of the two index names, so such a token can pass this
-	/// check and IsPtrSizeKeyword.
+	/// check and IsIndexName.
 	/// </summary>
 	public bool IsConditionCodeC() {
 		if(tokens.Count == 1) {
@@ -220,10 +220,10 @@ sealed class AssemblerLine
 	/// Compares only with the first index name; any other token, even an unrelated one, yields
 	/// 0xFD.
 	/// </summary>
-	public byte GetSecondFloatOpcode() {
+	public byte GetBracketedIndexPrefix() {
 		return (byte)(tokens[1] == ResourceStrings.GetString(-1851400485) ? 0xDD : 0xFD);
 	}
-	public byte GetFirstFloatOpcode() {
+	public byte GetIndexPrefix() {
 		return (byte)(tokens[0] == ResourceStrings.GetString(-1851400485) ? 0xDD : 0xFD);
 	}
 	/// <summary>
@@ -258,20 +258,20 @@ sealed class AssemblerLine
 	/// <summary>
 	/// Keeps the low three bits of the literal: %101 and 13 both give 101.
 	/// </summary>
-	public string GetRmBits() {
-		return GetBits(GetMisc16b(tokens[0]), 3);
+	public string GetValue3Bits() {
+		return GetBits(GetNumberValue(tokens[0]), 3);
 	}
 	/// <summary>
 	/// The value must be 0..2, as checked by IsValue0To2, to index the three-entry list.
 	/// </summary>
-	public string GetModBits() {
-		return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400400), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400227)}).ToList()[GetMisc16b(tokens[0])];
+	public string GetValue0To2Bits() {
+		return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400400), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400227)}).ToList()[GetNumberValue(tokens[0])];
 	}
 	/// <summary>
 	/// Pairs with IsMultipleOfEight: 56 becomes 7, encoded 111, and 24 becomes 3, encoded 011.
 	/// </summary>
-	public string GetIndexBits() {
-		return GetBits(GetMisc16b(tokens[0])/8, 3);
+	public string GetMultipleOfEightBits() {
+		return GetBits(GetNumberValue(tokens[0])/8, 3);
 	}
 	/// <summary>
 	/// Negatives wrap to two's complement: -1 gives 255 and -128 gives 128.
@@ -299,11 +299,11 @@ sealed class AssemblerLine
 	/// <summary>
 	/// Evaluates the tokens between the outer brackets, wrapping negatives like ToByte.
 	/// </summary>
-	public byte GetByteDisplacement(bool report) {
+	public byte GetBracketedByte(bool report) {
 		int val = ParsePostFormat(this.Slice(1, tokens.Count - 2).ToList(), report);
 		return (byte)(val < 0 ? 256 + val : val);
 	}
-	public List<byte> GetDisplacementBytes(bool report) {
+	public List<byte> GetBracketedWordBytes(bool report) {
 		int val = ParsePostFormat(this.Slice(1, tokens.Count - 2).ToList(), report);
 		if(val < 0)
 			val = 65536 + val;
@@ -313,7 +313,7 @@ sealed class AssemblerLine
 	/// Skips the bracket and the name. The unchecked cast keeps the low eight bits, so -5 gives
 	/// 251.
 	/// </summary>
-	public byte GetImmediateByte(bool report) {
+	public byte GetDisplacementByte(bool report) {
 		return (byte)ParsePostFormat(this.Slice(2, tokens.Count - 2).ToList(), report);
 	}
 	/// <summary>
@@ -414,7 +414,7 @@ sealed class AssemblerLine
 	/// Compares the lowercased token with the reserved list. An empty string throws, but Parse
 	/// never produces one.
 	/// </summary>
-	private static bool IsCBit(string token) {
+	private static bool IsSymbolName(string token) {
 		if(new AssemblerChar(token[0]).IsAlpha()) {
 			string[] reservedWords = new string[]{
 				ResourceStrings.GetString(-1851400363), ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523),
@@ -451,7 +451,7 @@ sealed class AssemblerLine
 	/// A prefix alone, such as "#" or "%", is rejected. Other tokens use int.TryParse, which also
 	/// accepts a leading sign.
 	/// </summary>
-	private static bool IsSingle(string token) {
+	private static bool IsNumberLiteral(string token) {
 		int val;
 		if(token[0] == '%') {
 			if(token.Length < 2) {
@@ -481,9 +481,9 @@ sealed class AssemblerLine
 	/// <summary>
 	/// The first digit's weight is 2^(n-1) for n binary digits, or 16^(n-1) for n hex digits. For
 	/// example, %101 has weight 4, giving 4+1 = 5. Each hex digit counts as its index in the
-	/// resource digit string. Callers check IsSingle first, or int.Parse may throw.
+	/// resource digit string. Callers check IsNumberLiteral first, or int.Parse may throw.
 	/// </summary>
-	private static int GetMisc16b(string token) {
+	private static int GetNumberValue(string token) {
 		int val;
 		if(token[0] == '%') {
 			val = 0;
@@ -533,22 +533,22 @@ sealed class AssemblerLine
 					opStack.Pop();
 				}
 			}
-			else if(Opp(token) != 0) {
+			else if(GetPrecedence(token) != 0) {
 				// A sign in prefix position gets a trailing space appended, so it is pushed as a
 				// token distinct from the binary operator.
-				if((token == ResourceStrings.GetString(-1851400503) || token == ResourceStrings.GetString(-1851400511)) && (lastToken == null || lastToken == ResourceStrings.GetString(-1851400661) || Opp(lastToken) != 0)) {
+				if((token == ResourceStrings.GetString(-1851400503) || token == ResourceStrings.GetString(-1851400511)) && (lastToken == null || lastToken == ResourceStrings.GetString(-1851400661) || GetPrecedence(lastToken) != 0)) {
 					opStack.Push(token + ' ');
 				}
 				else {
 					// Popping on >= makes equal-precedence operators left-associative: 8-2-1 is 5,
 					// not 7.
-					while(opStack.Count > 0 && Opp(opStack.Peek()) >= Opp(token)) {
+					while(opStack.Count > 0 && GetPrecedence(opStack.Peek()) >= GetPrecedence(token)) {
 						output.Add(opStack.Pop());
 					}
 					opStack.Push(token);
 				}
 			}
-			else if(IsCBit(token)) {
+			else if(IsSymbolName(token)) {
 				Symbol symbol = Driver.GetWriter().GetSymbols().Find(token);
 				if(symbol == null) {
 					if(report) {
@@ -562,8 +562,8 @@ sealed class AssemblerLine
 			else if(token == ResourceStrings.GetString(-1851401479)) {
 				output.Add(Driver.GetWriter().GetOffset().ToString());
 			}
-			else if(IsSingle(token)) {
-				output.Add(GetMisc16b(token).ToString());
+			else if(IsNumberLiteral(token)) {
+				output.Add(GetNumberValue(token).ToString());
 			}
 			else if(token.StartsWith(ResourceStrings.GetString(-1851400653)) && token.Length == 3) {
 				output.Add(((int)token[1]).ToString());
@@ -581,7 +581,7 @@ sealed class AssemblerLine
 		}
 		
 		foreach(string token in output) {
-			if(Opp(token) != 0) {
+			if(GetPrecedence(token) != 0) {
 				if((token == ResourceStrings.GetString(-1851401487) || token == ResourceStrings.GetString(-1851401496)) && opStack.Count < 1 || token != ResourceStrings.GetString(-1851401487) && token != ResourceStrings.GetString(-1851401496) && opStack.Count < 2) {
 					new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetSourceLocation());
 				}
@@ -647,7 +647,7 @@ sealed class AssemblerLine
 	/// Returns the precedence, higher binding tighter: unary 6, then * / % at 5, + - at 4, then
 	/// &amp;, ^, | at 3, 2 and 1. It returns 0 for anything that is not an operator.
 	/// </summary>
-	private static int Opp(string token) {
+	private static int GetPrecedence(string token) {
 		if(token == ResourceStrings.GetString(-1851401487) || token == ResourceStrings.GetString(-1851401496)) {
 			return 6;
 		}
