@@ -252,24 +252,24 @@ internal sealed class Assembler
             {
                 code.Add (0x12);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851401399) && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851401399) && second.IsRegister8A ())
             {
                 // The opcode is a fixed bit prefix followed by the register's bit field, parsed by
                 // ParseBinary. This register test sits above the byte-value test that follows, so
                 // a register name is never taken as a value.
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401402) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401402) + second.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851401399) && second.IsByteValue ())
             {
                 code.Add (0x36);
                 code.Add (second.ToByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister8A ())
             {
                 // Indexed forms emit the prefix byte first, then the opcode, then the displacement
                 // byte. Any immediate operand comes after the displacement.
                 code.Add (first.GetBracketedIndexPrefix ());
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401402) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401402) + second.GetRegister8Bits ()));
                 code.Add (first.GetDisplacementByte (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsByteValue ())
@@ -291,12 +291,12 @@ internal sealed class Assembler
                 code.Add (0x22);
                 code.AddRange (first.GetBracketedWordBytes (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedWord () && second.IsConditionCodeB ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedWord () && second.IsRegisterPairB ())
             {
                 code.Add (0xED);
                 // The same prefix byte followed by a bit-built opcode serves every register this
                 // operand test accepts. Only the register field changes between them.
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + second.GetMemoryBase () + ResourceStrings.GetString (-1851401358)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + second.GetRegisterPairBits () + ResourceStrings.GetString (-1851401358)));
                 code.AddRange (first.GetBracketedWordBytes (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsBracketedWord () && second.IsIndexName ())
@@ -352,63 +352,63 @@ internal sealed class Assembler
                 code.Add (second.GetIndexPrefix ());
                 code.Add (0xF9);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16A () && second.Join () == ResourceStrings.GetString (-1851401399))
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister8A () && second.Join () == ResourceStrings.GetString (-1851401399))
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister16Bits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister8Bits () + ResourceStrings.GetString (-1851401361)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16A () && second.IsBracketedDisplacement ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister8A () && second.IsBracketedDisplacement ())
             {
                 code.Add (second.GetBracketedIndexPrefix ());
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister16Bits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister8Bits () + ResourceStrings.GetString (-1851401361)));
                 code.Add (second.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16A () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister8A () && second.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister16Bits () + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister8Bits () + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16B () && second.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister8B () && second.IsRegister8B ())
             {
                 // Same bit layout as the unprefixed register form, preceded by a prefix byte. Both
                 // operands must belong to the same register group; mixed groups fall through to
                 // later branches.
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister16BBits () + second.GetRegister16BBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister8BBits () + second.GetRegister8BBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16C () && second.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister8C () && second.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister16CBits () + second.GetRegister16CBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister8CBits () + second.GetRegister8CBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16A () && second.IsByteValue ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister8A () && second.IsByteValue ())
             {
                 // Register and memory sources are tested in the branches above, so only operands
                 // that are none of those reach this immediate form.
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16Bits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister8Bits () + ResourceStrings.GetString (-1851401361)));
                 code.Add (second.ToByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16B () && second.IsByteValue ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister8B () && second.IsByteValue ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16BBits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister8BBits () + ResourceStrings.GetString (-1851401361)));
                 code.Add (second.ToByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister16C () && second.IsByteValue ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegister8C () && second.IsByteValue ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16CBits () + ResourceStrings.GetString (-1851401361)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister8CBits () + ResourceStrings.GetString (-1851401361)));
                 code.Add (second.ToByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsConditionCodeB () && second.IsBracketedWord ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegisterPairB () && second.IsBracketedWord ())
             {
                 code.Add (0xED);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401371)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegisterPairBits () + ResourceStrings.GetString (-1851401371)));
                 code.AddRange (second.GetBracketedWordBytes (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsConditionCodeB () && second.IsWordValue ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsRegisterPairB () && second.IsWordValue ())
             {
                 // The memory-operand form is tested just above. Only operands that are not
                 // IsBracketedWord reach this immediate-word form.
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401454)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegisterPairBits () + ResourceStrings.GetString (-1851401454)));
                 code.AddRange (second.ToWordBytes (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400869) && operandCount == 2 && first.IsIndexName () && second.IsBracketedWord ())
@@ -423,18 +423,18 @@ internal sealed class Assembler
                 code.Add (0x21);
                 code.AddRange (second.ToWordBytes (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400757) && operandCount == 1 && first.IsConditionCodeA ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400757) && operandCount == 1 && first.IsRegisterPairA ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401457)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetRegisterPairBits () + ResourceStrings.GetString (-1851401457)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400757) && operandCount == 1 && first.IsIndexName ())
             {
                 code.Add (first.GetIndexPrefix ());
                 code.Add (0xE5);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400739) && operandCount == 1 && first.IsConditionCodeA ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400739) && operandCount == 1 && first.IsRegisterPairA ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401454)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetRegisterPairBits () + ResourceStrings.GetString (-1851401454)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400739) && operandCount == 1 && first.IsIndexName ())
             {
@@ -512,36 +512,36 @@ internal sealed class Assembler
                 code.Add (0x86);
                 code.Add (second.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401425) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401425) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401425) + second.GetRegister16BBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401425) + second.GetRegister8BBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401425) + second.GetRegister16CBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401425) + second.GetRegister8CBits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsByteValue ())
             {
                 code.Add (0xC6);
                 code.Add (second.ToByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400437) && second.IsConditionCodeB ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400437) && second.IsRegisterPairB ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + second.GetMemoryBase () + ResourceStrings.GetString (-1851401253)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + second.GetRegisterPairBits () + ResourceStrings.GetString (-1851401253)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.IsIndexName () && (second.IsConditionCodeC () && first.Join () == ResourceStrings.GetString (-1851400485) || second.IsConditionCodeD () && first.Join () == ResourceStrings.GetString (-1851400494)))
+            else if (mnemonic == ResourceStrings.GetString (-1851400270) && operandCount == 2 && first.IsIndexName () && (second.IsRegisterPairC () && first.Join () == ResourceStrings.GetString (-1851400485) || second.IsRegisterPairD () && first.Join () == ResourceStrings.GetString (-1851400494)))
             {
-                // The prefix keyword and the register must agree: IsConditionCodeC pairs with one
-                // keyword and IsConditionCodeD with the other. Any other pairing falls through to
+                // The index name and the register pair must agree: IsRegisterPairC pairs with one
+                // index name and IsRegisterPairD with the other. Any other pairing falls through to
                 // later branches.
                 code.Add (first.GetIndexPrefix ());
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + second.GetMemoryBase () + ResourceStrings.GetString (-1851401253)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + second.GetRegisterPairBits () + ResourceStrings.GetString (-1851401253)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -553,29 +553,29 @@ internal sealed class Assembler
                 code.Add (0x8E);
                 code.Add (second.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401264) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401264) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401264) + second.GetRegister16BBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401264) + second.GetRegister8BBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401264) + second.GetRegister16CBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401264) + second.GetRegister8CBits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsByteValue ())
             {
                 code.Add (0xCE);
                 code.Add (second.ToByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400437) && second.IsConditionCodeB ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400316) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400437) && second.IsRegisterPairB ())
             {
                 code.Add (0xED);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + second.GetMemoryBase () + ResourceStrings.GetString (-1851401268)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + second.GetRegisterPairBits () + ResourceStrings.GetString (-1851401268)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -587,19 +587,19 @@ internal sealed class Assembler
                 code.Add (0x96);
                 code.Add (first.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401223) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401223) + first.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401223) + first.GetRegister16BBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401223) + first.GetRegister8BBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401223) + first.GetRegister16CBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401223) + first.GetRegister8CBits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401676) && operandCount == 1 && first.IsByteValue ())
             {
@@ -616,29 +616,29 @@ internal sealed class Assembler
                 code.Add (0x9E);
                 code.Add (second.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401227) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401227) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401227) + second.GetRegister16BBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401227) + second.GetRegister8BBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401227) + second.GetRegister16CBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401227) + second.GetRegister8CBits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400363) && second.IsByteValue ())
             {
                 code.Add (0xDE);
                 code.Add (second.ToByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400437) && second.IsConditionCodeB ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401624) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851400437) && second.IsRegisterPairB ())
             {
                 code.Add (0xED);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + second.GetMemoryBase () + ResourceStrings.GetString (-1851401247)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + second.GetRegisterPairBits () + ResourceStrings.GetString (-1851401247)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -650,19 +650,19 @@ internal sealed class Assembler
                 code.Add (0xA6);
                 code.Add (first.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401314) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401314) + first.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401314) + first.GetRegister16BBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401314) + first.GetRegister8BBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401314) + first.GetRegister16CBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401314) + first.GetRegister8CBits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400280) && operandCount == 1 && first.IsByteValue ())
             {
@@ -679,19 +679,19 @@ internal sealed class Assembler
                 code.Add (0xB6);
                 code.Add (first.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400932) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400932) && operandCount == 1 && first.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401334) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401334) + first.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400932) && operandCount == 1 && first.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400932) && operandCount == 1 && first.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401334) + first.GetRegister16BBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401334) + first.GetRegister8BBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400932) && operandCount == 1 && first.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400932) && operandCount == 1 && first.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401334) + first.GetRegister16CBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401334) + first.GetRegister8CBits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400932) && operandCount == 1 && first.IsByteValue ())
             {
@@ -708,19 +708,19 @@ internal sealed class Assembler
                 code.Add (0xAE);
                 code.Add (first.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401694) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401694) && operandCount == 1 && first.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401338) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401338) + first.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401694) && operandCount == 1 && first.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401694) && operandCount == 1 && first.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401338) + first.GetRegister16BBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401338) + first.GetRegister8BBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401694) && operandCount == 1 && first.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401694) && operandCount == 1 && first.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401338) + first.GetRegister16CBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401338) + first.GetRegister8CBits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401694) && operandCount == 1 && first.IsByteValue ())
             {
@@ -737,19 +737,19 @@ internal sealed class Assembler
                 code.Add (0xBE);
                 code.Add (first.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401145) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401145) && operandCount == 1 && first.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401294) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401294) + first.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401145) && operandCount == 1 && first.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401145) && operandCount == 1 && first.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401294) + first.GetRegister16BBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401294) + first.GetRegister8BBits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401145) && operandCount == 1 && first.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401145) && operandCount == 1 && first.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851401294) + first.GetRegister16CBits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851401294) + first.GetRegister8CBits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401145) && operandCount == 1 && first.IsByteValue ())
             {
@@ -766,23 +766,23 @@ internal sealed class Assembler
                 code.Add (0x34);
                 code.Add (first.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16Bits () + ResourceStrings.GetString (-1851401298)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister8Bits () + ResourceStrings.GetString (-1851401298)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16BBits () + ResourceStrings.GetString (-1851401298)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister8BBits () + ResourceStrings.GetString (-1851401298)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16CBits () + ResourceStrings.GetString (-1851401298)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister8CBits () + ResourceStrings.GetString (-1851401298)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsConditionCodeB ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsRegisterPairB ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401358)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegisterPairBits () + ResourceStrings.GetString (-1851401358)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400991) && operandCount == 1 && first.IsIndexName ())
             {
@@ -799,23 +799,23 @@ internal sealed class Assembler
                 code.Add (0x35);
                 code.Add (first.GetDisplacementByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsRegister8A ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16Bits () + ResourceStrings.GetString (-1851401308)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister8Bits () + ResourceStrings.GetString (-1851401308)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsRegister16B ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsRegister8B ())
             {
                 code.Add (0xDD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16BBits () + ResourceStrings.GetString (-1851401308)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister8BBits () + ResourceStrings.GetString (-1851401308)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsRegister16C ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsRegister8C ())
             {
                 code.Add (0xFD);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister16CBits () + ResourceStrings.GetString (-1851401308)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegister8CBits () + ResourceStrings.GetString (-1851401308)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsConditionCodeB ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsRegisterPairB ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetMemoryBase () + ResourceStrings.GetString (-1851401371)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400400) + first.GetRegisterPairBits () + ResourceStrings.GetString (-1851401371)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401160) && operandCount == 1 && first.IsIndexName ())
             {
@@ -895,19 +895,19 @@ internal sealed class Assembler
                 code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x06);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400829) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400829) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister8A ())
             {
                 code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
                 code.Add (first.GetDisplacementByte (finalPass));
                 // The two-operand variant keeps the prefix, opcode and displacement layout. It
                 // replaces the fixed last byte with one that carries the register field.
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402168) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402168) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400829) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400829) && operandCount == 1 && first.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402168) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402168) + first.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400802) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -921,17 +921,17 @@ internal sealed class Assembler
                 code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x16);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400802) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400802) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister8A ())
             {
                 code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
                 code.Add (first.GetDisplacementByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402172) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402172) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400802) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400802) && operandCount == 1 && first.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402172) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402172) + first.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401647) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -945,17 +945,17 @@ internal sealed class Assembler
                 code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x0E);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401647) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401647) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister8A ())
             {
                 code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
                 code.Add (first.GetDisplacementByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402128) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402128) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401647) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401647) && operandCount == 1 && first.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402128) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402128) + first.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400788) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -969,17 +969,17 @@ internal sealed class Assembler
                 code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x1E);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400788) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400788) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister8A ())
             {
                 code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
                 code.Add (first.GetDisplacementByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402132) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402132) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400788) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400788) && operandCount == 1 && first.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402132) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402132) + first.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401718) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -993,17 +993,17 @@ internal sealed class Assembler
                 code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x26);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401718) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401718) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister8A ())
             {
                 code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
                 code.Add (first.GetDisplacementByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402216) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402216) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401718) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401718) && operandCount == 1 && first.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402216) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402216) + first.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851402220) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -1017,17 +1017,17 @@ internal sealed class Assembler
                 code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x36);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851402220) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851402220) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister8A ())
             {
                 code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
                 code.Add (first.GetDisplacementByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402238) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402238) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851402220) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851402220) && operandCount == 1 && first.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402238) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402238) + first.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401728) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -1041,17 +1041,17 @@ internal sealed class Assembler
                 code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x2E);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401728) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401728) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister8A ())
             {
                 code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
                 code.Add (first.GetDisplacementByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402178) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402178) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401728) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401728) && operandCount == 1 && first.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402178) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402178) + first.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401666) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -1065,17 +1065,17 @@ internal sealed class Assembler
                 code.Add (first.GetDisplacementByte (finalPass));
                 code.Add (0x3E);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401666) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401666) && operandCount == 2 && first.IsBracketedDisplacement () && second.IsRegister8A ())
             {
                 code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xCB);
                 code.Add (first.GetDisplacementByte (finalPass));
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402198) + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402198) + second.GetRegister8Bits ()));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401666) && operandCount == 1 && first.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401666) && operandCount == 1 && first.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402198) + first.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402198) + first.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400778) && operandCount == 0)
             {
@@ -1099,10 +1099,10 @@ internal sealed class Assembler
                 code.Add (second.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetValue3Bits () + ResourceStrings.GetString (-1851401361)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400282) && operandCount == 2 && first.IsValue3Bit () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400282) && operandCount == 2 && first.IsValue3Bit () && second.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetValue3Bits () + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetValue3Bits () + second.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401700) && operandCount == 2 && first.IsValue3Bit () && second.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -1116,10 +1116,10 @@ internal sealed class Assembler
                 code.Add (second.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetValue3Bits () + ResourceStrings.GetString (-1851401361)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401700) && operandCount == 2 && first.IsValue3Bit () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401700) && operandCount == 2 && first.IsValue3Bit () && second.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetValue3Bits () + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetValue3Bits () + second.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400768) && operandCount == 2 && first.IsValue3Bit () && second.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -1133,10 +1133,10 @@ internal sealed class Assembler
                 code.Add (second.GetDisplacementByte (finalPass));
                 code.Add (ParseBinary (ResourceStrings.GetString (-1851400410) + first.GetValue3Bits () + ResourceStrings.GetString (-1851401361)));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400768) && operandCount == 2 && first.IsValue3Bit () && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400768) && operandCount == 2 && first.IsValue3Bit () && second.IsRegister8A ())
             {
                 code.Add (0xCB);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400410) + first.GetValue3Bits () + second.GetRegister16Bits ()));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400410) + first.GetValue3Bits () + second.GetRegister8Bits ()));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401035) && operandCount == 1 && first.Join () == ResourceStrings.GetString (-1851401399))
             {
@@ -1149,9 +1149,9 @@ internal sealed class Assembler
                 code.Add (first.GetBracketedIndexPrefix ());
                 code.Add (0xE9);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401035) && operandCount == 2 && first.IsReg8 () && second.IsWordValue ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401035) && operandCount == 2 && first.IsCondition () && second.IsWordValue ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetRegister8Bits () + ResourceStrings.GetString (-1851402158)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetConditionBits () + ResourceStrings.GetString (-1851402158)));
                 code.AddRange (second.ToWordBytes (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401035) && operandCount == 1 && first.IsWordValue ())
@@ -1159,7 +1159,7 @@ internal sealed class Assembler
                 code.Add (0xC3);
                 code.AddRange (first.ToWordBytes (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401044) && operandCount == 2 && first.IsReg4 () && second.IsWordValue ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401044) && operandCount == 2 && first.IsRelativeJumpCondition () && second.IsWordValue ())
             {
                 // The displacement is measured from the address just after this two-byte
                 // instruction. Example: at 0x0100 jumping to 0x0110 gives 0x110 - 0x100 - 2 = 14.
@@ -1172,7 +1172,7 @@ internal sealed class Assembler
                 {
                     new FatalError (FatalError.DiagnosticCode.JumpOutOfRange, sourceLocation);
                 }
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851402202) + first.GetSegmentBits () + ResourceStrings.GetString (-1851402020)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851402202) + first.GetRelativeJumpConditionBits () + ResourceStrings.GetString (-1851402020)));
                 // In the default unchecked context, a negative displacement becomes its
                 // two's-complement byte; for example -2 becomes 0xFE.
                 code.Add ((Byte)displacement);
@@ -1197,9 +1197,9 @@ internal sealed class Assembler
                 code.Add (0x10);
                 code.Add ((Byte)displacement);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851401124) && operandCount == 2 && first.IsReg8 () && second.IsWordValue ())
+            else if (mnemonic == ResourceStrings.GetString (-1851401124) && operandCount == 2 && first.IsCondition () && second.IsWordValue ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetRegister8Bits () + ResourceStrings.GetString (-1851401298)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetConditionBits () + ResourceStrings.GetString (-1851401298)));
                 code.AddRange (second.ToWordBytes (finalPass));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401124) && operandCount == 1 && first.IsWordValue ())
@@ -1211,9 +1211,9 @@ internal sealed class Assembler
             {
                 code.Add (0xC9);
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400706) && operandCount == 1 && first.IsReg8 ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400706) && operandCount == 1 && first.IsCondition ())
             {
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetRegister8Bits () + ResourceStrings.GetString (-1851402020)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400227) + first.GetConditionBits () + ResourceStrings.GetString (-1851402020)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400716) && operandCount == 0)
             {
@@ -1234,10 +1234,10 @@ internal sealed class Assembler
                 code.Add (0xDB);
                 code.Add (second.GetBracketedByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400982) && operandCount == 2 && first.IsRegister16A () && second.Join () == ResourceStrings.GetString (-1851402048))
+            else if (mnemonic == ResourceStrings.GetString (-1851400982) && operandCount == 2 && first.IsRegister8A () && second.Join () == ResourceStrings.GetString (-1851402048))
             {
                 code.Add (0xED);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister16Bits () + ResourceStrings.GetString (-1851402020)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + first.GetRegister8Bits () + ResourceStrings.GetString (-1851402020)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851401086) && operandCount == 0)
             {
@@ -1264,10 +1264,10 @@ internal sealed class Assembler
                 code.Add (0xD3);
                 code.Add (first.GetBracketedByte (finalPass));
             }
-            else if (mnemonic == ResourceStrings.GetString (-1851400899) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851402048) && second.IsRegister16A ())
+            else if (mnemonic == ResourceStrings.GetString (-1851400899) && operandCount == 2 && first.Join () == ResourceStrings.GetString (-1851402048) && second.IsRegister8A ())
             {
                 code.Add (0xED);
-                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + second.GetRegister16Bits () + ResourceStrings.GetString (-1851402202)));
+                code.Add (ParseBinary (ResourceStrings.GetString (-1851400401) + second.GetRegister8Bits () + ResourceStrings.GetString (-1851402202)));
             }
             else if (mnemonic == ResourceStrings.GetString (-1851400928) && operandCount == 0)
             {

@@ -112,20 +112,20 @@ sealed class AssemblerLine
 		return false;
 	}
 	/// <summary>
-	/// The list order is the encoding: GetRegister8Bits returns a name's position here as three
+	/// The list order is the encoding: GetConditionBits returns a name's position here as three
 	/// bits.
 	/// </summary>
-	public bool IsReg8() {
+	public bool IsCondition() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400545), ResourceStrings.GetString(-1851400554), ResourceStrings.GetString(-1851400563), ResourceStrings.GetString(-1851400571)}).Contains(tokens[0]);
 		}
 		return false;
 	}
 	/// <summary>
-	/// These are the first four names of the IsReg8 list; GetSegmentBits encodes their position in
-	/// two bits.
+	/// These are the first four names of the IsCondition list; GetRelativeJumpConditionBits encodes
+	/// their position in two bits.
 	/// </summary>
-	public bool IsReg4() {
+	public bool IsRelativeJumpCondition() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473)}).Contains(tokens[0]);
 		}
@@ -151,22 +151,22 @@ sealed class AssemblerLine
 		return CheckBounds(ParsePostFormat(tokens, false), -32768, 65535);
 	}
 	/// <summary>
-	/// The three register-16 sets differ only at positions 4 and 5, and each has a matching
+	/// The three register-8 sets differ only at positions 4 and 5, and each has a matching
 	/// Get*Bits list.
 	/// </summary>
-	public bool IsRegister16A() {
+	public bool IsRegister8A() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400539), ResourceStrings.GetString(-1851400355), ResourceStrings.GetString(-1851400363)}).Contains(tokens[0]);
 		}
 		return false;
 	}
-	public bool IsRegister16B() {
+	public bool IsRegister8B() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400371), ResourceStrings.GetString(-1851400325), ResourceStrings.GetString(-1851400363)}).Contains(tokens[0]);
 		}
 		return false;
 	}
-	public bool IsRegister16C() {
+	public bool IsRegister8C() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400335), ResourceStrings.GetString(-1851400337), ResourceStrings.GetString(-1851400363)}).Contains(tokens[0]);
 		}
@@ -181,13 +181,13 @@ sealed class AssemblerLine
 		}
 		return false;
 	}
-	public bool IsConditionCodeA() {
+	public bool IsRegisterPairA() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400446)}).Contains(tokens[0]);
 		}
 		return false;
 	}
-	public bool IsConditionCodeB() {
+	public bool IsRegisterPairB() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400391)}).Contains(tokens[0]);
 		}
@@ -197,13 +197,13 @@ sealed class AssemblerLine
 	/// The C and D sets each contain one of the two index names, so such a token can pass this
 	/// check and IsIndexName.
 	/// </summary>
-	public bool IsConditionCodeC() {
+	public bool IsRegisterPairC() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400391)}).Contains(tokens[0]);
 		}
 		return false;
 	}
-	public bool IsConditionCodeD() {
+	public bool IsRegisterPairD() {
 		if(tokens.Count == 1) {
 			return new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400494), ResourceStrings.GetString(-1851400391)}).Contains(tokens[0]);
 		}
@@ -227,33 +227,33 @@ sealed class AssemblerLine
 		return (byte)(tokens[0] == ResourceStrings.GetString(-1851400485) ? 0xDD : 0xFD);
 	}
 	/// <summary>
-	/// Check IsReg8 first. A token that is not in the list gives index -1, which encodes as 111.
+	/// Check IsCondition first. A token that is not in the list gives index -1, which encodes as 111.
 	/// </summary>
-	public string GetRegister8Bits() {
+	public string GetConditionBits() {
 		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400545), ResourceStrings.GetString(-1851400554), ResourceStrings.GetString(-1851400563), ResourceStrings.GetString(-1851400571)}).ToList().IndexOf(tokens[0]), 3);
 	}
-	public string GetSegmentBits() {
+	public string GetRelativeJumpConditionBits() {
 		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400455), ResourceStrings.GetString(-1851400464), ResourceStrings.GetString(-1851400472), ResourceStrings.GetString(-1851400473)}).ToList().IndexOf(tokens[0]), 2);
 	}
 	/// <summary>
 	/// Slot 6 holds an empty placeholder that no token from Parse can match. This puts the last
 	/// name at 7, encoded 111, while the first name encodes 000.
 	/// </summary>
-	public string GetRegister16Bits() {
+	public string GetRegister8Bits() {
 		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400539), ResourceStrings.GetString(-1851400355), string.Empty, ResourceStrings.GetString(-1851400363)}).ToList().IndexOf(tokens[0]), 3);
 	}
-	public string GetRegister16BBits() {
+	public string GetRegister8BBits() {
 		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400371), ResourceStrings.GetString(-1851400325), string.Empty, ResourceStrings.GetString(-1851400363)}).ToList().IndexOf(tokens[0]), 3);
 	}
-	public string GetRegister16CBits() {
+	public string GetRegister8CBits() {
 		return GetBits(new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400515), ResourceStrings.GetString(-1851400473), ResourceStrings.GetString(-1851400523), ResourceStrings.GetString(-1851400531), ResourceStrings.GetString(-1851400335), ResourceStrings.GetString(-1851400337), string.Empty, ResourceStrings.GetString(-1851400363)}).ToList().IndexOf(tokens[0]), 3);
 	}
 	/// <summary>
-	/// Name i maps to base i. Repeated base ids mean several names share one base.
+	/// Name i maps to bit field i. Repeated field ids mean several names share one field.
 	/// </summary>
-	public string GetMemoryBase() {
-		List<string> baseList = new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400400), ResourceStrings.GetString(-1851400401), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400227), ResourceStrings.GetString(-1851400227)}).ToList();
-		return baseList[new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494), ResourceStrings.GetString(-1851400446), ResourceStrings.GetString(-1851400391)}).ToList().IndexOf(tokens[0])];
+	public string GetRegisterPairBits() {
+		List<string> bitFields = new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400400), ResourceStrings.GetString(-1851400401), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400410), ResourceStrings.GetString(-1851400227), ResourceStrings.GetString(-1851400227)}).ToList();
+		return bitFields[new ValueSet<string>(new string[]{ResourceStrings.GetString(-1851400347), ResourceStrings.GetString(-1851400420), ResourceStrings.GetString(-1851400437), ResourceStrings.GetString(-1851400485), ResourceStrings.GetString(-1851400494), ResourceStrings.GetString(-1851400446), ResourceStrings.GetString(-1851400391)}).ToList().IndexOf(tokens[0])];
 	}
 	/// <summary>
 	/// Keeps the low three bits of the literal: %101 and 13 both give 101.
