@@ -608,9 +608,9 @@ internal sealed partial class ExpressionFormatter
                             }
                             else if (right.GetKind() == NodeKind.Text)
                             {
-                                // A Text node is resolved through the import list; an Address keeps
+                                // A Text node is resolved through the string pool; an Address keeps
                                 // its own text with just a "_" prefix.
-                                operand = string.Concat(Resource(-1851400595), importList.Intern(token.GetText()), Resource(-1851406995));
+                                operand = string.Concat(Resource(-1851400595), stringPool.Intern(token.GetText()), Resource(-1851406995));
                             }
                             else
                             {
@@ -1028,15 +1028,15 @@ internal sealed partial class ExpressionFormatter
 
     private string SymbolText(Instruction node)
     {
-        // A Text node becomes "_" plus its import-resolved name; other nodes use their token text
+        // A Text node becomes "_" plus its string-pool label; other nodes use their token text
         // unchanged.
-        return node.GetKind() == NodeKind.Text ? "_" + importList.Intern(node.FirstOperand().GetText()) : node.FirstOperand().GetText();
+        return node.GetKind() == NodeKind.Text ? "_" + stringPool.Intern(node.FirstOperand().GetText()) : node.FirstOperand().GetText();
     }
 
     private string VariableLabel(Instruction node)
     {
-        // The label comes from symbolTable, and the emitted name carries a "_" prefix.
-        return "_" + symbolTable.FindField(node.FirstOperand().GetText()).GetName();
+        // The label comes from variableTable, and the emitted name carries a "_" prefix.
+        return "_" + variableTable.FindField(node.FirstOperand().GetText()).GetName();
     }
 
     private void LoadOperands(List<string> lines, Instruction left, Mode leftMode, string leftRegister, Instruction right, string rightRegister)

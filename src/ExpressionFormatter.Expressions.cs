@@ -44,7 +44,7 @@ internal sealed partial class ExpressionFormatter
             Stack<Instruction> operands = new Stack<Instruction>();
             // Instructions are taken in stack order: operands are pushed, and each operator pops
             // its operands and pushes its result.
-            List<Instruction> instructions = NormalizeLines(BuildInstructions(tokens));
+            List<Instruction> instructions = ToPostfix(BuildInstructions(tokens));
             for (int i = 0; i < instructions.Count; i++)
             {
                 Instruction instruction = instructions[i];
@@ -169,7 +169,7 @@ internal sealed partial class ExpressionFormatter
                                 lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
                                 // Word variables are addressed by their label: "_" followed by
                                 // the name of the field found under the variable's name.
-                                string label = string.Concat("_", symbolTable.FindField(operand.FirstOperand().GetText()).GetName());
+                                string label = string.Concat("_", variableTable.FindField(operand.FirstOperand().GetText()).GetName());
                                 if (discardResult)
                                 {
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403732), label, ResourceStrings.GetString(-1851403566)));
@@ -223,7 +223,7 @@ internal sealed partial class ExpressionFormatter
                             else if (operand.GetKind() == NodeKind.Variable)
                             {
                                 lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
-                                string label = string.Concat("_", symbolTable.FindField(operand.FirstOperand().GetText()).GetName());
+                                string label = string.Concat("_", variableTable.FindField(operand.FirstOperand().GetText()).GetName());
                                 if (discardResult)
                                 {
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403346), label, ResourceStrings.GetString(-1851403566)));

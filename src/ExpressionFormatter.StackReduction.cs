@@ -248,16 +248,16 @@ internal sealed partial class ExpressionFormatter
         else if (i_expr.GetKind() == Instruction.NodeKind.Text)
         {
             l_text = i_expr.FirstOperand().GetText();
-            // The literal goes through importList.Intern, and only the value Intern returns
+            // The literal goes through stringPool.Intern, and only the value Intern returns
             // appears in the line. Width and mode are ignored.
             if (i_eval_order == ResourceStrings.GetString(-1851402812))
-                l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395144) + importList.Intern(l_text) + ResourceStrings.GetString(-1851406995) }).ToList();
+                l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395144) + stringPool.Intern(l_text) + ResourceStrings.GetString(-1851406995) }).ToList();
             else if (i_eval_order == ResourceStrings.GetString(-1851404507))
-                l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395158) + importList.Intern(l_text) + ResourceStrings.GetString(-1851406995) }).ToList();
+                l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395158) + stringPool.Intern(l_text) + ResourceStrings.GetString(-1851406995) }).ToList();
             else if (i_eval_order == ResourceStrings.GetString(-1851402803))
-                l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395164) + importList.Intern(l_text) }).ToList();
+                l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851395164) + stringPool.Intern(l_text) }).ToList();
             else if (i_eval_order == ResourceStrings.GetString(-1851405245))
-                l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396011) + importList.Intern(l_text) }).ToList();
+                l_result = new ValueSet<string>(new string[] { ResourceStrings.GetString(-1851396011) + stringPool.Intern(l_text) }).ToList();
         }
         else if (i_expr.GetKind() == Instruction.NodeKind.Address)
         {

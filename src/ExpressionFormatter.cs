@@ -12,8 +12,8 @@ sealed partial class ExpressionFormatter {
     public ExpressionFormatter() {
     }
 
-    public List<string> ExportScript(string path, int startAddress, string fileName) {
-        currentFileName = fileName;
+    public List<string> ExportScript(string path, int startAddress, string includePaths) {
+        this.includePaths = includePaths;
         var list = new List<string>();
         list.Add(ResourceStrings.GetString(-1851401986));
         foreach (var bannerLine in Driver.BannerLines()) {
@@ -27,18 +27,18 @@ sealed partial class ExpressionFormatter {
         // ProcessFile fills every table that is written below. It must run before any of them are
         // emitted or validated.
         list.AddRange(ProcessFile(path));
-        // symbolTable2 is validated before the tables are emitted. The other tables are validated
+        // declaredSymbols is validated before the tables are emitted. The other tables are validated
         // only after the listing has been assembled, and warnings are issued last.
         declaredSymbols.ValidateAll();
         list.AddRange(functions.EmitListing());
-        list.AddRange(importList.BuildTable());
-        list.AddRange(symbolTable.Describe(importList));
-        list.AddRange(arrays.Describe(importList));
+        list.AddRange(stringPool.BuildTable());
+        list.AddRange(variableTable.Describe(stringPool));
+        list.AddRange(arrays.Describe(stringPool));
         list.AddRange(bindingTable.BuildReport());
         list.Add(ResourceStrings.GetString(-1851401902));
         list.Add(ResourceStrings.GetString(-1851401857));
-        procedureTable.ValidateAll();
-        symbolTable.ValidateAll();
+        macroTable.ValidateAll();
+        variableTable.ValidateAll();
         declaredSymbols.WarnAll();
         return NormalizeLines(list);
     }
@@ -143,13 +143,12 @@ sealed partial class ExpressionFormatter {
             // process recursively at this point in the output.
             var groups = stream.ReadGroup(ResourceStrings.GetString(-1851400645)).SplitGroups(ResourceStrings.GetString(-1851401553));
             const bool strict = true;
-            var opener = token;
             Token.TokenKind[] kinds = {Token.TokenKind.String};
             foreach (
                 var file in
-                TokenStream.ExtractSingleTokens(groups, strict, opener, kinds))
+                TokenStream.ExtractSingleTokens(groups, strict, token, kinds))
             {
-                list.AddRange(ProcessFile(ResolveIncludePath(file, currentFileName)));
+                list.AddRange(ProcessFile(ResolveIncludePath(file, includePaths)));
             }
         } else if (token.GetText() == ResourceStrings.GetString(-1851401948)) {
             stream.Advance(1);
@@ -158,12 +157,12 @@ sealed partial class ExpressionFormatter {
                 // remainder is the bound value: an identifier, a number or an address.
                 var pathStream = group.ReadGroup(ResourceStrings.GetString(-1851401771)).FoldConstants();
                 Token.TokenKind[] pathKinds = {Token.TokenKind.String};
-                var path = ResolveIncludePath(pathStream.ExpectKind(pathKinds), currentFileName);
+                var path = ResolveIncludePath(pathStream.ExpectKind(pathKinds), includePaths);
                 var valueStream = group.FoldConstants();
                 Token.TokenKind[] valueKinds = {Token.TokenKind.Identifier, Token.TokenKind.Byte, Token.TokenKind.Word};
                 var value = valueStream.ExpectKind(valueKinds);
                 if (value.GetKind() == Token.TokenKind.Identifier) {
-                    if (procedureTable.FindItem(value.GetText()) != null || symbolTable.FindField(value.GetText()) != null || functions.FindEntry(value.GetText()) != null) {
+                    if (macroTable.FindItem(value.GetText()) != null || variableTable.FindField(value.GetText()) != null || functions.FindEntry(value.GetText()) != null) {
                         new FatalError(FatalError.ErrorCode.NameInUse, value);
                     }
 
@@ -188,11 +187,10 @@ sealed partial class ExpressionFormatter {
             var open = stream.ExpectText(ResourceStrings.GetString(-1851401743));
             var groups = stream.ReadGroup(ResourceStrings.GetString(-1851401751)).SplitGroups(ResourceStrings.GetString(-1851401553));
             const bool strict = true;
-            var opener = open;
             Token.TokenKind[] kinds = {Token.TokenKind.String};
             foreach (
                 var line in
-                TokenStream.ExtractSingleTokens(groups, strict, opener, kinds))
+                TokenStream.ExtractSingleTokens(groups, strict, open, kinds))
             {
                 list.Add(TextFormat.StripQuotes(line.GetText()) + line.Describe());
             }
@@ -206,16 +204,15 @@ sealed partial class ExpressionFormatter {
                     definition.ExpandMacros(macro);
                 }
 
-                var nameStream = definition;
                 Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
-                var name = nameStream.ExpectKind(nameKinds);
+                var name = definition.ExpectKind(nameKinds);
                 // A macro name may not reuse a constant, function or variable name. Reusing an
                 // existing macro name is reported separately as a redefinition.
-                if (symbolTable.FindField(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
+                if (variableTable.FindField(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.NameInUse, name);
                 }
 
-                if (procedureTable.FindItem(name.GetText()) != null) {
+                if (macroTable.FindItem(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.MacroRedefined, name);
                 }
 
@@ -224,11 +221,10 @@ sealed partial class ExpressionFormatter {
                     var open = definition.Advance(1);
                     var groups = definition.ReadGroup(ResourceStrings.GetString(-1851400669)).SplitGroups(ResourceStrings.GetString(-1851401553));
                     const bool strict = true;
-                    var opener = open;
                     Token.TokenKind[] kinds = {Token.TokenKind.Identifier};
                     foreach (
                         var parameter in
-                        TokenStream.ExtractSingleTokens(groups, strict, opener, kinds))
+                        TokenStream.ExtractSingleTokens(groups, strict, open, kinds))
                     {
                         parameters.Add(parameter.GetText().ToLower());
                     }
@@ -273,7 +269,7 @@ sealed partial class ExpressionFormatter {
                 }
 
                 var call = new PendingCall(name.GetText(), parameters.Count, body);
-                procedureTable = procedureTable + call;
+                macroTable = macroTable + call;
                 macros.Add(call);
                 // The new macro is expanded in the rest of the outer stream right away, so every
                 // later statement in this file sees it already substituted.
@@ -285,14 +281,13 @@ sealed partial class ExpressionFormatter {
             var kind = token.GetText() == ResourceStrings.GetString(-1851401828) ? SymbolEntry.SymbolKind.Byte : SymbolEntry.SymbolKind.Word;
             stream.Advance(1);
             foreach (var declaration in stream.ReadGroup(ResourceStrings.GetString(-1851400645)).SplitGroups(ResourceStrings.GetString(-1851401553))) {
-                var nameStream = declaration;
                 Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
-                var name = nameStream.ExpectKind(nameKinds);
-                if (procedureTable.FindItem(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
+                var name = declaration.ExpectKind(nameKinds);
+                if (macroTable.FindItem(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.NameInUse, name);
                 }
 
-                if (symbolTable.FindField(name.GetText()) != null) {
+                if (variableTable.FindField(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.ConstantRedefined, name);
                 }
 
@@ -304,37 +299,34 @@ sealed partial class ExpressionFormatter {
                     declaration.ExpectText(ResourceStrings.GetString(-1851401771));
                     declaration.FoldConstants();
                     if (kind == SymbolEntry.SymbolKind.Byte) {
-                        var valueStream = declaration;
                         Token.TokenKind[] valueKinds = {Token.TokenKind.Byte, Token.TokenKind.Char};
-                        value = valueStream.ExpectKind(valueKinds);
+                        value = declaration.ExpectKind(valueKinds);
                     } else {
-                        var valueStream = declaration;
                         Token.TokenKind[] valueKinds = {Token.TokenKind.Byte, Token.TokenKind.Word, Token.TokenKind.Char, Token.TokenKind.String, Token.TokenKind.Identifier};
-                        value = valueStream.ExpectKind(valueKinds);
+                        value = declaration.ExpectKind(valueKinds);
                     }
 
                     // String values are interned into the string pool. Identifier values are
                     // recorded as references through DeclareSymbol, so they are resolved like
                     // other used names.
                     if (value.GetKind() == Token.TokenKind.String) {
-                        importList.Intern(value.GetText());
+                        stringPool.Intern(value.GetText());
                     } else if (value.GetKind() == Token.TokenKind.Identifier) {
                         DeclareSymbol(value);
                         declaration.RequireEnd();
                     }
                 }
 
-                symbolTable = symbolTable + new SymbolEntry(name.GetText(), kind, value);
+                variableTable = variableTable + new SymbolEntry(name.GetText(), kind, value);
             }
         } else if (token.GetText() == ResourceStrings.GetString(-1851401850)) {
             stream.Advance(1);
             var kind = stream.ExpectAnyText(new[] {ResourceStrings.GetString(-1851401828), ResourceStrings.GetString(-1851401847)}).GetText() == ResourceStrings.GetString(-1851401828) ? ArrayDeclaration.ElementKind.Byte : ArrayDeclaration.ElementKind.Word;
             foreach (var declaration in stream.ReadGroup(ResourceStrings.GetString(-1851400645)).SplitGroups(ResourceStrings.GetString(-1851401553))) {
-                var nameStream = declaration;
                 Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
                 // An array name counts as a definition. A name that was already defined is
                 // reported as redefined.
-                var entry = DeclareOrUpdateSymbol(nameStream.ExpectKind(nameKinds));
+                var entry = DeclareOrUpdateSymbol(declaration.ExpectKind(nameKinds));
                 if (declaration.ExpectAnyText(new[] {ResourceStrings.GetString(-1851401806), ResourceStrings.GetString(-1851401771)}).GetText() == ResourceStrings.GetString(-1851401806)) {
                     var sizeStream = declaration.ReadGroup(ResourceStrings.GetString(-1851401814)).FoldConstants();
                     Token.TokenKind[] sizeKinds = {Token.TokenKind.Byte, Token.TokenKind.Word};
@@ -358,24 +350,22 @@ sealed partial class ExpressionFormatter {
                             var open = declaration.ExpectText(ResourceStrings.GetString(-1851401743));
                             var groups = declaration.ReadGroup(ResourceStrings.GetString(-1851401751)).SplitGroups(ResourceStrings.GetString(-1851401553));
                             const bool strict = true;
-                            var opener = open;
                             Token.TokenKind[] kinds = {Token.TokenKind.Byte, Token.TokenKind.Char};
-                            arrays = arrays + new ArrayDeclaration(entry, kind, ArrayDeclaration.ContentKind.Values, TokenStream.ExtractSingleTokens(groups, strict, opener, kinds));
+                            arrays = arrays + new ArrayDeclaration(entry, kind, ArrayDeclaration.ContentKind.Values, TokenStream.ExtractSingleTokens(groups, strict, open, kinds));
                             declaration.RequireEnd();
                         }
                     } else {
                         var open = declaration.ExpectText(ResourceStrings.GetString(-1851401743));
                         var groups = declaration.ReadGroup(ResourceStrings.GetString(-1851401751)).SplitGroups(ResourceStrings.GetString(-1851401553));
                         const bool strict = true;
-                        var opener = open;
                         Token.TokenKind[] kinds = {Token.TokenKind.Byte, Token.TokenKind.Word, Token.TokenKind.String, Token.TokenKind.Identifier};
-                        var values = TokenStream.ExtractSingleTokens(groups, strict, opener, kinds);
+                        var values = TokenStream.ExtractSingleTokens(groups, strict, open, kinds);
                         // The end of the declaration is checked before the values are registered.
                         // Strings are interned and identifiers are recorded as references.
                         declaration.RequireEnd();
                         foreach (var value in values) {
                             if (value.GetKind() == Token.TokenKind.String) {
-                                importList.Intern(value.GetText());
+                                stringPool.Intern(value.GetText());
                             } else if (value.GetKind() == Token.TokenKind.Identifier) {
                                 DeclareSymbol(value);
                             }
@@ -388,9 +378,8 @@ sealed partial class ExpressionFormatter {
         } else if (token.GetText() == ResourceStrings.GetString(-1851401822)) {
             stream.Advance(1);
             foreach (var declaration in stream.ReadGroup(ResourceStrings.GetString(-1851400645)).SplitGroups(ResourceStrings.GetString(-1851401553))) {
-                var nameStream = declaration;
                 Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
-                var entry = DeclareOrUpdateSymbol(nameStream.ExpectKind(nameKinds));
+                var entry = DeclareOrUpdateSymbol(declaration.ExpectKind(nameKinds));
                 if (declaration.ExpectAnyText(new[] {ResourceStrings.GetString(-1851401806), ResourceStrings.GetString(-1851401771)}).GetText() == ResourceStrings.GetString(-1851401806)) {
                     var sizeStream = declaration.ReadGroup(ResourceStrings.GetString(-1851401814)).FoldConstants();
                     Token.TokenKind[] sizeKinds = {Token.TokenKind.Byte, Token.TokenKind.Word};
@@ -404,8 +393,7 @@ sealed partial class ExpressionFormatter {
                     arrays = arrays + new ArrayDeclaration(entry, ArrayDeclaration.ElementKind.Byte, ArrayDeclaration.ContentKind.Length, size + 1);
                     declaration.RequireEnd();
                 } else {
-                    var text = declaration.FoldConstants().Current().GetText();
-                    arrays = arrays + new ArrayDeclaration(entry, ArrayDeclaration.ElementKind.Byte, ArrayDeclaration.ContentKind.Text, text);
+                    arrays = arrays + new ArrayDeclaration(entry, ArrayDeclaration.ElementKind.Byte, ArrayDeclaration.ContentKind.Text, declaration.FoldConstants().Current().GetText());
                 }
             }
         } else if (token.GetText() == ResourceStrings.GetString(-1851402659)) {
@@ -429,7 +417,7 @@ sealed partial class ExpressionFormatter {
             Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
             var nameToken = stream.ExpectKind(nameKinds);
             var name = nameToken.GetText();
-            if (procedureTable.FindItem(name) != null || symbolTable.FindField(name) != null || declaredSymbols.FindByName(name) != null) {
+            if (macroTable.FindItem(name) != null || variableTable.FindField(name) != null || declaredSymbols.FindByName(name) != null) {
                 new FatalError(FatalError.ErrorCode.NameInUse, stream.Current());
             }
 
@@ -441,13 +429,12 @@ sealed partial class ExpressionFormatter {
             var parameterKinds = new List<Definition.Symbol>();
             var parameterGroups = stream.ReadGroup(ResourceStrings.GetString(-1851400669)).SplitGroups(ResourceStrings.GetString(-1851401553));
             const bool parameterStrict = false;
-            var parameterOpener = parameterOpen;
             // The array holds a single default TokenKind element, and the group is read
             // non-strictly. Each parameter text must still be one of the two type keywords.
             Token.TokenKind[] parameterTokenKinds = new Token.TokenKind[1];
             foreach (
                 var parameter in
-                TokenStream.ExtractSingleTokens(parameterGroups, parameterStrict, parameterOpener, parameterTokenKinds))
+                TokenStream.ExtractSingleTokens(parameterGroups, parameterStrict, parameterOpen, parameterTokenKinds))
             {
                 if (parameter.GetText() == ResourceStrings.GetString(-1851401828)) {
                     parameterKinds.Add(Definition.Symbol.Byte);
@@ -471,11 +458,10 @@ sealed partial class ExpressionFormatter {
             var body = new List<string>();
             var bodyGroups = stream.ReadGroup(ResourceStrings.GetString(-1851401751)).SplitGroups(ResourceStrings.GetString(-1851401553));
             const bool bodyStrict = true;
-            var bodyOpener = bodyOpen;
             Token.TokenKind[] bodyKinds = {Token.TokenKind.String};
             foreach (
                 var line in
-                TokenStream.ExtractSingleTokens(bodyGroups, bodyStrict, bodyOpener, bodyKinds))
+                TokenStream.ExtractSingleTokens(bodyGroups, bodyStrict, bodyOpen, bodyKinds))
             {
                 body.Add(TextFormat.StripQuotes(line.GetText()) + line.Describe());
             }
@@ -487,11 +473,10 @@ sealed partial class ExpressionFormatter {
                 var usesOpen = stream.Advance(1);
                 var usesGroups = stream.ReadGroup(ResourceStrings.GetString(-1851400645)).SplitGroups(ResourceStrings.GetString(-1851401553));
                 const bool usesStrict = true;
-                var usesOpener = usesOpen;
                 Token.TokenKind[] usesKinds = {Token.TokenKind.Identifier};
                 foreach (
                     var used in
-                    TokenStream.ExtractSingleTokens(usesGroups, usesStrict, usesOpener, usesKinds))
+                    TokenStream.ExtractSingleTokens(usesGroups, usesStrict, usesOpen, usesKinds))
                 {
                     uses.Add(used);
                 }
@@ -670,7 +655,7 @@ sealed partial class ExpressionFormatter {
     /// its defined state.
     /// </summary>
     DeclaredSymbol DeclareSymbol(Token token) {
-        if (procedureTable.FindItem(token.GetText()) != null || symbolTable.FindField(token.GetText()) != null || functions.FindEntry(token.GetText()) != null) {
+        if (macroTable.FindItem(token.GetText()) != null || variableTable.FindField(token.GetText()) != null || functions.FindEntry(token.GetText()) != null) {
             new FatalError(FatalError.ErrorCode.NameInUse, token);
         }
 
@@ -690,7 +675,7 @@ sealed partial class ExpressionFormatter {
     /// name twice is an error. A name first seen only as a reference is marked as defined.
     /// </summary>
     DeclaredSymbol DeclareOrUpdateSymbol(Token token) {
-        if (procedureTable.FindItem(token.GetText()) != null || symbolTable.FindField(token.GetText()) != null || functions.FindEntry(token.GetText()) != null) {
+        if (macroTable.FindItem(token.GetText()) != null || variableTable.FindField(token.GetText()) != null || functions.FindEntry(token.GetText()) != null) {
             new FatalError(FatalError.ErrorCode.NameInUse, token);
         }
 
@@ -729,20 +714,19 @@ sealed partial class ExpressionFormatter {
     /// Formats the stream without the fourth Format option and discards the condition text.
     /// </summary>
     List<string> EmitChildren(TokenStream stream, Instruction.Cardinality cardinality, bool isCondition) {
-        string result;
-        return Format(stream, cardinality, isCondition, false, out result);
+        return Format(stream, cardinality, isCondition, false, out _);
     }
 
     CellCollection lineTable = new CellCollection();
     NameTable fileRegistry = new NameTable();
-    NamedItemCollection procedureTable = new NamedItemCollection();
-    FieldCollection symbolTable = new FieldCollection();
+    NamedItemCollection macroTable = new NamedItemCollection();
+    FieldCollection variableTable = new FieldCollection();
     ArrayDeclarations arrays = new ArrayDeclarations();
     SymbolTable functions = new SymbolTable();
     DeclaredSymbols declaredSymbols = new DeclaredSymbols();
     HexDump bindingTable = new HexDump();
-    readonly StringPool importList = new StringPool();
-    List<string> pendingLines = new List<string>();
-    string currentFileName;
+    readonly StringPool stringPool = new StringPool();
+    List<string> usedNames = new List<string>();
+    string includePaths;
     public int MaxLineLength = 120;
 }

@@ -78,9 +78,9 @@ internal sealed partial class ExpressionFormatter
                     break;
 
                 case Token.TokenKind.Identifier:
-                    if (null != symbolTable.FindField(token.GetText()))
+                    if (null != variableTable.FindField(token.GetText()))
                     {
-                        SymbolEntry entry = symbolTable.FindField(token.GetText());
+                        SymbolEntry entry = variableTable.FindField(token.GetText());
 
                         // The field's kind is cast straight to Cardinality, so the two enums must
                         // keep matching numeric values.
@@ -181,7 +181,7 @@ internal sealed partial class ExpressionFormatter
     /// Reorders operators after their operands using an operator stack. Group tokens are consumed
     /// here and never reach the output.
     /// </summary>
-    private static List<Instruction> NormalizeLines(List<Instruction> instructions)
+    private static List<Instruction> ToPostfix(List<Instruction> instructions)
     {
         // Reordering of Operators
         var output = new List<Instruction>();
@@ -279,7 +279,7 @@ internal sealed partial class ExpressionFormatter
         string lowered = name.ToLower();
         int count = 0;
 
-        foreach (string existing in pendingLines)
+        foreach (string existing in usedNames)
         {
             if (existing == lowered)
                 count += 1;
@@ -287,7 +287,7 @@ internal sealed partial class ExpressionFormatter
 
         // Every call adds an entry, so the list only grows and each lookup scans all earlier
         // names.
-        pendingLines.Add(lowered);
+        usedNames.Add(lowered);
 
         return name + '_' + count.ToString(ResourceStrings.GetString(-1851402168));
     }
@@ -305,9 +305,7 @@ internal sealed partial class ExpressionFormatter
             if (System.IO.File.Exists(candidate))
             {
                 // If the full path cannot be built, the combined path is returned as found.
-                string fullPath = GetFullPathSafe(candidate);
-
-                return fullPath;
+                return GetFullPathSafe(candidate);
             }
         }
 
@@ -332,19 +330,19 @@ internal sealed partial class ExpressionFormatter
 internal sealed class PendingCall
 {
     private string name;
-    private readonly int line;
+    private readonly int parameterCount;
     /// <summary>
     /// This is the caller's list itself, not a copy, so changes on either side are shared.
     /// </summary>
-    private List<string> arguments;
-    private bool resolved;
-    public PendingCall(string name, int line, List<string> arguments)
+    private List<string> body;
+    private bool used;
+    public PendingCall(string name, int parameterCount, List<string> body)
     {
         this.name = name;
-        this.line = line;
-        this.arguments = arguments;
-        // A call always starts unresolved.
-        this.resolved = false;
+        this.parameterCount = parameterCount;
+        this.body = body;
+        // A macro always starts unused.
+        this.used = false;
     }
     public string GetName()
     {
@@ -352,18 +350,18 @@ internal sealed class PendingCall
     }
     public int GetLine()
     {
-        return this.line;
+        return this.parameterCount;
     }
     public List<string> GetArguments()
     {
-        return this.arguments;
+        return this.body;
     }
     public bool IsResolved()
     {
-        return this.resolved;
+        return this.used;
     }
     public void SetResolved(bool value)
     {
-        this.resolved = value;
+        this.used = value;
     }
 }

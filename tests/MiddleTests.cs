@@ -141,7 +141,7 @@ public class MiddleTests
             new Instruction(new List<Token> { Op("c") }, Instruction.NodeKind.UnaryOperator, Instruction.Mode.Value, Instruction.Cardinality.Byte),
             new Instruction(new List<Token> { Number("5") }, Instruction.NodeKind.Number, Instruction.Mode.Value, Instruction.Cardinality.Byte)
         };
-        List<Instruction> postfix = (List<Instruction>)Call(null, "NormalizeLines", instructions);
+        List<Instruction> postfix = (List<Instruction>)Call(null, "ToPostfix", instructions);
         Assert.Equal(new[] { "5", "c", "n" }, postfix.Select(instruction => instruction.FirstOperand().GetText()));
     }
 
