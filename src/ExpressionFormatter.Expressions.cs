@@ -83,7 +83,7 @@ internal sealed partial class ExpressionFormatter
                     // A value loaded only for a test keeps the result's own width. Otherwise it is
                     // loaded at the requested width.
                     Cardinality width = loadResult && !asCondition ? resultWidth : result.GetWidth();
-                    lines.AddRange(EmitTerminal(result, Mode.Value, width == Cardinality.Byte ? ResourceStrings.GetString(-1851402812) : ResourceStrings.GetString(-1851402803), string.Empty));
+                    lines.AddRange(EmitTerminal(result, Mode.Value, width == Cardinality.Byte ? ByteRegister : WordRegister, string.Empty));
                     // A null condition means no binary operator supplied a jump condition, so a
                     // test of the loaded value is appended and its condition is used.
                     if (asCondition && condition == null)
@@ -146,7 +146,7 @@ internal sealed partial class ExpressionFormatter
                         {
                             if (operand.GetWidth() == Cardinality.Byte)
                             {
-                                lines.AddRange(EmitTerminal(operand, Mode.Address, ResourceStrings.GetString(-1851402803), string.Empty));
+                                lines.AddRange(EmitTerminal(operand, Mode.Address, WordRegister, string.Empty));
                                 if (discardResult)
                                 {
                                     lines.Add(ResourceStrings.GetString(-1851403696));
@@ -166,7 +166,7 @@ internal sealed partial class ExpressionFormatter
                             }
                             else if (operand.GetKind() == NodeKind.Variable)
                             {
-                                lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
+                                lines.AddRange(EmitTerminal(operand, Mode.Value, WordRegister, string.Empty));
                                 // Word variables are addressed by their label: "_" followed by
                                 // the name of the field found under the variable's name.
                                 string label = string.Concat("_", variableTable.FindField(operand.FirstOperand().GetText()).GetName());
@@ -184,7 +184,7 @@ internal sealed partial class ExpressionFormatter
                             }
                             else
                             {
-                                lines.AddRange(EmitTerminal(operand, Mode.Address, ResourceStrings.GetString(-1851402803), string.Empty));
+                                lines.AddRange(EmitTerminal(operand, Mode.Address, WordRegister, string.Empty));
                                 // With the result discarded, the word forms emit the same
                                 // instruction the kept path uses for group 0, because the group
                                 // only matters when the value is read.
@@ -207,7 +207,7 @@ internal sealed partial class ExpressionFormatter
                         {
                             if (operand.GetWidth() == Cardinality.Byte)
                             {
-                                lines.AddRange(EmitTerminal(operand, Mode.Address, ResourceStrings.GetString(-1851402803), string.Empty));
+                                lines.AddRange(EmitTerminal(operand, Mode.Address, WordRegister, string.Empty));
                                 if (discardResult)
                                 {
                                     lines.Add(ResourceStrings.GetString(-1851403310));
@@ -222,7 +222,7 @@ internal sealed partial class ExpressionFormatter
                             }
                             else if (operand.GetKind() == NodeKind.Variable)
                             {
-                                lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
+                                lines.AddRange(EmitTerminal(operand, Mode.Value, WordRegister, string.Empty));
                                 string label = string.Concat("_", variableTable.FindField(operand.FirstOperand().GetText()).GetName());
                                 if (discardResult)
                                 {
@@ -238,7 +238,7 @@ internal sealed partial class ExpressionFormatter
                             }
                             else
                             {
-                                lines.AddRange(EmitTerminal(operand, Mode.Address, ResourceStrings.GetString(-1851402803), string.Empty));
+                                lines.AddRange(EmitTerminal(operand, Mode.Address, WordRegister, string.Empty));
                                 if (discardResult)
                                 {
                                     lines.Add(ResourceStrings.GetString(-1851404257));
@@ -273,12 +273,12 @@ internal sealed partial class ExpressionFormatter
                             {
                                 if (operand.GetWidth() == Cardinality.Byte)
                                 {
-                                    lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402812), string.Empty));
+                                    lines.AddRange(EmitTerminal(operand, Mode.Value, ByteRegister, string.Empty));
                                     lines.Add(ResourceStrings.GetString(-1851403937));
                                 }
                                 else
                                 {
-                                    lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
+                                    lines.AddRange(EmitTerminal(operand, Mode.Value, WordRegister, string.Empty));
                                     lines.Add(ResourceStrings.GetString(-1851403915));
                                 }
                                 // The last emitted line is completed with the operand's
@@ -309,12 +309,12 @@ internal sealed partial class ExpressionFormatter
                             {
                                 if (operand.GetWidth() == Cardinality.Byte)
                                 {
-                                    lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402812), string.Empty));
+                                    lines.AddRange(EmitTerminal(operand, Mode.Value, ByteRegister, string.Empty));
                                     lines.Add(ResourceStrings.GetString(-1851403815));
                                 }
                                 else
                                 {
-                                    lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
+                                    lines.AddRange(EmitTerminal(operand, Mode.Value, WordRegister, string.Empty));
                                     lines.Add(ResourceStrings.GetString(-1851403825));
                                 }
                                 lines[lines.Count - 1] = string.Concat(lines[lines.Count - 1], ResourceStrings.GetString(-1851403879), operand.Describe(), "]");
@@ -332,7 +332,7 @@ internal sealed partial class ExpressionFormatter
                         {
                             // No operand kind is checked here, so constants are accepted too and
                             // loaded as the address value.
-                            lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
+                            lines.AddRange(EmitTerminal(operand, Mode.Value, WordRegister, string.Empty));
                             lines.Add(string.Concat(ResourceStrings.GetString(-1851403842), operand.Describe(), "]"));
                             // The pushed Address qualifier is what lets increment and decrement
                             // accept this computed operand.
@@ -346,7 +346,7 @@ internal sealed partial class ExpressionFormatter
                         }
                         else
                         {
-                            lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
+                            lines.AddRange(EmitTerminal(operand, Mode.Value, WordRegister, string.Empty));
                             lines.Add(string.Concat(ResourceStrings.GetString(-1851404716), operand.Describe(), "]"));
                             operands.Push(new Instruction(NodeKind.Computed, Mode.Address, Cardinality.Word));
                         }
@@ -360,7 +360,7 @@ internal sealed partial class ExpressionFormatter
                         {
                             // The operand is emitted in Address mode, and that address becomes a
                             // word-wide value.
-                            lines.AddRange(EmitTerminal(operand, Mode.Address, ResourceStrings.GetString(-1851402803), string.Empty));
+                            lines.AddRange(EmitTerminal(operand, Mode.Address, WordRegister, string.Empty));
                             lines.Add(string.Concat(ResourceStrings.GetString(-1851404703), operand.Describe(), "]"));
                             operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                         }
@@ -381,7 +381,7 @@ internal sealed partial class ExpressionFormatter
                             }
                             else
                             {
-                                lines.AddRange(EmitTerminal(operand, Mode.Value, ResourceStrings.GetString(-1851402803), string.Empty));
+                                lines.AddRange(EmitTerminal(operand, Mode.Value, WordRegister, string.Empty));
                                 lines.Add(string.Concat(ResourceStrings.GetString(-1851404737), operand.Describe(), "]"));
                                 operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                             }
