@@ -1001,8 +1001,7 @@ internal sealed partial class ExpressionFormatter
     private static void PushValue(Stack<Instruction> operands, string text, NodeKind kind, Cardinality width)
     {
         // Folded constants and symbolic offsets become single-token Value nodes.
-        Token[] tokens = new Token[] { new Token(text) };
-        operands.Push(new Instruction(new ValueSet<Token>(tokens).ToList(), kind, Mode.Value, width));
+        operands.Push(new Instruction(new ValueSet<Token>(new Token[] { new Token(text) }).ToList(), kind, Mode.Value, width));
     }
 
     private static void PushResult(Stack<Instruction> operands, Cardinality width)

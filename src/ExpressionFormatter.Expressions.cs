@@ -23,7 +23,7 @@ internal sealed partial class ExpressionFormatter
     }
 
     /// <summary>
-    /// Lookup from operator text to unary operator, filled lazily by the unary Format.
+    /// Lookup from operator text to unary operator, filled lazily by CompileUnary.
     /// </summary>
     private static Dictionary<string, UnaryOperator> unaryOperators;
 
@@ -53,7 +53,7 @@ internal sealed partial class ExpressionFormatter
                 {
                     // Only the last operator of an expression whose value is not loaded may
                     // discard its result.
-                    lines.AddRange(Format(instruction, isLast && !loadResult, operands, start));
+                    lines.AddRange(CompileUnary(instruction, isLast && !loadResult, operands, start));
                 }
                 else if (instruction.GetKind() == NodeKind.BinaryOperator)
                 {
@@ -106,7 +106,7 @@ internal sealed partial class ExpressionFormatter
     /// Applies one unary operator to the top operand and pushes its result. discardResult means
     /// nothing will read the value.
     /// </summary>
-    private List<string> Format(Instruction operatorNode, bool discardResult, Stack<Instruction> operands, Token errorToken)
+    private List<string> CompileUnary(Instruction operatorNode, bool discardResult, Stack<Instruction> operands, Token errorToken)
     {
         if (operands.Count < 1)
         {

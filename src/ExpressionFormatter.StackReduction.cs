@@ -510,10 +510,10 @@ internal sealed partial class ExpressionFormatter
 
             // call the operation routine
             l_result.Add(ResourceStrings.GetString(-1851396597) + l_function.GetTitle() + ResourceStrings.GetString(-1851396602));
-            // Cleanup after the call depends on GetRoot. With root 0, up to 3 arguments are
+            // Cleanup after the call depends on GetRoot. With a Byte root, up to 3 arguments are
             // removed line by line. Otherwise up to 4 are, and the long sequence gains a line
             // before and after.
-            if (l_function.GetRoot() == 0)
+            if (l_function.GetRoot() == Definition.Symbol.Byte)
             {
                 if (l_arguments.Count <= 3)
                 {
@@ -536,7 +536,7 @@ internal sealed partial class ExpressionFormatter
             }
             else
             {
-                // Non-zero root allows one more argument before the fixed sequence is used.
+                // A Word root allows one more argument before the fixed sequence is used.
                 if (l_arguments.Count <= 4)
                 {
                     for (int i = 1; i <= l_arguments.Count * 2; ++i)
@@ -544,7 +544,7 @@ internal sealed partial class ExpressionFormatter
                 }
                 else
                 {
-                    // 2 * count is loaded here as in the root 0 branch, with the extra lines before and after.
+                    // 2 * count is loaded here as in the Byte root branch, with the extra lines before and after.
                     l_result.AddRange(new ValueSet<string>(new string[5]
                     {
                         ResourceStrings.GetString(-1851395758),

@@ -114,13 +114,13 @@ internal sealed partial class ExpressionFormatter
                             group.Advance(1);
                         }
 
-                        // A definition whose root is 0 yields a one-byte result; any other root
+                        // A definition whose root is Byte yields a one-byte result; any other root
                         // yields two bytes.
                         result.Add(new Instruction(
                                    list,
                                    Instruction.NodeKind.Call,
                                    Instruction.Mode.Value,
-                                   0 == definition.GetRoot() ? Instruction.Cardinality.Byte : Instruction.Cardinality.Word));
+                                   Definition.Symbol.Byte == definition.GetRoot() ? Instruction.Cardinality.Byte : Instruction.Cardinality.Word));
 
                         definition.SetVisited(true);
                     }
