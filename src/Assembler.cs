@@ -137,7 +137,7 @@ internal sealed class Assembler
                 {
                     new FatalError (FatalError.DiagnosticCode.InvalidLabel, sourceLocation);
                 }
-                if (Driver.GetWriter ().GetSymbols ().Find (label.TokenAt (0)) != null)
+                if (Driver.GetAssembler ().GetSymbols ().Find (label.TokenAt (0)) != null)
                 {
                     new FatalError (FatalError.DiagnosticCode.DuplicateLabel, sourceLocation);
                 }

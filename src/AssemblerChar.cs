@@ -17,7 +17,7 @@ sealed partial class AssemblerChar
 		return new CharInfo(c).IsLetter() || c == '_';
 	}
 	public bool IsAlphaNumeric() {
-		return new CharInfo(c).IsIdentifierStart();
+		return new CharInfo(c).IsIdentifierChar();
 	}
 	public bool IsNumeric() {
 		return new CharInfo(c).IsDigit();

@@ -549,10 +549,10 @@ sealed class AssemblerLine
 				}
 			}
 			else if(IsSymbolName(token)) {
-				Symbol symbol = Driver.GetWriter().GetSymbols().Find(token);
+				Symbol symbol = Driver.GetAssembler().GetSymbols().Find(token);
 				if(symbol == null) {
 					if(report) {
-						new FatalError(FatalError.DiagnosticCode.UndefinedSymbol, Driver.GetWriter().GetSourceLocation());
+						new FatalError(FatalError.DiagnosticCode.UndefinedSymbol, Driver.GetAssembler().GetSourceLocation());
 					}
 				}
 				// An undefined symbol still produces a value, so the pass can continue; it is
@@ -560,7 +560,7 @@ sealed class AssemblerLine
 				output.Add(symbol == null ? ResourceStrings.GetString(-1851401535) : symbol.GetValue().ToString());
 			}
 			else if(token == ResourceStrings.GetString(-1851401479)) {
-				output.Add(Driver.GetWriter().GetOffset().ToString());
+				output.Add(Driver.GetAssembler().GetOffset().ToString());
 			}
 			else if(IsNumberLiteral(token)) {
 				output.Add(GetNumberValue(token).ToString());
@@ -572,7 +572,7 @@ sealed class AssemblerLine
 				if(!report) {
 					return int.MaxValue;
 				}
-				new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetSourceLocation());
+				new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetAssembler().GetSourceLocation());
 			}
 			lastToken = token;
 		}
@@ -583,13 +583,13 @@ sealed class AssemblerLine
 		foreach(string token in output) {
 			if(GetPrecedence(token) != 0) {
 				if((token == ResourceStrings.GetString(-1851401487) || token == ResourceStrings.GetString(-1851401496)) && opStack.Count < 1 || token != ResourceStrings.GetString(-1851401487) && token != ResourceStrings.GetString(-1851401496) && opStack.Count < 2) {
-					new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetSourceLocation());
+					new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetAssembler().GetSourceLocation());
 				}
 				// Unary operators pop one operand into left and leave right at 0. Binary operators
 				// pop the right operand first, so 7-2 gives left 7 and right 2.
 				int right = (token == ResourceStrings.GetString(-1851401487) || token == ResourceStrings.GetString(-1851401496)) ? 0 : int.Parse(opStack.Pop());
 				if((token == ResourceStrings.GetString(-1851401497) || token == ResourceStrings.GetString(-1851401577)) && right == 0) {
-					new FatalError(FatalError.DiagnosticCode.DivisionByZero, Driver.GetWriter().GetSourceLocation());
+					new FatalError(FatalError.DiagnosticCode.DivisionByZero, Driver.GetAssembler().GetSourceLocation());
 				}
 				int left = int.Parse(opStack.Pop());
 				int ret = 0;
@@ -628,7 +628,7 @@ sealed class AssemblerLine
 				
 				// Each intermediate result must stay within -32768..65535, not just the final one.
 				if(!CheckBounds(ret, -32768, 65535)) {
-					new FatalError(FatalError.DiagnosticCode.Overflow, Driver.GetWriter().GetSourceLocation());
+					new FatalError(FatalError.DiagnosticCode.Overflow, Driver.GetAssembler().GetSourceLocation());
 				}
 				opStack.Push(ret.ToString());
 			}
@@ -639,7 +639,7 @@ sealed class AssemblerLine
 		
 		// A well-formed expression leaves exactly one value on the stack.
 		if(opStack.Count != 1) {
-			new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetWriter().GetSourceLocation());
+			new FatalError(FatalError.DiagnosticCode.SyntaxError, Driver.GetAssembler().GetSourceLocation());
 		}
 		return int.Parse(opStack.Pop());
 	}

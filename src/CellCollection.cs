@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 
-sealed class CellCollection
+sealed class LineTable
 {
-    private List<TokenInfo> _contents = new List<TokenInfo>();
+    private List<LineInfo> _contents = new List<LineInfo>();
 
-    public TokenInfo FindLine(int file, int line)
+    public LineInfo FindLine(int file, int line)
     {
-        foreach (TokenInfo entry in _contents)
+        foreach (LineInfo entry in _contents)
             if ((entry.GetFile() == file) && (entry.GetLine() == line))
             {
                 return entry;
@@ -19,9 +19,9 @@ sealed class CellCollection
     /// Returns a new collection holding lhs's cells plus rhs and leaves lhs unchanged, so callers
     /// must reassign.
     /// </summary>
-    public static CellCollection operator+(CellCollection lhs, TokenInfo rhs)
+    public static LineTable operator+(LineTable lhs, LineInfo rhs)
     {
-        CellCollection result = new CellCollection();
+        LineTable result = new LineTable();
 
         result._contents.AddRange(lhs._contents);
         result._contents.Add(rhs);

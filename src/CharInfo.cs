@@ -20,7 +20,7 @@ internal sealed class CharInfo
     public bool IsLetter() => (value >= 'A' && value <= 'Z') || (value >= 'a' && value <= 'z');
 
     // Letter, digit or underscore?
-    public bool IsIdentifierStart() => IsLetter() || IsDigit() || value == '_';
+    public bool IsIdentifierChar() => IsLetter() || IsDigit() || value == '_';
 
     // Decimal digit?
     public bool IsDigit() => value >= '0' && value <= '9';

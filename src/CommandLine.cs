@@ -9,7 +9,7 @@ public static class CommandLine
     {
         return m_initialized;
     }
-    public static string[] GetArguments()
+    public static string[] GetSourceLines()
     {
         return m_sourceLines;
     }

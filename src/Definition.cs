@@ -3,8 +3,8 @@ using System.Collections.Generic;
 sealed partial class Definition
 {
     string m_name;
-    Symbol m_returnWidth;
-    List<Symbol> m_parameterWidths;
+    Width m_returnWidth;
+    List<Width> m_parameterWidths;
     List<string> m_body;
     bool m_limitedParameters;
     bool m_singleParameter;
@@ -13,7 +13,7 @@ sealed partial class Definition
     /// <summary>
     /// The visited flag always starts false, and the lists are stored as given, not copied.
     /// </summary>
-    public Definition(string name, Symbol returnWidth, List<Symbol> parameterWidths, List<string> body, bool limitedParameters, bool singleParameter, List<Token> uses)
+    public Definition(string name, Width returnWidth, List<Width> parameterWidths, List<string> body, bool limitedParameters, bool singleParameter, List<Token> uses)
     {
         m_name = name;
 
@@ -26,12 +26,12 @@ sealed partial class Definition
         m_visited = false;
     }
 
-    public string GetTitle()
+    public string GetName()
     {
         return m_name;
     }
 
-    public Symbol GetRoot()
+    public Width GetReturnWidth()
     {
         return m_returnWidth;
     }
@@ -40,26 +40,26 @@ sealed partial class Definition
     /// Returns a new list that callers can change without touching the stored one. A null stored
     /// list throws here.
     /// </summary>
-    public List<Symbol> CopyItems()
+    public List<Width> CopyParameterWidths()
     {
-        List<Symbol> result = new List<Symbol>();
+        List<Width> result = new List<Width>();
         result.AddRange(m_parameterWidths);
         return result;
     }
 
-    public List<string> CopyTags()
+    public List<string> CopyBody()
     {
         List<string> result = new List<string>();
         result.AddRange(m_body);
         return result;
     }
 
-    public bool IsRequiredFlag()
+    public bool HasSingleParameter()
     {
         return m_singleParameter;
     }
 
-    public bool IsOptionalFlag()
+    public bool HasLimitedParameters()
     {
         return m_limitedParameters;
     }
@@ -86,7 +86,7 @@ sealed partial class Definition
     /// <summary>
     /// Widths of a result or parameter; the values line up with Instruction.Cardinality.
     /// </summary>
-    public enum Symbol
+    public enum Width
     {
         Byte,
         Word

@@ -12,7 +12,7 @@ internal static class Driver
     private static ExpressionFormatter compiler = new ExpressionFormatter();
 
     // Writer of the binary output
-    private static Assembler         writer   = new Assembler();
+    private static Assembler         assembler   = new Assembler();
 
     // Processes the given command-line arguments
     public static void RunArgs(string[] args)
@@ -107,16 +107,16 @@ internal static class Driver
             source = Path.ChangeExtension(source, ResourceStrings.GetString(-1851399523));
 
             // The offsets read below are only valid after Assemble has run.
-            File.WriteAllBytes(source, writer.Assemble(output).ToArray());
+            File.WriteAllBytes(source, assembler.Assemble(output).ToArray());
 
             // Calculate the address range and size of the code
-            int first = writer.GetMinOffset() == int.MaxValue
+            int first = assembler.GetMinOffset() == int.MaxValue
                         ? 0
-                        : writer.GetMinOffset();
+                        : assembler.GetMinOffset();
 
-            int last  = writer.GetMaxOffset() == int.MinValue
+            int last  = assembler.GetMaxOffset() == int.MinValue
                         ? 0
-                        : writer.GetMaxOffset();
+                        : assembler.GetMaxOffset();
 
             int size  = first == 0 && last == 0
                         ? 0
@@ -212,7 +212,7 @@ internal static class Driver
     public static ExpressionFormatter GetCompiler() => compiler;
 
     // Exposes the writer instance
-    public static Assembler GetWriter() => writer;
+    public static Assembler GetAssembler() => assembler;
 
     // Cuts each line at its first NULL character
     private static List<string> StripNulls(List<string> lines)

@@ -1035,7 +1035,7 @@ internal sealed partial class ExpressionFormatter
     private string VariableLabel(Instruction node)
     {
         // The label comes from variableTable, and the emitted name carries a "_" prefix.
-        return "_" + variableTable.FindField(node.FirstOperand().GetText()).GetName();
+        return "_" + variableTable.FindVariable(node.FirstOperand().GetText()).GetName();
     }
 
     private void LoadOperands(List<string> lines, Instruction left, Mode leftMode, string leftRegister, Instruction right, string rightRegister)

@@ -157,7 +157,7 @@ internal sealed partial class ExpressionFormatter
                                 }
                                 else
                                 {
-                                    lines.Add(operatorNode.GetGroup() == 0 ? ResourceStrings.GetString(-1851403711) : ResourceStrings.GetString(-1851403672));
+                                    lines.Add(operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403711) : ResourceStrings.GetString(-1851403672));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403753), operand.Describe(), "]"));
                                     // Byte increments and decrements push a byte result; the word
                                     // cases push a word result.
@@ -169,7 +169,7 @@ internal sealed partial class ExpressionFormatter
                                 lines.AddRange(EmitTerminal(operand, Mode.Value, WordRegister, string.Empty));
                                 // Word variables are addressed by their label: "_" followed by
                                 // the name of the field found under the variable's name.
-                                string label = string.Concat("_", variableTable.FindField(operand.FirstOperand().GetText()).GetName());
+                                string label = string.Concat("_", variableTable.FindVariable(operand.FirstOperand().GetText()).GetName());
                                 if (discardResult)
                                 {
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403732), label, ResourceStrings.GetString(-1851403566)));
@@ -177,7 +177,7 @@ internal sealed partial class ExpressionFormatter
                                 }
                                 else
                                 {
-                                    lines.Add(string.Concat(ResourceStrings.GetString(-1851403732), label, operatorNode.GetGroup() == 0 ? ResourceStrings.GetString(-1851403566) : ResourceStrings.GetString(-1851403569)));
+                                    lines.Add(string.Concat(ResourceStrings.GetString(-1851403732), label, operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403566) : ResourceStrings.GetString(-1851403569)));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403523), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                                 }
@@ -195,7 +195,7 @@ internal sealed partial class ExpressionFormatter
                                 }
                                 else
                                 {
-                                    lines.Add(operatorNode.GetGroup() == 0 ? ResourceStrings.GetString(-1851403638) : ResourceStrings.GetString(-1851403441));
+                                    lines.Add(operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403638) : ResourceStrings.GetString(-1851403441));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403515), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                                 }
@@ -215,7 +215,7 @@ internal sealed partial class ExpressionFormatter
                                 }
                                 else
                                 {
-                                    lines.Add(operatorNode.GetGroup() == 0 ? ResourceStrings.GetString(-1851403325) : ResourceStrings.GetString(-1851403286));
+                                    lines.Add(operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403325) : ResourceStrings.GetString(-1851403286));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403375), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Byte));
                                 }
@@ -223,7 +223,7 @@ internal sealed partial class ExpressionFormatter
                             else if (operand.GetKind() == NodeKind.Variable)
                             {
                                 lines.AddRange(EmitTerminal(operand, Mode.Value, WordRegister, string.Empty));
-                                string label = string.Concat("_", variableTable.FindField(operand.FirstOperand().GetText()).GetName());
+                                string label = string.Concat("_", variableTable.FindVariable(operand.FirstOperand().GetText()).GetName());
                                 if (discardResult)
                                 {
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403346), label, ResourceStrings.GetString(-1851403566)));
@@ -231,7 +231,7 @@ internal sealed partial class ExpressionFormatter
                                 }
                                 else
                                 {
-                                    lines.Add(string.Concat(ResourceStrings.GetString(-1851403346), label, operatorNode.GetGroup() == 0 ? ResourceStrings.GetString(-1851403566) : ResourceStrings.GetString(-1851404196)));
+                                    lines.Add(string.Concat(ResourceStrings.GetString(-1851403346), label, operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403566) : ResourceStrings.GetString(-1851404196)));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851404222), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                                 }
@@ -246,7 +246,7 @@ internal sealed partial class ExpressionFormatter
                                 }
                                 else
                                 {
-                                    lines.Add(operatorNode.GetGroup() == 0 ? ResourceStrings.GetString(-1851404257) : ResourceStrings.GetString(-1851404068));
+                                    lines.Add(operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851404257) : ResourceStrings.GetString(-1851404068));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851404150), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                                 }

@@ -451,8 +451,8 @@ internal sealed partial class ExpressionFormatter
 
         // The callee is looked up by the first operand's text, and its parameter list is copied so
         // it can be indexed per argument.
-        Definition l_function = functions.FindEntry(i_expr.FirstOperand().GetText());
-        List<Definition.Symbol> l_parameter_widths = l_function.CopyItems();
+        Definition l_function = functions.FindFunction(i_expr.FirstOperand().GetText());
+        List<Definition.Width> l_parameter_widths = l_function.CopyParameterWidths();
         List<TokenStream> l_arguments = i_expr.RestOperands();
         // Every argument needs a matching parameter entry, because the loop below indexes both
         // lists with the same i.
@@ -463,24 +463,24 @@ internal sealed partial class ExpressionFormatter
 
         // Optional-flag routines take at most the first argument. The routine's tags are emitted
         // between two lines naming its title.
-        if (l_function.IsOptionalFlag())
+        if (l_function.HasLimitedParameters())
         {
             if (l_arguments.Count > 0)
             {
                 l_result.Add(ResourceStrings.GetString(-1851395611) + i_expr.FirstOperand().GetText() + ResourceStrings.GetString(-1851395701) + l_arguments[0].ReadRemainingText(string.Empty));
                 l_result.AddRange(EmitChildren(l_arguments[0], (Instruction.Cardinality)l_parameter_widths[0], true));
             }
-            l_result.Add(ResourceStrings.GetString(-1851395672) + l_function.GetTitle());
-            l_result.AddRange(l_function.CopyTags());
-            l_result.Add(ResourceStrings.GetString(-1851396522) + l_function.GetTitle());
+            l_result.Add(ResourceStrings.GetString(-1851395672) + l_function.GetName());
+            l_result.AddRange(l_function.CopyBody());
+            l_result.Add(ResourceStrings.GetString(-1851396522) + l_function.GetName());
         }
-        else if (l_function.IsRequiredFlag())
+        else if (l_function.HasSingleParameter())
         {
             // Required-flag routines read l_arguments[0] unconditionally, so they need at least
             // one argument.
             l_result.Add(ResourceStrings.GetString(-1851395611) + i_expr.FirstOperand().GetText() + ResourceStrings.GetString(-1851396496) + l_arguments[0].ReadRemainingText(string.Empty));
             l_result.AddRange(EmitChildren(l_arguments[0], (Instruction.Cardinality)l_parameter_widths[0], true));
-            l_result.Add(ResourceStrings.GetString(-1851396597) + l_function.GetTitle() + ResourceStrings.GetString(-1851396602));
+            l_result.Add(ResourceStrings.GetString(-1851396597) + l_function.GetName() + ResourceStrings.GetString(-1851396602));
         }
         else
         {
@@ -509,11 +509,11 @@ internal sealed partial class ExpressionFormatter
             }
 
             // call the operation routine
-            l_result.Add(ResourceStrings.GetString(-1851396597) + l_function.GetTitle() + ResourceStrings.GetString(-1851396602));
-            // Cleanup after the call depends on GetRoot. With a Byte root, up to 3 arguments are
+            l_result.Add(ResourceStrings.GetString(-1851396597) + l_function.GetName() + ResourceStrings.GetString(-1851396602));
+            // Cleanup after the call depends on GetReturnWidth. With a Byte width, up to 3 arguments are
             // removed line by line. Otherwise up to 4 are, and the long sequence gains a line
             // before and after.
-            if (l_function.GetRoot() == Definition.Symbol.Byte)
+            if (l_function.GetReturnWidth() == Definition.Width.Byte)
             {
                 if (l_arguments.Count <= 3)
                 {

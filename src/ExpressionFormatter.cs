@@ -47,7 +47,7 @@ sealed partial class ExpressionFormatter {
         return fileRegistry;
     }
 
-    public CellCollection GetLineTable() {
+    public LineTable GetLineTable() {
         return lineTable;
     }
 
@@ -80,7 +80,7 @@ sealed partial class ExpressionFormatter {
         foreach (var line in ReadFileLines(fullPath)) {
             // Line numbers start at 1 because they are incremented before use. Every source line
             // is stored in the line table, including lines that produce no tokens.
-            lineTable = lineTable + new TokenInfo(line, fileIndex, ++lineNumber);
+            lineTable = lineTable + new LineInfo(line, fileIndex, ++lineNumber);
             tokens = tokens + new TokenStream(line, fileIndex, lineNumber);
         }
 
@@ -97,7 +97,7 @@ sealed partial class ExpressionFormatter {
 
     static string[] ReadFileLines(string path) {
         try {
-            return CommandLine.IsInitialized() ? CommandLine.GetArguments() : File.ReadAllLines(path, Encoding.UTF8);
+            return CommandLine.IsInitialized() ? CommandLine.GetSourceLines() : File.ReadAllLines(path, Encoding.UTF8);
         } catch {
             new FatalError(ResourceStrings.GetString(-1851401984) + path);
             return null;
@@ -162,7 +162,7 @@ sealed partial class ExpressionFormatter {
                 Token.TokenKind[] valueKinds = {Token.TokenKind.Identifier, Token.TokenKind.Byte, Token.TokenKind.Word};
                 var value = valueStream.ExpectKind(valueKinds);
                 if (value.GetKind() == Token.TokenKind.Identifier) {
-                    if (macroTable.FindItem(value.GetText()) != null || variableTable.FindField(value.GetText()) != null || functions.FindEntry(value.GetText()) != null) {
+                    if (macroTable.FindMacro(value.GetText()) != null || variableTable.FindVariable(value.GetText()) != null || functions.FindFunction(value.GetText()) != null) {
                         new FatalError(FatalError.ErrorCode.NameInUse, value);
                     }
 
@@ -192,11 +192,11 @@ sealed partial class ExpressionFormatter {
                 var line in
                 TokenStream.ExtractSingleTokens(groups, strict, open, kinds))
             {
-                list.Add(TextFormat.StripQuotes(line.GetText()) + line.Describe());
+                list.Add(TextFormat.StripQuotes(line.GetText()) + line.EncodePosition());
             }
         } else if (token.GetText() == ResourceStrings.GetString(-1851401759)) {
             stream.Advance(1);
-            var macros = new List<PendingCall>();
+            var macros = new List<Macro>();
             foreach (var definition in stream.ReadGroup(ResourceStrings.GetString(-1851400645)).SplitGroups(ResourceStrings.GetString(-1851401553))) {
                 // Each definition first has the macros defined earlier in this same statement
                 // expanded into it, so a later macro may use an earlier one but not the reverse.
@@ -208,11 +208,11 @@ sealed partial class ExpressionFormatter {
                 var name = definition.ExpectKind(nameKinds);
                 // A macro name may not reuse a constant, function or variable name. Reusing an
                 // existing macro name is reported separately as a redefinition.
-                if (variableTable.FindField(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
+                if (variableTable.FindVariable(name.GetText()) != null || functions.FindFunction(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.NameInUse, name);
                 }
 
-                if (macroTable.FindItem(name.GetText()) != null) {
+                if (macroTable.FindMacro(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.MacroRedefined, name);
                 }
 
@@ -268,7 +268,7 @@ sealed partial class ExpressionFormatter {
                     }
                 }
 
-                var call = new PendingCall(name.GetText(), parameters.Count, body);
+                var call = new Macro(name.GetText(), parameters.Count, body);
                 macroTable = macroTable + call;
                 macros.Add(call);
                 // The new macro is expanded in the rest of the outer stream right away, so every
@@ -283,11 +283,11 @@ sealed partial class ExpressionFormatter {
             foreach (var declaration in stream.ReadGroup(ResourceStrings.GetString(-1851400645)).SplitGroups(ResourceStrings.GetString(-1851401553))) {
                 Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
                 var name = declaration.ExpectKind(nameKinds);
-                if (macroTable.FindItem(name.GetText()) != null || functions.FindEntry(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
+                if (macroTable.FindMacro(name.GetText()) != null || functions.FindFunction(name.GetText()) != null || declaredSymbols.FindByName(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.NameInUse, name);
                 }
 
-                if (variableTable.FindField(name.GetText()) != null) {
+                if (variableTable.FindVariable(name.GetText()) != null) {
                     new FatalError(FatalError.ErrorCode.ConstantRedefined, name);
                 }
 
@@ -413,20 +413,20 @@ sealed partial class ExpressionFormatter {
             }
 
             var returnToken = stream.ExpectAnyText(new[] {ResourceStrings.GetString(-1851401828), ResourceStrings.GetString(-1851401847)});
-            var returnKind = returnToken.GetText() == ResourceStrings.GetString(-1851401828) ? Definition.Symbol.Byte : Definition.Symbol.Word;
+            var returnKind = returnToken.GetText() == ResourceStrings.GetString(-1851401828) ? Definition.Width.Byte : Definition.Width.Word;
             Token.TokenKind[] nameKinds = {Token.TokenKind.Identifier};
             var nameToken = stream.ExpectKind(nameKinds);
             var name = nameToken.GetText();
-            if (macroTable.FindItem(name) != null || variableTable.FindField(name) != null || declaredSymbols.FindByName(name) != null) {
+            if (macroTable.FindMacro(name) != null || variableTable.FindVariable(name) != null || declaredSymbols.FindByName(name) != null) {
                 new FatalError(FatalError.ErrorCode.NameInUse, stream.Current());
             }
 
-            if (functions.FindEntry(name) != null) {
+            if (functions.FindFunction(name) != null) {
                 new FatalError(FatalError.ErrorCode.FunctionRedefined, stream.Current());
             }
 
             var parameterOpen = stream.ExpectText(ResourceStrings.GetString(-1851400661));
-            var parameterKinds = new List<Definition.Symbol>();
+            var parameterKinds = new List<Definition.Width>();
             var parameterGroups = stream.ReadGroup(ResourceStrings.GetString(-1851400669)).SplitGroups(ResourceStrings.GetString(-1851401553));
             const bool parameterStrict = false;
             // The array holds a single default TokenKind element, and the group is read
@@ -437,9 +437,9 @@ sealed partial class ExpressionFormatter {
                 TokenStream.ExtractSingleTokens(parameterGroups, parameterStrict, parameterOpen, parameterTokenKinds))
             {
                 if (parameter.GetText() == ResourceStrings.GetString(-1851401828)) {
-                    parameterKinds.Add(Definition.Symbol.Byte);
+                    parameterKinds.Add(Definition.Width.Byte);
                 } else if (parameter.GetText() == ResourceStrings.GetString(-1851401847)) {
-                    parameterKinds.Add(Definition.Symbol.Word);
+                    parameterKinds.Add(Definition.Width.Word);
                 } else {
                     new FatalError(FatalError.ErrorCode.InvalidParameterType, parameter);
                 }
@@ -463,7 +463,7 @@ sealed partial class ExpressionFormatter {
                 var line in
                 TokenStream.ExtractSingleTokens(bodyGroups, bodyStrict, bodyOpen, bodyKinds))
             {
-                body.Add(TextFormat.StripQuotes(line.GetText()) + line.Describe());
+                body.Add(TextFormat.StripQuotes(line.GetText()) + line.EncodePosition());
             }
 
             var uses = new List<Token>();
@@ -655,7 +655,7 @@ sealed partial class ExpressionFormatter {
     /// its defined state.
     /// </summary>
     DeclaredSymbol DeclareSymbol(Token token) {
-        if (macroTable.FindItem(token.GetText()) != null || variableTable.FindField(token.GetText()) != null || functions.FindEntry(token.GetText()) != null) {
+        if (macroTable.FindMacro(token.GetText()) != null || variableTable.FindVariable(token.GetText()) != null || functions.FindFunction(token.GetText()) != null) {
             new FatalError(FatalError.ErrorCode.NameInUse, token);
         }
 
@@ -675,7 +675,7 @@ sealed partial class ExpressionFormatter {
     /// name twice is an error. A name first seen only as a reference is marked as defined.
     /// </summary>
     DeclaredSymbol DeclareOrUpdateSymbol(Token token) {
-        if (macroTable.FindItem(token.GetText()) != null || variableTable.FindField(token.GetText()) != null || functions.FindEntry(token.GetText()) != null) {
+        if (macroTable.FindMacro(token.GetText()) != null || variableTable.FindVariable(token.GetText()) != null || functions.FindFunction(token.GetText()) != null) {
             new FatalError(FatalError.ErrorCode.NameInUse, token);
         }
 
@@ -717,12 +717,12 @@ sealed partial class ExpressionFormatter {
         return Format(stream, cardinality, isCondition, false, out _);
     }
 
-    CellCollection lineTable = new CellCollection();
+    LineTable lineTable = new LineTable();
     NameTable fileRegistry = new NameTable();
-    NamedItemCollection macroTable = new NamedItemCollection();
-    FieldCollection variableTable = new FieldCollection();
+    MacroTable macroTable = new MacroTable();
+    VariableTable variableTable = new VariableTable();
     ArrayDeclarations arrays = new ArrayDeclarations();
-    SymbolTable functions = new SymbolTable();
+    FunctionTable functions = new FunctionTable();
     DeclaredSymbols declaredSymbols = new DeclaredSymbols();
     HexDump bindingTable = new HexDump();
     readonly StringPool stringPool = new StringPool();

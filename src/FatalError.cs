@@ -47,17 +47,17 @@ internal sealed partial class FatalError
             ResourceStrings.GetString(-1851397397)                  // 27
         };
 
-        // GetLine() serves here as the file index and GetOffset() as the line number, matching the
-        // file and line arguments of FindLine.
+        // GetFile() gives the file index and GetLine() the line number, the file and line
+        // arguments of FindLine.
         Abort(ResourceStrings.GetString(-1851396169) +
             messages[(int)code] +
             ResourceStrings.GetString(-1851397484) +
-            Driver.GetCompiler().GetFileRegistry().GetName(token.GetLine()) +
+            Driver.GetCompiler().GetFileRegistry().GetName(token.GetFile()) +
             ResourceStrings.GetString(-1851397500) +
-            token.GetOffset() +
+            token.GetLine() +
             ResourceStrings.GetString(-1851397449) +
             token.GetColumn() + '\n' +
-            Driver.GetCompiler().GetLineTable().FindLine(token.GetLine(), token.GetOffset()).GetText());
+            Driver.GetCompiler().GetLineTable().FindLine(token.GetFile(), token.GetLine()).GetText());
     }
 
     // Reports the given diagnostic, optionally at an encoded source position

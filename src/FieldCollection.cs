@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-sealed class FieldCollection
+sealed class VariableTable
 {
     private List<SymbolEntry> entries = new List<SymbolEntry>();
 
@@ -8,7 +8,7 @@ sealed class FieldCollection
     /// Lookup ignores case, so "Abc" and "ABC" find the same entry. The first match in list order
     /// wins, and null is returned when nothing matches.
     /// </summary>
-    public SymbolEntry FindField(string name)
+    public SymbolEntry FindVariable(string name)
     {
         string lowered = name.ToLower();
 
@@ -73,9 +73,9 @@ sealed class FieldCollection
     /// Builds a new collection and leaves the left operand's list unchanged. The entries themselves
     /// are shared.
     /// </summary>
-    public static FieldCollection operator +(FieldCollection collection, SymbolEntry entry)
+    public static VariableTable operator +(VariableTable collection, SymbolEntry entry)
     {
-        FieldCollection combined = new FieldCollection();
+        VariableTable combined = new VariableTable();
         combined.entries.AddRange(collection.entries);
         combined.entries.Add(entry);
         return combined;

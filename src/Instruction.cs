@@ -15,8 +15,8 @@ internal sealed partial class Instruction
     // Width of the instruction
     private Cardinality width;
 
-    // Group of the instruction
-    private Group group;
+    // Fixity of the instruction
+    private Fixity fixity;
 
     // Constructs a new instruction from its operands
     public Instruction(List<Token> tokens)
@@ -26,11 +26,11 @@ internal sealed partial class Instruction
     }
 
     // Constructs a new instruction with kind and group
-    public Instruction(List<Token> tokens, NodeKind nodeKind, Group nodeGroup)
+    public Instruction(List<Token> tokens, NodeKind nodeKind, Fixity nodeFixity)
     {
         operands = tokens;
         kind     = nodeKind;
-        group    = nodeGroup;
+        fixity   = nodeFixity;
     }
 
     // Constructs a new instruction with kind, qualifier and width
@@ -87,7 +87,7 @@ internal sealed partial class Instruction
     public Cardinality GetWidth() => width;
 
     // Exposes group
-    public Group GetGroup() => group;
+    public Fixity GetFixity() => fixity;
 
     // Renders a textual description of the instruction
     public string Describe()
@@ -180,7 +180,7 @@ internal sealed partial class Instruction
     }
 
     // Position of a unary operator relative to its operand
-    public enum Group
+    public enum Fixity
     {
         Prefix,
         Postfix

@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
 
-sealed class NamedItemCollection
+sealed class MacroTable
 {
-    private List<PendingCall> _contents = new List<PendingCall>();
+    private List<Macro> _contents = new List<Macro>();
 
-    public PendingCall FindItem(string name)
+    public Macro FindMacro(string name)
     {
         // Both sides are upper-cased, so lookup ignores case and the first entry added wins among
         // matches.
         string wanted = name.ToUpper();
 
-        foreach (PendingCall entry in _contents)
+        foreach (Macro entry in _contents)
             if (entry.GetName().ToUpper() == wanted)
             {
                 return entry;
@@ -23,16 +23,16 @@ sealed class NamedItemCollection
     public void ValidateAll()
     {
         foreach (var entry in _contents)
-            if (!entry.IsResolved())
+            if (!entry.IsUsed())
             {
                 // Each unresolved entry is only printed; nothing is thrown or removed.
                 Driver.Print("Unable to resolve symbol '" + entry.GetName() + "'");
             }
     }
 
-    public static NamedItemCollection operator+(NamedItemCollection lhs, PendingCall rhs)
+    public static MacroTable operator+(MacroTable lhs, Macro rhs)
     {
-        NamedItemCollection result = new NamedItemCollection();
+        MacroTable result = new MacroTable();
 
         result._contents.AddRange(lhs._contents);
         result._contents.Add(rhs);

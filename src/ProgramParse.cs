@@ -20,7 +20,7 @@ internal sealed partial class ExpressionFormatter
                     result.Add(new Instruction(
                                new List<Token> { token },
                                ClassifyOperand(stream),
-                               (ResourceStrings.GetString(-1851402829) == token.GetText() || ResourceStrings.GetString(-1851402838) == token.GetText()) && 0 < result.Count && (result[result.Count - 1].GetKind() == Instruction.NodeKind.Variable || result[result.Count - 1].FirstOperand().GetText() == ResourceStrings.GetString(-1851400669)) ? Instruction.Group.Postfix : Instruction.Group.Prefix));
+                               (ResourceStrings.GetString(-1851402829) == token.GetText() || ResourceStrings.GetString(-1851402838) == token.GetText()) && 0 < result.Count && (result[result.Count - 1].GetKind() == Instruction.NodeKind.Variable || result[result.Count - 1].FirstOperand().GetText() == ResourceStrings.GetString(-1851400669)) ? Instruction.Fixity.Postfix : Instruction.Fixity.Prefix));
 
                     // A unary operator other than those two needs an operand after it. End of
                     // input, a closing group token, or most operators next is a MissingOperand
@@ -78,9 +78,9 @@ internal sealed partial class ExpressionFormatter
                     break;
 
                 case Token.TokenKind.Identifier:
-                    if (null != variableTable.FindField(token.GetText()))
+                    if (null != variableTable.FindVariable(token.GetText()))
                     {
-                        SymbolEntry entry = variableTable.FindField(token.GetText());
+                        SymbolEntry entry = variableTable.FindVariable(token.GetText());
 
                         // The field's kind is cast straight to Cardinality, so the two enums must
                         // keep matching numeric values.
@@ -94,9 +94,9 @@ internal sealed partial class ExpressionFormatter
 
                         entry.SetIsUsed(true);
                     }
-                    else if (null != functions.FindEntry(token.GetText()))
+                    else if (null != functions.FindFunction(token.GetText()))
                     {
-                        Definition definition = functions.FindEntry(token.GetText());
+                        Definition definition = functions.FindFunction(token.GetText());
 
                         // A call becomes one instruction: the name token followed by every token
                         // inside the group after it.
@@ -120,7 +120,7 @@ internal sealed partial class ExpressionFormatter
                                    list,
                                    Instruction.NodeKind.Call,
                                    Instruction.Mode.Value,
-                                   Definition.Symbol.Byte == definition.GetRoot() ? Instruction.Cardinality.Byte : Instruction.Cardinality.Word));
+                                   Definition.Width.Byte == definition.GetReturnWidth() ? Instruction.Cardinality.Byte : Instruction.Cardinality.Word));
 
                         definition.SetVisited(true);
                     }
@@ -327,7 +327,7 @@ internal sealed partial class ExpressionFormatter
     }
 }
 
-internal sealed class PendingCall
+internal sealed class Macro
 {
     private string name;
     private readonly int parameterCount;
@@ -336,7 +336,7 @@ internal sealed class PendingCall
     /// </summary>
     private List<string> body;
     private bool used;
-    public PendingCall(string name, int parameterCount, List<string> body)
+    public Macro(string name, int parameterCount, List<string> body)
     {
         this.name = name;
         this.parameterCount = parameterCount;
@@ -348,19 +348,19 @@ internal sealed class PendingCall
     {
         return this.name;
     }
-    public int GetLine()
+    public int GetParameterCount()
     {
         return this.parameterCount;
     }
-    public List<string> GetArguments()
+    public List<string> GetBody()
     {
         return this.body;
     }
-    public bool IsResolved()
+    public bool IsUsed()
     {
         return this.used;
     }
-    public void SetResolved(bool value)
+    public void SetUsed(bool value)
     {
         this.used = value;
     }

@@ -1,23 +1,23 @@
 using System.Collections.Generic;
 
 // Collection of definitions; marks the definitions that are referenced and renders them.
-internal sealed class SymbolTable
+internal sealed class FunctionTable
 {
     // All definitions
     private List<Definition> definitions = new List<Definition>();
 
     // Empty default constructor
-    public SymbolTable() {}
+    public FunctionTable() {}
 
     // Finds the definition with the given title, ignoring case
-    public Definition FindEntry(string title)
+    public Definition FindFunction(string title)
     {
         // Case-insensitive; the first definition with a matching title is returned.
         string wanted = title.ToLower();
 
         foreach (Definition definition in definitions)
         {
-            if (definition.GetTitle().ToLower() == wanted)
+            if (definition.GetName().ToLower() == wanted)
             {
                 return definition;
             }
@@ -39,7 +39,7 @@ internal sealed class SymbolTable
             {
                 foreach (Token token in definition.CopyUses())
                 {
-                    target = FindEntry(token.GetText());
+                    target = FindFunction(token.GetText());
 
                     if (target == null)
                     {
@@ -47,7 +47,7 @@ internal sealed class SymbolTable
                         new FatalError(FatalError.ErrorCode.UnknownDefinition, token);
                     }
 
-                    if (target.IsOptionalFlag())
+                    if (target.HasLimitedParameters())
                     {
                         new FatalError(FatalError.ErrorCode.OptionalDefinition, token);
                     }
@@ -65,15 +65,15 @@ internal sealed class SymbolTable
         foreach (Definition definition in definitions)
         {
             // Optional definitions are never rendered, even when visited.
-            if (definition.IsVisited() && !definition.IsOptionalFlag())
+            if (definition.IsVisited() && !definition.HasLimitedParameters())
             {
                 // Stays null for a definition without items, which adds nothing to the
                 // concatenation.
                 string signature = null;
 
-                foreach (Definition.Symbol symbol in definition.CopyItems())
+                foreach (Definition.Width symbol in definition.CopyParameterWidths())
                 {
-                    string item = symbol == Definition.Symbol.Byte ? ResourceStrings.GetString(-1851401828) : ResourceStrings.GetString(-1851401847);
+                    string item = symbol == Definition.Width.Byte ? ResourceStrings.GetString(-1851401828) : ResourceStrings.GetString(-1851401847);
 
                     if (signature == null)
                     {
@@ -88,15 +88,15 @@ internal sealed class SymbolTable
                 lines.Add
                 (
                     ResourceStrings.GetString(-1851397907) +
-                    definition.GetTitle() +
+                    definition.GetName() +
                     ResourceStrings.GetString(-1851400661) +
                     signature +
                     ResourceStrings.GetString(-1851400669)
                 );
 
-                lines.Add('_' + definition.GetTitle() + ':');
+                lines.Add('_' + definition.GetName() + ':');
 
-                foreach (string line in definition.CopyTags())
+                foreach (string line in definition.CopyBody())
                 {
                     lines.Add(line);
                 }
@@ -107,10 +107,10 @@ internal sealed class SymbolTable
     }
 
     // Adds a definition with operator overloading
-    public static SymbolTable operator+(SymbolTable table, Definition definition)
+    public static FunctionTable operator+(FunctionTable table, Definition definition)
     {
         // Builds a new table, so the left operand is unchanged and the result must be assigned.
-        SymbolTable result = new SymbolTable();
+        FunctionTable result = new FunctionTable();
 
         result.definitions.AddRange(table.definitions);
         result.definitions.Add(definition);
@@ -119,5 +119,5 @@ internal sealed class SymbolTable
     }
 
     // Used in sorting definitions by title
-    private int CompareByTitle(Definition first, Definition second) => first.GetTitle().CompareTo(second.GetTitle());
+    private int CompareByTitle(Definition first, Definition second) => first.GetName().CompareTo(second.GetName());
 }

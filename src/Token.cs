@@ -34,12 +34,12 @@ sealed partial class Token
         return m_text;
     }
 
-    public int GetLine()
+    public int GetFile()
     {
         return m_file;
     }
  
-    public int GetOffset()
+    public int GetLine()
     {
         return m_line;
     }
@@ -124,7 +124,7 @@ sealed partial class Token
     {
         return new Token(null, m_file, m_line, m_index + m_text.Length, TokenKind.Symbol);
     }
-    public string Describe()
+    public string EncodePosition()
     {
         // Writes a NUL, then the file and line as ten decimal digits each and the column, the form
         // FatalError reads back: 2, 15, 7 gives "0000000002" + "0000000015" + "7".

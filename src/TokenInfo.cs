@@ -1,12 +1,12 @@
 /// <summary>
 /// Holds a text and two integers, returned unchanged by the getters.
 /// </summary>
-sealed class TokenInfo
+sealed class LineInfo
 {
 	private string text;
 	private int file;
 	private int line;
-	public TokenInfo(string text, int file, int line) {
+	public LineInfo(string text, int file, int line) {
       this.text = text;
       this.file = file;
       this.line = line;

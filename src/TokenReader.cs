@@ -626,7 +626,7 @@ internal sealed partial class TokenReader
 			}
 			else if (scanner.GetGlyph(position).IsLetter())
 			{
-				while (position < scanner.GetCount() && scanner.GetGlyph(position).IsIdentifierStart())
+				while (position < scanner.GetCount() && scanner.GetGlyph(position).IsIdentifierChar())
 					text += (string)scanner.GetGlyph(position++);
 
 				flag = KeywordTable.ContainsKeyword(text) ? SourceToken.TokenFlag.Keyword : SourceToken.TokenFlag.Identifier;

@@ -57,7 +57,7 @@ internal sealed class TokenStream {
                         eToken = Token.TokenKind.Operator;
                     }
                 } else if (oLine.GetGlyph(iCharIndex).IsLetter()) {
-                    while (iCharIndex < oLine.GetCount() && oLine.GetGlyph(iCharIndex).IsIdentifierStart()) {
+                    while (iCharIndex < oLine.GetCount() && oLine.GetGlyph(iCharIndex).IsIdentifierChar()) {
                         strToken += (string) oLine.GetGlyph(iCharIndex++);
                     }
                     string[] strKeywords = { ResourceStrings.GetString(-1851401850), ResourceStrings.GetString(-1851401779), ResourceStrings.GetString(-1851401828), ResourceStrings.GetString(-1851401759), ResourceStrings.GetString(-1851401948), ResourceStrings.GetString(-1851402451), ResourceStrings.GetString(-1851402744), ResourceStrings.GetString(-1851402351), ResourceStrings.GetString(-1851402659), ResourceStrings.GetString(-1851402961), ResourceStrings.GetString(-1851402958), ResourceStrings.GetString(-1851401942), ResourceStrings.GetString(-1851402674), ResourceStrings.GetString(-1851402650), ResourceStrings.GetString(-1851402631), ResourceStrings.GetString(-1851403205), ResourceStrings.GetString(-1851402798), ResourceStrings.GetString(-1851401822), ResourceStrings.GetString(-1851402646), ResourceStrings.GetString(-1851402585), ResourceStrings.GetString(-1851401847) };
@@ -377,7 +377,7 @@ internal sealed class TokenStream {
         return (true);
     }//--/Public.equal-------------------------------------------------/
     //--Public.Substitute---------------------------------------------/
-    public void ExpandMacros(PendingCall oMacro) {
+    public void ExpandMacros(Macro oMacro) {
         List<Token> oNewTokens = new List<Token>();
         int iStart = m_iPosition;
         for (int i = 0; i < m_iPosition; i++) {
@@ -387,20 +387,20 @@ internal sealed class TokenStream {
         while (m_iPosition < m_lisTokens.Count) {
             Token oToken = m_lisTokens[m_iPosition++];
             if (oToken.GetText().ToLower() == strName) {
-                oMacro.SetResolved(true);
+                oMacro.SetUsed(true);
                 List<TokenStream> oActualArgs = new List<TokenStream>();
-                // A positive GetLine() is used as the argument count. The argument group must
+                // A positive GetParameterCount() is used as the argument count. The argument group must
                 // follow the name and have exactly that many parts. ExpectText and ReadGroup move
                 // the same cursor this loop reads, so the argument tokens are consumed rather than
                 // copied to the output.
-                if (oMacro.GetLine() > 0) {
+                if (oMacro.GetParameterCount() > 0) {
                     this.ExpectText(ResourceStrings.GetString(-1851400661));
                     oActualArgs = ReadGroup(ResourceStrings.GetString(-1851400669)).SplitGroups(ResourceStrings.GetString(-1851401553));
-                    if (oActualArgs.Count != oMacro.GetLine()) {
+                    if (oActualArgs.Count != oMacro.GetParameterCount()) {
                         new FatalError(FatalError.ErrorCode.WrongArgumentCount, oToken);
                     }
                 }
-                foreach (string strEntry in oMacro.GetArguments()) {
+                foreach (string strEntry in oMacro.GetBody()) {
                     // A body entry with the prefix and more characters is an argument reference.
                     // Its suffix is a zero-based index, so a suffix of 0 inserts the first
                     // argument's tokens.
@@ -409,12 +409,12 @@ internal sealed class TokenStream {
                         for (int iToken = 0; iToken < oActualArgs[iArgIndex].Count(); iToken++) {
                             // Inserted tokens take the call token's location, so errors in
                             // expanded text point at the call.
-                            oNewTokens.Add(new Token(oActualArgs[iArgIndex].TokenAt(iToken).GetText(), oToken.GetLine(), oToken.GetOffset(), oToken.GetColumn(), oActualArgs[iArgIndex].TokenAt(iToken).GetKind()));
+                            oNewTokens.Add(new Token(oActualArgs[iArgIndex].TokenAt(iToken).GetText(), oToken.GetFile(), oToken.GetLine(), oToken.GetColumn(), oActualArgs[iArgIndex].TokenAt(iToken).GetKind()));
                         }
                     } else {
                         // A literal body entry is lexed on its own, and it gets the kind of its
                         // first token. The entry must therefore lex to at least one token.
-                        oNewTokens.Add(new Token(strEntry, oToken.GetLine(), oToken.GetOffset(), oToken.GetColumn(), new TokenStream(strEntry, oToken.GetLine(), oToken.GetOffset()).TokenAt(0).GetKind()));
+                        oNewTokens.Add(new Token(strEntry, oToken.GetFile(), oToken.GetLine(), oToken.GetColumn(), new TokenStream(strEntry, oToken.GetFile(), oToken.GetLine()).TokenAt(0).GetKind()));
                     }
                 }
             } else {
@@ -442,8 +442,8 @@ internal sealed class TokenStream {
             }
             oFolded = new Token(
                 iResult.ToString(),
+                oToken.GetFile(),
                 oToken.GetLine(),
-                oToken.GetOffset(),
                 oToken.GetColumn(),
                 iResult >= -128 && iResult <= 255 ? Token.TokenKind.Byte : Token.TokenKind.Word
             );
@@ -463,8 +463,8 @@ internal sealed class TokenStream {
             }
             oFolded = new Token(
                 '"' + strText + '"',
+                oToken.GetFile(),
                 oToken.GetLine(),
-                oToken.GetOffset(),
                 oToken.GetColumn(),
                 Token.TokenKind.String
             );
@@ -615,7 +615,7 @@ internal sealed class TokenStream {
             if (oToken.GetText() == ResourceStrings.GetString(-1851400511)) {
                 Token oLast = i == 0 ? null : m_lisTokens[(i - 1)];
                 if (oLast == null || oLast.GetKind() == Token.TokenKind.Operator || oLast.GetText() == ResourceStrings.GetString(-1851400661)) {
-                    oToken = new Token(ResourceStrings.GetString(-1851399996), oToken.GetLine(), oToken.GetOffset(), oToken.GetColumn(), Token.TokenKind.Operator);
+                    oToken = new Token(ResourceStrings.GetString(-1851399996), oToken.GetFile(), oToken.GetLine(), oToken.GetColumn(), Token.TokenKind.Operator);
                 }
             }
             if (oToken.GetText() == ResourceStrings.GetString(-1851400661)) {

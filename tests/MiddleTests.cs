@@ -55,8 +55,8 @@ public class MiddleTests
         {
             Assert.Equal(kinds[i], stream.TokenAt(i).GetKind());
             Assert.Equal(columns[i], stream.TokenAt(i).GetColumn());
-            Assert.Equal(3, stream.TokenAt(i).GetLine());
-            Assert.Equal(7, stream.TokenAt(i).GetOffset());
+            Assert.Equal(3, stream.TokenAt(i).GetFile());
+            Assert.Equal(7, stream.TokenAt(i).GetLine());
         }
         Assert.Equal(255, stream.TokenAt(2).ToNumber());
         Assert.Equal(256, stream.TokenAt(3).ToNumber());
@@ -86,7 +86,7 @@ public class MiddleTests
     [Fact]
     public void Describe_WritesThePositionThatFatalErrorReads()
     {
-        string text = new Token("x", 2, 15, 7, Token.TokenKind.Identifier).Describe();
+        string text = new Token("x", 2, 15, 7, Token.TokenKind.Identifier).EncodePosition();
 
         // FatalError reads 10 digits of file, 10 of line and the rest as the column.
         Assert.Equal('\0', text[0]);
@@ -168,8 +168,8 @@ public class MiddleTests
     {
         ExpressionFormatter formatter = new ExpressionFormatter();
         FieldInfo functions = typeof(ExpressionFormatter).GetField("functions", BindingFlags.NonPublic | BindingFlags.Instance);
-        functions.SetValue(formatter, (SymbolTable)functions.GetValue(formatter)
-            + new Definition("f", Definition.Symbol.Byte, new List<Definition.Symbol>(), new List<string>(), false, false, new List<Token>()));
+        functions.SetValue(formatter, (FunctionTable)functions.GetValue(formatter)
+            + new Definition("f", Definition.Width.Byte, new List<Definition.Width>(), new List<string>(), false, false, new List<Token>()));
 
         // "A" is the one register to save, and it is also the destination, so only the call is left.
         List<string> lines = (List<string>)Call(formatter, "EmitNodeLines",
@@ -183,7 +183,7 @@ public class MiddleTests
     {
         // With a line position, an assembler error fails on the lookup of the file instead of
         // ending the process, as no source is loaded in this process.
-        Driver.GetWriter().Assemble(new List<string> { "   \0" + "0000000001" + "0000000002" + "3" });
+        Driver.GetAssembler().Assemble(new List<string> { "   \0" + "0000000001" + "0000000002" + "3" });
         List<string> tokens = new List<string> { S(-1851400661), "1", S(-1851400669), S(-1851400511), "1" };
 
         Assert.Equal(0, typeof(AssemblerLine).GetMethod("ParsePostFormat", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { tokens, false }));
