@@ -8,39 +8,39 @@ using System.Text;
 
 internal sealed class PathEntry
 {
-    private string path;
-    private int size;
+    private string text;
+    private int column;
 
-    public PathEntry(string path, int size)
+    public PathEntry(string text, int column)
     {
-        this.path = path;
-        this.size = size;
+        this.text = text;
+        this.column = column;
     }
 
     public string GetPath()
     {
-        return this.path;
+        return this.text;
     }
 
     public int GetSize()
     {
-        return this.size;
+        return this.column;
     }
 
     public bool IsHidden()
     {
-        return this.path.StartsWith("#");
+        return this.text.StartsWith("#");
     }
 
     public bool IsBackup()
     {
         // A name that ends in ':' is a backup only when it is not also hidden.
-        return !this.path.StartsWith("#") && this.path.EndsWith(":");
+        return !this.text.StartsWith("#") && this.text.EndsWith(":");
     }
 
     public bool IsReserved()
     {
-        return ReservedNames.IsReservedWord(this.path);
+        return ReservedNames.IsReservedWord(this.text);
     }
 }
 
@@ -57,11 +57,11 @@ internal static class UniqueNameGenerator
     public static string CreateUniqueName(string prefix)
     {
         string text = string.Empty;
-        int num = UniqueNameGenerator.counter++;
+        int remaining = UniqueNameGenerator.counter++;
         for (int i=1; i <= 4; i++)
         {
-            text = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789"[num % 36] + text;
-            num /= 36;
+            text = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789"[remaining % 36] + text;
+            remaining /= 36;
         }
         return string.Format(".__{0}_{1}", prefix, text);
     }
@@ -438,8 +438,7 @@ internal static partial class OpcodeTable
     /// </summary>
     public static int GetOpcodeCode(OpcodeTable.OpCode opCode, SourceToken previous)
     {
-        OpcodeTable.OpCode code = opCode;
-        switch (code)
+        switch (opCode)
         {
             case OpcodeTable.OpCode.And:
                 // With no operand before it (see IsValidTarget), & is read as a prefix operator at
@@ -524,8 +523,7 @@ internal static partial class OpcodeTable
     /// </summary>
     public static int GetArgumentCount(OpcodeTable.OpCode opCode, bool binary, SourceToken previous)
     {
-        OpcodeTable.OpCode code = opCode;
-        switch (code)
+        switch (opCode)
         {
             case OpcodeTable.OpCode.And:
             case OpcodeTable.OpCode.Multiply:
@@ -601,11 +599,7 @@ internal static partial class OpcodeTable
         {
             if (!token.IsValue())
             {
-                SourceToken current = token;
-                Markers.TokenKind[] array = new Markers.TokenKind[2];
-                array[0] = Markers.TokenKind.CloseParen;
-                array[1] = Markers.TokenKind.SquareClose;
-                return current.Is(array);
+                return token.Is(Markers.TokenKind.CloseParen, Markers.TokenKind.SquareClose);
             }
             return true;
         }
@@ -710,21 +704,21 @@ internal sealed class ErrorReporter
             ErrorReporter.ShowUsage();
         }
 
-        ProgramOptions commandLine = null;
-        ErrorReporter.Pass[] array = (ErrorReporter.Pass[])Enum.GetValues(typeof(ErrorReporter.Pass));
+        ProgramOptions options = null;
+        ErrorReporter.Pass[] passes = (ErrorReporter.Pass[])Enum.GetValues(typeof(ErrorReporter.Pass));
 
-        for (int i=0; i < array.Length; i++)
+        for (int i=0; i < passes.Length; i++)
         {
-            ErrorReporter.Pass pass = array[i];
+            ErrorReporter.Pass pass = passes[i];
             try
             {
                 switch (pass)
                 {
                     case ErrorReporter.Pass.EvaluationParameters:
-                        commandLine = new ProgramOptions(args);
+                        options = new ProgramOptions(args);
                         break;
                     case ErrorReporter.Pass.Compilation:
-                        new Program(commandLine);
+                        new Program(options);
                         break;
                 }
             }
@@ -763,8 +757,7 @@ internal sealed class ErrorReporter
 
     private static void PrintErrorsAndExit()
     {
-        List<ScriptException> list = ErrorReporter.errors;
-        list.ForEach(new Action<ScriptException>(ErrorReporter.PrintError));
+        ErrorReporter.errors.ForEach(new Action<ScriptException>(ErrorReporter.PrintError));
         // Errors go to standard error and the exit code is 1.
         Environment.Exit(1);
     }
@@ -882,9 +875,9 @@ internal sealed class SourceFile
             else
             {
                 string path = null;
-                foreach(string file in include)
+                foreach(string directory in include)
                 {
-                    path = Path.Combine(file, input);
+                    path = Path.Combine(directory, input);
                     if (File.Exists(path))
                     {
                         this.path = path;
@@ -901,9 +894,7 @@ internal sealed class SourceFile
         }
         catch
         {
-            string[] n = new string[1];
-            n[0] = input;
-            ScriptException.ThrowCode(ScriptException.ErrorCode.InvalidFileName, n);
+            ScriptException.ThrowCode(ScriptException.ErrorCode.InvalidFileName, input);
         }
 
         this.ReadSources();
@@ -935,24 +926,22 @@ internal sealed class SourceFile
 
     private void ReadSources()
     {
-        string[] array = null;
+        string[] lines = null;
         try
         {
-            array = File.ReadAllLines(this.path);
+            lines = File.ReadAllLines(this.path);
         }
         catch
         {
-            string[] n = new string[1];
-            n[0] = this.path;
-            ScriptException.ThrowCode(ScriptException.ErrorCode.CannotOpenFile, n);
+            ScriptException.ThrowCode(ScriptException.ErrorCode.CannotOpenFile, this.path);
         }
         List<Source> list = new List<Source>();
-        int num = 1;
-        Array.ForEach<string>(array, delegate(string line)
+        int lineNumber = 1;
+        Array.ForEach<string>(lines, delegate(string line)
         {
             // Line numbers start at 1, and each line carries its file, whose path is the one
             // resolved, not the uppercased full path.
-            list.Add(new Source(this, line.TrimAndTab(), num++));
+            list.Add(new Source(this, line.TrimAndTab(), lineNumber++));
         });
         this.sources = list.ToArray();
     }
