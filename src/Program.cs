@@ -11,17 +11,15 @@ internal sealed partial class Program
     /// Runs the whole compile in order: load files, finish the groups, check for a single entry
     /// point, build the listing, then write it or hand it to the assembler.
     /// </summary>
-    public Program(ProgramOptions args)
+    public Program(ProgramOptions options)
     {
         SourceFileRegistry registry = new SourceFileRegistry();
         Scope symbols = new Scope(null);
         // Every import reuses this registry, so each file path is loaded at most once, however
         // often it is imported.
-        LoadFile(new SourceFile(args.InputPath(), args.GetExcludes()), args.GetExcludes(), symbols, registry);
+        LoadFile(new SourceFile(options.InputPath(), options.GetIncludePaths()), options.GetIncludePaths(), symbols, registry);
 
-        Node[] sourceNodes = symbols.GetItems();
-        Node[] groupNodes = sourceNodes.Where(n => n is GroupNode).ToArray();
-        GroupNode[] groups = Array.ConvertAll(groupNodes, n => (GroupNode)n);
+        GroupNode[] groups = Array.ConvertAll(symbols.GetItems().Where(n => n is GroupNode).ToArray(), n => (GroupNode)n);
         // Each pass runs over every group before the next pass starts, so a later pass can rely on
         // the earlier one having run for all groups.
         Array.ForEach(groups, g => g.FinalizeItems());
@@ -53,10 +51,10 @@ internal sealed partial class Program
         // run if any were reported.
         if (!ErrorReporter.HasErrors())
         {
-            ListSymbols(args, symbols);
+            ListSymbols(options, symbols);
             // The same path is the listing file and the first assembler parameter.
-            String extFilePath = Path.ChangeExtension(args.InputPath(), ResourceStrings.GetString(-1851416834));
-            if (args.GetOutputFormat() == ProgramOptions.OutputFormat.Listing)
+            String extFilePath = Path.ChangeExtension(options.InputPath(), ResourceStrings.GetString(-1851416834));
+            if (options.GetOutputFormat() == ProgramOptions.OutputFormat.Listing)
             {
                 try
                 {
@@ -75,11 +73,11 @@ internal sealed partial class Program
             {
                 var parameters = new List<String>(new String[] {
                     extFilePath,
-                    String.Format(ResourceStrings.GetString(-1851416944), args.GetLevel().GetValue())
+                    String.Format(ResourceStrings.GetString(-1851416944), options.GetLevel().GetValue())
                 });
                 // Only Execute adds this extra parameter. Assemble passes just the path and the
                 // level.
-                if (args.GetOutputFormat() == ProgramOptions.OutputFormat.Execute)
+                if (options.GetOutputFormat() == ProgramOptions.OutputFormat.Execute)
                     parameters.Add(ResourceStrings.GetString(-1851399649));
                 var output = CommandLine.Initialize(contents.GetLines(), parameters.ToArray());
                 // Assembler output lines that start with this prefix are not printed.
@@ -88,7 +86,7 @@ internal sealed partial class Program
         }
     }
 
-    private static void LoadFile(SourceFile file, string[] excludes, Scope symbols, SourceFileRegistry registry)
+    private static void LoadFile(SourceFile file, string[] includePaths, Scope symbols, SourceFileRegistry registry)
     {
         // Keyed by full path. The file is registered before it is parsed, so a file that imports
         // itself, directly or through others, returns here at once.
@@ -103,15 +101,13 @@ internal sealed partial class Program
             // reader's current position.
             try
             {
-                SourceToken startToken = reader.Current();
-                if (startToken.Is(KeywordTable.Keyword.Import))
+                if (reader.Current().Is(KeywordTable.Keyword.Import))
                 {
-                    IncludeFile(reader, excludes, symbols, registry);
+                    IncludeFile(reader, includePaths, symbols, registry);
                 }
                 else
                 {
-                    SourceToken definitionToken = reader.Current();
-                    if (definitionToken.Is(KeywordTable.Keyword.Define))
+                    if (reader.Current().Is(KeywordTable.Keyword.Define))
                         ReadGroup(reader, symbols);
                     else
                         ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.UnexpectedDirective);
@@ -121,11 +117,11 @@ internal sealed partial class Program
         }
     }
 
-    private static void IncludeFile(TokenReader reader, string[] excludes, Scope symbols, SourceFileRegistry registry)
+    private static void IncludeFile(TokenReader reader, string[] includePaths, Scope symbols, SourceFileRegistry registry)
     {
         // Skips the import keyword. The remaining span text is the path.
         reader.Skip(1);
-        LoadFile(new SourceFile(reader.ReadSpanText(), excludes), excludes, symbols, registry);
+        LoadFile(new SourceFile(reader.ReadSpanText(), includePaths), includePaths, symbols, registry);
     }
 
     private static void ReadGroup(TokenReader reader, Scope symbols)
@@ -237,7 +233,7 @@ internal sealed partial class Program
     /// <summary>
     /// Prints one line per selected node: kind marker, name, file, line and column.
     /// </summary>
-    private static void ListSymbols(ProgramOptions args, Scope symbols)
+    private static void ListSymbols(ProgramOptions options, Scope symbols)
     {
         Collector collector = new Collector();
         collector.items = new List<Node>();
@@ -246,7 +242,7 @@ internal sealed partial class Program
         // Stays null only for Unset. ProgramOptions replaces Unset with All, so one case always
         // assigns.
         Node[] selected = null;
-        switch (args.GetSelectionMode())
+        switch (options.GetSelectionMode())
         {
             case ProgramOptions.SelectionMode.All:
                 selected = collector.items.ToArray();

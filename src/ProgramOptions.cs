@@ -27,7 +27,7 @@ internal sealed class ProgramOptions
     private string inputPath;
     private ByteValue level;
     private SelectionMode selectionMode;
-    private string[] excludes;
+    private string[] includePaths;
     private OutputFormat outputFormat = OutputFormat.Unset;
 
     /// <summary>
@@ -53,9 +53,9 @@ internal sealed class ProgramOptions
             outputFormat = OutputFormat.Assemble;
         if (selectionMode == SelectionMode.Unset)
             selectionMode = SelectionMode.All;
-        // A fixed exclude entry always comes first, then the user's entries. This holds even when
-        // no exclude option was given.
-        excludes = new string[] { ResourceStrings.GetString(-1851398722) }.Concat(excludes ?? new string[0]).ToArray();
+        // A fixed include path always comes first, then the user's entries. This holds even when
+        // no include path option was given.
+        includePaths = new string[] { ResourceStrings.GetString(-1851398722) }.Concat(includePaths ?? new string[0]).ToArray();
     }
 
     private void ParseArgument(string arg)
@@ -127,7 +127,7 @@ internal sealed class ProgramOptions
             {
                 // Stays null until this option is seen. The constructor then prepends the fixed
                 // entry.
-                if (excludes != null)
+                if (includePaths != null)
                     ScriptException.ThrowCode(ScriptException.ErrorCode.DuplicateOption, arg);
                 reader.Skip(1);
                 if (!reader.Current().Is(Markers.TokenKind.Assign))
@@ -135,11 +135,10 @@ internal sealed class ProgramOptions
                 reader.Skip(1);
                 // The value is split on ';', each part is trimmed, and empty parts are dropped: "
                 // a; ;b " gives a and b. Nothing after the value is checked.
-                string value = reader.ReadIdentifier();
+                string value = reader.ReadRemainingText();
                 if (string.IsNullOrWhiteSpace(value))
                     ScriptException.ThrowCode(ScriptException.ErrorCode.InvalidOption, arg);
-                string[] parts = Array.ConvertAll(value.Split(';'), p => p.Trim());
-                excludes = parts.Where(p => !string.IsNullOrWhiteSpace(p)).ToArray();
+                includePaths = Array.ConvertAll(value.Split(';'), p => p.Trim()).Where(p => !string.IsNullOrWhiteSpace(p)).ToArray();
                 return;
             }
             else
@@ -177,8 +176,8 @@ internal sealed class ProgramOptions
         return selectionMode;
     }
 
-    public string[] GetExcludes()
+    public string[] GetIncludePaths()
     {
-        return excludes;
+        return includePaths;
     }
 }

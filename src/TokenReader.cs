@@ -98,7 +98,7 @@ internal sealed partial class TokenReader
 		return list.ToArray();
 	}
 
-	public string ReadIdentifier()
+	public string ReadRemainingText()
 	{
 		SourceToken[] tokensToQuery = this.ReadRest();
 		// Returns the raw source text from the first remaining token to the end of the code, not
