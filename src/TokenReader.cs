@@ -100,10 +100,10 @@ internal sealed partial class TokenReader
 
 	public string ReadRemainingText()
 	{
-		SourceToken[] tokensToQuery = this.ReadRest();
+		SourceToken[] rest = this.ReadRest();
 		// Returns the raw source text from the first remaining token to the end of the code, not
 		// just that token.
-		return tokensToQuery.First().GetSource().GetCode().Substring(tokensToQuery.First().GetStart() - 1);
+		return rest.First().GetSource().GetCode().Substring(rest.First().GetStart() - 1);
 	}
 
 	public SourceToken[] ReadUntilSeparator()
@@ -240,27 +240,27 @@ internal sealed partial class TokenReader
 		bool stop = this.AtEnd();
 		while (!stop)
 		{
-			var nToken = this.AtEnd() ? null : this.tokens[this.index];
-			if (!this.AtEnd() && nToken.Is(SourceToken.TokenFlag.Symbol) && nToken.Is(Markers.TokenKind.OpenParen, Markers.TokenKind.SquareOpen, Markers.TokenKind.OpenBrace))
+			var token = this.AtEnd() ? null : this.tokens[this.index];
+			if (!this.AtEnd() && token.Is(SourceToken.TokenFlag.Symbol) && token.Is(Markers.TokenKind.OpenParen, Markers.TokenKind.SquareOpen, Markers.TokenKind.OpenBrace))
 			{
-				bracketStack.Push(nToken.GetKind());
-				tokenList.Add(nToken);
+				bracketStack.Push(token.GetKind());
+				tokenList.Add(token);
 				this.index++;
 				continue;
 			}
 
 			// A closer only pops when it pairs with the innermost open bracket; any other closer
 			// is kept as an ordinary token.
-			if (!this.AtEnd() && bracketStack.Any() && nToken.Is(SourceToken.TokenFlag.Symbol) && nToken.GetKind() == Markers.GetPair(bracketStack.Peek()))
+			if (!this.AtEnd() && bracketStack.Any() && token.Is(SourceToken.TokenFlag.Symbol) && token.GetKind() == Markers.GetPair(bracketStack.Peek()))
 			{
 				bracketStack.Pop();
-				tokenList.Add(nToken);
+				tokenList.Add(token);
 				this.index++;
 			}
-			else if (this.AtEnd() || !bracketStack.Any() && nToken.Is(SourceToken.TokenFlag.Symbol) && nToken.GetKind() == separator)
+			else if (this.AtEnd() || !bracketStack.Any() && token.Is(SourceToken.TokenFlag.Symbol) && token.GetKind() == separator)
 			{
 				if (!acceptEmpty && !Helpers.HasAny(tokenList))
-					ScriptException.ThrowAtSource(this.AtEnd() ? this.EOF : nToken, ScriptException.ErrorCode.Arg_ExpectedValue);
+					ScriptException.ThrowAtSource(this.AtEnd() ? this.EOF : token, ScriptException.ErrorCode.Arg_ExpectedValue);
 
 				finalTokenList.Add(tokenList.ToArray());
 				if (this.AtEnd())
@@ -275,7 +275,7 @@ internal sealed partial class TokenReader
 			}
 			else
 			{
-				tokenList.Add(nToken);
+				tokenList.Add(token);
 				this.index++;
 			}
 		}
@@ -476,8 +476,8 @@ internal sealed partial class TokenReader
 
 	public string[] ReadMemberUses(Scope scope, bool isStatic, bool isPublic, bool isReadOnly, GroupNode owner, Node target)
 	{
-		var state = new ErrorState();
-		state.Messages = new IndentedWriter();
+		var collector = new LineCollector();
+		collector.Lines = new IndentedWriter();
 
 		GroupNode group = scope.ResolveHandle(this.Current());
 		// A structured type may not contain a member of its own type.
@@ -494,20 +494,20 @@ internal sealed partial class TokenReader
 
 				if (reader.AtEnd())
 				{
-					var step = new ParseStep();
-					step.State = state;
-					step.Binding = new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(Operand.OperandKind.Reference, group), null, null, null, null, offset);
-					scope.Add(step.Binding);
+					var memberWriter = new MemberItemWriter();
+					memberWriter.Collector = collector;
+					memberWriter.Member = new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(Operand.OperandKind.Reference, group), null, null, null, null, offset);
+					scope.Add(memberWriter.Member);
 
 					// Initialization lines are written only for non-static members inside a
 					// routine whose type has items.
 					if (target is SourceUnit && !isStatic && Helpers.HasItems(group.GetItems()))
 					{
-						state.Messages.AppendLines(new[]
+						collector.Lines.AppendLines(new[]
 						{
-							IndentedWriter.FormatLine(ResourceStrings.GetString(-1851409109), step.Binding.GetName())
+							IndentedWriter.FormatLine(ResourceStrings.GetString(-1851409109), memberWriter.Member.GetName())
 						});
-						Array.ForEach(group.GetItems(), step.WriteItem);
+						Array.ForEach(group.GetItems(), memberWriter.WriteItem);
 					}
 				}
 				else if (reader.Current().Is(Markers.TokenKind.SquareOpen))
@@ -520,7 +520,7 @@ internal sealed partial class TokenReader
 
 					if (target is SourceUnit && !isStatic && Helpers.HasItems(group.GetItems()))
 					{
-						state.Messages.AppendLines(new[]
+						collector.Lines.AppendLines(new[]
 						{
 							IndentedWriter.FormatLine(ResourceStrings.GetString(-1851408949), array.GetName()),
 							string.Format(ResourceStrings.GetString(-1851408921),
@@ -528,8 +528,8 @@ internal sealed partial class TokenReader
 							string.Format(ResourceStrings.GetString(-1851409827), array.GetLengths().Aggregate((left, right) => left * right)),
 							ResourceStrings.GetString(-1851401743)
 						});
-						Array.ForEach(group.GetItems(), state.WriteArrayItem);
-						state.Messages.AppendRawLines(new[]
+						Array.ForEach(group.GetItems(), collector.WriteArrayItem);
+						collector.Lines.AppendRawLines(new[]
 						{
 							string.Format(ResourceStrings.GetString(-1851409896), group.GetSize()),
 							ResourceStrings.GetString(-1851401751)
@@ -551,7 +551,7 @@ internal sealed partial class TokenReader
 		if (target is SourceUnit && !isStatic)
 			group.NotifyItems(target);
 
-		return state.Messages.GetLines();
+		return collector.Lines.GetLines();
 	}
 
 	public Expression[] ReadBindings(Scope scope, Node target)
@@ -649,7 +649,7 @@ internal sealed partial class TokenReader
 			}
 			else if ((char)scanner.GetGlyph(position) == '\'' || (char)scanner.GetGlyph(position) == '"')
 			{
-				char quote = (char)scanner.GetGlyph(position);
+				char quote = scanner.GetGlyph(position);
 				text += (string)scanner.GetGlyph(position++);
 				bool escaped = false;
 
@@ -657,12 +657,12 @@ internal sealed partial class TokenReader
 				{
 					if (escaped)
 					{
-						if (char.ToUpperInvariant((char)scanner.GetGlyph(position)) == 'X')
+						if (char.ToUpperInvariant(scanner.GetGlyph(position)) == 'X')
 						{
-							char marker = (char)scanner.GetGlyph(position);
+							char marker = scanner.GetGlyph(position);
 							position++;
 							string hex = string.Empty;
-							while (position < scanner.GetCount() && new CharInfo((char)scanner.GetGlyph(position)).IsHexDigit() && hex.Length < 2)
+							while (position < scanner.GetCount() && new CharInfo(scanner.GetGlyph(position)).IsHexDigit() && hex.Length < 2)
 								hex += (string)scanner.GetGlyph(position++);
 
 							text += hex.Length == 0 ? marker : (char)new ByteValue("#" + hex).GetValue();
@@ -713,7 +713,7 @@ internal sealed partial class TokenReader
 			}
 			else
 			{
-				text = (string)scanner.GetGlyph(position++);
+				text = scanner.GetGlyph(position++);
 				flag = SourceToken.TokenFlag.Symbol;
 			}
 
@@ -738,9 +738,9 @@ internal sealed partial class TokenReader
 		}
 	}
 
-	private sealed partial class ErrorState
+	private sealed partial class LineCollector
 	{
-		public IndentedWriter Messages;
+		public IndentedWriter Lines;
 
 		/// <summary>
 		/// Inside the loop over the array's elements, the item is called on the current element
@@ -748,17 +748,17 @@ internal sealed partial class TokenReader
 		/// </summary>
 		public void WriteArrayItem(SourceUnit item)
 		{
-			this.Messages.AppendRawLines(new[]
+			this.Lines.AppendRawLines(new[]
 			{
 				string.Format(ResourceStrings.GetString(-1851423015), string.Format(ResourceStrings.GetString(-1851421583), item.GetKey(), string.Empty))
 			});
 		}
 	}
 
-	private sealed partial class ParseStep
+	private sealed partial class MemberItemWriter
 	{
-		public ErrorState State;
-		public ArrayValue Binding;
+		public LineCollector Collector;
+		public ArrayValue Member;
 
 		/// <summary>
 		/// The item is called on the member, whose address is placed like an array's, below the
@@ -766,10 +766,10 @@ internal sealed partial class TokenReader
 		/// </summary>
 		public void WriteItem(SourceUnit item)
 		{
-			this.State.Messages.AppendRawLines(new[]
+			this.Collector.Lines.AppendRawLines(new[]
 			{
 				string.Format(ResourceStrings.GetString(-1851423015), string.Format(ResourceStrings.GetString(-1851421583), item.GetKey(),
-				              new PartList(new[] { PartList.FromIndex(-this.Binding.GetLocation().GetValue() - this.Binding.GetSize()) }).Render()))
+				              new PartList(new[] { PartList.FromIndex(-this.Member.GetLocation().GetValue() - this.Member.GetSize()) }).Render()))
 			});
 		}
 	}
