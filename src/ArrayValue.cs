@@ -11,10 +11,10 @@ internal sealed class ArrayValue : Node
     private ByteValue location;
 
     public ArrayValue(
-        SourceToken token, bool firstFlag, bool secondFlag, bool thirdFlag,
+        SourceToken token, bool optional, bool required, bool hidden,
         Operand operand, Expression initializer, Expression[] dimensions, Expression[] items, Expression text,
         ByteValue location)
-        : base(token, firstFlag, secondFlag, thirdFlag)
+        : base(token, optional, required, hidden)
     {
         // A literal operand may carry an initializer only while it is unset; otherwise the error
         // is reported at the initializer's first token.
@@ -107,7 +107,7 @@ internal sealed class ArrayValue : Node
         {
             value = string.Format(
                 ResourceStrings.GetString(-1851409713),
-                (object)string.Join(ResourceStrings.GetString(-1851400604), Array.ConvertAll(this.items, this.FormatItem)));
+                string.Join(ResourceStrings.GetString(-1851400604), Array.ConvertAll(this.items, this.FormatItem)));
         }
         else if (this.text != null)
         {
@@ -124,15 +124,15 @@ internal sealed class ArrayValue : Node
                 AppendDeclaration(writer,
                     IndentedWriter.FormatLine(ResourceStrings.GetString(-1851400014), new object[] { this.name }),
                     value == null
-                        ? string.Format(ResourceStrings.GetString(-1851409665), (object)this.key)
-                        : string.Format(ResourceStrings.GetString(-1851409681), (object)this.key, (object)value));
+                        ? string.Format(ResourceStrings.GetString(-1851409665), this.key)
+                        : string.Format(ResourceStrings.GetString(-1851409681), this.key, value));
                 break;
             case Operand.OperandKind.Word:
                 AppendDeclaration(writer,
                     IndentedWriter.FormatLine(ResourceStrings.GetString(-1851400030), new object[] { this.name }),
                     value == null
-                        ? string.Format(ResourceStrings.GetString(-1851409775), (object)this.key)
-                        : string.Format(ResourceStrings.GetString(-1851409791), (object)this.key, (object)value));
+                        ? string.Format(ResourceStrings.GetString(-1851409775), this.key)
+                        : string.Format(ResourceStrings.GetString(-1851409791), this.key, value));
                 break;
             case Operand.OperandKind.Reference:
                 {
@@ -140,23 +140,23 @@ internal sealed class ArrayValue : Node
                     int reserved = this.GetReservedSize();
                     AppendDeclaration(writer, header,
                         reserved == 0
-                            ? string.Format(ResourceStrings.GetString(-1851422695), (object)this.key)
-                            : string.Format(ResourceStrings.GetString(-1851409749), (object)this.key, (object)reserved));
+                            ? string.Format(ResourceStrings.GetString(-1851422695), this.key)
+                            : string.Format(ResourceStrings.GetString(-1851409749), this.key, reserved));
                     break;
                 }
             case Operand.OperandKind.ByteArray:
                 AppendDeclaration(writer,
                     IndentedWriter.FormatLine(ResourceStrings.GetString(-1851399858), new object[] { this.name, suffix }),
                     value == null
-                        ? string.Format(ResourceStrings.GetString(-1851409749), (object)this.key, (object)this.GetReservedSize())
-                        : string.Format(ResourceStrings.GetString(-1851409584), (object)this.key, (object)value));
+                        ? string.Format(ResourceStrings.GetString(-1851409749), this.key, this.GetReservedSize())
+                        : string.Format(ResourceStrings.GetString(-1851409584), this.key, value));
                 break;
             case Operand.OperandKind.WordArray:
                 AppendDeclaration(writer,
                     IndentedWriter.FormatLine(ResourceStrings.GetString(-1851399821), new object[] { this.name, suffix }),
                     value == null
-                        ? string.Format(ResourceStrings.GetString(-1851409540), (object)this.key, (object)(this.GetReservedSize() / 2))
-                        : string.Format(ResourceStrings.GetString(-1851409639), (object)this.key, (object)value));
+                        ? string.Format(ResourceStrings.GetString(-1851409540), this.key, this.GetReservedSize() / 2)
+                        : string.Format(ResourceStrings.GetString(-1851409639), this.key, value));
                 break;
             case Operand.OperandKind.ReferenceArray:
                 {
@@ -164,8 +164,8 @@ internal sealed class ArrayValue : Node
                     int reserved = this.GetReservedSize();
                     AppendDeclaration(writer, header,
                         reserved == 0
-                            ? string.Format(ResourceStrings.GetString(-1851422695), (object)this.key)
-                            : string.Format(ResourceStrings.GetString(-1851409749), (object)this.key, (object)reserved));
+                            ? string.Format(ResourceStrings.GetString(-1851422695), this.key)
+                            : string.Format(ResourceStrings.GetString(-1851409749), this.key, reserved));
                     break;
                 }
         }
@@ -195,7 +195,7 @@ internal sealed class ArrayValue : Node
 
     private static string FormatLength(int length)
     {
-        return string.Format(ResourceStrings.GetString(-1851399922), (object)length);
+        return string.Format(ResourceStrings.GetString(-1851399922), length);
     }
 
     private string FormatItem(Expression item)

@@ -9,8 +9,8 @@ internal sealed class PatternNode : Node
 {
     private Expression pattern;
 
-    public PatternNode(SourceToken token, bool isPublic, bool isStatic, bool isConstant, Expression pattern)
-        : base(token, isPublic, isStatic, isConstant)
+    public PatternNode(SourceToken token, bool optional, bool required, bool hidden, Expression pattern)
+        : base(token, optional, required, hidden)
     {
         this.pattern = pattern;
     }

@@ -40,18 +40,18 @@ sealed partial class Scope
    }
 
    /// <summary>
-   /// The first match in insertion order wins. When attributes are given, a SourceUnit matches only
+   /// The first match in insertion order wins. When parameters are given, a SourceUnit matches only
    /// by signature, and one with null parameters is skipped. Returns null when no scope in the
    /// chain matches, unlike Resolve.
    /// </summary>
-   public Node FindEntry(string name, IndexedNode[] attributes)
+   public Node FindEntry(string name, IndexedNode[] parameters)
    {
       foreach (Node s in symbols)
       {
-         if (s is SourceUnit && attributes != null)
+         if (s is SourceUnit && parameters != null)
          {
-            SourceUnit gs = (SourceUnit)s;
-            if (gs.GetParameters() == null || !gs.MatchesSignature(name, attributes))
+            SourceUnit unit = (SourceUnit)s;
+            if (unit.GetParameters() == null || !unit.MatchesSignature(name, parameters))
             {
                continue;
             }
@@ -65,7 +65,7 @@ sealed partial class Scope
 
       if (this.parent != null)
       {
-         return this.parent.FindEntry(name, attributes);
+         return this.parent.FindEntry(name, parameters);
       }
       return null;
    }
@@ -90,14 +90,14 @@ sealed partial class Scope
       return (GroupNode)symbol;
    }
 
-   public Node Resolve(SourceToken source, bool searchParent, bool checkHidden, ExpressionTree[] definitions)
+   public Node Resolve(SourceToken source, bool searchParent, bool checkHidden, ExpressionTree[] arguments)
    {
       Node value = null;
       foreach (Node s in symbols)
       {
-         if (s is SourceUnit && definitions != null)
+         if (s is SourceUnit && arguments != null)
          {
-            if (!((SourceUnit)s).MatchesDefinitions(source.GetValue(), definitions))
+            if (!((SourceUnit)s).MatchesDefinitions(source.GetValue(), arguments))
             {
                continue;
             }
@@ -125,7 +125,7 @@ sealed partial class Scope
       // defines it.
       if (searchParent)
       {
-         value = (this.parent == null ? null : parent.Resolve(source, searchParent, checkHidden, definitions));
+         value = (this.parent == null ? null : parent.Resolve(source, searchParent, checkHidden, arguments));
       }
       if (value == null)
       {
