@@ -211,9 +211,7 @@ sealed partial class GroupNode : Node
                 // Static and const may come in either order, each at most once. A repeat raises
                 // its own error code.
                 while (reader.Current().Is(KeywordTable.Keyword.Static) || reader.Current().Is(KeywordTable.Keyword.Const)) {
-                    KeywordTable.Keyword keyword = reader.Current().GetKeyword();
-
-                    switch (keyword) {
+                    switch (reader.Current().GetKeyword()) {
                         case KeywordTable.Keyword.Static:
                             if (isStatic) ScriptException.ThrowAtSource(reader.Current(), ScriptException.ErrorCode.DuplicateStatic, new string[0]);
                             isStatic = true; break;
