@@ -133,7 +133,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 	/// </summary>
 	public int GetCount()
 	{
-		int[] lengths = GetIndices();
+		int[] lengths = GetLengths();
 		int width = GetAccessInfo().GetWidth();
 		int count;
 		if (this.leadArguments != null)
@@ -160,16 +160,16 @@ internal sealed partial class ArgumentBinding : SourceNode
 		}
 		if (this.node is ArrayValue)
 		{
-			return ((ArrayValue)this.node).GetOwner();
+			return ((ArrayValue)this.node).GetOperand();
 		}
 		return null;
 	}
 
-	public int[] GetIndices()
+	public int[] GetLengths()
 	{
 		if (this.node is IndexedNode)
 		{
-			return ((IndexedNode)this.node).GetIndices();
+			return ((IndexedNode)this.node).GetLengths();
 		}
 		if (this.node is ArrayValue)
 		{
@@ -183,7 +183,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 		return this.kind == ArgumentKind.Skipped;
 	}
 
-	public bool IsLocalRef()
+	public bool IsGroup()
 	{
 		return this.kind == ArgumentKind.Symbol && this.node is GroupNode;
 	}
@@ -192,14 +192,14 @@ internal sealed partial class ArgumentBinding : SourceNode
 	{
 		Operand operand = this.kind == ArgumentKind.Symbol ? GetAccessInfo() : null;
 		// Indexed operands are nullable, and collection access is nullable only when subscripted.
-		return operand != null && (operand.IsIndexed() || (operand.IsCollectionAccess() && this.leadArguments != null));
+		return operand != null && (operand.IsReference() || (operand.IsAnyReference() && this.leadArguments != null));
 	}
 
 	public bool IsFixedLength()
 	{
 		if (this.kind == ArgumentKind.Symbol
-			&& ((this.node is IndexedNode && ((IndexedNode)this.node).GetMode().IsMemberAccess())
-				|| (this.node is ArrayValue && ((ArrayValue)this.node).GetOwner().IsMemberAccess())))
+			&& ((this.node is IndexedNode && ((IndexedNode)this.node).GetMode().IsArray())
+				|| (this.node is ArrayValue && ((ArrayValue)this.node).GetOperand().IsArray())))
 		{
 			// A member-access array has fixed length only when it is passed whole, not
 			// subscripted.
@@ -208,27 +208,27 @@ internal sealed partial class ArgumentBinding : SourceNode
 		return false;
 	}
 
-	public bool IsAlwaysValid()
+	public bool IsAssignable()
 	{
 		if (this.kind == ArgumentKind.Symbol
-			&& ((this.node is IndexedNode && !((IndexedNode)this.node).GetMode().IsCollectionAccess())
-				|| (this.node is ArrayValue && !((ArrayValue)this.node).GetOwner().IsCollectionAccess())))
+			&& ((this.node is IndexedNode && !((IndexedNode)this.node).GetMode().IsAnyReference())
+				|| (this.node is ArrayValue && !((ArrayValue)this.node).GetOperand().IsAnyReference())))
 		{
 			return true;
 		}
 		return this.conversion == ConversionKind.ByteExpression || this.conversion == ConversionKind.WordExpression;
 	}
 
-	public bool IsDimensioned()
+	public bool IsConstant()
 	{
 		return this.kind == ArgumentKind.Number
-			|| (this.kind == ArgumentKind.Symbol && this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsResolved());
+			|| (this.kind == ArgumentKind.Symbol && this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsNumber());
 	}
 
 	public bool IsStringLiteral()
 	{
 		return this.kind == ArgumentKind.Text
-			|| (this.kind == ArgumentKind.Symbol && this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsLiteral());
+			|| (this.kind == ArgumentKind.Symbol && this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsText());
 	}
 
 	public bool IsSymbolArgument()
@@ -241,7 +241,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 		return this.kind == ArgumentKind.Symbol && (this.node is IndexedNode || this.node is ArrayValue);
 	}
 
-	public bool NeedsCopy()
+	public bool IsNumeric()
 	{
 		return this.conversion == ConversionKind.Byte
 			|| this.conversion == ConversionKind.Word
@@ -273,22 +273,22 @@ internal sealed partial class ArgumentBinding : SourceNode
 			}
 			if (this.node is ArrayValue)
 			{
-				return ((ArrayValue)this.node).GetOwner().GetReference();
+				return ((ArrayValue)this.node).GetOperand().GetReference();
 			}
 		}
 		return null;
 	}
 
-	public ByteValue GetDimension()
+	public ByteValue GetConstant()
 	{
 		switch (this.kind)
 		{
 			case ArgumentKind.Number:
 				return this.number;
 			case ArgumentKind.Symbol:
-				if (this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsResolved())
+				if (this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsNumber())
 				{
-					return ((PatternNode)this.node).GetPattern().GetFormatter();
+					return ((PatternNode)this.node).GetPattern().GetNumber();
 				}
 				break;
 		}
@@ -302,7 +302,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 			case ArgumentKind.Text:
 				return this.text;
 			case ArgumentKind.Symbol:
-				if (this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsLiteral())
+				if (this.node is PatternNode && ((PatternNode)this.node).GetPattern().IsText())
 				{
 					return ((PatternNode)this.node).GetPattern().GetText();
 				}
@@ -322,7 +322,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 			IndexedNode indexed = (IndexedNode)this.node;
 			// Offset from the adapter count and the node position, e.g. 3 adapters at position 2:
 			// (3-1)*2 - 2 + 4 = 6. Byte operands use offset + 1, word operands the offset itself.
-			int offset = (this.symbols.GetAdapters().Length - 1) * 2 - indexed.GetPosition() + 4;
+			int offset = (this.symbols.GetParameters().Length - 1) * 2 - indexed.GetPosition() + 4;
 			OperandKind operandKind = indexed.GetMode().GetKind();
 			switch (operandKind)
 			{
@@ -331,13 +331,13 @@ internal sealed partial class ArgumentBinding : SourceNode
 				case OperandKind.Word:
 					return new PartList(PartList.FromIndex(offset));
 				default:
-					return WithIndexParts(operandKind, indexed.GetIndices(), indexed.GetMode().GetWidth(), PartList.FromOffset(offset));
+					return WithIndexParts(operandKind, indexed.GetLengths(), indexed.GetMode().GetWidth(), PartList.FromOffset(offset));
 			}
 		}
 		if (this.node is ArrayValue)
 		{
 			ArrayValue array = (ArrayValue)this.node;
-			OperandKind operandKind = array.GetOwner().GetKind();
+			OperandKind operandKind = array.GetOperand().GetKind();
 			if (array.IsOptional())
 			{
 				string key = array.GetKey();
@@ -347,7 +347,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 					case OperandKind.Word:
 						return new PartList(PartList.FromName(key));
 					default:
-						return WithIndexParts(operandKind, array.GetLengths(), array.GetOwner().GetWidth(), PartList.FromText(key));
+						return WithIndexParts(operandKind, array.GetLengths(), array.GetOperand().GetWidth(), PartList.FromText(key));
 				}
 			}
 			if (this.baseBinding == null)
@@ -356,18 +356,18 @@ internal sealed partial class ArgumentBinding : SourceNode
 				{
 					// Same frame base as above without the position term, e.g. 2 adapters give 6.
 					// The location is then added as a constant.
-					int frame = (this.symbols.GetAdapters().Length - 1) * 2 + 4;
+					int frame = (this.symbols.GetParameters().Length - 1) * 2 + 4;
 					int position = array.GetLocation().GetValue();
-					return WithIndexParts(operandKind, array.GetLengths(), array.GetOwner().GetWidth(), PartList.FromOffset(frame), PartList.FromInt(position));
+					return WithIndexParts(operandKind, array.GetLengths(), array.GetOperand().GetWidth(), PartList.FromOffset(frame), PartList.FromInt(position));
 				}
 				// The offset is negative, e.g. location 3 with size 2 gives -5.
 				int stackOffset = -array.GetLocation().GetValue() - array.GetSize();
-				return WithIndexParts(operandKind, array.GetLengths(), array.GetOwner().GetWidth(), PartList.FromIndex(stackOffset));
+				return WithIndexParts(operandKind, array.GetLengths(), array.GetOperand().GetWidth(), PartList.FromIndex(stackOffset));
 			}
 			int location = array.GetLocation().GetValue();
 			// With a base binding the address is the base's own parts plus this array's location,
 			// built recursively.
-			return WithIndexParts(operandKind, array.GetLengths(), array.GetOwner().GetWidth(), this.baseBinding.BuildParts(), PartList.FromInt(location));
+			return WithIndexParts(operandKind, array.GetLengths(), array.GetOperand().GetWidth(), this.baseBinding.BuildParts(), PartList.FromInt(location));
 		}
 		if (this.node is SourceUnit)
 		{
@@ -392,11 +392,11 @@ internal sealed partial class ArgumentBinding : SourceNode
 				if (this.node is PatternNode)
 				{
 					PatternNode pattern = (PatternNode)this.node;
-					if (!pattern.GetPattern().IsResolved())
+					if (!pattern.GetPattern().IsNumber())
 					{
 						return string.Format(ResourceStrings.GetString(-1851417030), pattern.GetPattern().GetText());
 					}
-					return pattern.GetPattern().GetFormatter().FormatUnsigned(ByteValue.DimensionFlag.Hex);
+					return pattern.GetPattern().GetNumber().FormatUnsigned(ByteValue.DimensionFlag.Hex);
 				}
 				if (this.node is SourceUnit)
 				{
@@ -407,7 +407,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 						// A non-optional callee first receives a frame reference, or the base
 						// binding's address when there is one. The explicit arguments follow.
 						parts.Add(this.baseBinding == null
-							? string.Format(ResourceStrings.GetString(-1851421611), (this.symbols.GetAdapters().Length - 1) * 2 + 4)
+							? string.Format(ResourceStrings.GetString(-1851421611), (this.symbols.GetParameters().Length - 1) * 2 + 4)
 							: this.baseBinding.BuildParts().Render());
 					}
 					// extraArguments is non-null for a symbol bound to a SourceUnit, because
@@ -417,7 +417,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 				}
 				if (this.node is ArrayValue)
 				{
-					return FormatAccess(((ArrayValue)this.node).GetOwner().GetKind());
+					return FormatAccess(((ArrayValue)this.node).GetOperand().GetKind());
 				}
 				break;
 			case ArgumentKind.Code:
@@ -486,18 +486,18 @@ internal sealed partial class ArgumentBinding : SourceNode
 			Operand mode = ((IndexedNode)this.node).GetMode();
 			// Fields and properties count as Byte or Word only when subscripted. Unsubscripted
 			// they fall through to None.
-			if (mode.IsLiteral() || (mode.IsField() && this.leadArguments != null))
+			if (mode.IsByte() || (mode.IsByteArray() && this.leadArguments != null))
 			{
 				return ConversionKind.Byte;
 			}
-			if (mode.IsVariable() || (mode.IsProperty() && this.leadArguments != null))
+			if (mode.IsWord() || (mode.IsWordArray() && this.leadArguments != null))
 			{
 				return ConversionKind.Word;
 			}
 		}
 		else if (this.node is PatternNode)
 		{
-			return ((PatternNode)this.node).GetPattern().IsUnset() ? ConversionKind.Byte : ConversionKind.Word;
+			return ((PatternNode)this.node).GetPattern().IsByte() ? ConversionKind.Byte : ConversionKind.Word;
 		}
 		else if (this.node is SourceUnit)
 		{
@@ -513,12 +513,12 @@ internal sealed partial class ArgumentBinding : SourceNode
 		}
 		else if (this.node is ArrayValue)
 		{
-			Operand owner = ((ArrayValue)this.node).GetOwner();
-			if (owner.IsLiteral() || (owner.IsField() && this.leadArguments != null))
+			Operand owner = ((ArrayValue)this.node).GetOperand();
+			if (owner.IsByte() || (owner.IsByteArray() && this.leadArguments != null))
 			{
 				return ConversionKind.Byte;
 			}
-			if (owner.IsVariable() || (owner.IsProperty() && this.leadArguments != null))
+			if (owner.IsWord() || (owner.IsWordArray() && this.leadArguments != null))
 			{
 				return ConversionKind.Word;
 			}
@@ -544,15 +544,15 @@ internal sealed partial class ArgumentBinding : SourceNode
 		{
 			ArgumentBinding index = pair.GetFirst().GetRoot();
 			// Only number-like conversions may index, so text, void or None raise InvalidIndex.
-			if (!index.NeedsCopy())
+			if (!index.IsNumeric())
 			{
 				ScriptException.ThrowAtSource(this.source, ScriptException.ErrorCode.InvalidIndex, new string[0]);
 			}
-			if (index.IsDimensioned())
+			if (index.IsConstant())
 			{
 				// Constant subscripts are range-checked here, valid from 0 to length - 1. Computed
 				// ones are left unchecked.
-				if (index.GetDimension().GetValue() < 0 || index.GetDimension().GetValue() > pair.GetSecond() - 1)
+				if (index.GetConstant().GetValue() < 0 || index.GetConstant().GetValue() > pair.GetSecond() - 1)
 				{
 					ScriptException.ThrowAtSource(this.source, ScriptException.ErrorCode.IndexOutOfRange, new string[] { this.source.GetValue() });
 				}
@@ -580,11 +580,11 @@ internal sealed partial class ArgumentBinding : SourceNode
 		if (this.node is IndexedNode)
 		{
 			IndexedNode indexed = (IndexedNode)this.node;
-			if (!indexed.GetMode().IsMemberAccess() && this.leadArguments != null)
+			if (!indexed.GetMode().IsArray() && this.leadArguments != null)
 			{
 				ScriptException.ThrowAtSource(this.source, ScriptException.ErrorCode.NotAnArray, new string[0]);
 			}
-			if (this.leadArguments != null && this.leadArguments.Length != indexed.GetIndices().Length)
+			if (this.leadArguments != null && this.leadArguments.Length != indexed.GetLengths().Length)
 			{
 				ScriptException.ThrowAtSource(this.source, ScriptException.ErrorCode.IndexCountMismatch, new string[0]);
 			}
@@ -592,7 +592,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 		else if (this.node is ArrayValue)
 		{
 			ArrayValue array = (ArrayValue)this.node;
-			if (!array.GetOwner().IsMemberAccess() && this.leadArguments != null)
+			if (!array.GetOperand().IsArray() && this.leadArguments != null)
 			{
 				ScriptException.ThrowAtSource(this.source, ScriptException.ErrorCode.NotAnArray, new string[0]);
 			}

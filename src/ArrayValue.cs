@@ -18,7 +18,7 @@ internal sealed class ArrayValue : Node
     {
         // A literal operand may carry an initializer only while it is unset; otherwise the error
         // is reported at the initializer's first token.
-        if (initializer != null && operand.IsLiteral() && !initializer.IsUnset())
+        if (initializer != null && operand.IsByte() && !initializer.IsByte())
         {
             ScriptException.ThrowAtSource(initializer.GetTokens().First(), ScriptException.ErrorCode.LiteralInitializer, new string[0]);
         }
@@ -30,7 +30,7 @@ internal sealed class ArrayValue : Node
         {
             // Each dimension must reduce to a constant through its formatter. When no dimensions,
             // items or text are given, lengths stays null.
-            this.lengths = Array.ConvertAll(dimensions, dimension => dimension.GetFormatter().GetValue());
+            this.lengths = Array.ConvertAll(dimensions, dimension => dimension.GetNumber().GetValue());
         }
         else if (items != null)
         {
@@ -45,7 +45,7 @@ internal sealed class ArrayValue : Node
         this.location = location;
     }
 
-    public Operand GetOwner()
+    public Operand GetOperand()
     {
         return this.operand;
     }
@@ -101,7 +101,7 @@ internal sealed class ArrayValue : Node
         if (this.initializer != null)
         {
             // Literal operands embed the initializer directly; all others refer to it indirectly.
-            value = this.initializer.FormatPart(this.operand.IsLiteral() ? ByteValue.DimensionFlag.Direct : ByteValue.DimensionFlag.Indirect);
+            value = this.initializer.FormatPart(this.operand.IsByte() ? ByteValue.DimensionFlag.Direct : ByteValue.DimensionFlag.Indirect);
         }
         else if (this.items != null)
         {
@@ -201,6 +201,6 @@ internal sealed class ArrayValue : Node
     private string FormatItem(Expression item)
     {
         // Items of a field are formatted directly, all others indirectly.
-        return item.FormatPart(this.operand.IsField() ? ByteValue.DimensionFlag.Direct : ByteValue.DimensionFlag.Indirect);
+        return item.FormatPart(this.operand.IsByteArray() ? ByteValue.DimensionFlag.Direct : ByteValue.DimensionFlag.Indirect);
     }
 }

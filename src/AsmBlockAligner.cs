@@ -12,16 +12,16 @@ internal static partial class AsmBlockAligner
         foreach (string text in input)
             lines.Add(new SourceLine(text));
 
-        // backupWidth stays -1 when no line starts with a backup token, so the indent of
-        // backupWidth + 1 becomes zero spaces.
-        int backupWidth = -1;
+        // labelWidth stays -1 when no line starts with a label, so the indent of
+        // labelWidth + 1 becomes zero spaces.
+        int labelWidth = -1;
         foreach (SourceLine line in lines)
         {
-            if (line.TokenCount() > 0 && line.TokenAt(0).IsBackup())
-                backupWidth = Math.Max(line.TokenAt(0).GetPath().Length, backupWidth);
+            if (line.TokenCount() > 0 && line.TokenAt(0).IsLabel())
+                labelWidth = Math.Max(line.TokenAt(0).GetText().Length, labelWidth);
         }
 
-        int hiddenColumn = 0;
+        int hexColumn = 0;
         List<string> result = new List<string>();
 
         foreach (SourceLine line in lines)
@@ -29,49 +29,49 @@ internal static partial class AsmBlockAligner
             string aligned = string.Empty;
             if (line.TokenCount() > 0)
             {
-                if (line.TokenAt(0).IsBackup())
-                    aligned = line.TokenAt(0).GetPath().PadRight(backupWidth);
+                if (line.TokenAt(0).IsLabel())
+                    aligned = line.TokenAt(0).GetText().PadRight(labelWidth);
                 else if (line.TokenAt(0).IsReserved())
                 {
                     // A reserved first token is padded to four characters so whatever follows
                     // starts on a shared column.
-                    aligned = new string(' ', backupWidth + 1) + line.TokenAt(0).GetPath().PadRight(4);
+                    aligned = new string(' ', labelWidth + 1) + line.TokenAt(0).GetText().PadRight(4);
                 }
                 else
                 {
-                    aligned = new string(' ', backupWidth + 1) + line.TokenAt(0).GetPath();
+                    aligned = new string(' ', labelWidth + 1) + line.TokenAt(0).GetText();
                 }
 
-                PathEntry prev = line.TokenAt(0);
+                AsmToken prev = line.TokenAt(0);
                 for (int i = 1; i < line.TokenCount(); i++)
                 {
-                    // A space goes before hidden, backup or reserved tokens and after backup or
+                    // A space goes before hex literals, labels or reserved tokens and after labels or
                     // reserved ones. Other neighbours are joined with no gap.
-                    if (line.TokenAt(i).IsHidden() || line.TokenAt(i).IsBackup() ||
+                    if (line.TokenAt(i).IsHexLiteral() || line.TokenAt(i).IsLabel() ||
                         line.TokenAt(i).IsReserved())
-                        aligned = aligned + ' ' + line.TokenAt(i).GetPath();
-                    else if (prev.IsBackup() || prev.IsReserved())
-                        aligned = aligned + ' ' + line.TokenAt(i).GetPath();
+                        aligned = aligned + ' ' + line.TokenAt(i).GetText();
+                    else if (prev.IsLabel() || prev.IsReserved())
+                        aligned = aligned + ' ' + line.TokenAt(i).GetText();
                     else
-                        aligned = aligned + line.TokenAt(i).GetPath();
+                        aligned = aligned + line.TokenAt(i).GetText();
                     prev = line.TokenAt(i);
                 }
             }
             result.Add(aligned.TrimEnd());
-            // The built line is re-tokenized to find where its last hidden token ended up.
-            // hiddenColumn keeps the largest GetSize among those tokens.
+            // The built line is re-tokenized to find where its last hex literal ended up.
+            // hexColumn keeps the largest GetColumn among those tokens.
             SourceLine rebuilt = new SourceLine(aligned);
-            if (rebuilt.TokenCount() > 1 && rebuilt.TokenAt(rebuilt.TokenCount() - 1).IsHidden())
-                hiddenColumn = Math.Max(hiddenColumn, rebuilt.TokenAt(rebuilt.TokenCount() - 1).GetSize());
+            if (rebuilt.TokenCount() > 1 && rebuilt.TokenAt(rebuilt.TokenCount() - 1).IsHexLiteral())
+                hexColumn = Math.Max(hexColumn, rebuilt.TokenAt(rebuilt.TokenCount() - 1).GetColumn());
         }
 
         for (int i = 0; i < result.Count; i++)
         {
             SourceLine parsed = new SourceLine(result[i]);
-            // Spaces inserted at the token's GetSize push every trailing hidden token out to
-            // hiddenColumn. The prefix is unchanged by TrimEnd, so the positions still hold.
-            if (parsed.TokenCount() > 1 && parsed.TokenAt(parsed.TokenCount() - 1).IsHidden())
-                result[i] = result[i].Insert(parsed.TokenAt(parsed.TokenCount() - 1).GetSize(), new string(' ', hiddenColumn - parsed.TokenAt(parsed.TokenCount() - 1).GetSize()));
+            // Spaces inserted at the token's GetColumn push every trailing hex literal out to
+            // hexColumn. The prefix is unchanged by TrimEnd, so the positions still hold.
+            if (parsed.TokenCount() > 1 && parsed.TokenAt(parsed.TokenCount() - 1).IsHexLiteral())
+                result[i] = result[i].Insert(parsed.TokenAt(parsed.TokenCount() - 1).GetColumn(), new string(' ', hexColumn - parsed.TokenAt(parsed.TokenCount() - 1).GetColumn()));
         }
 
         widthBox.MaxWidth = 0;

@@ -46,11 +46,11 @@ internal sealed class PatternNode : Node
     }
 }
 
-internal class OperandNode
+internal class PostfixNode
 {
     protected SourceToken token;
 
-    public OperandNode(SourceToken token)
+    public PostfixNode(SourceToken token)
     {
         this.token = token;
     }
@@ -97,7 +97,7 @@ internal sealed class Expression
         return tokens;
     }
 
-    public ByteValue GetFormatter()
+    public ByteValue GetNumber()
     {
         return value;
     }
@@ -107,17 +107,17 @@ internal sealed class Expression
         return text;
     }
 
-    public bool IsUnset()
+    public bool IsByte()
     {
         return state == ExpressionState.Byte;
     }
 
-    public bool IsResolved()
+    public bool IsNumber()
     {
         return state == ExpressionState.Byte || state == ExpressionState.Word;
     }
 
-    public bool IsLiteral()
+    public bool IsText()
     {
         return state == ExpressionState.Text;
     }
@@ -135,7 +135,7 @@ internal sealed class Expression
     private void Evaluate(Scope symbols)
     {
         var operands = new Stack<ItemNode>();
-        foreach (OperandNode node in ToPostfix(symbols))
+        foreach (PostfixNode node in ToPostfix(symbols))
         {
             if (node is ItemNode)
                 operands.Push((ItemNode)node);
@@ -147,9 +147,9 @@ internal sealed class Expression
             ScriptException.ThrowAtSource(tokens.First(), ScriptException.ErrorCode.InvalidExpression);
 
         ItemNode result = operands.Pop();
-        if (result.IsFormatted())
+        if (result.IsNumber())
         {
-            value = result.GetFormatter();
+            value = result.GetNumber();
             // Byte or word is decided by the range of the value alone.
             state = value.IsByteRange() ? ExpressionState.Byte : ExpressionState.Word;
             return;
@@ -164,16 +164,16 @@ internal sealed class Expression
         ScriptException.ThrowAtSource(tokens.First(), ScriptException.ErrorCode.InvalidExpression);
     }
 
-    private OperandNode[] ToPostfix(Scope symbols)
+    private PostfixNode[] ToPostfix(Scope symbols)
     {
-        var output = new List<OperandNode>();
-        var operators = new Stack<OperandNode>();
+        var output = new List<PostfixNode>();
+        var operators = new Stack<PostfixNode>();
         TokenReader reader = new TokenReader(tokens);
         while (!reader.AtEnd())
         {
             if (reader.Current().Is(Markers.TokenKind.OpenParen))
             {
-                operators.Push(new OperandNode(reader.Current()));
+                operators.Push(new PostfixNode(reader.Current()));
                 reader.Skip(1);
             }
             else if (reader.Current().Is(Markers.TokenKind.CloseParen))
@@ -195,12 +195,12 @@ internal sealed class Expression
                     // The code and argument count depend on the preceding token as well as the
                     // operator.
                     StackOperation operation = new StackOperation(reader.Current(),
-                        OpcodeTable.GetOpcodeCode(reader.Current().GetOpCode(), reader.Previous()),
+                        OpcodeTable.GetPrecedence(reader.Current().GetOpCode(), reader.Previous()),
                         OpcodeTable.GetArgumentCount(reader.Current().GetOpCode(), true, reader.Previous()),
                         owner);
                     // Stacked operators with an equal or higher position are output first, so
                     // equal positions bind left to right.
-                    while (operators.Any() && !operators.Peek().IsOpening() && ((StackOperation)operators.Peek()).GetPosition() >= operation.GetPosition())
+                    while (operators.Any() && !operators.Peek().IsOpening() && ((StackOperation)operators.Peek()).GetPrecedence() >= operation.GetPrecedence())
                         output.Add(operators.Pop());
                     operators.Push(operation);
                 }
@@ -226,7 +226,7 @@ internal sealed class Expression
         // Any open paren still stacked here had no closing paren.
         while (operators.Any())
         {
-            OperandNode node = operators.Pop();
+            PostfixNode node = operators.Pop();
             if (node.IsOpening())
                 ScriptException.ThrowAtSource(node.GetToken(), ScriptException.ErrorCode.UnbalancedParentheses);
             output.Add(node);
@@ -238,7 +238,7 @@ internal sealed class Expression
 /// <summary>
 /// One operand: a number, text, a resolved reference, or a name skipped after Defined.
 /// </summary>
-internal sealed class ItemNode : OperandNode
+internal sealed class ItemNode : PostfixNode
 {
     private enum ItemKind
     {
@@ -322,31 +322,31 @@ internal sealed class ItemNode : OperandNode
     /// A reference counts as a number only when it is a PatternNode whose expression resolved to a
     /// number.
     /// </summary>
-    public bool IsFormatted()
+    public bool IsNumber()
     {
         return kind == ItemKind.Number
-            || kind == ItemKind.Reference && reference is PatternNode && ((PatternNode)reference).GetPattern().IsResolved();
+            || kind == ItemKind.Reference && reference is PatternNode && ((PatternNode)reference).GetPattern().IsNumber();
     }
 
     public bool IsText()
     {
         return kind == ItemKind.Text
-            || kind == ItemKind.Reference && reference is PatternNode && ((PatternNode)reference).GetPattern().IsLiteral();
+            || kind == ItemKind.Reference && reference is PatternNode && ((PatternNode)reference).GetPattern().IsText();
     }
 
     /// <summary>
     /// Returns null for text, skipped items and references that are not resolved numeric patterns.
     /// </summary>
-    public ByteValue GetFormatter()
+    public ByteValue GetNumber()
     {
         switch (kind)
         {
             case ItemKind.Number:
                 return value;
             case ItemKind.Reference:
-                if (!(reference is PatternNode) || !((PatternNode)reference).GetPattern().IsResolved())
+                if (!(reference is PatternNode) || !((PatternNode)reference).GetPattern().IsNumber())
                     return null;
-                return ((PatternNode)reference).GetPattern().GetFormatter();
+                return ((PatternNode)reference).GetPattern().GetNumber();
             default:
                 return null;
         }
@@ -359,7 +359,7 @@ internal sealed class ItemNode : OperandNode
             case ItemKind.Text:
                 return text;
             case ItemKind.Reference:
-                if (!(reference is PatternNode) || !((PatternNode)reference).GetPattern().IsLiteral())
+                if (!(reference is PatternNode) || !((PatternNode)reference).GetPattern().IsText())
                     return null;
                 return ((PatternNode)reference).GetPattern().GetText();
             default:

@@ -98,13 +98,13 @@ sealed class ExpressionTree
          else if (reader.Current().Is(SourceToken.TokenFlag.Operator))
          {
             OpcodeExecutor executor = new OpcodeExecutor(reader.Current(),
-               OpcodeTable.GetOpcodeCode(reader.Current().GetOpCode(), reader.Previous()),
+               OpcodeTable.GetPrecedence(reader.Current().GetOpCode(), reader.Previous()),
                OpcodeTable.GetArgumentCount(reader.Current().GetOpCode(), false, reader.Previous()),
-               OpcodeTable.IsValidTarget(reader.Previous()),
+               OpcodeTable.EndsOperand(reader.Previous()),
                unit);
-            // Operators with an equal or higher GetPosition leave first, so equal ranks group left
+            // Operators with an equal or higher GetPrecedence leave first, so equal ranks group left
             // to right: a - b - c becomes a b - c -.
-            while (operators.Any() && !operators.Peek().IsOpenMarker() && ((OpcodeExecutor)operators.Peek()).GetPosition() >= executor.GetPosition())
+            while (operators.Any() && !operators.Peek().IsOpenMarker() && ((OpcodeExecutor)operators.Peek()).GetPrecedence() >= executor.GetPrecedence())
             {
                output.Add(operators.Pop());
             }

@@ -6,35 +6,35 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 
-internal sealed class PathEntry
+internal sealed class AsmToken
 {
     private string text;
     private int column;
 
-    public PathEntry(string text, int column)
+    public AsmToken(string text, int column)
     {
         this.text = text;
         this.column = column;
     }
 
-    public string GetPath()
+    public string GetText()
     {
         return this.text;
     }
 
-    public int GetSize()
+    public int GetColumn()
     {
         return this.column;
     }
 
-    public bool IsHidden()
+    public bool IsHexLiteral()
     {
         return this.text.StartsWith("#");
     }
 
-    public bool IsBackup()
+    public bool IsLabel()
     {
-        // A name that ends in ':' is a backup only when it is not also hidden.
+        // A name that ends in ':' is a label only when it is not also a hex literal.
         return !this.text.StartsWith("#") && this.text.EndsWith(":");
     }
 
@@ -129,35 +129,35 @@ internal static partial class KeywordTable
     }
 }
 
-internal sealed partial class Diagnostic
+internal sealed partial class LoopFrame
 {
-    private Diagnostic.FrameKind kind;
-    private string text;
-    private string location;
+    private LoopFrame.FrameKind kind;
+    private string startLabel;
+    private string endLabel;
 
-    public Diagnostic(Diagnostic.FrameKind kind,
-	  string text,
-	  string location)
+    public LoopFrame(LoopFrame.FrameKind kind,
+	  string startLabel,
+	  string endLabel)
     {
         this.kind = kind;
-        this.text = text;
-        this.location = location;
+        this.startLabel = startLabel;
+        this.endLabel = endLabel;
     }
 
-    public string GetText()
+    public string GetStartLabel()
     {
-        return this.text;
+        return this.startLabel;
     }
 
-    public string GetLocation()
+    public string GetEndLabel()
     {
-        return this.location;
+        return this.endLabel;
     }
 
     public bool IsDefaultKind()
     {
         // True when kind holds the enum's zero value.
-        return this.kind == default(Diagnostic.FrameKind);
+        return this.kind == default(LoopFrame.FrameKind);
     }
 
     /// <summary>
@@ -436,14 +436,14 @@ internal static partial class OpcodeTable
     /// 12 multiplicative, 11 additive, 10 shift, 9 relational, 8 equality, 7 &amp;, 6 ^, 5 |, 4
     /// &amp;&amp;, 3 ||, 2 ?:, 1 assignment, 0 for anything that is not an operator.
     /// </summary>
-    public static int GetOpcodeCode(OpcodeTable.OpCode opCode, SourceToken previous)
+    public static int GetPrecedence(OpcodeTable.OpCode opCode, SourceToken previous)
     {
         switch (opCode)
         {
             case OpcodeTable.OpCode.And:
-                // With no operand before it (see IsValidTarget), & is read as a prefix operator at
+                // With no operand before it (see EndsOperand), & is read as a prefix operator at
                 // level 13 instead of bitwise and at 7.
-                if (!OpcodeTable.IsValidTarget(previous))
+                if (!OpcodeTable.EndsOperand(previous))
                 {
                     return 13;
                 }
@@ -463,7 +463,7 @@ internal static partial class OpcodeTable
             case OpcodeTable.OpCode.OrAssign:
                 return 1;
             case OpcodeTable.OpCode.Multiply:
-                if (!OpcodeTable.IsValidTarget(previous))
+                if (!OpcodeTable.EndsOperand(previous))
                 {
                     return 13;
                 }
@@ -493,7 +493,7 @@ internal static partial class OpcodeTable
                 return 10;
             case OpcodeTable.OpCode.Plus:
             case OpcodeTable.OpCode.Minus:
-                if (!OpcodeTable.IsValidTarget(previous))
+                if (!OpcodeTable.EndsOperand(previous))
                 {
                     return 13;
                 }
@@ -501,7 +501,7 @@ internal static partial class OpcodeTable
             case OpcodeTable.OpCode.Increment:
             case OpcodeTable.OpCode.Decrement:
                 // ++/-- after an operand are postfix at level 14; otherwise prefix at 13.
-                if (!OpcodeTable.IsValidTarget(previous))
+                if (!OpcodeTable.EndsOperand(previous))
                 {
                     return 13;
                 }
@@ -531,7 +531,7 @@ internal static partial class OpcodeTable
                 // rely only on the previous token.
                 if (!binary)
                 {
-                    if (!OpcodeTable.IsValidTarget(previous))
+                    if (!OpcodeTable.EndsOperand(previous))
                     {
                         return 1;
                     }
@@ -540,7 +540,7 @@ internal static partial class OpcodeTable
                 return 2;
             case OpcodeTable.OpCode.Plus:
             case OpcodeTable.OpCode.Minus:
-                if (!OpcodeTable.IsValidTarget(previous))
+                if (!OpcodeTable.EndsOperand(previous))
                 {
                     return 1;
                 }
@@ -593,7 +593,7 @@ internal static partial class OpcodeTable
     /// *, ++ or -- binary or postfix. A null token means the operator starts the expression, so it
     /// is prefix.
     /// </summary>
-    public static bool IsValidTarget(SourceToken token)
+    public static bool EndsOperand(SourceToken token)
     {
         if (token != null)
         {

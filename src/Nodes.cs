@@ -18,7 +18,7 @@ sealed class IndexedNode : Node
 
     public Operand GetMode() => operand;
 
-    public int[] GetIndices() => indices;
+    public int[] GetLengths() => indices;
 
     public int GetPosition() => position;
 
@@ -29,8 +29,8 @@ sealed class IndexedNode : Node
     public bool IsEquivalentTo(IndexedNode other)
     {
         if (!operand.IsDirectValue() || !other.operand.IsDirectValue()) {
-            if (!operand.IsIndexed() || !operand.IsSameAs(other.operand)) {
-                return operand.IsMemberAccess() && operand.IsSameAs(other.operand) && indices.SequenceEqual(other.indices);
+            if (!operand.IsReference() || !operand.IsSameAs(other.operand)) {
+                return operand.IsArray() && operand.IsSameAs(other.operand) && indices.SequenceEqual(other.indices);
             }
         }
 
@@ -42,10 +42,10 @@ sealed class IndexedNode : Node
         ArgumentBinding binding = tree.GetRoot();
 
         switch (operand.GetKind()) {
-            case Operand.OperandKind.Byte: return binding.NeedsCopy();
-            case Operand.OperandKind.Word: return binding.NeedsCopy() || binding.IsTextConversion();
+            case Operand.OperandKind.Byte: return binding.IsNumeric();
+            case Operand.OperandKind.Word: return binding.IsNumeric() || binding.IsTextConversion();
             case Operand.OperandKind.Reference: return binding.IsNullable() && ReferenceEquals(binding.GetAccessInfo().GetReference(), operand.GetReference());
-            case Operand.OperandKind.ByteArray: case Operand.OperandKind.WordArray: case Operand.OperandKind.ReferenceArray: return binding.IsFixedLength() && ReferenceEquals(binding.GetAccessInfo().GetReference(), operand.GetReference()) && binding.GetIndices().SequenceEqual(indices);
+            case Operand.OperandKind.ByteArray: case Operand.OperandKind.WordArray: case Operand.OperandKind.ReferenceArray: return binding.IsFixedLength() && ReferenceEquals(binding.GetAccessInfo().GetReference(), operand.GetReference()) && binding.GetLengths().SequenceEqual(indices);
             default: return false;
         }
     }
@@ -99,7 +99,7 @@ sealed class IndexedNode : Node
         return !HasEffect() && name != "0" ? new Node[] { this } : new Node[0];
     }
 
-    static int GetIndexValue(Expression expression) => expression.GetFormatter().GetValue();
+    static int GetIndexValue(Expression expression) => expression.GetNumber().GetValue();
     static string FormatByte(int value) => $"{value:X2}";
 }
 

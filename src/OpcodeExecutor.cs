@@ -49,7 +49,7 @@ internal sealed class OpcodeExecutor : SourceNode
             OpcodeTable.OpCode.DivideAssign,
             OpcodeTable.OpCode.OrAssign };
 
-    public int GetPosition()
+    public int GetPrecedence()
     {
         return precedence;
     }
@@ -82,7 +82,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 // and the result is always Word.
                 if (num_args == 1)
                 {
-                    CheckArgTypes(new bool[] { first_operand.IsAlwaysValid() || first_operand.IsNullable() || first_operand.IsFixedLength() || first_operand.IsSymbolArgument() });
+                    CheckArgTypes(new bool[] { first_operand.IsAssignable() || first_operand.IsNullable() || first_operand.IsFixedLength() || first_operand.IsSymbolArgument() });
                     if (first_operand.IsSymbolArgument() && first_operand.AsSymbol().IsEnabled())
                         ScriptException.ThrowAtSource(first_operand.GetSource(), ScriptException.ErrorCode.InvalidAddressOf, new string[0]);
                     stack.Push(new ArgumentBinding(
@@ -91,9 +91,9 @@ internal sealed class OpcodeExecutor : SourceNode
                 }
                 else
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                    if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
-                        stack.Push(new ArgumentBinding(first_operand.GetDimension().GetValue() & second_operand.GetDimension().GetValue()));
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                    if (first_operand.IsConstant() && second_operand.IsConstant())
+                        stack.Push(new ArgumentBinding(first_operand.GetConstant().GetValue() & second_operand.GetConstant().GetValue()));
                     else
                         stack.Push(new ArgumentBinding(
                             String.Format(ResourceStrings.GetString(-1851421534),
@@ -103,12 +103,12 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.LogicalAnd:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
                 // Logical results fold to 0 or 1 whatever the operand magnitudes, so 5 && 3 gives
                 // 1. Unfolded text is always typed Byte.
-                if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                if (first_operand.IsConstant() && second_operand.IsConstant())
                 {
-                    if (first_operand.GetDimension().GetValue() == 0 || second_operand.GetDimension().GetValue() == 0)
+                    if (first_operand.GetConstant().GetValue() == 0 || second_operand.GetConstant().GetValue() == 0)
                         stack.Push(new ArgumentBinding(0));
                     else
                         stack.Push(new ArgumentBinding(1));
@@ -121,9 +121,9 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.AndAssign:
-                // Compound assignments require the target to pass IsAlwaysValid. The result takes
+                // Compound assignments require the target to pass IsAssignable. The result takes
                 // the target's own conversion kind, never the wider of the two.
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421371),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -135,19 +135,19 @@ internal sealed class OpcodeExecutor : SourceNode
                 // yields WordPointer.
                 if (num_args == 1)
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy() });
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric() });
                     stack.Push(new ArgumentBinding(
                         String.Format(ResourceStrings.GetString(-1851421334), first_operand.ToCodeText()),
                         ArgumentBinding.ConversionKind.ByteExpression));
                 }
                 else
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
                     // A folded product is passed to ByteValue.ValidateRange together with this
                     // operator's source. The &, ^ and | folds skip that call.
-                    if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                    if (first_operand.IsConstant() && second_operand.IsConstant())
                         stack.Push(new ArgumentBinding(
-                            ByteValue.ValidateRange(first_operand.GetDimension().GetValue() * second_operand.GetDimension().GetValue(), source)));
+                            ByteValue.ValidateRange(first_operand.GetConstant().GetValue() * second_operand.GetConstant().GetValue(), source)));
                     else
                         stack.Push(new ArgumentBinding(
                             String.Format(ResourceStrings.GetString(-1851421339),
@@ -157,14 +157,14 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.WordIndirection:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421429), first_operand.ToCodeText()),
                     ArgumentBinding.ConversionKind.WordExpression));
                 break;
 
             case OpcodeTable.OpCode.MultiplyAssign:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421435),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -179,9 +179,9 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Xor:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
-                    stack.Push(new ArgumentBinding(first_operand.GetDimension().GetValue() ^ second_operand.GetDimension().GetValue()));
+                CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                if (first_operand.IsConstant() && second_operand.IsConstant())
+                    stack.Push(new ArgumentBinding(first_operand.GetConstant().GetValue() ^ second_operand.GetConstant().GetValue()));
                 else
                     stack.Push(new ArgumentBinding(
                         String.Format(ResourceStrings.GetString(-1851421398),
@@ -190,7 +190,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.XorAssign:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421224),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -198,11 +198,11 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Conditional:
-                // The condition must pass NeedsCopy. The two branches must both pass NeedsCopy or
+                // The condition must pass IsNumeric. The two branches must both pass IsNumeric or
                 // both pass IsTextConversion, and a mix is rejected. The result takes the second
                 // operand's conversion, so the third operand's kind is never considered.
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy(),
-                    second_operand.NeedsCopy() && third_operand.NeedsCopy() || second_operand.IsTextConversion() && third_operand.IsTextConversion() });
+                CheckArgTypes(new bool[] { first_operand.IsNumeric(),
+                    second_operand.IsNumeric() && third_operand.IsNumeric() || second_operand.IsTextConversion() && third_operand.IsTextConversion() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421235),
                         first_operand.ToCodeText(), second_operand.ToCodeText(), third_operand.ToCodeText()),
@@ -212,10 +212,10 @@ internal sealed class OpcodeExecutor : SourceNode
             case OpcodeTable.OpCode.MemberAccess:
                 // Before resolution, the left side must be a local reference or nullable, and the
                 // right side must report IsSkipped.
-                CheckArgTypes(new bool[] { first_operand.IsLocalRef() || first_operand.IsNullable(), second_operand.IsSkipped() });
+                CheckArgTypes(new bool[] { first_operand.IsGroup() || first_operand.IsNullable(), second_operand.IsSkipped() });
                 // The third argument is true when the symbol is a different object from this
                 // unit's binder. The comparison is by reference, not Equals.
-                node = first_operand.GetLocalSymbol().CreateNode(second_operand.GetSource(), first_operand.IsLocalRef(),
+                node = first_operand.GetLocalSymbol().CreateNode(second_operand.GetSource(), first_operand.IsGroup(),
                     !ReferenceEquals(first_operand.GetLocalSymbol(), unit.GetBinder()), second_operand.GetExtraArguments());
                 // Resolution must land on a PatternNode, ArrayValue or SourceUnit. A null result
                 // also fails here because `is` is false for null, so AddChild below never receives
@@ -229,7 +229,7 @@ internal sealed class OpcodeExecutor : SourceNode
             case OpcodeTable.OpCode.Assign:
                 // Plain assignment also accepts a text right-hand side, which no compound form
                 // allows.
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() || second_operand.IsTextConversion() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() || second_operand.IsTextConversion() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421195),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -237,15 +237,15 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Equal:
-                // NeedsCopy on the left operand selects the numeric form. Otherwise both sides
+                // IsNumeric on the left operand selects the numeric form. Otherwise both sides
                 // must be text and are compared now with String.CompareTo, which is
                 // culture-sensitive, so a text comparison always folds to a constant 0 or 1.
-                if (first_operand.NeedsCopy())
+                if (first_operand.IsNumeric())
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                    if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                    if (first_operand.IsConstant() && second_operand.IsConstant())
                     {
-                        if (first_operand.GetDimension().GetValue() == second_operand.GetDimension().GetValue())
+                        if (first_operand.GetConstant().GetValue() == second_operand.GetConstant().GetValue())
                             stack.Push(new ArgumentBinding(1));
                         else
                             stack.Push(new ArgumentBinding(0));
@@ -267,12 +267,12 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Not:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsNumeric() });
                 // Folded ! maps 0 to 1 and every nonzero value to 0. Unfolded, it keeps the
                 // operand's conversion instead of the Byte used by the comparisons.
-                if (first_operand.IsDimensioned())
+                if (first_operand.IsConstant())
                 {
-                    if (first_operand.GetDimension().GetValue() != 0)
+                    if (first_operand.GetConstant().GetValue() != 0)
                         stack.Push(new ArgumentBinding(0));
                     else
                         stack.Push(new ArgumentBinding(1));
@@ -284,12 +284,12 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.NotEqual:
-                if (first_operand.NeedsCopy())
+                if (first_operand.IsNumeric())
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                    if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                    if (first_operand.IsConstant() && second_operand.IsConstant())
                     {
-                        if (first_operand.GetDimension().GetValue() == second_operand.GetDimension().GetValue())
+                        if (first_operand.GetConstant().GetValue() == second_operand.GetConstant().GetValue())
                             stack.Push(new ArgumentBinding(0));
                         else
                             stack.Push(new ArgumentBinding(1));
@@ -311,12 +311,12 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Greater:
-                if (first_operand.NeedsCopy())
+                if (first_operand.IsNumeric())
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                    if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                    if (first_operand.IsConstant() && second_operand.IsConstant())
                     {
-                        if (first_operand.GetDimension().GetValue() > second_operand.GetDimension().GetValue())
+                        if (first_operand.GetConstant().GetValue() > second_operand.GetConstant().GetValue())
                             stack.Push(new ArgumentBinding(1));
                         else
                             stack.Push(new ArgumentBinding(0));
@@ -338,14 +338,14 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.GreaterOrEqual:
-                if (first_operand.NeedsCopy())
+                if (first_operand.IsNumeric())
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                    if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                    if (first_operand.IsConstant() && second_operand.IsConstant())
                     {
                         // >= is folded as "not less than", so equal values give 1. The text branch
                         // likewise turns a CompareTo result of 0 into 1.
-                        if (first_operand.GetDimension().GetValue() < second_operand.GetDimension().GetValue())
+                        if (first_operand.GetConstant().GetValue() < second_operand.GetConstant().GetValue())
                             stack.Push(new ArgumentBinding(0));
                         else
                             stack.Push(new ArgumentBinding(1));
@@ -367,14 +367,14 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.ShiftRight:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
                 // Folded shifts follow C# rules. The shift count is masked to the width of the
                 // left value, so for an int 1 << 33 gives 2, and >> keeps the sign of a negative
                 // value. Unfolded shifts keep the left operand's conversion rather than the wider
                 // kind.
-                if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                if (first_operand.IsConstant() && second_operand.IsConstant())
                     stack.Push(new ArgumentBinding(
-                        ByteValue.ValidateRange(first_operand.GetDimension().GetValue() >> second_operand.GetDimension().GetValue(), source)));
+                        ByteValue.ValidateRange(first_operand.GetConstant().GetValue() >> second_operand.GetConstant().GetValue(), source)));
                 else
                     stack.Push(new ArgumentBinding(
                         String.Format(ResourceStrings.GetString(-1851422141),
@@ -383,7 +383,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.ShiftRightAssign:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851422096),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -391,12 +391,12 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Less:
-                if (first_operand.NeedsCopy())
+                if (first_operand.IsNumeric())
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                    if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                    if (first_operand.IsConstant() && second_operand.IsConstant())
                     {
-                        if (first_operand.GetDimension().GetValue() < second_operand.GetDimension().GetValue())
+                        if (first_operand.GetConstant().GetValue() < second_operand.GetConstant().GetValue())
                             stack.Push(new ArgumentBinding(1));
                         else
                             stack.Push(new ArgumentBinding(0));
@@ -418,14 +418,14 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.LessOrEqual:
-                if (first_operand.NeedsCopy())
+                if (first_operand.IsNumeric())
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                    if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                    if (first_operand.IsConstant() && second_operand.IsConstant())
                     {
                         // <= is folded as "not greater than", so equal values give 1. In the text
                         // branch, a CompareTo result of 0 also gives 1.
-                        if (first_operand.GetDimension().GetValue() > second_operand.GetDimension().GetValue())
+                        if (first_operand.GetConstant().GetValue() > second_operand.GetConstant().GetValue())
                             stack.Push(new ArgumentBinding(0));
                         else
                             stack.Push(new ArgumentBinding(1));
@@ -447,10 +447,10 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.ShiftLeft:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                if (first_operand.IsConstant() && second_operand.IsConstant())
                     stack.Push(new ArgumentBinding(
-                        ByteValue.ValidateRange(first_operand.GetDimension().GetValue() << second_operand.GetDimension().GetValue(), source)));
+                        ByteValue.ValidateRange(first_operand.GetConstant().GetValue() << second_operand.GetConstant().GetValue(), source)));
                 else
                     stack.Push(new ArgumentBinding(
                         String.Format(ResourceStrings.GetString(-1851422145),
@@ -459,7 +459,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.ShiftLeftAssign:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851422164),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -469,11 +469,11 @@ internal sealed class OpcodeExecutor : SourceNode
             case OpcodeTable.OpCode.Minus:
                 if (num_args == 1)
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy() });
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric() });
                     // Unary minus on a constant is folded and passed through
                     // ByteValue.ValidateRange, like the binary arithmetic folds.
-                    if (first_operand.IsDimensioned())
-                        stack.Push(new ArgumentBinding(ByteValue.ValidateRange(-first_operand.GetDimension().GetValue(), source)));
+                    if (first_operand.IsConstant())
+                        stack.Push(new ArgumentBinding(ByteValue.ValidateRange(-first_operand.GetConstant().GetValue(), source)));
                     else
                         stack.Push(new ArgumentBinding(
                             String.Format(ResourceStrings.GetString(-1851422000), first_operand.ToCodeText()),
@@ -481,10 +481,10 @@ internal sealed class OpcodeExecutor : SourceNode
                 }
                 else
                 {
-                    CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                    if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                    CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                    if (first_operand.IsConstant() && second_operand.IsConstant())
                         stack.Push(new ArgumentBinding(
-                            ByteValue.ValidateRange(first_operand.GetDimension().GetValue() - second_operand.GetDimension().GetValue(), source)));
+                            ByteValue.ValidateRange(first_operand.GetConstant().GetValue() - second_operand.GetConstant().GetValue(), source)));
                     else
                         stack.Push(new ArgumentBinding(
                             String.Format(ResourceStrings.GetString(-1851422013),
@@ -494,7 +494,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.MinusAssign:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421967),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -502,7 +502,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Decrement:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable() });
                 stack.Push(new ArgumentBinding(
                     String.Format(is_postfix ? ResourceStrings.GetString(-1851422064) : ResourceStrings.GetString(-1851421978),
                         first_operand.ToCodeText()),
@@ -510,22 +510,22 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Modulo:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
                 // The zero check must precede the % because C# would otherwise raise
                 // DivideByZeroException instead of a located DivisionByZero error.
-                if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                if (first_operand.IsConstant() && second_operand.IsConstant())
                 {
-                    if (second_operand.GetDimension().GetValue() == 0)
+                    if (second_operand.GetConstant().GetValue() == 0)
                         ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.DivisionByZero, new string[0]);
                     // C# remainder takes the sign of the dividend, so -7 % 2 folds to -1. This
                     // fold is not passed through ByteValue.ValidateRange.
-                    stack.Push(new ArgumentBinding(first_operand.GetDimension().GetValue() % second_operand.GetDimension().GetValue()));
+                    stack.Push(new ArgumentBinding(first_operand.GetConstant().GetValue() % second_operand.GetConstant().GetValue()));
                 }
                 else
                 {
                     // A constant zero divisor is rejected even when the dividend is only known at
                     // run time.
-                    if (second_operand.IsDimensioned() && second_operand.GetDimension().GetValue() == 0)
+                    if (second_operand.IsConstant() && second_operand.GetConstant().GetValue() == 0)
                         ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.DivisionByZero, new string[0]);
                     // Unfolded % takes the lower ConversionKind via GetMinType. Unfolded / keeps
                     // the dividend's kind instead.
@@ -537,7 +537,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.ModuloAssign:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851422032),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -545,26 +545,26 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Plus:
-                // With a left operand that does not pass NeedsCopy, + concatenates two string
+                // With a left operand that does not pass IsNumeric, + concatenates two string
                 // literals at compile time into a new literal; unary + on it is an invalid operand.
-                if (first_operand.NeedsCopy())
+                if (first_operand.IsNumeric())
                 {
                     if (num_args == 1)
                     {
-                        CheckArgTypes(new bool[] { first_operand.NeedsCopy() });
+                        CheckArgTypes(new bool[] { first_operand.IsNumeric() });
                         // Unary + on a constant rebuilds the constant from its value. Any other
                         // operand is pushed back as the same binding object, unchanged.
-                        if (first_operand.IsDimensioned())
-                            stack.Push(new ArgumentBinding(first_operand.GetDimension().GetValue()));
+                        if (first_operand.IsConstant())
+                            stack.Push(new ArgumentBinding(first_operand.GetConstant().GetValue()));
                         else
                             stack.Push(first_operand);
                     }
                     else
                     {
-                        CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                        if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                        CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                        if (first_operand.IsConstant() && second_operand.IsConstant())
                             stack.Push(new ArgumentBinding(
-                                ByteValue.ValidateRange(first_operand.GetDimension().GetValue() + second_operand.GetDimension().GetValue(), source)));
+                                ByteValue.ValidateRange(first_operand.GetConstant().GetValue() + second_operand.GetConstant().GetValue(), source)));
                         else
                             stack.Push(new ArgumentBinding(
                                 String.Format(ResourceStrings.GetString(-1851422043),
@@ -580,7 +580,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.PlusAssign:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421877),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -588,7 +588,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Increment:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable() });
                 stack.Push(new ArgumentBinding(
                     String.Format(is_postfix ? ResourceStrings.GetString(-1851421846) : ResourceStrings.GetString(-1851421832),
                         first_operand.ToCodeText()),
@@ -596,18 +596,18 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Divide:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                if (first_operand.IsConstant() && second_operand.IsConstant())
                 {
-                    if (second_operand.GetDimension().GetValue() == 0)
+                    if (second_operand.GetConstant().GetValue() == 0)
                         ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.DivisionByZero, new string[0]);
                     // Integer division truncates toward zero, so -7 / 2 folds to -3. The check
                     // above runs before this line for the same reason as in Modulo.
-                    stack.Push(new ArgumentBinding(first_operand.GetDimension().GetValue() / second_operand.GetDimension().GetValue()));
+                    stack.Push(new ArgumentBinding(first_operand.GetConstant().GetValue() / second_operand.GetConstant().GetValue()));
                 }
                 else
                 {
-                    if (second_operand.IsDimensioned() && second_operand.GetDimension().GetValue() == 0)
+                    if (second_operand.IsConstant() && second_operand.GetConstant().GetValue() == 0)
                         ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.DivisionByZero, new string[0]);
                     stack.Push(new ArgumentBinding(
                         String.Format(ResourceStrings.GetString(-1851421852),
@@ -617,7 +617,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.DivideAssign:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421942),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -625,11 +625,11 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Complement:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsNumeric() });
                 // The folded complement goes through ByteValue.ValidateRange, for example ~0 gives
                 // -1. Unfolded, the result is always Word, whatever the operand's kind.
-                if (first_operand.IsDimensioned())
-                    stack.Push(new ArgumentBinding(ByteValue.ValidateRange(~first_operand.GetDimension().GetValue(), source)));
+                if (first_operand.IsConstant())
+                    stack.Push(new ArgumentBinding(ByteValue.ValidateRange(~first_operand.GetConstant().GetValue(), source)));
                 else
                     stack.Push(new ArgumentBinding(
                         String.Format(ResourceStrings.GetString(-1851421889), first_operand.ToCodeText()),
@@ -637,9 +637,9 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Or:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
-                if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
-                    stack.Push(new ArgumentBinding(first_operand.GetDimension().GetValue() | second_operand.GetDimension().GetValue()));
+                CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
+                if (first_operand.IsConstant() && second_operand.IsConstant())
+                    stack.Push(new ArgumentBinding(first_operand.GetConstant().GetValue() | second_operand.GetConstant().GetValue()));
                 else
                     stack.Push(new ArgumentBinding(
                         String.Format(ResourceStrings.GetString(-1851421910),
@@ -648,7 +648,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.OrAssign:
-                CheckArgTypes(new bool[] { first_operand.IsAlwaysValid(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsAssignable(), second_operand.IsNumeric() });
                 stack.Push(new ArgumentBinding(
                     String.Format(ResourceStrings.GetString(-1851421736),
                         first_operand.ToCodeText(), second_operand.ToCodeText()),
@@ -656,11 +656,11 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.LogicalOr:
-                CheckArgTypes(new bool[] { first_operand.NeedsCopy(), second_operand.NeedsCopy() });
+                CheckArgTypes(new bool[] { first_operand.IsNumeric(), second_operand.IsNumeric() });
                 // || folds to 0 only when both constants are 0, so 0 || 7 gives 1.
-                if (first_operand.IsDimensioned() && second_operand.IsDimensioned())
+                if (first_operand.IsConstant() && second_operand.IsConstant())
                 {
-                    if (first_operand.GetDimension().GetValue() == 0 && second_operand.GetDimension().GetValue() == 0)
+                    if (first_operand.GetConstant().GetValue() == 0 && second_operand.GetConstant().GetValue() == 0)
                         stack.Push(new ArgumentBinding(0));
                     else
                         stack.Push(new ArgumentBinding(1));

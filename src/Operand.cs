@@ -19,22 +19,22 @@ sealed partial class Operand
       return reference;
    }
 
-   public bool IsLiteral()
+   public bool IsByte()
    {
       return kind == OperandKind.Byte;
    }
 
-   public bool IsVariable()
+   public bool IsWord()
    {
       return kind == OperandKind.Word;
    }
 
-   public bool IsField()
+   public bool IsByteArray()
    {
       return kind == OperandKind.ByteArray;
    }
 
-   public bool IsProperty()
+   public bool IsWordArray()
    {
       return kind == OperandKind.WordArray;
    }
@@ -44,17 +44,17 @@ sealed partial class Operand
       return kind == OperandKind.Byte || kind == OperandKind.Word;
    }
 
-   public bool IsIndexed()
+   public bool IsReference()
    {
       return kind == OperandKind.Reference;
    }
 
-   public bool IsCollectionAccess()
+   public bool IsAnyReference()
    {
       return kind == OperandKind.Reference || kind == OperandKind.ReferenceArray;
    }
 
-   public bool IsMemberAccess()
+   public bool IsArray()
    {
       return kind == OperandKind.ByteArray || kind == OperandKind.WordArray || kind == OperandKind.ReferenceArray;
    }

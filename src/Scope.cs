@@ -19,7 +19,7 @@ sealed partial class Scope
       return symbols.ToArray();
    }
 
-   public IndexedNode[] GetAdapters()
+   public IndexedNode[] GetParameters()
    {
       return this.symbols.Where(delegate(Node s) { return s is IndexedNode; }).Cast<IndexedNode>().ToArray();
    }

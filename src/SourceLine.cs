@@ -4,7 +4,7 @@ using System.Linq;
 
 internal sealed class SourceLine
 {
-    List<PathEntry> tokens = new List<PathEntry>();
+    List<AsmToken> tokens = new List<AsmToken>();
 
     /// <summary>
     /// Tabs become single spaces first, so every recorded token column counts a tab as one
@@ -104,11 +104,11 @@ internal sealed class SourceLine
             }
             else value = text[col_position++].ToString();
             
-            tokens.Add(new PathEntry(value, start));
+            tokens.Add(new AsmToken(value, start));
         }
     }
 
-    public PathEntry TokenAt(int pos) 
+    public AsmToken TokenAt(int pos) 
     {
         // An index past the end returns null instead of throwing. A negative index still throws
         // from List.

@@ -6,7 +6,7 @@ using ErrorCode = ScriptException.ErrorCode;
 using OperandKind = Operand.OperandKind;
 using TokenKind = Markers.TokenKind;
 using TokenFlag = SourceToken.TokenFlag;
-using FrameKind = Diagnostic.FrameKind;
+using FrameKind = LoopFrame.FrameKind;
 using DimensionFlag = ByteValue.DimensionFlag;
 
 internal sealed partial class SourceUnit : Node
@@ -35,7 +35,7 @@ internal sealed partial class SourceUnit : Node
     /// <summary>
     /// Innermost loop on top; continue, break and return consult it, and it is empty outside loops.
     /// </summary>
-    private Stack<Diagnostic> loopFrames = new Stack<Diagnostic>();
+    private Stack<LoopFrame> loopFrames = new Stack<LoopFrame>();
 
     /// <summary>
     /// Expected call order is BindStatements, then CollectDependencies, after the units it
@@ -113,7 +113,7 @@ internal sealed partial class SourceUnit : Node
             }
         }
 
-        parameters = table.GetAdapters();
+        parameters = table.GetParameters();
         // Looking up the name with the bound parameters must find this unit itself. Any other
         // result means a unit with the same signature already exists. The empty template is exempt
         // from this check.
@@ -299,7 +299,7 @@ internal sealed partial class SourceUnit : Node
                 }
 
                 if (reader.Current().Is(new[] { TokenKind.OpenBrace }))
-                    writer.AppendLines(WriteBlock(reader.ReadUntilKind(TokenKind.CloseBrace, false, true), table, table.GetAdapters()));
+                    writer.AppendLines(WriteBlock(reader.ReadUntilKind(TokenKind.CloseBrace, false, true), table, table.GetParameters()));
                 else if (reader.Current().Is(new[] { Keyword.Const }))
                     reader.RegisterTargets(table, isStatic, false, false, this);
                 else if (reader.Current().Is(new[] { Keyword.Byte }))
@@ -415,17 +415,17 @@ internal sealed partial class SourceUnit : Node
 
                 Expression value = new Expression(cases.ReadUntilKind(TokenKind.Colon, false, false), table, this);
                 // Case values must be constants resolved at compile time.
-                if (!value.IsResolved())
+                if (!value.IsNumber())
                     ScriptException.ThrowAtSource(value.GetTokens().First(), ErrorCode.ConstantExpected, new string[0]);
                 // Duplicates are found by ByteValue key equality, the same key the jump table is
                 // built from.
-                if (caseLabels.ContainsKey(value.GetFormatter()))
+                if (caseLabels.ContainsKey(value.GetNumber()))
                     ScriptException.ThrowAtSource(value.GetTokens().First(), ErrorCode.DuplicateCase, new string[0]);
 
                 string caseLabel = UniqueNameGenerator.CreateUniqueName(ResourceStrings.GetString(-1851422599));
-                caseLabels.Add(value.GetFormatter(), caseLabel);
+                caseLabels.Add(value.GetNumber(), caseLabel);
                 caseWriter.AppendLines(new[] {
-                    IndentedWriter.FormatLine(ResourceStrings.GetString(-1851422616), new object[] { value.GetFormatter().GetValue() }),
+                    IndentedWriter.FormatLine(ResourceStrings.GetString(-1851422616), new object[] { value.GetNumber().GetValue() }),
                     string.Format(ResourceStrings.GetString(-1851422695), caseLabel) });
             }
             else if (cases.Current().Is(new[] { Keyword.Default }))
@@ -495,7 +495,7 @@ internal sealed partial class SourceUnit : Node
         // The frame is pushed before the body is generated so continue and break inside it see
         // these labels. It is popped once the body is done. Nested loops stack frames with the
         // innermost on top.
-        loopFrames.Push(new Diagnostic(FrameKind.While, startLabel, endLabel));
+        loopFrames.Push(new LoopFrame(FrameKind.While, startLabel, endLabel));
         ExpressionTree condition = ReadCondition(reader, table);
         string[] loopBody = WriteBody(reader, table);
         loopFrames.Pop();
@@ -520,7 +520,7 @@ internal sealed partial class SourceUnit : Node
         writer.AppendLines(new[] { FormatSourceComment(reader.Current()) });
         string startLabel = UniqueNameGenerator.CreateUniqueName(ResourceStrings.GetString(-1851422447));
         string endLabel = UniqueNameGenerator.CreateUniqueName(ResourceStrings.GetString(-1851422464));
-        loopFrames.Push(new Diagnostic(FrameKind.Do, startLabel, endLabel));
+        loopFrames.Push(new LoopFrame(FrameKind.Do, startLabel, endLabel));
         reader.Skip(1);
         string[] loopBody = WriteBody(reader, table);
         // until is required after the body. ReadCondition then skips it before reading the
@@ -553,7 +553,7 @@ internal sealed partial class SourceUnit : Node
         writer.AppendLines(new[] { FormatSourceComment(reader.Current()) });
         string startLabel = UniqueNameGenerator.CreateUniqueName(ResourceStrings.GetString(-1851422425));
         string endLabel = UniqueNameGenerator.CreateUniqueName(ResourceStrings.GetString(-1851422261));
-        loopFrames.Push(new Diagnostic(FrameKind.Until, startLabel, endLabel));
+        loopFrames.Push(new LoopFrame(FrameKind.Until, startLabel, endLabel));
         ExpressionTree condition = ReadCondition(reader, table);
         string[] loopBody = WriteBody(reader, table);
         loopFrames.Pop();
@@ -577,7 +577,7 @@ internal sealed partial class SourceUnit : Node
         writer.AppendLines(new[] { FormatSourceComment(forToken) });
         string startLabel = UniqueNameGenerator.CreateUniqueName(ResourceStrings.GetString(-1851422232));
         string endLabel = UniqueNameGenerator.CreateUniqueName(ResourceStrings.GetString(-1851422306));
-        loopFrames.Push(new Diagnostic(FrameKind.For, startLabel, endLabel));
+        loopFrames.Push(new LoopFrame(FrameKind.For, startLabel, endLabel));
         reader.Skip(1);
         reader.ExpectKind(TokenKind.OpenParen);
         SourceToken[][] parts = new TokenReader(reader.ReadUntilKind(TokenKind.CloseParen, true, true)).ReadNested(TokenKind.Semicolon, true);
@@ -621,7 +621,7 @@ internal sealed partial class SourceUnit : Node
         reader.ExpectKind(TokenKind.Semicolon);
         // continue jumps to the target given by the innermost frame's GetText; break uses its
         // GetLocation.
-        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422673), loopFrames.Peek().GetText()) });
+        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422673), loopFrames.Peek().GetStartLabel()) });
         return writer.GetLines();
     }
 
@@ -639,7 +639,7 @@ internal sealed partial class SourceUnit : Node
         if (loopFrames.Peek().IsDefaultKind())
             writer.AppendRawLines(new[] { ResourceStrings.GetString(-1851422283) });
 
-        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422673), loopFrames.Peek().GetLocation()) });
+        writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422673), loopFrames.Peek().GetEndLabel()) });
         return writer.GetLines();
     }
 
@@ -716,7 +716,7 @@ internal sealed partial class SourceUnit : Node
         IndentedWriter writer = new IndentedWriter();
         // A braced body gets its own scope table; a single statement shares the enclosing one.
         if (reader.Current().Is(new[] { TokenKind.OpenBrace }))
-            writer.AppendLines(WriteBlock(reader.ReadUntilKind(TokenKind.CloseBrace, false, true), table, table.GetAdapters()));
+            writer.AppendLines(WriteBlock(reader.ReadUntilKind(TokenKind.CloseBrace, false, true), table, table.GetParameters()));
         else
             writer.AppendLines(WriteStatement(reader, table));
 

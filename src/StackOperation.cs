@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-sealed partial class StackOperation : OperandNode
+sealed partial class StackOperation : PostfixNode
 {
    /// <summary>
    /// Folds one operator at compile time. It pops the operator's operands from the value stack,
-   /// checks their kinds, and pushes the constant result. Numeric operands (IsFormatted) and text
+   /// checks their kinds, and pushes the constant result. Numeric operands (IsNumber) and text
    /// operands are the kinds used here; any other kind raises InvalidOperand.
    /// </summary>
    private OpcodeTable.OpCode op;
@@ -23,7 +23,7 @@ sealed partial class StackOperation : OperandNode
       this.owner = owner;
    }
 
-   public int GetPosition()
+   public int GetPrecedence()
    {
       return precedence;
    }
@@ -60,30 +60,30 @@ sealed partial class StackOperation : OperandNode
       switch(op)
       {
          case OpcodeTable.OpCode.And:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-            values.Push(new ItemNode(left.GetFormatter().GetValue() & right.GetFormatter().GetValue()));
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+            values.Push(new ItemNode(left.GetNumber().GetValue() & right.GetNumber().GetValue()));
             break;
          case OpcodeTable.OpCode.LogicalAnd:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
             // Both operands are already constants, so nothing short-circuits. Any non-zero value
             // counts as true and the result is 0 or 1, e.g. 5 && 3 gives 1.
-            values.Push(new ItemNode(left.GetFormatter().GetValue() == 0 || right.GetFormatter().GetValue() == 0 ? 0 : 1));
+            values.Push(new ItemNode(left.GetNumber().GetValue() == 0 || right.GetNumber().GetValue() == 0 ? 0 : 1));
             break;
          case OpcodeTable.OpCode.Multiply:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-            values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() * right.GetFormatter().GetValue(), this.token)));
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+            values.Push(new ItemNode(ByteValue.ValidateRange(left.GetNumber().GetValue() * right.GetNumber().GetValue(), this.token)));
             break;
          case OpcodeTable.OpCode.Xor:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-            values.Push(new ItemNode(left.GetFormatter().GetValue() ^ right.GetFormatter().GetValue()));
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+            values.Push(new ItemNode(left.GetNumber().GetValue() ^ right.GetNumber().GetValue()));
             break;
          case OpcodeTable.OpCode.Conditional:
             // && binds tighter than ||, so the branches pass when both are numeric or when either
             // one is text. The condition itself must be numeric.
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() && elseBranch.IsFormatted() || right.IsText() || elseBranch.IsText() });
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() && elseBranch.IsNumber() || right.IsText() || elseBranch.IsText() });
             // A zero condition selects elseBranch, the branch after the colon, and the chosen node
             // is pushed unchanged: 0 ? 4 : 9 gives 9.
-            values.Push(left.GetFormatter().GetValue() == 0 ? elseBranch : right);
+            values.Push(left.GetNumber().GetValue() == 0 ? elseBranch : right);
             break;
          case OpcodeTable.OpCode.MemberAccess:
             this.checkOperands(new bool[] { left.IsBlockContent(), right.IsSkipped() });
@@ -100,10 +100,10 @@ sealed partial class StackOperation : OperandNode
          case OpcodeTable.OpCode.Equal:
             // The left operand's kind picks numeric or text comparison. The right operand must be
             // the same kind, or InvalidOperand is raised. Text equality with == is ordinal.
-            if (left.IsFormatted())
+            if (left.IsNumber())
             {
-               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-               values.Push(new ItemNode(left.GetFormatter().GetValue() == right.GetFormatter().GetValue() ? 1 : 0));
+               checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+               values.Push(new ItemNode(left.GetNumber().GetValue() == right.GetNumber().GetValue() ? 1 : 0));
             }
             else
             {
@@ -112,14 +112,14 @@ sealed partial class StackOperation : OperandNode
             }
             break;
          case OpcodeTable.OpCode.Not:
-            this.checkOperands(new bool[] { left.IsFormatted() });
-            values.Push(new ItemNode(left.GetFormatter().GetValue() != 0 ? 0 : 1));
+            this.checkOperands(new bool[] { left.IsNumber() });
+            values.Push(new ItemNode(left.GetNumber().GetValue() != 0 ? 0 : 1));
             break;
          case OpcodeTable.OpCode.NotEqual:
-            if (left.IsFormatted())
+            if (left.IsNumber())
             {
-               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-               values.Push(new ItemNode(left.GetFormatter().GetValue() == right.GetFormatter().GetValue() ? 0 : 1));
+               checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+               values.Push(new ItemNode(left.GetNumber().GetValue() == right.GetNumber().GetValue() ? 0 : 1));
             }
             else
             {
@@ -128,10 +128,10 @@ sealed partial class StackOperation : OperandNode
             }
             break;
          case OpcodeTable.OpCode.Greater:
-            if (left.IsFormatted())
+            if (left.IsNumber())
             {
-               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-               values.Push(new ItemNode(left.GetFormatter().GetValue() > right.GetFormatter().GetValue() ? 1 : 0));
+               checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+               values.Push(new ItemNode(left.GetNumber().GetValue() > right.GetNumber().GetValue() ? 1 : 0));
             }
             else
             {
@@ -142,11 +142,11 @@ sealed partial class StackOperation : OperandNode
             }
             break;
          case OpcodeTable.OpCode.GreaterOrEqual:
-            if (left.IsFormatted())
+            if (left.IsNumber())
             {
-               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+               checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
                // This is written as "not less than", so equal values give 1.
-               values.Push(new ItemNode(left.GetFormatter().GetValue() < right.GetFormatter().GetValue() ? 0 : 1));
+               values.Push(new ItemNode(left.GetNumber().GetValue() < right.GetNumber().GetValue() ? 0 : 1));
             }
             else
             {
@@ -155,15 +155,15 @@ sealed partial class StackOperation : OperandNode
             }
             break;
          case OpcodeTable.OpCode.ShiftRight:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
             // Shift results go through ValidateRange with the operator token, like +, - and *.
-            values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() >> right.GetFormatter().GetValue(), this.token)));
+            values.Push(new ItemNode(ByteValue.ValidateRange(left.GetNumber().GetValue() >> right.GetNumber().GetValue(), this.token)));
             break;
          case OpcodeTable.OpCode.Less:
-            if (left.IsFormatted())
+            if (left.IsNumber())
             {
-               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-               values.Push(new ItemNode(left.GetFormatter().GetValue() < right.GetFormatter().GetValue() ? 1 : 0));
+               checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+               values.Push(new ItemNode(left.GetNumber().GetValue() < right.GetNumber().GetValue() ? 1 : 0));
             }
             else
             {
@@ -172,10 +172,10 @@ sealed partial class StackOperation : OperandNode
             }
             break;
          case OpcodeTable.OpCode.LessOrEqual:
-            if (left.IsFormatted())
+            if (left.IsNumber())
             {
-               checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-               values.Push(new ItemNode(left.GetFormatter().GetValue() > right.GetFormatter().GetValue() ? 0 : 1));
+               checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+               values.Push(new ItemNode(left.GetNumber().GetValue() > right.GetNumber().GetValue() ? 0 : 1));
             }
             else
             {
@@ -184,51 +184,51 @@ sealed partial class StackOperation : OperandNode
             }
             break;
          case OpcodeTable.OpCode.ShiftLeft:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-            values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() << right.GetFormatter().GetValue(), this.token)));
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+            values.Push(new ItemNode(ByteValue.ValidateRange(left.GetNumber().GetValue() << right.GetNumber().GetValue(), this.token)));
             break;
          case OpcodeTable.OpCode.Minus:
-            bool[] minusConstRequired = new bool[] { left.IsFormatted() };
+            bool[] minusConstRequired = new bool[] { left.IsNumber() };
             // With one operand this is negation and right is null. That is why right is checked
             // separately, and only in the binary branch; putting it in this array would
             // dereference null.
             this.checkOperands(minusConstRequired);
             if (this.paramCount == 1)
             {
-               values.Push(new ItemNode(ByteValue.ValidateRange(-left.GetFormatter().GetValue(), this.token)));
+               values.Push(new ItemNode(ByteValue.ValidateRange(-left.GetNumber().GetValue(), this.token)));
             }
             else
             {
-               minusConstRequired = new bool[] { right.IsFormatted() };
+               minusConstRequired = new bool[] { right.IsNumber() };
                this.checkOperands(minusConstRequired);
-               values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() - right.GetFormatter().GetValue(), this.token)));
+               values.Push(new ItemNode(ByteValue.ValidateRange(left.GetNumber().GetValue() - right.GetNumber().GetValue(), this.token)));
             }
             break;
          case OpcodeTable.OpCode.Modulo:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
             // Zero is checked first, so a zero divisor becomes a DivisionByZero compile error
             // instead of a DivideByZeroException. Integer % keeps the dividend's sign: -7 % 2
             // gives -1.
-            if (right.GetFormatter().GetValue() == 0)
+            if (right.GetNumber().GetValue() == 0)
             {
                ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.DivisionByZero, new string[0]);
             }
-            values.Push(new ItemNode(left.GetFormatter().GetValue() % right.GetFormatter().GetValue()));
+            values.Push(new ItemNode(left.GetNumber().GetValue() % right.GetNumber().GetValue()));
             break;
          case OpcodeTable.OpCode.Plus:
             // A numeric left operand means unary plus or numeric addition. Otherwise both operands
             // must be text and are concatenated; unary plus on text is an invalid operand.
-            if (left.IsFormatted())
+            if (left.IsNumber())
             {
-               checkOperands(new bool[] { left.IsFormatted() });
+               checkOperands(new bool[] { left.IsNumber() });
                if (this.paramCount == 1)
                {
-                  values.Push(new ItemNode(left.GetFormatter().GetValue()));
+                  values.Push(new ItemNode(left.GetNumber().GetValue()));
                }
                else
                {
-                  checkOperands(new bool[] { right.IsFormatted() });
-                  values.Push(new ItemNode(ByteValue.ValidateRange(left.GetFormatter().GetValue() + right.GetFormatter().GetValue(), this.token)));
+                  checkOperands(new bool[] { right.IsNumber() });
+                  values.Push(new ItemNode(ByteValue.ValidateRange(left.GetNumber().GetValue() + right.GetNumber().GetValue(), this.token)));
                }
             }
             else
@@ -238,28 +238,28 @@ sealed partial class StackOperation : OperandNode
             }
             break;
          case OpcodeTable.OpCode.Divide:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
             // This is the same zero check as for %. Integer division truncates toward zero, so -7
             // / 2 gives -3.
-            if (right.GetFormatter().GetValue() == 0)
+            if (right.GetNumber().GetValue() == 0)
             {
                ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.DivisionByZero, new string[0]);
             }
-            values.Push(new ItemNode(left.GetFormatter().GetValue() / right.GetFormatter().GetValue()));
+            values.Push(new ItemNode(left.GetNumber().GetValue() / right.GetNumber().GetValue()));
             break;
          case OpcodeTable.OpCode.Complement:
-            this.checkOperands(new bool[] { left.IsFormatted() });
+            this.checkOperands(new bool[] { left.IsNumber() });
             // The complement of a non-negative value is negative, e.g. ~5 gives -6, so the result
             // is range-checked.
-            values.Push(new ItemNode(ByteValue.ValidateRange(~left.GetFormatter().GetValue(), this.token)));
+            values.Push(new ItemNode(ByteValue.ValidateRange(~left.GetNumber().GetValue(), this.token)));
             break;
          case OpcodeTable.OpCode.Or:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-            values.Push(new ItemNode(left.GetFormatter().GetValue() | right.GetFormatter().GetValue()));
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+            values.Push(new ItemNode(left.GetNumber().GetValue() | right.GetNumber().GetValue()));
             break;
          case OpcodeTable.OpCode.LogicalOr:
-            this.checkOperands(new bool[] { left.IsFormatted(), right.IsFormatted() });
-            values.Push(new ItemNode(left.GetFormatter().GetValue() == 0 && right.GetFormatter().GetValue() == 0 ? 0 : 1));
+            this.checkOperands(new bool[] { left.IsNumber(), right.IsNumber() });
+            values.Push(new ItemNode(left.GetNumber().GetValue() == 0 && right.GetNumber().GetValue() == 0 ? 0 : 1));
             break;
             
          default:

@@ -195,7 +195,7 @@ internal sealed partial class TokenReader
 		{
 			var item = new Expression(part, scope, target);
 			// String-kind items must be unset; any given value is rejected.
-			if (kind == Operand.OperandKind.ByteArray && !item.IsUnset())
+			if (kind == Operand.OperandKind.ByteArray && !item.IsByte())
 				ScriptException.ThrowAtSource(item.GetTokens().First(), ScriptException.ErrorCode.Declare_InvalidItem);
 
 			items.Add(item);
@@ -208,7 +208,7 @@ internal sealed partial class TokenReader
 	public Expression ReadBinding(Scope scope, Node target)
 	{
 		var value = new Expression(this.ReadRest(), scope, target);
-		if (!value.IsLiteral())
+		if (!value.IsText())
 			ScriptException.ThrowAtSource(value.GetTokens().First(), ScriptException.ErrorCode.Declare_ExpectedConstant);
 
 		return value;
@@ -569,10 +569,10 @@ internal sealed partial class TokenReader
 
 		// Resolved sizes below 1 are rejected, and so is any size that is a literal. Errors point
 		// at the token before the first [.
-		if (lengths.Any(length => length.IsResolved() && length.GetFormatter().GetValue() < 1))
+		if (lengths.Any(length => length.IsNumber() && length.GetNumber().GetValue() < 1))
 			ScriptException.ThrowAtSource(previous, ScriptException.ErrorCode.Declare_InvalidArraySize);
 
-		if (lengths.Any(length => length.IsLiteral()))
+		if (lengths.Any(length => length.IsText()))
 			ScriptException.ThrowAtSource(previous, ScriptException.ErrorCode.Declare_ConstantArraySize);
 
 		return lengths;
