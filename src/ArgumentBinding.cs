@@ -191,7 +191,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 	public bool IsNullable()
 	{
 		Operand operand = this.kind == ArgumentKind.Symbol ? GetAccessInfo() : null;
-		// Indexed operands are nullable, and collection access is nullable only when subscripted.
+		// Reference operands are nullable, and reference arrays only when subscripted.
 		return operand != null && (operand.IsReference() || (operand.IsAnyReference() && this.leadArguments != null));
 	}
 

@@ -60,7 +60,7 @@ sealed partial class Operand
    }
 
    /// <summary>
-   /// Width by kind: literal and field are 1, variable and property are 2. The indexed kinds take
+   /// Width by kind: byte and byte array are 1, word and word array are 2. The reference kinds take
    /// the reference's size, so the reference must be non-null for them. Any other kind is 0.
    /// </summary>
    public int GetWidth()
