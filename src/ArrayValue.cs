@@ -28,7 +28,7 @@ internal sealed class ArrayValue : Node
         this.text = text;
         if (dimensions != null)
         {
-            // Each dimension must reduce to a constant through its formatter. When no dimensions,
+            // Each dimension must reduce to a constant number. When no dimensions,
             // items or text are given, lengths stays null.
             this.lengths = Array.ConvertAll(dimensions, dimension => dimension.GetNumber().GetValue());
         }

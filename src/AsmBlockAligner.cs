@@ -8,14 +8,14 @@ internal static partial class AsmBlockAligner
     public static string[] AlignColumns(string[] input)
     {
         WidthBox widthBox = new WidthBox();
-        List<SourceLine> lines = new List<SourceLine>();
+        List<AsmLine> lines = new List<AsmLine>();
         foreach (string text in input)
-            lines.Add(new SourceLine(text));
+            lines.Add(new AsmLine(text));
 
         // labelWidth stays -1 when no line starts with a label, so the indent of
         // labelWidth + 1 becomes zero spaces.
         int labelWidth = -1;
-        foreach (SourceLine line in lines)
+        foreach (AsmLine line in lines)
         {
             if (line.TokenCount() > 0 && line.TokenAt(0).IsLabel())
                 labelWidth = Math.Max(line.TokenAt(0).GetText().Length, labelWidth);
@@ -24,7 +24,7 @@ internal static partial class AsmBlockAligner
         int hexColumn = 0;
         List<string> result = new List<string>();
 
-        foreach (SourceLine line in lines)
+        foreach (AsmLine line in lines)
         {
             string aligned = string.Empty;
             if (line.TokenCount() > 0)
@@ -60,14 +60,14 @@ internal static partial class AsmBlockAligner
             result.Add(aligned.TrimEnd());
             // The built line is re-tokenized to find where its last hex literal ended up.
             // hexColumn keeps the largest GetColumn among those tokens.
-            SourceLine rebuilt = new SourceLine(aligned);
+            AsmLine rebuilt = new AsmLine(aligned);
             if (rebuilt.TokenCount() > 1 && rebuilt.TokenAt(rebuilt.TokenCount() - 1).IsHexLiteral())
                 hexColumn = Math.Max(hexColumn, rebuilt.TokenAt(rebuilt.TokenCount() - 1).GetColumn());
         }
 
         for (int i = 0; i < result.Count; i++)
         {
-            SourceLine parsed = new SourceLine(result[i]);
+            AsmLine parsed = new AsmLine(result[i]);
             // Spaces inserted at the token's GetColumn push every trailing hex literal out to
             // hexColumn. The prefix is unchanged by TrimEnd, so the positions still hold.
             if (parsed.TokenCount() > 1 && parsed.TokenAt(parsed.TokenCount() - 1).IsHexLiteral())

@@ -9,7 +9,7 @@ using System.Text;
 internal static class Driver
 {
     // Compiler instance
-    private static ExpressionFormatter compiler = new ExpressionFormatter();
+    private static Compiler compiler = new Compiler();
 
     // Writer of the binary output
     private static Assembler         assembler   = new Assembler();
@@ -209,7 +209,7 @@ internal static class Driver
     }
 
     // Exposes the compiler instance
-    public static ExpressionFormatter GetCompiler() => compiler;
+    public static Compiler GetCompiler() => compiler;
 
     // Exposes the writer instance
     public static Assembler GetAssembler() => assembler;

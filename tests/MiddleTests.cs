@@ -17,7 +17,7 @@ public class MiddleTests
     private static object Call(object target, string method, params object[] args)
     {
         BindingFlags flags = BindingFlags.NonPublic | (target == null ? BindingFlags.Static : BindingFlags.Instance);
-        return typeof(ExpressionFormatter).GetMethod(method, flags, null, args.Select(arg => arg.GetType()).ToArray(), null).Invoke(target, args);
+        return typeof(Compiler).GetMethod(method, flags, null, args.Select(arg => arg.GetType()).ToArray(), null).Invoke(target, args);
     }
 
     // A FatalError ends the process. No source is loaded in this process, so it fails on the
@@ -160,19 +160,19 @@ public class MiddleTests
             Op(S(-1851401771)), new Token("twice", 1, 1, 4, Token.TokenKind.Identifier), Op(S(-1851400645))
         });
 
-        AssertFatal(() => Call(new ExpressionFormatter(), "EmitNode", statement));
+        AssertFatal(() => Call(new Compiler(), "EmitNode", statement));
     }
 
     [Fact]
     public void Call_WhoseOnlyRegisterIsTheDestination_SavesNothing()
     {
-        ExpressionFormatter formatter = new ExpressionFormatter();
-        FieldInfo functions = typeof(ExpressionFormatter).GetField("functions", BindingFlags.NonPublic | BindingFlags.Instance);
-        functions.SetValue(formatter, (FunctionTable)functions.GetValue(formatter)
+        Compiler compiler = new Compiler();
+        FieldInfo functions = typeof(Compiler).GetField("functions", BindingFlags.NonPublic | BindingFlags.Instance);
+        functions.SetValue(compiler, (FunctionTable)functions.GetValue(compiler)
             + new Definition("f", Definition.Width.Byte, new List<Definition.Width>(), new List<string>(), false, false, new List<Token>()));
 
         // "A" is the one register to save, and it is also the destination, so only the call is left.
-        List<string> lines = (List<string>)Call(formatter, "EmitNodeLines",
+        List<string> lines = (List<string>)Call(compiler, "EmitNodeLines",
             new Instruction(new List<Token> { new Token("f") }), S(-1851402812), "A", new ValueSet<string>());
 
         Assert.Equal(new List<string> { S(-1851396597) + "f" + S(-1851396602) + S(-1851396130) }, lines);

@@ -4,7 +4,7 @@ using ErrorCode = FatalError.ErrorCode;
 using Mode = Instruction.Mode;
 using NodeKind = Instruction.NodeKind;
 
-internal sealed partial class ExpressionFormatter
+internal sealed partial class Compiler
 {
     // Resource ids of the operator texts; the position in this table is the operator index.
     private static readonly int[] BinaryOperatorTextIds =

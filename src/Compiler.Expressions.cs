@@ -4,10 +4,10 @@ using ErrorCode = FatalError.ErrorCode;
 using Mode = Instruction.Mode;
 using NodeKind = Instruction.NodeKind;
 
-internal sealed partial class ExpressionFormatter
+internal sealed partial class Compiler
 {
     /// <summary>
-    /// Unary operators this formatter handles; unaryOperators maps their source text to these
+    /// Unary operators this compiler handles; unaryOperators maps their source text to these
     /// values.
     /// </summary>
     private enum UnaryOperator

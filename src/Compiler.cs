@@ -8,8 +8,8 @@ using System.Text;
  * This is the 'main' file of the parser. This file contains methods that are neccessary to generate the ASM.
  */
 
-sealed partial class ExpressionFormatter {
-    public ExpressionFormatter() {
+sealed partial class Compiler {
+    public Compiler() {
     }
 
     public List<string> ExportScript(string path, int startAddress, string includePaths) {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-internal sealed class SourceLine
+internal sealed class AsmLine
 {
     List<AsmToken> tokens = new List<AsmToken>();
 
@@ -10,7 +10,7 @@ internal sealed class SourceLine
     /// Tabs become single spaces first, so every recorded token column counts a tab as one
     /// character.
     /// </summary>
-    public SourceLine(String line)
+    public AsmLine(String line)
     {
         String text = line.Replace('\t', ' ');
         int start;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-internal sealed partial class ExpressionFormatter
+internal sealed partial class Compiler
 {
     // Convert a TokenStream to a List of Instructions
     private List<Instruction> BuildInstructions(TokenStream stream)

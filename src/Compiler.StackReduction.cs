@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-internal sealed partial class ExpressionFormatter
+internal sealed partial class Compiler
 {
     /// <summary>
     /// Reduces a three-operand selection taken from the expression stack and pushes its result back.
