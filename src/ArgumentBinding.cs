@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using OperandKind = Operand.OperandKind;
 
-internal sealed partial class ArgumentBinding : SourceNode
+internal sealed class ArgumentBinding : SourceNode
 {
 	private ArgumentKind kind;
 	private Scope symbols;
@@ -619,7 +619,7 @@ internal sealed partial class ArgumentBinding : SourceNode
 		}
 	}
 
-	private sealed partial class ArgumentConverter
+	private sealed class ArgumentConverter
 	{
 		public ArgumentBinding owner;
 		public Scope bindingContext;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-sealed partial class ArrayDeclaration
+sealed class ArrayDeclaration
 {
 	private DeclaredSymbol name;
 	private ArrayDeclaration.ElementKind elementKind;

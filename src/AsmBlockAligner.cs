@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-internal static partial class AsmBlockAligner
+internal static class AsmBlockAligner
 {
     public static string[] AlignColumns(string[] input)
     {
@@ -83,7 +83,7 @@ internal static partial class AsmBlockAligner
         return String.Join(ResourceStrings.GetString(-1851417085), result.ConvertAll<string>(widthBox.PadLine).ToArray()).Split('\n');
     }
 
-    private sealed partial class WidthBox
+    private sealed class WidthBox
     {
         public int MaxWidth;
 

@@ -1,4 +1,4 @@
-sealed partial class AssemblerChar
+sealed class AssemblerChar
 {
 	/// <summary>
 	/// Holds one source character for the tokenizer and the digit checks.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 // Aligns labels, instructions and trailing comments of assembly lines into columns.
-internal static partial class ColumnAligner
+internal static class ColumnAligner
 {
     // Renders the given lines with aligned columns
     public static List<string> AlignColumns(List<string> lines)
@@ -105,7 +105,7 @@ internal static partial class ColumnAligner
     }
 
     // Tokens of one assembly line
-    private sealed partial class TokenLine
+    private sealed class TokenLine
     {
         private List<Token> tokens = new List<Token>();
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-sealed partial class Definition
+sealed class Definition
 {
     string m_name;
     Width m_returnWidth;

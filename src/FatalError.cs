@@ -1,7 +1,7 @@
 using System;
 
 // Reports a fatal message and ends the application.
-internal sealed partial class FatalError
+internal sealed class FatalError
 {
     // Reports the given message
     public FatalError(string message)

@@ -67,7 +67,7 @@ internal static class UniqueNameGenerator
     }
 }
 
-internal static partial class KeywordTable
+internal static class KeywordTable
 {
     private static string[] keywords = new string[]
 	{
@@ -129,7 +129,7 @@ internal static partial class KeywordTable
     }
 }
 
-internal sealed partial class LoopFrame
+internal sealed class LoopFrame
 {
     private LoopFrame.FrameKind kind;
     private string startLabel;
@@ -260,7 +260,7 @@ internal static class ReservedNames
     }
 }
 
-internal sealed partial class ByteValue
+internal sealed class ByteValue
 {
     private int value;
 
@@ -380,7 +380,7 @@ internal sealed class Pair<TFirst, TSecond>
     }
 }
 
-internal static partial class OpcodeTable
+internal static class OpcodeTable
 {
     private static string[] mnemonics = new string[]
 	{

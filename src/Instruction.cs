@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 // Instruction with its operand tokens, kind and attributes.
-internal sealed partial class Instruction
+internal sealed class Instruction
 {
     // Operand tokens
     private List<Token> operands;

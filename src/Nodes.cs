@@ -103,7 +103,7 @@ sealed class IndexedNode : Node
     static string FormatByte(int value) => $"{value:X2}";
 }
 
-abstract partial class Node
+abstract class Node
 {
     protected SourceToken source;
     protected string name;
@@ -174,7 +174,7 @@ abstract partial class Node
     public enum NodeState { Declared = 1, Referenced }
 }
 
-sealed partial class GroupNode : Node
+sealed class GroupNode : Node
 {
     Scope symbols; GroupNode parent; SourceToken[] tokens;
     List<SourceUnit> items = new List<SourceUnit>();
@@ -355,7 +355,7 @@ sealed partial class GroupNode : Node
 
     bool IsBoundHere(SourceUnit unit) { return unit.GetBinder() == this; }
 
-    sealed partial class ItemNotifier
+    sealed class ItemNotifier
     {
         public Node node;
 
@@ -363,7 +363,7 @@ sealed partial class GroupNode : Node
         public void Notify(SourceUnit unit) { unit.AddChild(node); }
     }
 
-    sealed partial class ChildCollector
+    sealed class ChildCollector
     {
         public List<Node> results;
 
@@ -372,7 +372,7 @@ sealed partial class GroupNode : Node
     }
 }
 
-sealed partial class IndentedWriter
+sealed class IndentedWriter
 {
     List<string> lines = new List<string>();
 
@@ -536,14 +536,14 @@ sealed partial class IndentedWriter
 
     static string ToDataLine(string text) { return string.Format("    .db \"{0}\"", text.Replace("\r", "\"\r    .db \"")); }
 
-    sealed partial class TemplateHolder
+    sealed class TemplateHolder
     {
         public string template;
 
         public void Replace(Pair<string, string> replacement) { template = template.Replace(replacement.GetFirst(), replacement.GetSecond()); }
     }
 
-    sealed partial class ReplacementState
+    sealed class ReplacementState
     {
         public string current;
 

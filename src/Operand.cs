@@ -1,4 +1,4 @@
-sealed partial class Operand
+sealed class Operand
 {
    private OperandKind kind;
    private GroupNode reference;

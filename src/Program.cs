@@ -5,7 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 
-internal sealed partial class Program
+internal sealed class Program
 {
     /// <summary>
     /// Runs the whole compile in order: load files, finish the groups, check for a single entry
@@ -271,7 +271,7 @@ internal sealed partial class Program
         Array.ForEach(lines.Distinct().ToArray(), Console.WriteLine);
     }
 
-    private sealed partial class Collector
+    private sealed class Collector
     {
         /// <summary>
         /// ListSymbols creates the list before any Collect call.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-sealed partial class Scope
+sealed class Scope
 {
    /// <summary>
    /// One scope: entries are kept in insertion order, plus an optional enclosing scope that is
@@ -134,7 +134,7 @@ sealed partial class Scope
       return value;
    }
 
-   private sealed partial class SourceHolder
+   private sealed class SourceHolder
    {
       public SourceToken Source;
 

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using System.Text;
 
 [Serializable]
-sealed partial class ScriptException : Exception
+sealed class ScriptException : Exception
 {
    protected ScriptException(SerializationInfo info, StreamingContext context)
       : base(info, context)

@@ -9,7 +9,7 @@ using TokenFlag = SourceToken.TokenFlag;
 using FrameKind = LoopFrame.FrameKind;
 using DimensionFlag = ByteValue.DimensionFlag;
 
-internal sealed partial class SourceUnit : Node
+internal sealed class SourceUnit : Node
 {
     // state
     private ReadyState readyState;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-sealed partial class StackOperation : PostfixNode
+sealed class StackOperation : PostfixNode
 {
    /// <summary>
    /// Folds one operator at compile time. It pops the operator's operands from the value stack,
@@ -275,7 +275,7 @@ sealed partial class StackOperation : PostfixNode
          ScriptException.ThrowAtSource(this.token, ScriptException.ErrorCode.InvalidOperand, new string[] { this.token.GetText() });
    }
 
-   private sealed partial class OpcodeHolder
+   private sealed class OpcodeHolder
    {
       public OpcodeTable.OpCode Opcode;
 

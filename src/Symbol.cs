@@ -1,4 +1,4 @@
-sealed partial class Symbol
+sealed class Symbol
 {
 	private string name;
 	private int value;

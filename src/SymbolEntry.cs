@@ -1,6 +1,6 @@
 using System;
 
-internal sealed partial class SymbolEntry {
+internal sealed class SymbolEntry {
     /// <summary>
     /// The name, kind and token are fixed at construction. Only the used flag changes, and it
     /// starts false.

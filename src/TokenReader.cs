@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-internal sealed partial class TokenReader
+internal sealed class TokenReader
 {
 	private SourceToken[] tokens;
 	private SourceToken EOF;
@@ -738,7 +738,7 @@ internal sealed partial class TokenReader
 		}
 	}
 
-	private sealed partial class LineCollector
+	private sealed class LineCollector
 	{
 		public IndentedWriter Lines;
 
@@ -755,7 +755,7 @@ internal sealed partial class TokenReader
 		}
 	}
 
-	private sealed partial class MemberItemWriter
+	private sealed class MemberItemWriter
 	{
 		public LineCollector Collector;
 		public ArrayValue Member;
@@ -774,7 +774,7 @@ internal sealed partial class TokenReader
 		}
 	}
 
-	private sealed partial class ResolveContext
+	private sealed class ResolveContext
 	{
 		public Scope Scope;
 		public Node Target;
