@@ -287,9 +287,9 @@ internal sealed class ByteValue
 
     public string FormatUnsigned(ByteValue.DimensionFlag flag)
     {
-        // Negative values wrap to two's complement: -1 prints "255" with the default flag and
+        // Negative values wrap to two's complement: -1 prints "255" with the Direct flag and
         // "65535" with any other flag.
-        return (this.value < 0 ? this.value + (flag == default(ByteValue.DimensionFlag) ? 256 : 65536) : this.value).ToString();
+        return (this.value < 0 ? this.value + (flag == ByteValue.DimensionFlag.Direct ? 256 : 65536) : this.value).ToString();
     }
 
     public static bool IsValid(string text)
