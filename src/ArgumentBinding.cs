@@ -201,7 +201,7 @@ internal sealed class ArgumentBinding : SourceNode
 			&& ((this.node is IndexedNode && ((IndexedNode)this.node).GetMode().IsArray())
 				|| (this.node is ArrayValue && ((ArrayValue)this.node).GetOperand().IsArray())))
 		{
-			// A member-access array has fixed length only when it is passed whole, not
+			// An array has fixed length only when it is passed whole, not
 			// subscripted.
 			return this.leadArguments == null;
 		}
@@ -320,7 +320,7 @@ internal sealed class ArgumentBinding : SourceNode
 		if (this.node is IndexedNode)
 		{
 			IndexedNode indexed = (IndexedNode)this.node;
-			// Offset from the adapter count and the node position, e.g. 3 adapters at position 2:
+			// Offset from the parameter count and the node position, e.g. 3 parameters at position 2:
 			// (3-1)*2 - 2 + 4 = 6. Byte operands use offset + 1, word operands the offset itself.
 			int offset = (this.symbols.GetParameters().Length - 1) * 2 - indexed.GetPosition() + 4;
 			OperandKind operandKind = indexed.GetMode().GetKind();
@@ -354,7 +354,7 @@ internal sealed class ArgumentBinding : SourceNode
 			{
 				if (this.node.IsHidden())
 				{
-					// Same frame base as above without the position term, e.g. 2 adapters give 6.
+					// Same frame base as above without the position term, e.g. 2 parameters give 6.
 					// The location is then added as a constant.
 					int frame = (this.symbols.GetParameters().Length - 1) * 2 + 4;
 					int position = array.GetLocation().GetValue();
@@ -484,7 +484,7 @@ internal sealed class ArgumentBinding : SourceNode
 		if (this.node is IndexedNode)
 		{
 			Operand mode = ((IndexedNode)this.node).GetMode();
-			// Fields and properties count as Byte or Word only when subscripted. Unsubscripted
+			// Byte and word arrays count as Byte or Word only when subscripted. Unsubscripted
 			// they fall through to None.
 			if (mode.IsByte() || (mode.IsByteArray() && this.leadArguments != null))
 			{
@@ -575,7 +575,7 @@ internal sealed class ArgumentBinding : SourceNode
 
 	private void Validate()
 	{
-		// Subscripts are allowed only on member-access arrays and must match the dimension count.
+		// Subscripts are allowed only on arrays and must match the dimension count.
 		// Extra arguments are required on a SourceUnit and rejected elsewhere.
 		if (this.node is IndexedNode)
 		{

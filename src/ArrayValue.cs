@@ -16,7 +16,7 @@ internal sealed class ArrayValue : Node
         ByteValue location)
         : base(token, optional, required, hidden)
     {
-        // A literal operand may carry an initializer only while it is unset; otherwise the error
+        // A byte operand may carry only a byte value as its initializer; otherwise the error
         // is reported at the initializer's first token.
         if (initializer != null && operand.IsByte() && !initializer.IsByte())
         {
@@ -100,7 +100,7 @@ internal sealed class ArrayValue : Node
         string value = null;
         if (this.initializer != null)
         {
-            // Literal operands embed the initializer directly; all others refer to it indirectly.
+            // Byte operands embed the initializer directly; all others refer to it indirectly.
             value = this.initializer.FormatPart(this.operand.IsByte() ? ByteValue.DimensionFlag.Direct : ByteValue.DimensionFlag.Indirect);
         }
         else if (this.items != null)
@@ -200,7 +200,7 @@ internal sealed class ArrayValue : Node
 
     private string FormatItem(Expression item)
     {
-        // Items of a field are formatted directly, all others indirectly.
+        // Items of a byte array are formatted directly, all others indirectly.
         return item.FormatPart(this.operand.IsByteArray() ? ByteValue.DimensionFlag.Direct : ByteValue.DimensionFlag.Indirect);
     }
 }

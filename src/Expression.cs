@@ -192,14 +192,14 @@ internal sealed class Expression
             {
                 if (StackOperation.IsSupportedOpcode(reader.Current().GetOpCode()))
                 {
-                    // The code and argument count depend on the preceding token as well as the
+                    // The precedence and argument count depend on the preceding token as well as the
                     // operator.
                     StackOperation operation = new StackOperation(reader.Current(),
                         OpcodeTable.GetPrecedence(reader.Current().GetOpCode(), reader.Previous()),
                         OpcodeTable.GetArgumentCount(reader.Current().GetOpCode(), true, reader.Previous()),
                         owner);
-                    // Stacked operators with an equal or higher position are output first, so
-                    // equal positions bind left to right.
+                    // Stacked operators with an equal or higher precedence are output first, so
+                    // equal precedences bind left to right.
                     while (operators.Any() && !operators.Peek().IsOpening() && ((StackOperation)operators.Peek()).GetPrecedence() >= operation.GetPrecedence())
                         output.Add(operators.Pop());
                     operators.Push(operation);
@@ -212,7 +212,7 @@ internal sealed class Expression
             }
             else if (reader.Current().IsOperand())
             {
-                // An identifier right after Defined is marked skipped and not resolved against the
+                // An identifier right after MemberAccess is marked skipped and not resolved against the
                 // table.
                 output.Add(new ItemNode(reader.Current(), symbols,
                     reader.Previous() != null && reader.Previous().Is(OpcodeTable.OpCode.MemberAccess), owner));
@@ -236,7 +236,7 @@ internal sealed class Expression
 }
 
 /// <summary>
-/// One operand: a number, text, a resolved reference, or a name skipped after Defined.
+/// One operand: a number, text, a resolved reference, or a name skipped after MemberAccess.
 /// </summary>
 internal sealed class ItemNode : PostfixNode
 {

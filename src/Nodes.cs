@@ -23,8 +23,8 @@ sealed class IndexedNode : Node
     public int GetPosition() => position;
 
     /// <summary>
-    /// True when both operands are direct values, or when this operand is indexed and the same as
-    /// the other's. Otherwise it needs member access, the same operand and equal indices.
+    /// True when both operands are direct values, or when this operand is a reference and the same as
+    /// the other's. Otherwise it needs to be an array, the same operand and equal indices.
     /// </summary>
     public bool IsEquivalentTo(IndexedNode other)
     {
@@ -265,7 +265,7 @@ sealed class GroupNode : Node
     {
         Node node = symbols.Resolve(token, false, writable, arguments);
 
-        // A required lookup fails with NotAccessible, naming the token, when the resolved node is
+        // A required lookup fails with SymbolNotAccessible, naming the token, when the resolved node is
         // not marked required.
         if (required && !node.IsRequired())
             ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.SymbolNotAccessible, new string[] { token.GetValue() });

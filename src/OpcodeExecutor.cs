@@ -131,8 +131,8 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.Multiply:
-                // Unary * always yields BytePointer. WordIndirection is the separate operator that
-                // yields WordPointer.
+                // Unary * always yields ByteExpression. WordIndirection is the separate operator that
+                // yields WordExpression.
                 if (num_args == 1)
                 {
                     CheckArgTypes(new bool[] { first_operand.IsNumeric() });
@@ -210,7 +210,7 @@ internal sealed class OpcodeExecutor : SourceNode
                 break;
 
             case OpcodeTable.OpCode.MemberAccess:
-                // Before resolution, the left side must be a local reference or nullable, and the
+                // Before resolution, the left side must be a group or nullable, and the
                 // right side must report IsSkipped.
                 CheckArgTypes(new bool[] { first_operand.IsGroup() || first_operand.IsNullable(), second_operand.IsSkipped() });
                 // The third argument is true when the symbol is a different object from this

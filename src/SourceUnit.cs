@@ -619,8 +619,8 @@ internal sealed class SourceUnit : Node
 
         reader.Skip(1);
         reader.ExpectKind(TokenKind.Semicolon);
-        // continue jumps to the target given by the innermost frame's GetText; break uses its
-        // GetLocation.
+        // continue jumps to the target given by the innermost frame's GetStartLabel; break uses its
+        // GetEndLabel.
         writer.AppendRawLines(new[] { string.Format(ResourceStrings.GetString(-1851422673), loopFrames.Peek().GetStartLabel()) });
         return writer.GetLines();
     }

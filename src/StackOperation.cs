@@ -30,8 +30,8 @@ sealed class StackOperation : PostfixNode
 
    public static bool IsSupportedOpcode(OpcodeTable.OpCode op)
    {
-      // Besides binary operators, the list holds the unary and ternary ones: EXCLAMATION, TILDE,
-      // QUESTION and COLON.
+      // Besides binary operators, the list holds the unary and ternary ones: Not, Complement,
+      // Question and Conditional.
       OpcodeTable.OpCode[] operators = new OpcodeTable.OpCode[] { OpcodeTable.OpCode.And, OpcodeTable.OpCode.LogicalAnd, OpcodeTable.OpCode.Multiply, OpcodeTable.OpCode.Xor, OpcodeTable.OpCode.Conditional, OpcodeTable.OpCode.MemberAccess, 
       OpcodeTable.OpCode.Equal, OpcodeTable.OpCode.Not, OpcodeTable.OpCode.NotEqual, OpcodeTable.OpCode.Greater, OpcodeTable.OpCode.GreaterOrEqual, OpcodeTable.OpCode.ShiftRight, 
       OpcodeTable.OpCode.Less, OpcodeTable.OpCode.LessOrEqual, OpcodeTable.OpCode.ShiftLeft, OpcodeTable.OpCode.Minus, OpcodeTable.OpCode.Modulo, OpcodeTable.OpCode.Plus, 

@@ -194,7 +194,7 @@ internal sealed class TokenReader
 		foreach (SourceToken[] part in new TokenReader(this.ReadUntilKind(Markers.TokenKind.CloseBrace, true, false)).ReadNested(Markers.TokenKind.Comma, false))
 		{
 			var item = new Expression(part, scope, target);
-			// String-kind items must be unset; any given value is rejected.
+			// Byte array items must be byte values; any other value is rejected.
 			if (kind == Operand.OperandKind.ByteArray && !item.IsByte())
 				ScriptException.ThrowAtSource(item.GetTokens().First(), ScriptException.ErrorCode.Declare_InvalidItem);
 
@@ -567,7 +567,7 @@ internal sealed class TokenReader
 
 		Expression[] lengths = Array.ConvertAll(blocks, new Converter<SourceToken[], Expression>(context.ToExpression));
 
-		// Resolved sizes below 1 are rejected, and so is any size that is a literal. Errors point
+		// Numeric sizes below 1 are rejected, and so is any size that is text. Errors point
 		// at the token before the first [.
 		if (lengths.Any(length => length.IsNumber() && length.GetNumber().GetValue() < 1))
 			ScriptException.ThrowAtSource(previous, ScriptException.ErrorCode.Declare_InvalidArraySize);
