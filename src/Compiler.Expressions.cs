@@ -40,7 +40,7 @@ internal sealed partial class Compiler
         // An empty token stream yields no lines and leaves the condition null.
         if (tokens.Count() > 0)
         {
-            int openGroups = 0;
+            int openConditionals = 0;
             Stack<Instruction> operands = new Stack<Instruction>();
             // Instructions are taken in stack order: operands are pushed, and each operator pops
             // its operands and pushes its result.
@@ -59,9 +59,9 @@ internal sealed partial class Compiler
                 {
                     lines.AddRange(CompileBinary(instruction, isLast, loadResult, operands, asCondition, out condition, start));
                 }
-                else if (instruction.GetKind() == NodeKind.Parenthesis)
+                else if (instruction.GetKind() == NodeKind.Conditional)
                 {
-                    lines.AddRange(ReduceStack(instruction, isLast && !loadResult, operands, ref openGroups, start));
+                    lines.AddRange(ReduceStack(instruction, isLast && !loadResult, operands, ref openConditionals, start));
                 }
                 else
                 {
@@ -69,7 +69,7 @@ internal sealed partial class Compiler
                 }
             }
             // A well-formed expression leaves exactly one operand and no open parenthesis group.
-            if (operands.Count != 1 || openGroups != 0)
+            if (operands.Count != 1 || openConditionals != 0)
             {
                 new FatalError(ErrorCode.InvalidExpression, start);
             }
@@ -157,7 +157,7 @@ internal sealed partial class Compiler
                                 }
                                 else
                                 {
-                                    lines.Add(operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403711) : ResourceStrings.GetString(-1851403672));
+                                    lines.Add(operatorNode.GetFixity() == Instruction.Fixity.Prefix ? ResourceStrings.GetString(-1851403711) : ResourceStrings.GetString(-1851403672));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403753), operand.Describe(), "]"));
                                     // Byte increments and decrements push a byte result; the word
                                     // cases push a word result.
@@ -177,7 +177,7 @@ internal sealed partial class Compiler
                                 }
                                 else
                                 {
-                                    lines.Add(string.Concat(ResourceStrings.GetString(-1851403732), label, operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403566) : ResourceStrings.GetString(-1851403569)));
+                                    lines.Add(string.Concat(ResourceStrings.GetString(-1851403732), label, operatorNode.GetFixity() == Instruction.Fixity.Prefix ? ResourceStrings.GetString(-1851403566) : ResourceStrings.GetString(-1851403569)));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403523), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                                 }
@@ -186,7 +186,7 @@ internal sealed partial class Compiler
                             {
                                 lines.AddRange(EmitTerminal(operand, Mode.Address, WordRegister, string.Empty));
                                 // With the result discarded, the word forms emit the same
-                                // instruction the kept path uses for group 0, because the group
+                                // instruction the kept path uses for Prefix, because the fixity
                                 // only matters when the value is read.
                                 if (discardResult)
                                 {
@@ -195,7 +195,7 @@ internal sealed partial class Compiler
                                 }
                                 else
                                 {
-                                    lines.Add(operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403638) : ResourceStrings.GetString(-1851403441));
+                                    lines.Add(operatorNode.GetFixity() == Instruction.Fixity.Prefix ? ResourceStrings.GetString(-1851403638) : ResourceStrings.GetString(-1851403441));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403515), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                                 }
@@ -215,7 +215,7 @@ internal sealed partial class Compiler
                                 }
                                 else
                                 {
-                                    lines.Add(operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403325) : ResourceStrings.GetString(-1851403286));
+                                    lines.Add(operatorNode.GetFixity() == Instruction.Fixity.Prefix ? ResourceStrings.GetString(-1851403325) : ResourceStrings.GetString(-1851403286));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851403375), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Byte));
                                 }
@@ -231,7 +231,7 @@ internal sealed partial class Compiler
                                 }
                                 else
                                 {
-                                    lines.Add(string.Concat(ResourceStrings.GetString(-1851403346), label, operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851403566) : ResourceStrings.GetString(-1851404196)));
+                                    lines.Add(string.Concat(ResourceStrings.GetString(-1851403346), label, operatorNode.GetFixity() == Instruction.Fixity.Prefix ? ResourceStrings.GetString(-1851403566) : ResourceStrings.GetString(-1851404196)));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851404222), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                                 }
@@ -246,7 +246,7 @@ internal sealed partial class Compiler
                                 }
                                 else
                                 {
-                                    lines.Add(operatorNode.GetFixity() == 0 ? ResourceStrings.GetString(-1851404257) : ResourceStrings.GetString(-1851404068));
+                                    lines.Add(operatorNode.GetFixity() == Instruction.Fixity.Prefix ? ResourceStrings.GetString(-1851404257) : ResourceStrings.GetString(-1851404068));
                                     lines.Add(string.Concat(ResourceStrings.GetString(-1851404150), operand.Describe(), "]"));
                                     operands.Push(new Instruction(NodeKind.Computed, Mode.Value, Cardinality.Word));
                                 }

@@ -114,7 +114,7 @@ internal sealed partial class Compiler
                             group.Advance(1);
                         }
 
-                        // A definition whose root is Byte yields a one-byte result; any other root
+                        // A definition whose return width is Byte yields a one-byte result; any other width
                         // yields two bytes.
                         result.Add(new Instruction(
                                    list,
@@ -154,7 +154,7 @@ internal sealed partial class Compiler
     private static Instruction.Cardinality GetOperandKind(int value)
     {
         // Values from -128 to 255 fit in one byte, whether signed or unsigned. -128 and 255 give
-        // One, while -129 and 256 give Two.
+        // Byte, while -129 and 256 give Word.
         return value < -128 || value > 255
                ? Instruction.Cardinality.Word
                : Instruction.Cardinality.Byte;
@@ -166,7 +166,7 @@ internal sealed partial class Compiler
 
         // Find out what type of operator this token is
         if (ResourceStrings.GetString(-1851401577) == text || ResourceStrings.GetString(-1851401545) == text)
-            return Instruction.NodeKind.Parenthesis;
+            return Instruction.NodeKind.Conditional;
 
         // Three operator texts are infix only when the previous token is neither an operator nor
         // an opening group token. At the start of the stream, or after such a token, they are
@@ -209,7 +209,7 @@ internal sealed partial class Compiler
                 {
                     Instruction.NodeKind.UnaryOperator,
                     Instruction.NodeKind.BinaryOperator,
-                    Instruction.NodeKind.Parenthesis
+                    Instruction.NodeKind.Conditional
                 }
                 .Contains(instruction.GetKind()))
                 {

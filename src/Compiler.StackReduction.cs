@@ -6,23 +6,23 @@ internal sealed partial class Compiler
     /// <summary>
     /// Reduces a three-operand selection taken from the expression stack and pushes its result back.
     /// </summary>
-    private List<string> ReduceStack(Instruction i_operator, bool i_discard_result, Stack<Instruction> i_operands, ref int io_open_groups, Token i_error_token)
+    private List<string> ReduceStack(Instruction i_operator, bool i_discard_result, Stack<Instruction> i_operands, ref int io_open_conditionals, Token i_error_token)
     {
         List<string> l_result = new List<string>();
 
-        // Operand text equal to this marker only opens a level in io_open_groups and emits nothing.
+        // Operand text equal to this marker only opens a level in io_open_conditionals and emits nothing.
         // Any other text closes a level and reduces three operands.
         if (i_operator.FirstOperand().GetText() == ResourceStrings.GetString(-1851401577))
         {
             // No lines are emitted on this path, and the returned list is empty.
-            ++io_open_groups;
+            ++io_open_conditionals;
         }
         else
         {
-            // io_open_groups is shared with the caller through ref. Going below zero means more
+            // io_open_conditionals is shared with the caller through ref. Going below zero means more
             // reductions than opening markers.
-            --io_open_groups;
-            if (io_open_groups < 0)
+            --io_open_conditionals;
+            if (io_open_conditionals < 0)
             {
                 new FatalError(FatalError.ErrorCode.UnexpectedToken, i_operator.FirstOperand());
             }
@@ -461,8 +461,8 @@ internal sealed partial class Compiler
             new FatalError(FatalError.ErrorCode.WrongArgumentCount, i_expr.FirstOperand());
         }
 
-        // Optional-flag routines take at most the first argument. The routine's tags are emitted
-        // between two lines naming its title.
+        // Limited-parameter routines take at most the first argument. The routine's body is emitted
+        // between two lines naming it.
         if (l_function.HasLimitedParameters())
         {
             if (l_arguments.Count > 0)
@@ -476,7 +476,7 @@ internal sealed partial class Compiler
         }
         else if (l_function.HasSingleParameter())
         {
-            // Required-flag routines read l_arguments[0] unconditionally, so they need at least
+            // Single-parameter routines read l_arguments[0] unconditionally, so they need at least
             // one argument.
             l_result.Add(ResourceStrings.GetString(-1851395611) + i_expr.FirstOperand().GetText() + ResourceStrings.GetString(-1851396496) + l_arguments[0].ReadRemainingText(string.Empty));
             l_result.AddRange(EmitChildren(l_arguments[0], (Instruction.Cardinality)l_parameter_widths[0], true));
@@ -536,7 +536,7 @@ internal sealed partial class Compiler
             }
             else
             {
-                // A Word root allows one more argument before the fixed sequence is used.
+                // A Word return width allows one more argument before the fixed sequence is used.
                 if (l_arguments.Count <= 4)
                 {
                     for (int i = 1; i <= l_arguments.Count * 2; ++i)
@@ -544,7 +544,7 @@ internal sealed partial class Compiler
                 }
                 else
                 {
-                    // 2 * count is loaded here as in the Byte root branch, with the extra lines before and after.
+                    // 2 * count is loaded here as in the Byte return width branch, with the extra lines before and after.
                     l_result.AddRange(new ValueSet<string>(new string[5]
                     {
                         ResourceStrings.GetString(-1851395758),

@@ -107,7 +107,7 @@ sealed partial class Compiler {
     static TokenStream RemoveTrivia(TokenStream source) {
         var result = new TokenStream();
         var copy = new TokenStream(source);
-        // Only whitespace tokens are dropped. The work is done on a copy so that the cursor of the
+        // Only comment tokens are dropped. The work is done on a copy so that the cursor of the
         // source stream is left where it was.
         while (copy.Current() != null) {
             if (copy.Current().GetKind() != Token.TokenKind.Comment) {

@@ -21,11 +21,11 @@ internal sealed class Instruction
     // Constructs a new instruction from its operands
     public Instruction(List<Token> tokens)
     {
-        // Kind, qualifier, width and group keep their enum default values.
+        // Kind, qualifier, width and fixity keep their enum default values.
         operands = tokens;
     }
 
-    // Constructs a new instruction with kind and group
+    // Constructs a new instruction with kind and fixity
     public Instruction(List<Token> tokens, NodeKind nodeKind, Fixity nodeFixity)
     {
         operands = tokens;
@@ -86,7 +86,7 @@ internal sealed class Instruction
     // Exposes width
     public Cardinality GetWidth() => width;
 
-    // Exposes group
+    // Exposes fixity
     public Fixity GetFixity() => fixity;
 
     // Renders a textual description of the instruction
@@ -159,7 +159,7 @@ internal sealed class Instruction
         Computed,
         UnaryOperator,
         BinaryOperator,
-        Parenthesis,
+        Conditional,
         Register,
         Size
     }
@@ -172,7 +172,7 @@ internal sealed class Instruction
         Variable
     }
 
-    // Widths; their values line up with SymbolEntry.SymbolKind and Definition.Symbol
+    // Widths; their values line up with SymbolEntry.SymbolKind and Definition.Width
     public enum Cardinality
     {
         Byte,

@@ -16,7 +16,7 @@ sealed class LineTable
     }
 
     /// <summary>
-    /// Returns a new collection holding lhs's cells plus rhs and leaves lhs unchanged, so callers
+    /// Returns a new collection holding lhs's lines plus rhs and leaves lhs unchanged, so callers
     /// must reassign.
     /// </summary>
     public static LineTable operator+(LineTable lhs, LineInfo rhs)

@@ -25,7 +25,7 @@ sealed class MacroTable
         foreach (var entry in _contents)
             if (!entry.IsUsed())
             {
-                // Each unresolved entry is only printed; nothing is thrown or removed.
+                // Each unused entry is only printed; nothing is thrown or removed.
                 Driver.Print("Unable to resolve symbol '" + entry.GetName() + "'");
             }
     }

@@ -84,7 +84,7 @@ public class MiddleTests
     }
 
     [Fact]
-    public void Describe_WritesThePositionThatFatalErrorReads()
+    public void EncodePosition_WritesThePositionThatFatalErrorReads()
     {
         string text = new Token("x", 2, 15, 7, Token.TokenKind.Identifier).EncodePosition();
 
