@@ -47,8 +47,8 @@ internal sealed partial class Compiler
             }
             else
             {
-                // The condition must be Number, Variable, Call or Computed. Character, Text and Address conditions
-                // are reported as InvalidOperand.
+                // The condition must be Number, Variable, Call or Computed. Character, Text and
+                // Address conditions are reported as InvalidOperand.
                 if (new ValueSet<Instruction.NodeKind>(new Instruction.NodeKind[]
                 {
                     Instruction.NodeKind.Number, Instruction.NodeKind.Variable, Instruction.NodeKind.Call, Instruction.NodeKind.Computed
@@ -108,8 +108,9 @@ internal sealed partial class Compiler
 
                     // push result
                     l_result.Add(ResourceStrings.GetString(-1851405280) + (l_result_width == Instruction.Cardinality.Byte ? ResourceStrings.GetString(-1851400446) : ResourceStrings.GetString(-1851400437)) + ResourceStrings.GetString(-1851395311));
-                    // The result goes back on the expression stack as an evaluated Computed node in Value mode of the
-                    // chosen width, so an enclosing reduction treats it like any Computed operand.
+                    // The result goes back on the expression stack as an evaluated Computed node in
+                    // Value mode of the chosen width, so an enclosing reduction treats it like any
+                    // Computed operand.
                     i_operands.Push(new Instruction(Instruction.NodeKind.Computed, Instruction.Mode.Value, l_result_width));
                 }
                 else
@@ -544,7 +545,8 @@ internal sealed partial class Compiler
                 }
                 else
                 {
-                    // 2 * count is loaded here as in the Byte return width branch, with the extra lines before and after.
+                    // 2 * count is loaded here as in the Byte return width branch, with the extra
+                    // lines before and after.
                     l_result.AddRange(new ValueSet<string>(new string[5]
                     {
                         ResourceStrings.GetString(-1851395758),
