@@ -16,7 +16,7 @@ sealed class ExpressionTree
       this.sources = sources;
       this.unit = unit;
       // When this check fails, no symbols are resolved and GetRoot returns null.
-      if (Helpers.HasItems<SourceToken>(sources))
+      if (Helpers.HasAny<SourceToken>(sources))
       {
          build(symbols, requireEffect);
          return;

@@ -699,7 +699,7 @@ internal sealed class ErrorReporter
     {
         // With no arguments, ShowUsage exits the process, so ProgramOptions is never built from an
         // empty array.
-        if (!Helpers.HasItems<string>(args))
+        if (!Helpers.HasAny<string>(args))
         {
             ErrorReporter.ShowUsage();
         }
@@ -725,7 +725,7 @@ internal sealed class ErrorReporter
             catch (ScriptException) 
             {
             }
-            if (Helpers.Exist<ScriptException>(ErrorReporter.errors))
+            if (Helpers.HasAny<ScriptException>(ErrorReporter.errors))
             {
                 ErrorReporter.PrintErrorsAndExit();
             }
@@ -741,14 +741,14 @@ internal sealed class ErrorReporter
 
     public static bool HasErrors()
     {
-        return Helpers.Exist<ScriptException>(ErrorReporter.errors);
+        return Helpers.HasAny<ScriptException>(ErrorReporter.errors);
     }
 
     public static void ReportError(ScriptException error)
     {
         // Reporting the same message as the last one prints what was collected and exits, which
         // stops a repeated failure from growing the list; the duplicate itself is never added.
-        if (Helpers.Exist<ScriptException>(ErrorReporter.errors) && error.Message == Enumerable.Last<ScriptException>(ErrorReporter.errors).Message)
+        if (Helpers.HasAny<ScriptException>(ErrorReporter.errors) && error.Message == Enumerable.Last<ScriptException>(ErrorReporter.errors).Message)
         {
             ErrorReporter.PrintErrorsAndExit();
         }

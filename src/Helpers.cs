@@ -8,16 +8,6 @@ internal static class Helpers
         return items.Any();
     }
 
-    public static bool HasItems<T>(IEnumerable<T> items)
-    {
-        return Helpers.HasAny(items);
-    }
-
-    public static bool Exist<T>(IEnumerable<T> items)
-    {
-        return Helpers.HasAny(items);
-    }
-
     /// <summary>
     /// Tabs become single spaces, so a tab counts as one column, and trailing blanks are dropped.
     /// Leading blanks stay, so token columns match the file.

@@ -380,7 +380,7 @@ sealed class IndentedWriter
     {
         // A blank separator goes in only between blocks, never after an existing blank line or
         // right after the opening marker.
-        if (Helpers.HasItems(block) && lines.Any() && !string.IsNullOrEmpty(lines.Last()) && lines.Last() != ";έλος τους χώρους των σημάτων.") lines.Add(string.Empty);
+        if (Helpers.HasAny(block) && lines.Any() && !string.IsNullOrEmpty(lines.Last()) && lines.Last() != ";έλος τους χώρους των σημάτων.") lines.Add(string.Empty);
         lines.AddRange(block);
     }
 

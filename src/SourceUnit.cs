@@ -684,7 +684,7 @@ internal sealed class SourceUnit : Node
         IndentedWriter writer = new IndentedWriter();
         SourceToken[] tokens = reader.ReadUntilKind(TokenKind.Semicolon, true, true);
         // A bare semicolon produces no output.
-        if (Helpers.HasItems(tokens))
+        if (Helpers.HasAny(tokens))
         {
             string sourceText = string.Join(ResourceStrings.GetString(-1851423115), Array.ConvertAll<SourceToken, string>(tokens, token => token.GetText()));
             // Both source texts map to the same replacement before the statement is echoed above
@@ -915,7 +915,7 @@ internal sealed class SourceUnit : Node
         lines.AppendLines(new[] { string.Format(ResourceStrings.GetString(-1851423894), key) });
         lines.AppendLines(body.GetLines());
 
-        string lastLine = Helpers.HasItems(lines.GetLines()) ? lines.GetLines().Last() : string.Empty;
+        string lastLine = Helpers.HasAny(lines.GetLines()) ? lines.GetLines().Last() : string.Empty;
         // An implicit return is appended unless the output already ends with the plain return line
         // that WriteReturn emits for void units, or with a line starting with either prefix. An
         // empty body therefore always gets one.

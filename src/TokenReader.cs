@@ -501,7 +501,7 @@ internal sealed class TokenReader
 
 					// Initialization lines are written only for non-static members inside a
 					// routine whose type has items.
-					if (target is SourceUnit && !isStatic && Helpers.HasItems(group.GetItems()))
+					if (target is SourceUnit && !isStatic && Helpers.HasAny(group.GetItems()))
 					{
 						collector.Lines.AppendLines(new[]
 						{
@@ -518,7 +518,7 @@ internal sealed class TokenReader
 					var array = new ArrayValue(name, isStatic, isPublic, isReadOnly, new Operand(Operand.OperandKind.ReferenceArray, group), null, lengths, null, null, offset);
 					scope.Add(array);
 
-					if (target is SourceUnit && !isStatic && Helpers.HasItems(group.GetItems()))
+					if (target is SourceUnit && !isStatic && Helpers.HasAny(group.GetItems()))
 					{
 						collector.Lines.AppendLines(new[]
 						{
