@@ -210,7 +210,7 @@ internal sealed class Expression
                 }
                 reader.Skip(1);
             }
-            else if (reader.Current().IsOperand())
+            else if (reader.Current().IsValue())
             {
                 // An identifier right after MemberAccess is marked skipped and not resolved against the
                 // table.

@@ -111,7 +111,7 @@ sealed class ExpressionTree
             operators.Push(executor);
             reader.Skip(1);
          }
-         else if (reader.Current().IsOperand())
+         else if (reader.Current().IsValue())
          {
             SourceToken name = reader.Current();
             bool afterDot = reader.Previous() != null && reader.Previous().Is(OpcodeTable.OpCode.MemberAccess);

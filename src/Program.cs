@@ -263,8 +263,8 @@ internal sealed class Program
             lines.Add(String.Format(ResourceStrings.GetString(-1851418446),
                 node is IndexedNode || node is ArrayValue ? ResourceStrings.GetString(-1851418269) : ResourceStrings.GetString(-1851418250),
                 node.GetName(),
-                node.GetSource().GetLocation().GetFile().GetPath(),
-                node.GetSource().GetLocation().GetLine(),
+                node.GetSource().GetSource().GetFile().GetPath(),
+                node.GetSource().GetSource().GetLine(),
                 node.GetSource().GetColumn()));
         }
         // Identical lines, such as a node collected more than once, are printed once.

@@ -45,11 +45,6 @@ internal sealed class SourceToken
         return this.text;
     }
 
-    public string GetIdentifier()
-    {
-        return this.GetValue();
-    }
-
     public TokenFlag GetFlag()
     {
         return this.flag;
@@ -98,24 +93,9 @@ internal sealed class SourceToken
         return this.source;
     }
 
-    public Source GetLocation()
-    {
-        return this.GetSource();
-    }
-
-    public Source GetPosition()
-    {
-        return this.GetSource();
-    }
-
-    public int GetStart()
-    {
-        return this.start;
-    }
-
     public int GetColumn()
     {
-        return this.GetStart();
+        return this.start;
     }
 
     public bool IsLineEnd()
@@ -134,11 +114,6 @@ internal sealed class SourceToken
     public bool IsValue()
     {
         return this.flag == TokenFlag.Number || this.flag == TokenFlag.String || this.flag == TokenFlag.Identifier;
-    }
-
-    public bool IsOperand()
-    {
-        return this.IsValue();
     }
 
     public bool Is(string text)

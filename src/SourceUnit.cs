@@ -88,8 +88,8 @@ internal sealed class SourceUnit : Node
                 GroupNode group = typeToken.Is(TokenFlag.Identifier) ? symbols.ResolveHandle(typeToken) : null;
                 reader.Skip(1);
                 SourceToken nameToken = reader.TakeMatching(symbols);
-                if (table.FindEntry(nameToken.GetIdentifier(), null) != null)
-                    ScriptException.ThrowAtSource(nameToken, ErrorCode.DuplicateParameter, new[] { nameToken.GetIdentifier() });
+                if (table.FindEntry(nameToken.GetValue(), null) != null)
+                    ScriptException.ThrowAtSource(nameToken, ErrorCode.DuplicateParameter, new[] { nameToken.GetValue() });
 
                 Expression[] bindings = reader.ReadBindings(symbols, this);
                 bool isArray = bindings != null;
@@ -736,8 +736,8 @@ internal sealed class SourceUnit : Node
     {
         return IndentedWriter.FormatLine(ResourceStrings.GetString(-1851423018), new object[] {
             token.GetText(),
-            token.GetPosition().GetFile().GetPath(),
-            token.GetPosition().GetLine(),
+            token.GetSource().GetFile().GetPath(),
+            token.GetSource().GetLine(),
             token.GetColumn() });
     }
 

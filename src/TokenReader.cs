@@ -103,7 +103,7 @@ internal sealed class TokenReader
 		SourceToken[] rest = this.ReadRest();
 		// Returns the raw source text from the first remaining token to the end of the code, not
 		// just that token.
-		return rest.First().GetSource().GetCode().Substring(rest.First().GetStart() - 1);
+		return rest.First().GetSource().GetCode().Substring(rest.First().GetColumn() - 1);
 	}
 
 	public SourceToken[] ReadUntilSeparator()
@@ -127,7 +127,7 @@ internal sealed class TokenReader
 		SourceToken last = span.Last();
 		// Length runs from the first token's start to the end of the last token's text. Example:
 		// first at 5, last at 9 with text "ab" gives 9 + 2 - 5 = 6 characters.
-		return first.GetSource().GetCode().Substring(first.GetStart() - 1, last.GetStart() + last.GetText().Length - first.GetStart());
+		return first.GetSource().GetCode().Substring(first.GetColumn() - 1, last.GetColumn() + last.GetText().Length - first.GetColumn());
 	}
 
 	public SourceToken[] ReadUntilKind(Markers.TokenKind kind, bool opened, bool acceptEmpty)
@@ -595,7 +595,7 @@ internal sealed class TokenReader
 			SourceToken.TokenFlag flag;
 			string text = string.Empty;
 			// Token starts are 1-based, which is why every Substring elsewhere subtracts 1 from
-			// GetStart().
+			// GetColumn().
 			int start = position + 1;
 
 			if (scanner.GetGlyph(position).IsOperatorChar())
@@ -734,7 +734,7 @@ internal sealed class TokenReader
 			var last = this.tokens.Last();
 			// EOF sits just past the last token's text, so errors at the end point after the final
 			// token.
-			this.EOF = new SourceToken(last.GetSource(), last.GetStart() + last.GetText().Length, string.Empty, SourceToken.TokenFlag.End);
+			this.EOF = new SourceToken(last.GetSource(), last.GetColumn() + last.GetText().Length, string.Empty, SourceToken.TokenFlag.End);
 		}
 	}
 
