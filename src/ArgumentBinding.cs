@@ -554,7 +554,7 @@ internal sealed class ArgumentBinding : SourceNode
 				// ones are left unchecked.
 				if (index.GetConstant().GetValue() < 0 || index.GetConstant().GetValue() > pair.GetSecond() - 1)
 				{
-					ScriptException.ThrowAtSource(this.source, ScriptException.ErrorCode.IndexOutOfRange, new string[] { this.source.GetValue() });
+					ScriptException.ThrowAtSource(this.source, ScriptException.ErrorCode.IndexOutOfRange, new string[] { this.source.GetText() });
 				}
 			}
 			int stride;

@@ -116,7 +116,7 @@ abstract class Node
     public Node(SourceToken token, bool optional, bool required, bool hidden)
     {
         source = token;
-        name = token.GetValue();
+        name = token.GetText();
         isOptional = optional;
         isRequired = required;
         isHidden = hidden;
@@ -268,7 +268,7 @@ sealed class GroupNode : Node
         // A required lookup fails with SymbolNotAccessible, naming the token, when the resolved node is
         // not marked required.
         if (required && !node.IsRequired())
-            ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.SymbolNotAccessible, new string[] { token.GetValue() });
+            ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.SymbolNotAccessible, new string[] { token.GetText() });
 
         return node;
     }

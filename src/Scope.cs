@@ -85,7 +85,7 @@ sealed class Scope
       symbol = (this.parent == null ? null : parent.ResolveHandle(holder.Source));
       if (symbol == null)
       {
-         ScriptException.ThrowAtSource(holder.Source, ScriptException.ErrorCode.UndefinedGroup, new string[] { holder.Source.GetValue() });
+         ScriptException.ThrowAtSource(holder.Source, ScriptException.ErrorCode.UndefinedGroup, new string[] { holder.Source.GetText() });
       }
       return (GroupNode)symbol;
    }
@@ -97,14 +97,14 @@ sealed class Scope
       {
          if (s is SourceUnit && arguments != null)
          {
-            if (!((SourceUnit)s).MatchesDefinitions(source.GetValue(), arguments))
+            if (!((SourceUnit)s).MatchesDefinitions(source.GetText(), arguments))
             {
                continue;
             }
             value = s;
             break;
          }
-         if (s.GetName() == source.GetValue())
+         if (s.GetName() == source.GetText())
          {
             value = s;
             break;
@@ -129,7 +129,7 @@ sealed class Scope
       }
       if (value == null)
       {
-         ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.UndefinedSymbol, new string[] { source.GetValue() });
+         ScriptException.ThrowAtSource(source, ScriptException.ErrorCode.UndefinedSymbol, new string[] { source.GetText() });
       }
       return value;
    }
@@ -140,7 +140,7 @@ sealed class Scope
 
       public bool Matches(Node s)
       {
-         return s.GetName() == this.Source.GetValue();
+         return s.GetName() == this.Source.GetText();
       }
    }
 }

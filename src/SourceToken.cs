@@ -37,14 +37,6 @@ internal sealed class SourceToken
         return this.text;
     }
 
-    /// <summary>
-    /// The name a node or a lookup takes from this token.
-    /// </summary>
-    public string GetValue()
-    {
-        return this.text;
-    }
-
     public TokenFlag GetFlag()
     {
         return this.flag;

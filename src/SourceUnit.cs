@@ -88,8 +88,8 @@ internal sealed class SourceUnit : Node
                 GroupNode group = typeToken.Is(TokenFlag.Identifier) ? symbols.ResolveHandle(typeToken) : null;
                 reader.Skip(1);
                 SourceToken nameToken = reader.TakeMatching(symbols);
-                if (table.FindEntry(nameToken.GetValue(), null) != null)
-                    ScriptException.ThrowAtSource(nameToken, ErrorCode.DuplicateParameter, new[] { nameToken.GetValue() });
+                if (table.FindEntry(nameToken.GetText(), null) != null)
+                    ScriptException.ThrowAtSource(nameToken, ErrorCode.DuplicateParameter, new[] { nameToken.GetText() });
 
                 Expression[] bindings = reader.ReadBindings(symbols, this);
                 bool isArray = bindings != null;

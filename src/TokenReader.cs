@@ -79,8 +79,8 @@ internal sealed class TokenReader
 
 		var token = this.tokens[this.index];
 
-		if (scope != null && scope.FindEntry(token.GetValue(), null) != null)
-			ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.Declare_IdentifyExists1, token.GetValue());
+		if (scope != null && scope.FindEntry(token.GetText(), null) != null)
+			ScriptException.ThrowAtSource(token, ScriptException.ErrorCode.Declare_IdentifyExists1, token.GetText());
 
 		this.index++;
 		return token;
@@ -414,7 +414,7 @@ internal sealed class TokenReader
 						scope.Add(new ArrayValue(name, false, isPublic, isReadOnly, operand, null, null, null, null, offset));
 						writer.AppendLines(new[]
 						{
-							IndentedWriter.FormatLine(ResourceStrings.GetString(-1851409052), name.GetValue()),
+							IndentedWriter.FormatLine(ResourceStrings.GetString(-1851409052), name.GetText()),
 							string.Format(ResourceStrings.GetString(-1851409145),
 							              new string('*', operand.GetWidth()),
 							              new PartList(new[] { PartList.FromIndex(-offset.GetValue() - operand.GetWidth()) }).Render(),
@@ -429,7 +429,7 @@ internal sealed class TokenReader
 					if (reader.PeekAhead(1).Is(Markers.TokenKind.SquareClose))
 					{
 						if (!isStatic)
-							ScriptException.ThrowAtSource(reader.Previous(), ScriptException.ErrorCode.Declare_ArraySizeRequired1, reader.Previous().GetValue());
+							ScriptException.ThrowAtSource(reader.Previous(), ScriptException.ErrorCode.Declare_ArraySizeRequired1, reader.Previous().GetText());
 
 						reader.Skip(2);
 						reader.ExpectKind(Markers.TokenKind.Assign);
